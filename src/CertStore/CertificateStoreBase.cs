@@ -1,0 +1,804 @@
+using System;
+using System.Net.Sockets;
+
+namespace CertStore
+{
+    /// <summary>
+    /// Read-only store over PEM, SSH and single-certificate data; loaded keys go in Key,
+    /// certificates in Entries, and every method that would change the store throws code 702.
+    /// </summary>
+    internal class CertificateStoreBase : IConfigSource, ISessionClient
+
+    {
+		protected internal CertificateKey Key = null;
+		
+		protected internal string Provider = kb;
+		protected internal string Password = kb;
+		protected internal ObjectList Entries = new ObjectList();
+		protected internal string Subject = kb;
+		protected internal int Format = 0;
+		protected internal byte[] Thumbprint = jz;
+		protected internal byte[] Identity = jz;
+
+		protected internal byte[] PublicKeyData = jz;
+
+		protected internal CertificateStoreBase() : base(new object())
+        {}
+		
+		/// <summary>
+		/// Password and Format are set before loading because LoadStore reads Password to decide
+		/// whether a PEM block with no type is a private or a public key.
+		/// </summary>
+		public virtual void Open(int storeType, byte[] storeData, string password) {
+			Password = password;
+			Format = storeType;
+			LoadStore(storeType, storeData);
+		}
+		
+		public virtual void Close() {}
+
+		private void LoadStore(int storeType, byte[] storeData){
+			// Store types 6, 8 and 13 carry one more layer of encoding, which is undone here
+			// before the text is split into PEM blocks.
+			string text = CertUtil.FI(storeData);
+			if (storeType == 6 || storeType == 8 || storeType == 13) {
+				storeData = PbeEngine.IT(text);
+				text = CertUtil.FI(storeData);
+			}
+			StoreReader reader = PbeEngine.adc.P(text);
+			if (reader.r()) {
+				do{
+					string rawData = reader.P(0);
+					string blockType = reader.P(3);
+					string label = reader.P(5);
+					string keyKind = reader.P(7);
+					string headers = reader.P(8);
+					string body = reader.P(9);
+					// A block with no type takes its kind from the store: types 6 to 9 cannot name
+					// the key encoding and fail, types 10 and 13 are treated as SSH2 keys, and a
+					// non-empty password marks the key as private.
+					if (blockType == null || blockType.Length == 0) {
+						switch (storeType) {
+                            case 6: 
+							case 7: 
+							case 8: 
+							case 9: 
+								throw new CertException(271, "Cannot open certificate store: public key encoding method is unknown.");
+							case 10: 
+							case 13: 
+								label = "SSH2 " + keyKind;
+								break;
+						}
+						if (Password != null && Password.Length > 0) {
+							keyKind = "PRIVATE";
+						}
+						else {
+							keyKind = "PUBLIC";
+						}
+					}
+					
+					// Certificate blocks are kept as entries named by subject; every key block
+					// replaces Key, so only the last key in the text remains.
+					if (blockType != null && CertUtil.W(blockType, "CERTIFICATE"))
+					{
+						CertificateEntry entry = new CertificateEntry();
+						entry.Certificate = ParseCertificate(PbeEngine.IG(CertUtil.FT(body)));
+						entry.Alias = GetSubjectName(entry.Certificate);
+						Entries.Add(entry);
+					}
+					else if (CertUtil.W(keyKind, "PUBLIC"))
+					{
+						// Only a public key block sets PublicKeyData, and once it is set,
+						// SearchEntries reports this key and not any certificate.
+						PublicKeyData = CertUtil.FT(rawData);
+						Key = LoadKey(body, Password, headers, keyKind, label, Provider);
+					}
+					else
+					{
+						Key = LoadKey(body, Password, headers, keyKind, label, Provider);
+					}
+					
+				}
+				while (reader.m());
+			}
+			else if (storeType == 8 || storeType == 9) {
+				try {
+					CertificateEntry entry = new CertificateEntry();
+					entry.Certificate = ParseCertificate(PbeEngine.IG(storeData));
+					entry.Alias = GetSubjectName(entry.Certificate);
+					Entries.Add(entry);
+				}catch (CertException ex) {
+					throw new CertException(ex, 271, "Invalid certificate.");
+				}
+			}
+			else if (storeType == 13 || storeType == 10) {
+				reader = PbeEngine.adf.P(text);
+				if (reader.r()){
+					text = reader.P(2);
+					storeData = CertUtil.FT(text);
+				}
+					
+				PublicKeyData = storeData;
+				Key = DecodeKey(storeData, "", "", "PUBLIC", "SSH2 PUBLIC", Provider);
+				
+			}
+			else 
+			{
+				string message = "Cannot open certificate store: could not read store data.";
+				throw new CertException(271, message);
+			}
+			
+		}
+		
+		private global::CertificateData ParseCertificate(byte[] data){
+			global::CertificateData certificate = new global::CertificateData();
+			certificate.IF(data);
+			return certificate;
+		}
+		
+		private static CertificateKey LoadKey(string keyText, string password, string headers, string keyKind, string label, string provider) {
+			return DecodeKey(CertUtil.FT(keyText), password, headers, keyKind, label, provider);	
+		}
+		
+		/// <summary>
+		/// Picks a decoder from the label and the private/public kind; any pair it does not know
+		/// ends in code 271 and never in a null key.
+		/// </summary>
+		private static CertificateKey DecodeKey(byte[] keyData, string password, string headers, string keyKind, string label, string provider) {
+			byte[] iv = null;
+			string cipher = null;
+			bool isPrivate = (keyKind != null) && CertUtil.W(keyKind, "PRIVATE");
+			CertificateKey key = null;
+			
+			// If encrypted, get the cipher and iv from the DEK-Info header
+			if (headers != null && headers.Length > 0)
+			{
+				StoreReader headerReader = PbeEngine.ade.P(headers);
+				if (headerReader.r()){
+					do {
+						string headerName = headerReader.P(1);
+						string headerValue = headerReader.P(2);
+						if (headerValue != null && headerValue.Length > 0) {
+							headerValue = headerValue.Trim();
+							if (CertUtil.W(headerName, "DEK-Info"))
+							{
+								// DEK-Info has the form "cipher,hex IV"; the IV is cut to 8 bytes,
+								// and a value with no comma fails on parts[1].
+								string[] parts = CertUtil.G(headerValue, ",", true);
+								cipher = parts[0];
+								iv = CertUtil.T(8, CertUtil.FT(parts[1]));
+							}
+						}
+					}
+					while (headerReader.m());
+				}
+			}
+			
+			keyData = PbeEngine.IG(keyData);
+			if (CertUtil.W(label, "SSH2 ENCRYPTED PRIVATE"))
+			{
+				// An SSH2 encrypted private key must begin with a fixed magic number; after it
+				// come the length, the key type, the cipher name and the encrypted body.
+				IE blobReader = new IE(keyData);
+				if (blobReader.o() != 1064303083)
+				{
+					string message = "Cannot open certificate store: invalid header in \"" + label + "\" data.";
+					throw new CertException(271, message);
+				}
+				int blobLength = blobReader.o();
+				string keyType = blobReader.H();
+				cipher = blobReader.H();
+				keyData = blobReader.W();
+				keyData = PbeEngine.a(keyData, password, cipher, null, true);
+				// The key type is lowered before the prefix match, and a type that is neither RSA
+				// nor DSA leaves key null and falls through to the error below.
+				keyType = keyType.ToLower();
+				if (keyType.StartsWith("if-modn{sign{rsa"))
+				{
+					key = new GI(keyData, provider);
+				}
+				else if (keyType.StartsWith("dl-modp{sign{dsa"))
+				{
+					key = new GG(keyData, provider);
+				}
+			}
+			else if (CertUtil.W(label, "SSH2 PUBLIC"))
+			{
+				IE blobReader = new IE(keyData);
+				string algorithm = "";
+				try {
+					algorithm = blobReader.H();
+				}catch (CertException ex) {
+					string message = "Cannot open certificate store: unknown key structure. Please verify that the PEM data is correctly encoded.";
+					throw new CertException(ex, 271, message);
+				}
+				
+				if (CertUtil.W(algorithm, "ssh-rsa"))
+				{
+					key = new GC(blobReader, provider);
+				}else if (CertUtil.W(algorithm, "ssh-dss"))
+				{
+					key = new Ga(blobReader, provider);
+				}else {
+					string message = "Cannot open certificate store: unrecognized SSH public key algorithm.";
+					throw new CertException(271, message);
+				}
+				
+			}
+			else if (isPrivate)
+			{
+				// The cipher and IV from DEK-Info are used only here; they stay null for
+				// unencrypted PEM keys.
+				keyData = PbeEngine.a(keyData, password, cipher, iv, false);
+				if (CertUtil.W(label, "RSA PRIVATE"))
+				{
+					key = new GF(keyData, provider);
+				}else if (CertUtil.W(label, "DSA PRIVATE"))
+				{
+					key = new GT(keyData, provider);
+				}
+
+			}else {
+				if (CertUtil.W(label, "RSA PUBLIC"))
+				{
+					key = new GN(keyData, provider);
+				}else if (CertUtil.W(label, "DSA PUBLIC"))
+				{
+					key = new GE(keyData, provider);
+				}
+				
+			}
+			
+			if (key == null) {
+				string message = "Cannot open certificate store: the private key format is unknown.";
+				throw new CertException(271, message);
+			}
+			return key;
+		}
+
+		public virtual CertificateBag FindCertificate(string issuer, string serialNumber) {
+			return SearchEntries(issuer, serialNumber, "", null);
+		}
+
+		public virtual CertificateBag FindCertificateByKey(string subject, byte[] keyData) {
+			return SearchEntries("", "", subject, keyData);
+		}
+		
+		/// <summary>
+		/// Issuer plus serial is used only when both are non-empty, and then the last match wins.
+		/// Otherwise "*" or an exact subject stops the scan, a substring match counts only when
+		/// nothing matched before, and a raw public key match always takes over.
+		/// </summary>
+		protected internal virtual CertificateBag SearchEntries(string issuer, string serialNumber, string subject, byte[] keyData) {
+			CertificateEntry found = null;
+			int index = 0;
+			for (; index < Entries.d(); index++) {
+				CertificateEntry entry = (CertificateEntry) Entries.o(index);
+				if (issuer.Length > 0 && serialNumber.Length > 0) {
+					string entryIssuer = GetIssuerName(entry.Certificate);
+					string entrySerial = GetSerialNumber(entry.Certificate);
+					if (entryIssuer.Equals(issuer) && entrySerial.ToUpper().Equals(serialNumber.ToUpper())) {
+						found = entry;
+					}
+				}else {
+					string entrySubject = GetSubjectName(entry.Certificate);
+					if (subject.Equals("*")) {
+						found = entry;
+						break;
+					}
+					if (CertUtil.W(entrySubject, subject)) {
+						found = entry;
+						break;
+					}
+					if (found == null && entrySubject.ToLower().IndexOf(subject.ToLower()) > - 1) {
+						found = entry;
+					}
+					if (CertUtil.P(keyData, GetRawPublicKey(entry.Certificate))) {
+						found = entry;
+					}
+				}
+			}
+			CertificateBag bag = new CertificateBag();
+			// A loaded public key overrides any certificate match, so no "not found" error is
+			// raised on this path and the fingerprints are computed over the decoded key bytes.
+			if (PublicKeyData != null && PublicKeyData.Length > 0) {
+				bag.SetPayload(PublicKeyData);
+				if (Key.Iu() == 1) {
+					bag.SetOwner(CertificateData.acp);
+				} else if (Key.Iu() == 2) {
+					bag.SetOwner(CertificateData.F);
+				}
+				//set the fingerprints
+				byte[] keyBytes = jz;
+				StoreReader reader = PbeEngine.adc.P(CertUtil.FC(PublicKeyData));
+				if (!reader.r()) {
+					keyBytes =  PbeEngine.IG(PublicKeyData);
+				}else {
+					keyBytes =  PbeEngine.IE(PublicKeyData);
+				}
+				bag.SetNonce(PbeEngine.P("MD5", keyBytes));
+				bag.SetComment(PbeEngine.P("SHA1", keyBytes));
+			}else {
+				if (found != null) {
+					Subject = GetSubjectName(found.Certificate);
+					byte[] rawKey = GetRawPublicKey(found.Certificate);
+					bag.SetPayload(rawKey);
+					bag.SetLabel(GetNotBefore(found.Certificate));
+					bag.SetIssuer(GetNotAfter(found.Certificate));
+					bag.SetAttributes(GetExtensions(found.Certificate));
+					bag.SetSerial(GetIssuerName(found.Certificate));
+					bag.SetThumbprint(found.Alias);
+					bag.SetOwner(GetKeyAlgorithm(found.Certificate));
+					bag.SetFlags(GetKeySize(found.Certificate));
+					bag.EmptyValues(GetSerialNumber(found.Certificate));
+					bag.SetEndpoint(GetSignatureAlgorithm(found.Certificate));
+					bag.ByteUtil(Subject);
+					bag.SetNonce(PbeEngine.P("MD5", rawKey));
+					bag.SetComment(PbeEngine.P("SHA1", rawKey));
+					bag.SetRevision(GetVersion(found.Certificate));
+					bag.SetSignature(found.Tag);
+				}else {
+					// Nothing is thrown when no certificate matches but a private key is loaded;
+					// the result is then empty.
+					if (Key == null) {
+						throw new CertException(272, "Cannot find specified certificate.");
+					}
+				}
+			}
+			// Thumbprint holds the payload of the last search result, whether that is a key or a
+			// certificate.
+			Thumbprint = bag.GetPayload();
+			return bag;
+		}
+
+
+		public virtual void Remove(string subject) {
+			throw new CertException(702, "Not implemented.");
+		}
+		
+		protected internal byte[] GetRawPublicKey(global::CertificateData certificate) {
+			return CertUtil.B(certificate.IQ());
+		}
+		
+		protected internal string GetNotBefore(global::CertificateData certificate) {
+			DateTime date = EW.NZ(certificate.V.V.aes.V.V);
+			return EW.P(date, "dd-MMM-yyyy HH:mm:ss");
+		}
+		
+		protected internal string GetNotAfter(global::CertificateData certificate) {
+			string value = certificate.V.V.aes.F.V;
+			// A 13-character time has a two-digit year: values under 50 get the prefix "20", e.g.
+			// "491231235959Z" becomes 2049, while "990101000000Z" stays two-digit.
+			if (value.Length == 13) {
+				int year = CertUtil.W(CertUtil.m(value, 0, 2));
+				if (year < 50)
+					value = "20" + value;
+			}
+			DateTime date = EW.NZ(value);
+			return EW.P(date, "dd-MMM-yyyy HH:mm:ss");
+		}
+		
+		protected internal ObjectList GetExtensions(global::CertificateData certificate) {
+			ObjectList result = new ObjectList();
+			if (certificate.V.V.N.F) {
+				rB extensions = new rB();
+				extensions.IF(certificate.V.V.N.abv);
+				for (int i = 0; i < extensions.Id(); i++) {
+					rY extension = (rY)extensions.NZ(i);
+					result.Add(new El(extension.V.V, extension.aga.abv, (extension.afz.Id() && extension.afz.abv[0] != 0)));
+				}
+			}
+			return result;
+		}
+		
+		protected internal string GetIssuerName(global::CertificateData certificate) {
+			ObjectList rdns = certificate.V.V.aer.V.aca;
+			string name = kb;
+			for (int i = 0; i < rdns.d(); i++) {
+				RdnSet rdn = (RdnSet) rdns.o(i);
+				ObjectList values = rdn.aca;
+				for (int j = 0; j < values.d(); j++) {
+					AttributeTypeAndValue attribute = (AttributeTypeAndValue) values.o(j);
+					string type = attribute.TypeId.V;
+					string value = kb;
+					// Tag 30 is BMPString, so it is read as UTF-16BE; all other string types are
+					// read by FI.
+					if (attribute.Value.V == 30) {
+						value = CertUtil.J(attribute.Value.abv, "UTF-16BE");
+					}else {
+						value = CertUtil.FI(attribute.Value.abv);
+					}
+					// Values that contain a comma are quoted so the ", " separator between parts
+					// stays unambiguous.
+					if (value.IndexOf(",") >= 0) {value = '\"' + value + '\"';}
+					if (PbeEngine.NS(type) != null) {
+						type = PbeEngine.NS(type);
+					}
+					name = name + ((name.Length > 0) ? ", " : kb) + type + "=" + value;
+				}
+			}
+			return name;
+		}
+		
+		protected internal static string GetPublicKeyData(global::CertificateData certificate)
+		{
+			byte[] keyBytes = certificate.V.V.aet.IQ();
+			string algorithm = certificate.V.V.aet.V.V.V;
+			if (algorithm.Equals(ObjectIdentifiers.RsaEncryptionOid))
+			{
+				keyBytes = CertUtil.d(keyBytes, "RSA PUBLIC KEY");
+			}else if (algorithm.Equals(ObjectIdentifiers.DsaKeyOid))
+			{
+				keyBytes = CertUtil.d(keyBytes, "DSA PUBLIC KEY");
+			}
+			
+			return CertUtil.FI(keyBytes);
+
+		}
+		
+		protected internal string GetKeyAlgorithm(global::CertificateData certificate) {
+			string algorithm = certificate.V.V.aet.V.V.V;
+			if (algorithm.Equals(ObjectIdentifiers.RsaEncryptionOid)) {
+				return CertificateData.acp;
+			}else if (algorithm.Equals(ObjectIdentifiers.DsaKeyOid)) {
+				return CertificateData.F;
+			}else {
+				return "";
+			}
+			
+		}
+		
+		protected internal int GetKeySize(global::CertificateData certificate) {
+			Asn1Element element = certificate.V.V.aet.aeo;
+			if (element is aK) {
+				return RoundToKeySize(((aK) element).V.abv);
+			}else if (element is NullElement) {
+				return RoundToKeySize(((NullElement) element).abv);
+			}
+			else return 0;
+			
+		}
+		
+		private int RoundToKeySize(byte[] value) {
+			int bits = new KeyParameter(value).u();
+			// Rounds the bit length up to a whole byte, e.g. 2047 bits gives 2048 and 1025 gives
+			// 1032.
+			return (bits + 7) / 8 * 8;
+		}
+		
+		protected internal string GetSerialNumber(global::CertificateData certificate) {
+			byte[] serial = certificate.V.V.aep.abv;
+			string hex = new KeyParameter(1, serial).FE(16).ToUpper();
+			// Leading zeros are put back so the hex string is two digits per serial byte, e.g.
+			// serial bytes 00 1A give "001A" and not "1A".
+			for (int i = hex.Length; i < (serial.Length * 2); i++) {
+				hex = "0" + hex;
+			}
+			
+			return hex;
+		}
+		
+		protected internal string GetSignatureAlgorithm(global::CertificateData certificate) {
+			string algorithm = certificate.V.aez.V.V;
+			// Each known OID maps to a fixed display name; any other OID is passed to
+			// PbeEngine.Iu.
+			if (algorithm.Equals(ObjectIdentifiers.DesCbcSha1Oid)) {
+				return "sha1RSA";
+			}else if (algorithm.Equals(ObjectIdentifiers.Sha1RsaOid)) {
+				return "RSA_SHA1RSA";
+			}else if (algorithm.Equals(ObjectIdentifiers.DsaSignatureOid)) {
+				return "DATA_STRUCTURE";
+			}else if (algorithm.Equals(ObjectIdentifiers.Md5RsaOid)) {
+				return "RSA_MD5";
+			}else {
+				return PbeEngine.Iu(algorithm);
+			}
+			
+		}
+		
+		protected internal string GetSubjectName(global::CertificateData certificate) {
+			ObjectList rdns = certificate.V.V.F.V.aca;
+			string name = kb;
+			for (int i = 0; i < rdns.d(); i++) {
+				RdnSet rdn = (RdnSet) rdns.o(i);
+				ObjectList values = rdn.aca;
+				for (int j = 0; j < values.d(); j++) {
+					AttributeTypeAndValue attribute = (AttributeTypeAndValue) values.o(j);
+					string type = attribute.TypeId.V;
+					string value = kb;
+					if (attribute.Value.V == 30) {
+						value = CertUtil.J(attribute.Value.abv, "UTF-16BE");
+					}else {
+						value = CertUtil.FI(attribute.Value.abv);
+					}
+					if (value.IndexOf(",") >= 0) {value = '\"' + value + '\"';}
+					if (PbeEngine.NS(type) != null) {
+						type = PbeEngine.NS(type);
+					}
+					name = name + ((name.Length > 0) ? ", " : kb) + type + "=" + value;
+				}
+			}
+			
+			return name;
+		}
+		
+		protected internal string GetVersion(global::CertificateData certificate) {
+			switch (((IntegerTag) certificate.V.V.V.V).V) {
+				case 0: 
+					return "V1";
+				case 1: 
+					return "V2";
+				case 2: 
+					return "V3";
+				default: 
+					return "";
+			}
+			
+		}
+
+		public virtual KeyVerifier GetPrivateKey(string subject, string password) {
+			if (Key != null) 
+				return Key.Id();
+			else return null;
+		}
+
+		/// <summary>
+		/// A loaded key is returned first; certificates are searched only when there is none, and
+		/// then "*" takes the last entry.
+		/// </summary>
+		public virtual KeySigner FindPublicKey(string subject, byte[] keyData) {
+			CertificateEntry found;
+			if (Key != null) {
+				return Key.IQ();
+			}else {
+				found = null;
+				for (int index = 0; index < Entries.d(); index++) {
+					CertificateEntry entry = (CertificateEntry) Entries.o(index);
+					if (subject.Equals("*")) {
+						found = entry;
+					}else if (GetSubjectName(entry.Certificate).Equals(subject)) {
+						found = entry;
+					}else if (found == null && GetSubjectName(entry.Certificate).IndexOf(subject) > - 1) {
+						found = entry;
+					}
+					if (CertUtil.P(keyData, GetRawPublicKey(entry.Certificate))) {
+						found = entry;
+					}
+				}
+				// Returns null when nothing matches, because CreatePublicKey treats a null
+				// certificate as empty.
+				return CreatePublicKey(found != null ? found.Certificate : null);
+			}
+		}
+		
+		protected internal KeySigner CreatePublicKey(global::CertificateData certificate) {
+			if (certificate == null) {
+				return null;
+			}
+			KeySigner publicKey = null;
+			Asn1Element element = certificate.V.V.aet.aeo;
+			// An aK element is read as RSA (modulus, exponent); a NullElement is read as a DSA y
+			// value, with p, q and g taken from the algorithm parameters. Any failure is reported
+			// as code 280.
+			if (element is aK) {
+				try {
+					PrivateKeyFactory factory = PrivateKeyFactory.CreateFromAlgorithm("RSA");
+					KeyParameter modulus = new KeyParameter(1, ((aK) element).V.abv);
+					KeyParameter exponent = new KeyParameter(1, ((aK) element).F.abv);
+					publicKey = factory.CreateSigner(new KeyPair(modulus, exponent));
+				}catch (Exception) {
+					string message = "Could not validate key data.";
+					throw new CertException(280, message);
+				}
+			}else if (element is NullElement) {
+				try {
+					DsaParameterReader parameters = new DsaParameterReader();
+					parameters.IF(certificate.V.V.aet.V.aeb.IQ());
+					KeyParameter y = new KeyParameter(1, ((NullElement) element).abv);
+					KeyParameter p = new KeyParameter(1, parameters.V.abv);
+					KeyParameter q = new KeyParameter(1, parameters.F.abv);
+					KeyParameter g = new KeyParameter(1, parameters.N.abv);
+					IKeyPair keyParameters = new EC(y, p, q, g);
+					PrivateKeyFactory factory = PrivateKeyFactory.CreateFromAlgorithm("DSA");
+					publicKey = factory.CreateSigner(keyParameters);
+				}catch (Exception) {
+					string message = "Could not validate key data.";
+					throw new CertException(280, message);
+				}
+			}else {
+				throw new CertException(280, "Unrecognized public key format.");
+			}
+			return publicKey;
+		}
+
+		public virtual string ExportPublicKey(string subject, byte[] keyData) {
+			CertificateEntry found = null;
+			int index = 0;
+			for (; index < Entries.d(); index++) {
+				CertificateEntry entry = (CertificateEntry) Entries.o(index);
+				if (subject.Equals("*")) {
+					found = entry;
+				}else if (GetSubjectName(entry.Certificate).Equals(subject)) {
+					found = entry;
+				}else if (found == null && GetSubjectName(entry.Certificate).IndexOf(subject) > - 1) {
+					found = entry;
+				}
+				if (CertUtil.P(keyData, GetRawPublicKey(entry.Certificate))) {
+					found = entry;
+				}
+			}
+			
+			byte[] encoded = jz;
+			KeySigner publicKey = null;
+			string algorithm = kb;
+
+			// A matched certificate wins over a loaded key; with neither, the result comes from
+			// encoding an empty array.
+			if (found != null && found.Certificate != null) {
+				publicKey = CreatePublicKey(found.Certificate);
+				algorithm = GetKeyAlgorithm(found.Certificate);
+			}
+			else if (Key != null) {
+				publicKey = Key.IQ();
+				
+				if (Key.Iu() == 1) {
+					algorithm = CertificateData.acp;
+				}else if (Key.Iu() == 2) {
+					algorithm = CertificateData.F;
+				}
+			}
+
+			if (publicKey != null) {
+				encoded = publicKey.NH();
+			}
+			if (algorithm.Equals(CertificateData.acp)) {
+				encoded = CertUtil.d(encoded, "RSA PUBLIC KEY");
+			}else if (algorithm.Equals(CertificateData.F)) {
+				encoded = CertUtil.d(encoded, "DSA PUBLIC KEY");
+			}
+			
+			return CertUtil.FI(encoded);
+		}
+
+		public virtual string ExportPrivateKey(string subject, string password) {
+			try {
+				KeyVerifier privateKey;
+				if (Key == null)
+					return null;
+				else {
+					privateKey = Key.Id();
+					byte[] encoded = jz;
+					if (privateKey != null) {
+						encoded = privateKey.NH();
+					}
+					// The PEM label is chosen by key type, 1 for RSA and 2 for DSA; any other type
+					// leaves the raw bytes.
+					switch (this.GetPrivateKeyType()) {
+						case 1: 
+							encoded = CertUtil.d(encoded, "RSA PRIVATE KEY");
+							break;
+						case 2: 
+							encoded = CertUtil.d(encoded, "DSA PRIVATE KEY");
+							break;
+					}
+
+					return CertUtil.FI(encoded);
+				}
+			}catch (Exception) {
+				return null;
+			}
+		}
+
+		public virtual bool HasPrivateKey(string subject) {
+			try {
+				if (Key == null)
+					return false;
+				else return Key.Id() != null;
+			}catch (Exception) {
+				return false;
+			}
+		}
+
+		public virtual string GetStoreName(string subject) {
+			return kb;
+		}
+
+		/// <summary>
+		/// Returns -1 when there are certificates but no key, and 0 when the store is empty.
+		/// </summary>
+		public virtual int GetPrivateKeyType() {
+			if (Key == null) {
+				if (Entries.d() > 0) {
+					return -1;
+				}else {
+					return 0;
+				}
+			}else return Key.Iu();
+		}
+
+		public virtual CertificateData[] GetCertificateChain(string alias) {
+			ObjectList chain = new ObjectList();
+			global::CertificateData certificate = null;
+			for (int i = 0; i < Entries.d(); i++) {
+				CertificateEntry entry = (CertificateEntry) Entries.o(i);
+				if (entry.Alias.Equals(alias)) {
+					certificate = entry.Certificate;
+				}
+			}
+			// An alias that is not found falls back to the first entry, so any non-empty store
+			// returns a chain.
+			if (certificate == null && Entries.d() > 0) {
+				certificate = ((CertificateEntry) Entries.o(0)).Certificate;
+			}
+			if (certificate != null) {
+				chain.Add(new CertificateData(CertUtil.d(GetRawPublicKey(certificate), "CERTIFICATE")));
+				AddIssuerChain(GetSubjectName(certificate), GetIssuerName(certificate), chain);
+			}
+			return (CertificateData[]) chain.ToArray(typeof(CertificateData));
+		}
+		
+		private void AddIssuerChain(string subject, string issuer, ObjectList chain) {
+			// The chain stops at a self-issued certificate or when the issuer is not found; a
+			// cycle that is not self-issued would recurse without end.
+			if (!subject.Equals(issuer)) {
+				for (int i = 0; i < Entries.d(); i++) {
+					CertificateEntry entry = (CertificateEntry) Entries.o(i);
+					string entrySubject = GetSubjectName(entry.Certificate);
+					if (issuer.Equals(entrySubject)) {
+						chain.Add(new CertificateData(CertUtil.d(GetRawPublicKey(entry.Certificate), "CERTIFICATE")));
+						AddIssuerChain(GetSubjectName(entry.Certificate), GetIssuerName(entry.Certificate), chain);
+						break;
+					}
+				}
+			}
+		}
+
+		public virtual void ExportTo(CertStoreReader reader) {
+			for (int i = 0; i < Entries.d(); i++) {
+				global::CertificateData certificate = ((CertificateEntry) Entries.o(i)).Certificate;
+				reader.WriteCertificateInfo(CertUtil.d(GetRawPublicKey(certificate), "CERTIFICATE"), GetSubjectName(certificate), GetIssuerName(certificate), GetSerialNumber(certificate), false);
+			}
+		}
+
+		public virtual void AddCertificate(string subject, int storeType, int flags, CertificateData certificate, CertificateBag bag, ObjectList attributes, string password, int keyType, string provider){
+			throw new CertException(702, "Functionality not available");
+		}
+
+		public virtual void Update(string subject, string value) {
+			throw new CertException(702, "Functionality not available");
+		}
+
+		public virtual void Import(string fileName, string password, string subject, int storeType) {
+			throw new CertException(702, "Functionality not available");
+		}
+
+		public virtual void ImportBlob(byte[] data, string password, string subject, int storeType) {
+			throw new CertException(702, "Functionality not available");
+		}
+
+		public virtual void AddWithKey(string subject, int storeType, int flags, CertificateData certificate, CertificateBag bag, ObjectList attributes, string password, int keyType, string provider) {
+			throw new CertException(702, "Functionality not available");
+		}
+
+		public virtual string SignData(byte[] data, long offset, int length){
+			throw new CertException(702, "Functionality not available");
+		}
+
+		public virtual IntPtr GetHandle() {
+			throw new CertException(702, "Functionality not available");
+		}
+
+		public virtual void SetHandle(IntPtr handle) {
+			throw new CertException(702, "Functionality not available");
+		}
+		
+    }
+    
+    internal sealed class CertificateEntry {
+        internal string Alias = IConfigSource.kb;
+        internal string Tag = IConfigSource.kb;
+        internal global::CertificateData Certificate = null;
+        public CertificateEntry() {
+            }
+    }
+}

@@ -1,0 +1,84 @@
+namespace CertStore {
+  using System.Net.Sockets;
+  using nsoftware.InSP;
+
+  internal sealed class ColumnInfo {
+    private int position;
+    private TextBuilder columnName;
+    private TextBuilder columnType;
+    private TextBuilder displayName;
+    private TextBuilder group;
+    private TextBuilder description;
+    private TextBuilder title;
+    public ColumnInfo() {
+      columnName = new TextBuilder();
+      columnType = new TextBuilder();
+      displayName = new TextBuilder();
+      group = new TextBuilder();
+      description = new TextBuilder();
+      title = new TextBuilder();
+      position = 0;
+    }
+
+    public string GetColumnName() {
+      return this.columnName.NH();
+    }
+
+    public string GetColumnType() {
+      return this.columnType.NH();
+    }
+
+    public string GetDisplayName() {
+      return this.displayName.NH();
+    }
+
+    public string GetGroup() {
+      return this.group.NH();
+    }
+
+    public string GetDescription() {
+      return this.description.NH();
+    }
+
+    public string GetTitle() {
+      return this.title.NH();
+    }
+
+    public int GetPosition() {
+      return position;
+    }
+
+    public void SetColumnName(string value) {
+      this.columnName.NZ(value);
+    }
+
+    public void SetColumnType(string value) {
+      this.columnType.NZ(value);
+    }
+
+    public void SetDisplayName(string value) {
+      this.displayName.NZ(value);
+    }
+
+    public void SetGroup(string value) {
+      this.group.NZ(value);
+    }
+
+    public void SetDescription(string value) {
+      this.description.NZ(value);
+    }
+
+    public void SetTitle(string value) {
+      this.title.NZ(value);
+    }
+
+    public void SetPosition(int value) {
+      position = value;
+    }
+
+    public object Clone() {
+      return MemberwiseClone();
+    }
+
+  }
+}

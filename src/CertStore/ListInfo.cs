@@ -1,0 +1,74 @@
+namespace CertStore {
+  using System.Net.Sockets;
+  using nsoftware.InSP;
+
+  internal sealed class ListInfo {
+    private int itemCount;
+    private TextBuilder title;
+    private TextBuilder description;
+    private TextBuilder created;
+    private TextBuilder modified;
+    private TextBuilder defaultViewUrl;
+    public ListInfo() {
+      title = new TextBuilder();
+      description = new TextBuilder();
+      created = new TextBuilder();
+      modified = new TextBuilder();
+      defaultViewUrl = new TextBuilder();
+      itemCount = 0;
+    }
+
+    public string GetTitle() {
+      return this.title.NH();
+    }
+
+    public string GetDescription() {
+      return this.description.NH();
+    }
+
+    public string GetCreated() {
+      return this.created.NH();
+    }
+
+    public string GetModified() {
+      return this.modified.NH();
+    }
+
+    public string GetDefaultViewUrl() {
+      return this.defaultViewUrl.NH();
+    }
+
+    public int GetItemCount() {
+      return itemCount;
+    }
+
+    public void SetTitle(string value) {
+      this.title.NZ(value);
+    }
+
+    public void SetDescription(string value) {
+      this.description.NZ(value);
+    }
+
+    public void SetCreated(string value) {
+      this.created.NZ(value);
+    }
+
+    public void SetModified(string value) {
+      this.modified.NZ(value);
+    }
+
+    public void SetDefaultViewUrl(string value) {
+      this.defaultViewUrl.NZ(value);
+    }
+
+    public void SetItemCount(int value) {
+      itemCount = value;
+    }
+
+    public object Clone() {
+      return MemberwiseClone();
+    }
+
+  }
+}

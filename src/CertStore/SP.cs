@@ -1,0 +1,1111 @@
+namespace CertStore {
+    using System;
+
+    internal sealed class Endpoint {
+        public string Path;
+        public string Scheme;
+        public string Base;
+        public string Absolute;
+
+        public Endpoint() {
+            this.Path = "";
+            this.Scheme = "";
+            this.Base = "";
+            this.Absolute = "";
+        }
+
+        public Endpoint(string path) {
+            this.Path = path;
+            this.Scheme = "";
+            this.Base = "";
+            this.Absolute = path;
+        }
+
+        public Endpoint(string scheme, string path, string basePath, string absolute) {
+            this.Path = path;
+            this.Scheme = scheme;
+            this.Base = basePath;
+            this.Absolute = absolute;
+        }
+
+        public string Combine() {
+            string result = this.Path;
+            if (this.Base.Length > 0 && !this.Base.EndsWith("/")) {
+                result = "/" + result;
+            }
+            result = this.Base + result;
+            return result;
+        }
+
+        public bool Matches(string name) {
+            return CertUtil.W(this.Absolute, name) || CertUtil.W(this.Path, name) || CertUtil.W(name, this.Combine());
+        }
+    }
+
+    internal sealed class XmlAttribute : IXmlItem {
+        internal string LocalName;
+        internal string NamespaceUri;
+        internal string Prefix;
+        internal string Value;
+
+        public XmlAttribute(string localName, string namespaceUri, string prefix, string value) {
+            this.LocalName = localName;
+            this.NamespaceUri = namespaceUri;
+            this.Prefix = prefix;
+            this.Value = value;
+        }
+
+        public XmlAttribute() {
+            this.LocalName = "";
+            this.NamespaceUri = "";
+            this.Prefix = "";
+            this.Value = "";
+        }
+
+        public string GetLocalName() {
+            return this.LocalName;
+        }
+
+        public string GetPrefix() {
+            return this.Prefix;
+        }
+
+        public string GetValue() {
+            return this.Value;
+        }
+
+        public bool MatchesName(string name) {
+            if (name.IndexOf(":") > 0) {
+                return name.Equals(this.Prefix + ":" + this.LocalName);
+            }
+            return name.Equals(this.LocalName);
+        }
+
+        public override bool Equals(object other) {
+            if (other is string) {
+                return this.MatchesName((string)other);
+            }
+            if (other is XmlAttribute) {
+                XmlAttribute attribute = (XmlAttribute)other;
+                return this.NamespaceUri.Equals(attribute.NamespaceUri) && this.LocalName.Equals(attribute.LocalName);
+            }
+            return base.Equals(other);
+        }
+
+        public override int GetHashCode() {
+            return base.GetHashCode();
+        }
+
+        public override string ToString() {
+            RequestBuilder builder = new RequestBuilder();
+            if (this.Prefix.Length > 0) {
+                builder.P(this.Prefix + ":");
+            }
+            char quote = this.Value.IndexOf("\"") > 0 ? '\'' : '"';
+            builder.P(string.Concat(this.LocalName, "=", quote, this.Value, quote));
+            return builder.Y();
+        }
+
+        public override object Clone() {
+            return MemberwiseClone();
+        }
+    }
+
+    internal sealed class NamespaceDeclaration : IXmlItem {
+        private string uri;
+        private string prefix;
+
+        public NamespaceDeclaration() : this("", "") {
+        }
+
+        public NamespaceDeclaration(string uri, string prefix) {
+            this.uri = uri;
+            this.prefix = prefix;
+        }
+
+        public string GetUri() {
+            return this.uri;
+        }
+
+        public string GetPrefix() {
+            return this.prefix;
+        }
+
+        public override bool Equals(object other) {
+            if (other is string) {
+                string name = (string)other;
+                if (name.IndexOf(":") > 0) {
+                    return (this.prefix + ":" + name).Equals(this.prefix + ":" + this.uri);
+                }
+                return name.Equals(this.uri);
+            }
+            return base.Equals(other);
+        }
+
+        public override int GetHashCode() {
+            return base.GetHashCode();
+        }
+
+        public override string ToString() {
+            RequestBuilder builder = new RequestBuilder();
+            builder.P("");
+            if (!this.prefix.Equals("xmlns")) {
+                builder.P(":" + this.prefix);
+            }
+            builder.P("=\"" + this.uri + "\"");
+            return builder.Y();
+        }
+
+        public override object Clone() {
+            return MemberwiseClone();
+        }
+
+        public bool MatchesUri(string uri) {
+            return CertUtil.W(this.uri, uri);
+        }
+    }
+
+    internal sealed class NavigatorNode : IXmlItem {
+        internal RequestBuilder Buffer = new RequestBuilder(16);
+        private NavigatorNode parent;
+        private NavigatorNode previous;
+        private NavigatorNode next;
+        private NavigatorNode firstChild;
+        private NavigatorNode lastChild;
+        internal ObjectList Attributes;
+        internal ObjectList Namespaces;
+        internal int Index;
+        internal int StartIndex;
+        internal int Depth;
+        internal int EndIndex;
+        private int childCount;
+        private bool isRoot;
+        private Endpoint endpoint;
+
+        public NavigatorNode() {
+            Attributes = new ObjectList();
+            Namespaces = new ObjectList();
+            endpoint = new Endpoint();
+            isRoot = true;
+        }
+
+        internal NavigatorNode(NavigatorNode parent, Endpoint endpoint, ObjectList namespaces, ObjectList attributes, int index, int depth) {
+            this.parent = parent;
+            this.endpoint = endpoint;
+            isRoot = false;
+            Namespaces = namespaces;
+            Attributes = attributes;
+            Index = index;
+            Depth = depth;
+        }
+
+        public string GetLocation() {
+            return endpoint.Absolute;
+        }
+
+        public string GetPath() {
+            string path = "";
+            if (this.parent != null) {
+                path = this.parent.GetPath();
+            }
+            return path + "/" + this.GetLocation();
+        }
+
+        public NavigatorNode GetParent() {
+            return this.parent;
+        }
+
+        public int GetChildCount() {
+            return childCount;
+        }
+
+        public ObjectList GetChildren() {
+            ObjectList children = new ObjectList(childCount);
+            for (NavigatorNode child = this.firstChild; child != null; child = child.next) {
+                children.Add((object)child);
+            }
+            return children;
+        }
+
+        public string ResolvePrefix(string prefix) {
+            for (int i = 0; i < Attributes.d(); i++) {
+                NamespaceDeclaration declaration = (NamespaceDeclaration)Attributes.o(i);
+                if (declaration.GetPrefix().Equals(prefix) || declaration.GetUri().Equals(prefix)) {
+                    return declaration.GetUri();
+                }
+            }
+            return this.parent != null ? this.parent.ResolvePrefix(prefix) : "";
+        }
+
+        public NavigatorNode Navigate(PathExpression expression, bool isRoot) {
+            NavigatorNode result = null;
+            string step = expression.Y();
+            if (step.Equals(".")) {
+                result = this;
+            } else if (step.Equals("..")) {
+                result = this.parent;
+            } else {
+                int start;
+                int end = 0;
+                string predicate = "";
+                if ((start = step.IndexOf("[")) > -1) {
+                    end = step.IndexOf("]", start);
+                    predicate = CertUtil.m(step, start + 1, end).Trim();
+                    step = CertUtil.m(step, 0, start).Trim();
+                }
+                if ((start = step.IndexOf(":")) != -1) {
+                    string uri = this.ResolvePrefix(CertUtil.m(step, 0, start).Trim());
+                    if (uri.Length == 0) {
+                        return null;
+                    }
+                    if (!uri.EndsWith("/")) {
+                        uri += "/";
+                    }
+                    step = uri + CertUtil.H(step, start + 1).Trim();
+                }
+                if (step.Length > 0 && isRoot && !this.MatchesStep(step)) {
+                    return null;
+                }
+                if (predicate.Length > 0 && this.firstChild != null) {
+                    if (IsNumber(predicate)) {
+                        int position = ParseNumber(predicate);
+                        if (position < 1 || position > childCount) {
+                            return null;
+                        }
+                        if (!isRoot) {
+                            for (result = this.firstChild; result != null; result = result.next) {
+                                if (result.MatchesStep(step)) {
+                                    position--;
+                                }
+                                if (position == 0) {
+                                    break;
+                                }
+                            }
+                        } else if (position != 1) {
+                            return null;
+                        }
+                    } else if (predicate.StartsWith("@")) {
+                        string attributeName = "";
+                        string attributeValue = "";
+                        if ((start = predicate.IndexOf("=", 1)) > 1) {
+                            attributeName = CertUtil.m(predicate, 1, start).Trim();
+                            start++;
+                            end = predicate.Length - 1;
+                            char quote = predicate[end];
+                            if (quote == '"' || quote == '\'') {
+                                while (start < end && predicate[start] == quote) {
+                                    start++;
+                                }
+                            }
+                            quote = predicate[end];
+                            if (quote == '"' || quote == '\'') {
+                                while (end >= start && predicate[end] == quote) {
+                                    end--;
+                                }
+                            }
+                            attributeValue = CertUtil.m(predicate, start, end + 1).Trim();
+                        } else {
+                            attributeName = CertUtil.H(predicate, 1).Trim();
+                        }
+                        if (!isRoot) {
+                            for (result = this.firstChild; result != null; result = result.next) {
+                                if (result.MatchesStep(step) && result.HasAttribute(attributeName, attributeValue)) {
+                                    break;
+                                }
+                            }
+                        } else if (!this.HasAttribute(attributeName, attributeValue)) {
+                            return null;
+                        }
+                    } else if (predicate.StartsWith("last()")) {
+                        int offset = 0;
+                        if ((start = predicate.IndexOf("-")) > -1) {
+                            string number = CertUtil.H(predicate, start + 1).Trim();
+                            if (!IsNumber(number)) {
+                                return null;
+                            }
+                            offset = ParseNumber(number);
+                        }
+                        for (result = this.lastChild; result != null; result = result.previous) {
+                            if (result.MatchesStep(step)) {
+                                if (offset == 0) {
+                                    break;
+                                }
+                                offset--;
+                            }
+                        }
+                    } else {
+                        return null;
+                    }
+                } else if (!isRoot) {
+                    for (result = this.firstChild; result != null; result = result.next) {
+                        if (result.MatchesStep(step)) {
+                            break;
+                        }
+                    }
+                }
+            }
+            if (isRoot) {
+                result = this;
+            }
+            if (expression.P() && result != null) {
+                return result.Navigate(expression, false);
+            }
+            return result;
+        }
+
+        public bool MatchesStep(string step) {
+            if (step.Length == 0 || step.Equals("*")) {
+                return true;
+            }
+            return endpoint.Matches(step);
+        }
+
+        private static bool IsNumber(string text) {
+            for (int i = 0; i < text.Length; i++) {
+                if (!char.IsDigit(text[i])) {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        private static int ParseNumber(string text) {
+            int result = 0;
+            for (int i = 0; i < text.Length; i++) {
+                result = result * 10 + (text[i] - 48);
+            }
+            return result;
+        }
+
+        public bool HasAttribute(string name, string value) {
+            string prefix = "";
+            int separator = name.IndexOf(":");
+            if (separator >= 0) {
+                prefix = CertUtil.m(name, 0, separator);
+                name = CertUtil.H(name, separator + 1);
+            }
+            for (int i = 0; i < Namespaces.d(); i++) {
+                XmlAttribute attribute = (XmlAttribute)Namespaces.K(i);
+                if (prefix.Length <= 0 || attribute.GetPrefix().Equals(prefix)) {
+                    if (attribute.GetLocalName().Equals(name) && attribute.GetValue().Equals(value)) {
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
+
+        public void AppendChild(NavigatorNode child) {
+            child.parent = this;
+            this.InsertAfter(this.lastChild, child);
+        }
+
+        private void InsertAfter(NavigatorNode after, NavigatorNode node) {
+            childCount++;
+            if (this.firstChild != null && this.lastChild != null && after != null) {
+                NavigatorNode following = after.next;
+                after.next = node;
+                node.previous = after;
+                node.next = following;
+                if (following == null) {
+                    this.lastChild = node;
+                }
+            } else {
+                this.Prepend(node);
+            }
+        }
+
+        private void Prepend(NavigatorNode node) {
+            if (this.firstChild == null) {
+                this.lastChild = node;
+                this.firstChild = node;
+                node.next = null;
+                node.previous = null;
+            } else {
+                node.next = this.firstChild;
+                this.firstChild.previous = node;
+                this.firstChild = node;
+            }
+        }
+
+        public override object Clone() {
+            return MemberwiseClone();
+        }
+    }
+
+    internal class SoapEnvelopeBuilder : HttpRequestClient {
+        private static string DefaultEnvelopePrefix = "SOAP-ENV";
+        private static string Soap11EnvelopeNamespace = "http://schemas.xmlsoap.org/soap/envelope/";
+        private static string Soap12EnvelopeNamespace = "http://www.w3.org/2003/05/soap-envelope";
+        private static string SoapEncodingNamespace = "http://schemas.xmlsoap.org/soap/encoding/";
+
+        private int currentAction = 0;
+        private int bodyFormat = 2;
+        private string encodingStyle = SoapEncodingNamespace;
+        private string header = "";
+        private string methodName = "";
+        private string methodUri = "";
+        private string soapAction = "";
+        private string requestPacket = "";
+        private int soapVersion = 0;
+        private ObjectList parameters = new ObjectList();
+        private string methodNamespacePrefix = "m";
+        private string encodingStylePrefix = "encodingStyle";
+        private string methodAttributes = IConfigSource.kb;
+        private SoapReader reader = null;
+        private SoapEventSink events = null;
+
+        public SoapEnvelopeBuilder(object owner, object context) : base(owner, context) {
+            if (owner is SoapEventSink) {
+                events = (SoapEventSink)owner;
+            }
+            this.SetTransferredDataLimit(0L);
+            reader = new SoapReader(null, context);
+            try {
+                reader.IE(true);
+                reader.IT(true);
+                this.SetParameterCount(0);
+            } catch (CertException) {
+            }
+            this.SetAuthenticateAfterHeader(false);
+        }
+
+        public override void Dispose2(bool disposing) {
+            if (reader != null) reader.Dispose();
+            base.Dispose2(disposing);
+        }
+
+        public string RemoveExpiredCookies() {
+            return requestPacket;
+        }
+
+        protected internal override string GetConfig(IRequestOptions option) {
+            if (option.P("IgnoreBadAttributePrefixes") || option.P("IgnoreBadElementPrefixes") || option.P("CacheContent") || option.P("PreserveWhitespace")) {
+                return reader.u(option);
+            }
+            if (option.P("MethodNamespacePrefix")) {
+                if (option.m()) {
+                    return methodNamespacePrefix;
+                }
+                methodNamespacePrefix = option.u();
+            } else if (option.P("EncodingStyleNamespacePrefix")) {
+                if (option.m()) {
+                    return encodingStylePrefix;
+                }
+                encodingStylePrefix = option.u();
+            } else {
+                if (option.P("XSubTree") && option.m()) {
+                    return this.ResetAuthState();
+                }
+                if (option.P("RequestPacket") && option.m()) {
+                    return this.RemoveExpiredCookies();
+                }
+                if (option.P("MethodAttributes")) {
+                    if (option.m()) {
+                        return methodAttributes;
+                    }
+                    methodAttributes = option.u();
+                } else {
+                    return base.GetConfig(option);
+                }
+            }
+            return IConfigSource.kb;
+        }
+
+        public void UseEncodedBody() {
+            this.ExecuteStep(0);
+        }
+
+        public void UseXmlBody() {
+            this.ExecuteStep(2);
+        }
+
+        public void UseRawBody() {
+            this.ExecuteStep(1);
+        }
+
+        public void AddParameter(string name, string value) {
+            parameters.Add((object)new SoapParameter(name, value));
+        }
+
+        public void SetSoapAction(string action) {
+            this.soapAction = action != null ? action : IConfigSource.kb;
+        }
+
+        public void SetMethodName(string name) {
+            methodName = name != null ? name : IConfigSource.kb;
+            if (methodUri.Length > 0 || methodName.Length > 0) {
+                this.soapAction = methodUri + "#" + methodName;
+            }
+        }
+
+        public void Post(string uri) {
+            methodUri = uri != null ? uri : IConfigSource.kb;
+            if (methodUri.Length > 0 || methodName.Length > 0) {
+                this.soapAction = methodUri + "#" + methodName;
+            }
+        }
+
+        public int ResetRequest() {
+            return soapVersion;
+        }
+
+        public string ResetAuthState() {
+            return reader.IC();
+        }
+
+        public ObjectList GetNamespaceDeclarations() {
+            return reader.IF();
+        }
+
+        private void SetParameterCount(int count) {
+            if (count < 0) {
+                throw new CertException(202, "SOAPParamCount must be greater than or equal to 0.");
+            }
+            parameters.P(count);
+        }
+
+        public void AddParameterEntry(SoapParameter parameter) {
+            parameters.Add((object)parameter);
+        }
+
+        public string GetEnvelopeString() {
+            byte[] data = this.GetTransferredData();
+            return CertUtil.Fx(data.Length != 0 ? data : base.GetUploadData());
+        }
+
+        public void SetBodyFormat(int format) {
+            bodyFormat = format;
+        }
+
+        public int ResetResponseState() {
+            return reader.IV().d();
+        }
+
+        public bool HasPath(string path) {
+            return reader.Ir(path);
+        }
+
+        public void SelectPath(string path) {
+            reader.Id(path);
+        }
+
+        public string IsIdle() {
+            string value = "";
+            switch (bodyFormat) {
+                case 0:
+                    value = EscapeXml(reader.IG(), false);
+                    break;
+                case 1:
+                    value = reader.IG();
+                    break;
+                case 2:
+                    value = this.GetProxySettings();
+                    break;
+            }
+            return value;
+        }
+
+        public string GetNamespaceUri(string prefix) {
+            return reader.IV(prefix);
+        }
+
+        public int GetRequestPath() {
+            return reader.NS();
+        }
+
+        public string GetNodeName(int index) {
+            return reader.NS(index);
+        }
+
+        public string GetNodeValue(int index) {
+            return reader.NZ(index);
+        }
+
+        public string GetProxySettings() {
+            if (reader.IG().Length > 0) {
+                return "<" + reader.IT() + ">" + reader.IG() + "</" + reader.IT() + ">";
+            }
+            return "<" + reader.IT() + "/>";
+        }
+
+        public string GetUploadData() {
+            if (this.ResetRequest() == 1) {
+                return Soap12EnvelopeNamespace;
+            }
+            return Soap11EnvelopeNamespace;
+        }
+
+        public string GetReturnedContentType() {
+            if (this.ResetRequest() == 1) {
+                return "application/soap+xml; action=\"" + this.soapAction + "\";charset=UTF-8";
+            }
+            return "text/xml;charset=UTF-8";
+        }
+
+        public void ExecuteStep(int action) {
+            this.PerformAction(action);
+        }
+
+        private static string EscapeXml(string text, bool escapeQuotes) {
+            RequestBuilder builder = new RequestBuilder();
+            for (int i = 0; i < text.Length; i++) {
+                char c = text[i];
+                switch (c) {
+                    case '<':
+                        builder.P("&lt;");
+                        break;
+                    case '>':
+                        builder.P("&gt;");
+                        break;
+                    case '&':
+                        builder.P("&amp;");
+                        break;
+                    case '"':
+                        if (escapeQuotes) {
+                            builder.P("&quot;");
+                        } else {
+                            builder.P(c);
+                        }
+                        break;
+                    default:
+                        builder.P(c);
+                        break;
+                }
+            }
+            return builder.Y();
+        }
+
+        private void PerformAction(int action) {
+            if (action == 0) {
+                ((ITimeoutSettings)this).FP();
+                return;
+            }
+            lock (kq) {
+                if (currentAction != 0) {
+                    throw new CertException(168, "Busy performing current operation.");
+                }
+                base.ResetResponseState();
+                currentAction = action;
+            }
+            try {
+                try {
+                    switch (action) {
+                        case 1:
+                            this.GetTransferLog();
+                            this.ExecuteAction(2);
+                            this.GetChunkedEncoding();
+                            break;
+                        case 2:
+                            this.SetUploadData(IConfigSource.jz);
+                            reader.II();
+                            this.SetParameterCount(0);
+                            this.ExecuteAction(4);
+                            break;
+                        case 3:
+                            this.GetTransferLog();
+                            break;
+                        case 4:
+                            this.ExecuteAction(2);
+                            this.SetUploadData(IConfigSource.jz);
+                            break;
+                        case 5:
+                            this.GetChunkedEncoding();
+                            break;
+                    }
+                } catch (CertException ex) {
+                    this.SetUploadData(IConfigSource.jz);
+                    if (base.GetReturnedContentType().IndexOf("xml") > -1) {
+                        this.GetChunkedEncoding();
+                    }
+                    this.K(ex);
+                }
+            } finally {
+                lock (kq) {
+                    currentAction = 0;
+                    if (kn != null) {
+                        if (kn.r() == 201) {
+                            this.NT();
+                        }
+                        this.Y();
+                    }
+                }
+            }
+        }
+
+        protected internal override void AppendExtraHeaders(RequestBuilder headers) {
+            if (this.ResetRequest() == 0) {
+                headers.P("SOAPAction: " + this.soapAction + "\r\n");
+            }
+        }
+
+        private string GetEnvelopePrefix() {
+            string envelopeUri = this.GetUploadData();
+            for (int i = 0; i < this.GetNamespaceDeclarations().d(); i++) {
+                NamespaceDeclaration declaration = (NamespaceDeclaration)this.GetNamespaceDeclarations().o(i);
+                if (CertUtil.W(envelopeUri, declaration.GetUri())) {
+                    return declaration.GetPrefix();
+                }
+            }
+            return DefaultEnvelopePrefix;
+        }
+
+        protected internal void AddNamedParameter(string name, string attributes, string value) {
+            this.AddParameterEntry(new SoapParameter(name, value, attributes));
+        }
+
+        protected internal void GetTransferLog() {
+            if (methodName.Length == 0) {
+                throw new CertException(171, "No method name. Please specify a valid MethodName.");
+            }
+            if (methodUri.Length == 0) {
+                throw new CertException(172, "No method URI. Please specify a valid MethodURI.");
+            }
+            this.SetContentType(this.GetReturnedContentType());
+            string prefix = this.GetEnvelopePrefix();
+            string envelopeUri = this.GetUploadData();
+            RequestBuilder packet = new RequestBuilder();
+            packet.P("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
+            packet.P("<" + prefix + ":Envelope xmlns:" + prefix + "=\"" + envelopeUri + "\"");
+            if (this.encodingStyle.Length > 0) {
+                packet.P(" " + prefix + ":" + encodingStylePrefix + "=\"" + this.encodingStyle + "\"");
+            }
+            for (int i = 0; i < reader.IN(); i++) {
+                NamespaceDeclaration declaration = reader.IC(i);
+                if (!declaration.MatchesUri(envelopeUri)) {
+                    packet.P(" xmlns:" + declaration.GetPrefix() + "=\"" + declaration.GetUri() + "\"");
+                }
+            }
+            packet.P(">");
+            if (this.header.Length > 0) {
+                packet.P("<" + prefix + ":Header>" + this.header + "</" + prefix + ":Header>");
+            }
+            packet.P("<" + prefix + ":Body><");
+            if (methodNamespacePrefix.Length > 0) {
+                packet.P(methodNamespacePrefix + ":");
+            }
+            packet.P(methodName);
+            if (methodUri.Length > 0) {
+                packet.P("");
+                if (methodNamespacePrefix.Length > 0) {
+                    packet.P(":" + methodNamespacePrefix);
+                }
+                packet.P("=\"" + methodUri + "\"");
+            }
+            if (methodAttributes != null && methodAttributes.Length > 0) {
+                if (!methodAttributes.StartsWith(" ")) {
+                    packet.P(" ");
+                }
+                packet.P(methodAttributes);
+            }
+            packet.P(">");
+            for (int i = 0; i < parameters.d(); i++) {
+                SoapParameter parameter = (SoapParameter)parameters.K(i);
+                if (parameter == null) {
+                    continue;
+                }
+                string name = parameter.GetName();
+                if (name == null) {
+                    name = "";
+                }
+                string content = parameter.GetTypeName();
+                if (content == null) {
+                    content = "";
+                } else if (bodyFormat == 0) {
+                    content = EscapeXml(content, false);
+                }
+                string attributes = parameter.GetValue();
+                if (attributes == null) {
+                    attributes = "";
+                } else if (attributes.Length > 0) {
+                    if (bodyFormat == 1) {
+                        attributes = EscapeXml(attributes, true);
+                    }
+                    attributes = " " + attributes;
+                }
+                packet.P("<" + name + attributes + ">" + content);
+                packet.P("</" + name + ">");
+            }
+            if (methodNamespacePrefix.Length > 0) {
+                packet.P("</" + methodNamespacePrefix + ":");
+            } else {
+                packet.P("</");
+            }
+            packet.P(methodName + "></" + prefix + ":Body>");
+            packet.P("</" + prefix + ":Envelope>");
+            requestPacket = packet.Y();
+            this.SetUploadData(CertUtil.FG(requestPacket));
+        }
+
+        protected internal void GetAllowCompression() {
+            reader.Q(this.GetEnvelopeString(), false);
+        }
+
+        protected internal void GetChunkedEncoding() {
+            this.GetAllowCompression();
+            if (reader.Ir("/Envelope/Body/Fault")) {
+                reader.Id("/Envelope/Body/Fault");
+                throw new CertException(173, "SOAP Fault. See the FaultCode or FaultString property for details.");
+            }
+            this.SetParameterCount(0);
+            reader.Id("/Envelope/Body/[1]");
+            int count = reader.IV().d();
+            for (int i = 1; i <= count; i++) {
+                reader.Id("/Envelope/Body/[1]/[" + i + "]");
+                RequestBuilder attributes = new RequestBuilder();
+                bool first = true;
+                for (int j = 0; j < reader.aae.d(); j++) {
+                    XmlAttribute attribute = (XmlAttribute)reader.aae.K(j);
+                    if (!first) attributes.P(' ');
+                    attributes.P(attribute.GetLocalName()).P("=\"").P(attribute.GetValue()).P("\"");
+                    first = false;
+                }
+                parameters.Add((object)new SoapParameter(reader.IT(), reader.IG(), attributes.Y()));
+            }
+        }
+
+        public string GetAuthorization() {
+            string code = "";
+            if (this.ResetRequest() == 1) {
+                if (reader.Ir("/Envelope/Body/Fault/Code/Value")) {
+                    reader.Id("/Envelope/Body/Fault/Code/Value");
+                    code = reader.IG();
+                    if (reader.Ir("../Subcode/Value")) {
+                        reader.Id("../Subcode/Value");
+                        code = code + " " + reader.IG();
+                    }
+                }
+            } else if (reader.Ir("/Envelope/Body/Fault/faultcode")) {
+                reader.Id("/Envelope/Body/Fault/faultcode");
+                code = reader.IG();
+            }
+            return code;
+        }
+
+        public string GetFaultString() {
+            if (this.ResetRequest() == 1) {
+                if (reader.Ir("/Envelope/Body/Fault/Reason/Text")) {
+                    reader.Id("/Envelope/Body/Fault/Reason/Text");
+                    return reader.IG();
+                }
+            } else if (reader.Ir("")) {
+                reader.Id("");
+                return reader.IG();
+            }
+            return "";
+        }
+
+        public string GetFaultDetailCode() {
+            if (this.ResetRequest() == 1) {
+                if (reader.Ir("/Envelope/Body/Fault/Detail/errorcode")) {
+                    reader.Id("/Envelope/Body/Fault/Detail/errorcode");
+                    return reader.IG();
+                }
+            } else if (reader.Ir("/Envelope/Body/Fault/detail/errorcode")) {
+                reader.Id("/Envelope/Body/Fault/detail/errorcode");
+                return reader.IG();
+            }
+            return "";
+        }
+
+        public string GetAuthScheme() {
+            if (this.ResetRequest() == 1) {
+                if (reader.Ir("/Envelope/Body/Fault/Detail/errorstring")) {
+                    reader.Id("/Envelope/Body/Fault/Detail/errorstring");
+                    return reader.IG();
+                }
+            } else if (reader.Ir("/Envelope/Body/Fault/detail/errorstring")) {
+                reader.Id("/Envelope/Body/Fault/detail/errorstring");
+                return reader.IG();
+            }
+            return "";
+        }
+
+        public override void RaiseMessage(int code, string text) {
+            if (events != null) events.V(code, text);
+        }
+
+        public override void RaiseRedirect(string location, int code, string description, string extra) {
+            if (events != null) events.V(location, code, description);
+        }
+
+        public override void RaiseRedirectCheck(string location, bool[] accept) {
+            if (events != null) events.I(location, accept);
+        }
+
+        public override void RaiseError(int code, string description) {
+            base.RaiseError(code, description);
+            if (events != null) {
+                events.F(code, description);
+            }
+        }
+
+        public override void RaiseHeader(string field, string value) {
+            if (events != null) events.N(field, value);
+        }
+
+        public override void RaiseCookie(string name, string value, string expires, string domain, string path, bool secure) {
+            if (events != null) events.V(name, value, expires, domain, path, secure);
+        }
+
+        public override void RaiseStatus(int direction) {
+            if (direction == 1 && events != null) {
+                events.V(direction);
+            }
+        }
+
+        public override void RaiseTransfer(int direction, long bytesTransferred, byte[] data) {
+            if (direction == 1 && events != null) {
+                events.N(direction, bytesTransferred, ve[direction].NW(bytesTransferred));
+            }
+        }
+
+        public override void RaiseProgress(int direction) {
+            if (direction == 1 && events != null) {
+                events.F(direction);
+            }
+        }
+
+        public override void RaiseWarning(int code, string text) {
+            if (events != null) events.C(code, text);
+        }
+    }
+
+    internal sealed class SoapParameter : IXmlItem {
+        private string name;
+        private string typeName;
+        private string value;
+
+        public SoapParameter() : this("", "", "") {
+        }
+
+        public SoapParameter(string name, string typeName) : this(name, typeName, "") {
+        }
+
+        public SoapParameter(string name, string typeName, string value) {
+            this.name = name;
+            this.typeName = typeName;
+            this.value = value;
+        }
+
+        public string GetName() {
+            return this.name;
+        }
+
+        public string GetTypeName() {
+            return this.typeName;
+        }
+
+        public string GetValue() {
+            return this.value;
+        }
+
+        public override object Clone() {
+            return MemberwiseClone();
+        }
+    }
+
+    internal abstract class PrivateKeyFactory {
+        protected string algorithm = null;
+
+        protected PrivateKeyFactory(string algorithm) {
+            this.algorithm = algorithm;
+        }
+
+        public static PrivateKeyFactory CreateFromAlgorithm(string name) {
+            return CreateFromAlgorithmAndData(name, null);
+        }
+
+        public static PrivateKeyFactory CreateFromAlgorithmAndData(string name, string data) {
+            if (name.Equals("RSA")) {
+                return new RsaKey(data);
+            }
+            if (name.Equals("DSA")) {
+                return new DsaKey(data);
+            }
+            throw new System.Exception("Unknown private key algorithm: " + name);
+        }
+
+        public abstract KeySigner CreateSigner(IKeyPair parameters);
+
+        public abstract KeyVerifier CreateVerifier(IKeyPair parameters);
+    }
+
+    internal sealed class KeyPair : IKeyPair {
+        private KeyParameter modulus = null;
+        private KeyParameter exponent = null;
+
+        public KeyPair(KeyParameter modulus, KeyParameter exponent) {
+            this.modulus = modulus;
+            this.exponent = exponent;
+        }
+
+        public KeyParameter IC() {
+            return this.modulus;
+        }
+
+        public KeyParameter Ix() {
+            return this.exponent;
+        }
+    }
+
+    internal class KeyComponents : IKeyPair {
+        private KeyParameter modulus = null;
+        private KeyParameter exponent = null;
+
+        public KeyComponents(KeyParameter modulus, KeyParameter exponent) {
+            this.modulus = modulus;
+            this.exponent = exponent;
+        }
+
+        public KeyParameter IC() {
+            return this.modulus;
+        }
+
+        public KeyParameter Ix() {
+            return this.exponent;
+        }
+    }
+
+    internal sealed class ExtendedKeyComponents : KeyComponents {
+        private KeyParameter publicExponent = null;
+        private KeyParameter primeP = null;
+        private KeyParameter primeQ = null;
+        private KeyParameter exponentP = null;
+        private KeyParameter exponentQ = null;
+        private KeyParameter coefficient = null;
+
+        public ExtendedKeyComponents(KeyParameter modulus, KeyParameter publicExponent, KeyParameter privateExponent, KeyParameter primeP, KeyParameter primeQ, KeyParameter exponentP, KeyParameter exponentQ, KeyParameter coefficient) : base(modulus, privateExponent) {
+            this.publicExponent = publicExponent;
+            this.primeP = primeP;
+            this.primeQ = primeQ;
+            this.exponentP = exponentP;
+            this.exponentQ = exponentQ;
+            this.coefficient = coefficient;
+        }
+
+        public KeyParameter IC() {
+            return this.publicExponent;
+        }
+
+        public KeyParameter Ix() {
+            return this.primeP;
+        }
+
+        public KeyParameter GetComponentFour() {
+            return this.primeQ;
+        }
+
+        public KeyParameter GetComponentFive() {
+            return this.exponentP;
+        }
+
+        public KeyParameter GetComponentSix() {
+            return this.exponentQ;
+        }
+
+        public KeyParameter GetComponentSeven() {
+            return this.coefficient;
+        }
+    }
+}

@@ -1,0 +1,235 @@
+using System;
+using System.ComponentModel;
+using System.Security;
+using System.Security.Permissions;
+using System.Text;
+using System.ComponentModel.Design;
+using System.Drawing.Design;
+using System.Runtime.InteropServices;
+using CertStore;
+using nsoftware.InSP;
+
+namespace nsoftware.InSP {
+// SpsiteExtraValues is used by the runtime licensing.
+internal sealed class SpsiteExtraValues : System.ComponentModel.LicenseProvider
+{
+  /// <summary>
+  /// Returns null only when context is null; every other path returns a LicenseBlob, and only a
+  /// runtime saved key yields one built from key bytes.
+  /// </summary>
+  public override System.ComponentModel.License GetLicense(System.ComponentModel.LicenseContext context, Type type, Object instance, bool allowExceptions)
+  {
+    int brand = 0;
+    LicenseBlob license = null;
+    String key = null;
+    
+    if (context == null)
+      return null;
+    
+    if (context.UsageMode == System.ComponentModel.LicenseUsageMode.Runtime)
+    {
+      key = null;
+      try
+      {
+        key = context.GetSavedLicenseKey(type, null);
+      }
+      catch (SecurityException)
+      {
+        // Ignore any potential security problems here.
+      }
+      
+      if (key != null)
+      {
+        // The key is encoded with the system default code page and given a trailing NUL before
+        // wrapping.
+        license = new LicenseBlob(System.Text.Encoding.Default.GetBytes(key + "\0"));
+        // Assumes the licensed instance is an Spsite; any other type makes this cast throw.
+        Spsite obj = (Spsite)instance;
+        obj.RuntimeLicense = key;
+      }
+      
+      if (license != null)
+        return license;
+    }
+    
+    // Reached at design time, or at runtime when no saved key was found.
+    if (license == null)
+    {
+      key = null;
+      try
+      {
+        // A resolved key is saved into the context so a later runtime lookup can find it.
+        key = LicenseHelper.N(12, type, ref brand);
+      }
+      catch (Exception)
+      {
+        // Ignore any problems that occur while resolving the key.
+      }
+      
+      if (key != null)
+      {
+        context.SetSavedLicenseKey(type, key);
+      }
+    }
+    
+    // Whether or not a key was resolved here, the result carries no key bytes.
+    return new LicenseBlob(null);
+  }
+}
+
+[System.Runtime.InteropServices.ComVisible(false)]
+public class AboutSpsiteTypeEditor : UITypeEditorBase
+{
+  public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
+  {
+    // All editing is delegated to the base helper with the same selector value used for key lookup
+    // above.
+    return c(12, context, provider, value);
+  }
+}
+
+public class SpviewErrorEventArgs : EventArgs
+{
+  internal String Charset = null;
+  
+  public int ErrorCode
+  {
+    get
+    {
+      return _ErrorCode;
+    }
+  }
+  internal int _ErrorCode;
+  public String Description
+  {
+    get
+    {
+      return _Description;
+    }
+  }
+  internal String _Description;
+}
+
+public class SpviewSSLServerAuthenticationEventArgs : EventArgs
+{
+  internal String Charset = null;
+  public byte[] CertEncodedB
+  {
+    get
+    {
+      return _CertEncodedB;
+    }
+  }
+  internal byte[] _CertEncodedB;
+  public String CertEncoded
+  {
+    get
+    {
+      // Decoded on each read from the raw bytes using Charset; a null Charset is passed through as
+      // is.
+      return TextCodec.x(CertEncodedB, Charset);
+    }
+  }
+  public String CertSubject
+  {
+    get
+    {
+      return _CertSubject;
+    }
+  }
+  internal String _CertSubject;
+  public String CertIssuer
+  {
+    get
+    {
+      return _CertIssuer;
+    }
+  }
+  internal String _CertIssuer;
+  public String Status
+  {
+    get
+    {
+      return _Status;
+    }
+  }
+  internal String _Status;
+  /// <summary>
+  /// The only writable member; handlers set it to decide whether the server certificate is
+  /// accepted.
+  /// </summary>
+  public bool Accept
+  {
+    get
+    {
+      return _Accept;
+    }
+    set
+    {
+      _Accept = value;
+    }
+  }
+  internal bool _Accept;
+}
+
+public class SpviewSSLStatusEventArgs : EventArgs
+{
+  internal String Charset = null;
+  
+  public String Message
+  {
+    get
+    {
+      return _Message;
+    }
+  }
+  internal String _Message;
+}
+
+public class SpviewViewListEventArgs : EventArgs
+{
+  internal String Charset = null;
+  
+  public String ViewId
+  {
+    get
+    {
+      return _ViewId;
+    }
+  }
+  internal String _ViewId;
+  public String ViewName
+  {
+    get
+    {
+      return _ViewName;
+    }
+  }
+  internal String _ViewName;
+  public String ViewType
+  {
+    get
+    {
+      return _ViewType;
+    }
+  }
+  internal String _ViewType;
+  public String ViewURL
+  {
+    get
+    {
+      return _ViewURL;
+    }
+  }
+  internal String _ViewURL;
+  public bool ViewIsDefault
+  {
+    get
+    {
+      return _ViewIsDefault;
+    }
+  }
+  internal bool _ViewIsDefault;
+}
+
+}
