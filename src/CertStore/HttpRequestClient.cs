@@ -2257,7 +2257,7 @@ namespace CertStore
 
           if (kn != null)
           {
-            switch (kn.r())
+            switch (kn.GetErrorCode())
             {
               case 151: // client http errors
               case 32000:

@@ -422,7 +422,7 @@ namespace CertStore
                 if (err.IndexOf("xml") > -1)
                 {
                     splash.Assign(GetFaultString());
-                    if (TextLength(GetFaultCode()) > 0)
+                    if (NJ(GetFaultCode()) > 0)
                     {
                         /* add status if available */
                         splash.Append(" (");
@@ -433,7 +433,7 @@ namespace CertStore
                     {
                         splash.Append("  Please check the list name.");
                     }
-                    else if (TextLength(splash.GetText()) == 0 && TextLength(GetFaultActor()) > 0 && TextLength(GetFaultDetail()) > 0)
+                    else if (NJ(splash.GetText()) == 0 && NJ(GetFaultActor()) > 0 && NJ(GetFaultDetail()) > 0)
                     {
                         splash.Assign(GetFaultActor());
                         splash.Append(" (");
@@ -441,7 +441,7 @@ namespace CertStore
                         splash.Append(")");
                     }
                     throw new CertException(909, splash.GetText());
-                } else if (base.GetTransferredData().Length > 0 && e.GetCode() == 201)
+                } else if (base.GetTransferredData().Length > 0 && e.GetErrorCode() == 201)
                 {
                     throw new CertException(910, "The response did not contain valid XML.");
                 } else
@@ -460,11 +460,11 @@ namespace CertStore
         protected internal bool GetBool(String nodeName)
         {
             String value = GetValue(nodeName);
-            if (CompareValues(value, "") == 0)
+            if (Q(value, "") == 0)
                 return false;
-            else if (CompareValues(value, "1") == 0)
+            else if (Q(value, "1") == 0)
                 return true;
-            else if (CompareValues(value, "TRUE") == 0)
+            else if (Q(value, "TRUE") == 0)
                 return true;
             return false;
         }
@@ -584,7 +584,7 @@ namespace CertStore
             httpClient.SetUrl(serverUrl.GetText());
             addr.Assign(serverUrl.GetText());
             int index;
-            if (TextLength(httpClient.GetRequestPath()) > 0 && CompareText(httpClient.GetRequestPath(), "/") != 0)
+            if (NJ(httpClient.GetRequestPath()) > 0 && Q(httpClient.GetRequestPath(), "/") != 0)
             {
                 index = addr.IndexOf(httpClient.GetRequestPath());
                 if (index != -1)
@@ -594,7 +594,7 @@ namespace CertStore
                 addr.Append('/');
             sharepointSiteRoot.Assign(addr.GetText());
             sharepointSiteRoot.Append("_forms/default.aspx?wa=wsignin1.0");
-            httpClient.SetUrl(IConfigSource.EmptyString);
+            httpClient.SetUrl(IConfigSource.kb);
             cookies.Clear();
 
             GenerateSoapID(guid);
@@ -689,7 +689,7 @@ namespace CertStore
             {
                 String cookieName = httpClient.GetCookie(i).GetName();
                 String cookieValue = httpClient.GetCookie(i).GetValue();
-                if (CompareText(cookieName, "FedAuth") != 0 && CompareText(cookieName, "rtFa") != 0)
+                if (Q(cookieName, "FedAuth") != 0 && Q(cookieName, "rtFa") != 0)
                     continue;
                 if (cookies.GetLength() > 0)
                     cookies.Append(";");
@@ -802,7 +802,7 @@ namespace CertStore
             {
                 return base.GetConfig(param);
             }
-            return IConfigSource.EmptyString;
+            return IConfigSource.kb;
         }
     }
 }

@@ -724,7 +724,7 @@ namespace CertStore {
                 lock (kq) {
                     currentAction = 0;
                     if (kn != null) {
-                        if (kn.r() == 201) {
+                        if (kn.GetErrorCode() == 201) {
                             this.NT();
                         }
                         this.Y();

@@ -282,7 +282,7 @@ namespace CertStore
 		public String BuildStatusQuery()
 		{
 			// Set the invoke data   
-            ((IConfigSource)this).NW("MethodNamespacePrefix=");
+            ((IConfigSource)this).Config("MethodNamespacePrefix=");
 			// The method name, credentials and namespaces must be set before the service reference
 			// is chosen and the call is made.
 			this.Nl("Status");
@@ -330,7 +330,7 @@ namespace CertStore
 			base.IW();
 
 			// Set the invoke info.
-            ((IConfigSource)this).NW("MethodNamespacePrefix=");
+            ((IConfigSource)this).Config("MethodNamespacePrefix=");
 			this.Nl("QueryEx");
 			this.Il(base.IS());
 			this.IW(base.IJ()); 

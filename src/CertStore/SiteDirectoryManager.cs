@@ -156,7 +156,7 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 				message.NW("Index: ");
 				message.NJ(index);
 				message.NW(", Error: ");
-				message.NW(ex.m());
+				message.NW(ex.GetErrorMessage());
 				throw new CertException(909, message.NH());
 			}
 		}

@@ -216,13 +216,13 @@ public void StartWorkflow() {
  try {
   CV(E.NH());
  } catch(CertException ex) {
-  string message = ex.m();
+  string message = ex.GetErrorMessage();
   TextBuilder text = new TextBuilder();
   text.NZ(message);
   if(text.IE("Exception from HRESULT: 0x8102009B") > -1) {
    text.NW(" The error is generally caused by there is already a running workflow instance.");
   }
-  throw new CertException(ex.r(), text.NH());
+  throw new CertException(ex.GetErrorCode(), text.NH());
  }
 }
 

@@ -77,7 +77,7 @@ namespace nsoftware.InSP {
       }
       // There are three license paths. Bypass accepts with no key. An explicit key is checked now.
       // Otherwise LicenseManager asks SpsearchExtraValues through the LicenseProvider attribute.
-      if (CertStore.IConfigSource.IsLicenseBypassed()) {
+      if (CertStore.IConfigSource.IsLicenseVerified()) {
         rtk_pass = true;
       } else if (rtk != null) {
         this.rtk = rtk;
@@ -350,8 +350,8 @@ namespace nsoftware.InSP {
 				// thread even when InvokeThrough is set, and then to the engine.
 				if (myOnErrorHandler != null) {
 					SpsearchErrorEventArgs errorArgs = new SpsearchErrorEventArgs();
-					errorArgs._ErrorCode = objIPException.GetCode();
-					errorArgs._Description = objIPException.GetMessage();
+					errorArgs._ErrorCode = objIPException.GetErrorCode();
+					errorArgs._Description = objIPException.GetErrorMessage();
 					myOnErrorHandler(this, errorArgs);
 				}
 				obj.ReportError(objIPException);
@@ -385,8 +385,8 @@ namespace nsoftware.InSP {
 				CertStore.CertException objIPException = new CertStore.CertException(objException, -1, "External application error: " + objException.Message);
 				if (myOnErrorHandler != null) {
 					SpsearchErrorEventArgs errorArgs = new SpsearchErrorEventArgs();
-					errorArgs._ErrorCode = objIPException.GetCode();
-					errorArgs._Description = objIPException.GetMessage();
+					errorArgs._ErrorCode = objIPException.GetErrorCode();
+					errorArgs._Description = objIPException.GetErrorMessage();
 					myOnErrorHandler(this, errorArgs);
 				}
 				obj.ReportError(objIPException);

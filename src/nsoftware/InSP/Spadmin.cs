@@ -66,7 +66,7 @@ namespace nsoftware.InSP {
 
       // rtk_pass records that licensing has already succeeded. Every public method checks it and,
       // while it is false, validates rtk before doing any work.
-      if (CertStore.IConfigSource.IsLicensed()) {
+      if (CertStore.IConfigSource.IsLicenseVerified()) {
         rtk_pass = true;
       } else {
         // did we get a key as a parameter?
@@ -123,7 +123,7 @@ namespace nsoftware.InSP {
         
           try {
             int x = 0;
-            rtk = CertStore.LicenseHelper.GetRuntimeKey(13, typeof(Spadmin), ref x);
+            rtk = CertStore.LicenseHelper.GetLicenseKey(13, typeof(Spadmin), ref x);
           }
           catch (Exception e) {
           }

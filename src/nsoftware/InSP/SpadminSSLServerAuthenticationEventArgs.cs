@@ -20,7 +20,7 @@ public class SpadminSSLServerAuthenticationEventArgs : EventArgs
   /// <para> This is the base64-encoded certificate (PEM/base64 format). </para>
   ///</summary>
   public string CertEncoded {
-    get { return TextCodec.x(CertEncodedB, Charset); }
+    get { return TextCodec.Decode(CertEncodedB, Charset); }
   }
 
   ///<summary>Copy of the CertSubject property.

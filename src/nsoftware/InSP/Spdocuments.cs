@@ -92,13 +92,13 @@ namespace nsoftware.InSP {
 			catch (CertStore.CertException) {}
 			// rtk_pass records that licensing has already succeeded. The public methods check it
 			// lazily, so the key check runs at most once per successful pass.
-			if (CertStore.IConfigSource.IsLicenseExempt()) { rtk_pass = true; }
+			if (CertStore.IConfigSource.IsLicenseVerified()) { rtk_pass = true; }
 			else
 			{
 			if (rtk != null) {
 				this.rtk = rtk;
 				// This throws if the key is rejected, and then rtk_pass stays false.
-				CertStore.LicenseHelper.ValidateKey(10, typeof(nsoftware.InSP.Spdocuments), rtk);
+				CertStore.LicenseHelper.ValidateRuntimeKey(10, typeof(nsoftware.InSP.Spdocuments), rtk);
 				rtk_pass = true;
 			}
 			else {
@@ -161,7 +161,7 @@ namespace nsoftware.InSP {
 				try
 				{
 					int status = 0;
-					this.rtk = (string)CertStore.LicenseHelper.GetKey(10, typeof(nsoftware.InSP.Spdocuments), ref status);
+					this.rtk = (string)CertStore.LicenseHelper.GetLicenseKey(10, typeof(nsoftware.InSP.Spdocuments), ref status);
 				}
 				catch (Exception) {}
 				return (rtk == null)? "" : rtk;
@@ -585,7 +585,7 @@ namespace nsoftware.InSP {
 		{
 			// Each public method repeats this lazy licence check. With rtk null or invalid,
 			// ValidateKey throws before the operation starts and rtk_pass stays false.
-			if (!rtk_pass) { CertStore.LicenseHelper.ValidateKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
+			if (!rtk_pass) { CertStore.LicenseHelper.ValidateRuntimeKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
 		}
 			try { obj.PutDocument(remoteFile); }
 			catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
@@ -597,7 +597,7 @@ namespace nsoftware.InSP {
 		/// </summary>
 		public void AddFolder(string folderName)
 		{
-			if (!rtk_pass) { CertStore.LicenseHelper.ValidateKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
+			if (!rtk_pass) { CertStore.LicenseHelper.ValidateRuntimeKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
 		}
 			try { obj.CreateFolder(folderName); }
 			catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
@@ -609,7 +609,7 @@ namespace nsoftware.InSP {
 		/// </summary>
 		public void CheckIn(string remoteFile, string comment)
 		{
-			if (!rtk_pass) { CertStore.LicenseHelper.ValidateKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
+			if (!rtk_pass) { CertStore.LicenseHelper.ValidateRuntimeKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
 		}
 			try { obj.CheckInDocument(remoteFile, comment); }
 			catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
@@ -621,7 +621,7 @@ namespace nsoftware.InSP {
 		/// </summary>
 		public void CheckOut(string remoteFile)
 		{
-			if (!rtk_pass) { CertStore.LicenseHelper.ValidateKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
+			if (!rtk_pass) { CertStore.LicenseHelper.ValidateRuntimeKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
 		}
 			try { obj.CheckOutDocument(remoteFile); }
 			catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
@@ -633,7 +633,7 @@ namespace nsoftware.InSP {
 		/// </summary>
 		public string Config(string configurationString)
 		{
-		if (!rtk_pass) { CertStore.LicenseHelper.ValidateKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
+		if (!rtk_pass) { CertStore.LicenseHelper.ValidateRuntimeKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
 		}
 			// "NodeID" is answered locally and never reaches the client's config table. The
 			// licence check above still runs first.
@@ -650,7 +650,7 @@ namespace nsoftware.InSP {
 		/// </summary>
 		public void Copy(string documentName, string newDocumentLibrary, string newName)
 		{
-			if (!rtk_pass) { CertStore.LicenseHelper.ValidateKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
+			if (!rtk_pass) { CertStore.LicenseHelper.ValidateRuntimeKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
 		}
 			try { obj.CopyDocument(documentName, newDocumentLibrary, newName); }
 			catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
@@ -662,7 +662,7 @@ namespace nsoftware.InSP {
 		/// </summary>
 		public void Delete(string remoteFile)
 		{
-			if (!rtk_pass) { CertStore.LicenseHelper.ValidateKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
+			if (!rtk_pass) { CertStore.LicenseHelper.ValidateRuntimeKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
 		}
 			try { obj.DeleteDocument(remoteFile); }
 			catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
@@ -674,7 +674,7 @@ namespace nsoftware.InSP {
 		/// </summary>
 		public void DiscardCheckout(string remoteFile)
 		{
-			if (!rtk_pass) { CertStore.LicenseHelper.ValidateKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
+			if (!rtk_pass) { CertStore.LicenseHelper.ValidateRuntimeKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
 		}
 			try { obj.UndoCheckOut(remoteFile); }
 			catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
@@ -686,7 +686,7 @@ namespace nsoftware.InSP {
 		/// </summary>
 		public void DoEvents()
 		{
-			if (!rtk_pass) { CertStore.LicenseHelper.ValidateKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
+			if (!rtk_pass) { CertStore.LicenseHelper.ValidateRuntimeKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
 		}
 			// This pumps the client's queued events on the calling thread. Fire methods reached
 			// from here use the same InvokeThrough rules.
@@ -700,7 +700,7 @@ namespace nsoftware.InSP {
 		/// </summary>
 		public void Get(string remoteFile)
 		{
-			if (!rtk_pass) { CertStore.LicenseHelper.ValidateKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
+			if (!rtk_pass) { CertStore.LicenseHelper.ValidateRuntimeKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
 		}
 			try { obj.UploadDocument(remoteFile); }
 			catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
@@ -712,7 +712,7 @@ namespace nsoftware.InSP {
 		/// </summary>
 		public string GetId(string remoteFile)
 		{
-			if (!rtk_pass) { CertStore.LicenseHelper.ValidateKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
+			if (!rtk_pass) { CertStore.LicenseHelper.ValidateRuntimeKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
 		}
 			try { return obj.GetDocumentId(remoteFile); }
 			catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
@@ -724,7 +724,7 @@ namespace nsoftware.InSP {
 		/// </summary>
 		public string GetXAttribute(string xpath)
 		{
-			if (!rtk_pass) { CertStore.LicenseHelper.ValidateKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
+			if (!rtk_pass) { CertStore.LicenseHelper.ValidateRuntimeKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
 		}
 			try { return obj.GetAttribute(xpath); }
 			catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
@@ -736,7 +736,7 @@ namespace nsoftware.InSP {
 		/// </summary>
 		public void Interrupt()
 		{
-			if (!rtk_pass) { CertStore.LicenseHelper.ValidateKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
+			if (!rtk_pass) { CertStore.LicenseHelper.ValidateRuntimeKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
 		}
 			// Interrupt is meant to be called while another call is in progress, typically from an
 			// event handler. It still goes through the licence check first.
@@ -750,7 +750,7 @@ namespace nsoftware.InSP {
 		/// </summary>
 		public void List()
 		{
-			if (!rtk_pass) { CertStore.LicenseHelper.ValidateKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
+			if (!rtk_pass) { CertStore.LicenseHelper.ValidateRuntimeKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
 		}
 			try { obj.LoadItems(); }
 			catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
@@ -762,7 +762,7 @@ namespace nsoftware.InSP {
 		/// </summary>
 		public void ListVersions(string fileName)
 		{
-			if (!rtk_pass) { CertStore.LicenseHelper.ValidateKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
+			if (!rtk_pass) { CertStore.LicenseHelper.ValidateRuntimeKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
 		}
 			try { obj.LoadVersions(fileName); }
 			catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
@@ -774,7 +774,7 @@ namespace nsoftware.InSP {
 		/// </summary>
 		public void Move(string documentName, string newDocumentLibrary, string newName)
 		{
-			if (!rtk_pass) { CertStore.LicenseHelper.ValidateKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
+			if (!rtk_pass) { CertStore.LicenseHelper.ValidateRuntimeKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
 		}
 			try { obj.RenameDocument(documentName, newDocumentLibrary, newName); }
 			catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
@@ -786,7 +786,7 @@ namespace nsoftware.InSP {
 		/// </summary>
 		public void Rename(string documentName, string newName)
 		{
-			if (!rtk_pass) { CertStore.LicenseHelper.ValidateKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
+			if (!rtk_pass) { CertStore.LicenseHelper.ValidateRuntimeKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
 		}
 			try { obj.MoveDocument(documentName, newName); }
 			catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
@@ -798,7 +798,7 @@ namespace nsoftware.InSP {
 		/// </summary>
 		public void Reset()
 		{
-			if (!rtk_pass) { CertStore.LicenseHelper.ValidateKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
+			if (!rtk_pass) { CertStore.LicenseHelper.ValidateRuntimeKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
 		}
 			try { obj.Reset(); }
 			catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
@@ -810,7 +810,7 @@ namespace nsoftware.InSP {
 		/// </summary>
 		public string SendCustomRequest(string URL, string requestData, string otherHeaders)
 		{
-			if (!rtk_pass) { CertStore.LicenseHelper.ValidateKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
+			if (!rtk_pass) { CertStore.LicenseHelper.ValidateRuntimeKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
 		}
 			try { return ((CertStore.IConnectionSettings2) obj).SendCustomRequest(URL, requestData, otherHeaders); }
 			catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
@@ -822,7 +822,7 @@ namespace nsoftware.InSP {
 		/// </summary>
 		public void SetDownloadStream(System.IO.Stream downloadStream)
 		{
-			if (!rtk_pass) { CertStore.LicenseHelper.ValidateKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
+			if (!rtk_pass) { CertStore.LicenseHelper.ValidateRuntimeKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
 		}
 			// The argument must actually be a CertStore.SplistStream. Any other Stream fails this
 			// cast with InvalidCastException, which is not a CertException and so passes through
@@ -837,7 +837,7 @@ namespace nsoftware.InSP {
 		/// </summary>
 		public void SetUploadStream(System.IO.Stream uploadStream)
 		{
-			if (!rtk_pass) { CertStore.LicenseHelper.ValidateKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
+			if (!rtk_pass) { CertStore.LicenseHelper.ValidateRuntimeKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
 		}
 			// The same cast rule applies here: only a SplistStream is accepted, and other streams
 			// throw InvalidCastException.
@@ -883,8 +883,8 @@ namespace nsoftware.InSP {
 				CertStore.CertException e = new CertStore.CertException(ex, -1, "External application error: " + ex.Message);
 				if (errorHandler != null) {
 					SpdocumentsErrorEventArgs f_ = new SpdocumentsErrorEventArgs();
-					f_._ErrorCode = e.GetCode();
-					f_._Description = e.GetDescription();
+					f_._ErrorCode = e.GetErrorCode();
+					f_._Description = e.GetErrorMessage();
 					errorHandler(this, f_);
 				}
 				this.obj.ReportError(e);
@@ -916,8 +916,8 @@ namespace nsoftware.InSP {
 				CertStore.CertException e = new CertStore.CertException(ex, -1, "External application error: " + ex.Message);
 				if (errorHandler != null) {
 					SpdocumentsErrorEventArgs f_ = new SpdocumentsErrorEventArgs();
-					f_._ErrorCode = e.GetCode();
-					f_._Description = e.GetDescription();
+					f_._ErrorCode = e.GetErrorCode();
+					f_._Description = e.GetErrorMessage();
 					errorHandler(this, f_);
 				}
 				this.obj.ReportError(e);
@@ -955,8 +955,8 @@ namespace nsoftware.InSP {
 				CertStore.CertException e = new CertStore.CertException(ex, -1, "External application error: " + ex.Message);
 				if (errorHandler != null) {
 					SpdocumentsErrorEventArgs f_ = new SpdocumentsErrorEventArgs();
-					f_._ErrorCode = e.GetCode();
-					f_._Description = e.GetDescription();
+					f_._ErrorCode = e.GetErrorCode();
+					f_._Description = e.GetErrorMessage();
 					errorHandler(this, f_);
 				}
 				this.obj.ReportError(e);
@@ -987,8 +987,8 @@ namespace nsoftware.InSP {
 				CertStore.CertException e = new CertStore.CertException(ex, -1, "External application error: " + ex.Message);
 				if (errorHandler != null) {
 					SpdocumentsErrorEventArgs f_ = new SpdocumentsErrorEventArgs();
-					f_._ErrorCode = e.GetCode();
-					f_._Description = e.GetDescription();
+					f_._ErrorCode = e.GetErrorCode();
+					f_._Description = e.GetErrorMessage();
 					errorHandler(this, f_);
 				}
 				this.obj.ReportError(e);
@@ -1052,8 +1052,8 @@ namespace nsoftware.InSP {
 				CertStore.CertException e = new CertStore.CertException(ex, -1, "External application error: " + ex.Message);
 				if (errorHandler != null) {
 					SpdocumentsErrorEventArgs f_ = new SpdocumentsErrorEventArgs();
-					f_._ErrorCode = e.GetCode();
-					f_._Description = e.GetDescription();
+					f_._ErrorCode = e.GetErrorCode();
+					f_._Description = e.GetErrorMessage();
 					errorHandler(this, f_);
 				}
 				this.obj.ReportError(e);
@@ -1086,8 +1086,8 @@ namespace nsoftware.InSP {
 				CertStore.CertException e = new CertStore.CertException(ex, -1, "External application error: " + ex.Message);
 				if (errorHandler != null) {
 					SpdocumentsErrorEventArgs f_ = new SpdocumentsErrorEventArgs();
-					f_._ErrorCode = e.GetCode();
-					f_._Description = e.GetDescription();
+					f_._ErrorCode = e.GetErrorCode();
+					f_._Description = e.GetErrorMessage();
 					errorHandler(this, f_);
 				}
 				this.obj.ReportError(e);
@@ -1118,8 +1118,8 @@ namespace nsoftware.InSP {
 				CertStore.CertException e = new CertStore.CertException(ex, -1, "External application error: " + ex.Message);
 				if (errorHandler != null) {
 					SpdocumentsErrorEventArgs f_ = new SpdocumentsErrorEventArgs();
-					f_._ErrorCode = e.GetCode();
-					f_._Description = e.GetDescription();
+					f_._ErrorCode = e.GetErrorCode();
+					f_._Description = e.GetErrorMessage();
 					errorHandler(this, f_);
 				}
 				this.obj.ReportError(e);
@@ -1155,8 +1155,8 @@ namespace nsoftware.InSP {
 				CertStore.CertException e = new CertStore.CertException(ex, -1, "External application error: " + ex.Message);
 				if (errorHandler != null) {
 					SpdocumentsErrorEventArgs f_ = new SpdocumentsErrorEventArgs();
-					f_._ErrorCode = e.GetCode();
-					f_._Description = e.GetDescription();
+					f_._ErrorCode = e.GetErrorCode();
+					f_._Description = e.GetErrorMessage();
 					errorHandler(this, f_);
 				}
 				this.obj.ReportError(e);
@@ -1192,8 +1192,8 @@ namespace nsoftware.InSP {
 				CertStore.CertException e = new CertStore.CertException(ex, -1, "External application error: " + ex.Message);
 				if (errorHandler != null) {
 					SpdocumentsErrorEventArgs f_ = new SpdocumentsErrorEventArgs();
-					f_._ErrorCode = e.GetCode();
-					f_._Description = e.GetDescription();
+					f_._ErrorCode = e.GetErrorCode();
+					f_._Description = e.GetErrorMessage();
 					errorHandler(this, f_);
 				}
 				this.obj.ReportError(e);

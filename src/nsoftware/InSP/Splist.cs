@@ -71,7 +71,7 @@ private static object GetHttpContext() {
 
 			// When this check passes, no runtime key or license validation is done and every
 			// method runs without the per-call key check.
-			if (IConfigSource.r()) {
+			if (IConfigSource.IsLicenseVerified()) {
 				rtk_pass = true;
 				return;
 			}
@@ -79,7 +79,7 @@ private static object GetHttpContext() {
 			// An explicit runtime key takes precedence over designer or license-file validation.
 			if (rtk != null) {
 				this.rtk = rtk;
-				LicenseHelper.V(11, typeof(Splist), rtk);
+				LicenseHelper.ValidateRuntimeKey(11, typeof(Splist), rtk);
 				rtk_pass = true;
 			}
 			else if (GetHttpContext() != null &&
@@ -131,7 +131,7 @@ else
 				if (rtk != null && rtk.Length > 0) return rtk;
 				try {
 					int checksum = 0;
-					rtk = LicenseHelper.N(11, typeof(Splist), ref checksum);
+					rtk = LicenseHelper.GetLicenseKey(11, typeof(Splist), ref checksum);
 				}
 				catch (Exception ex) {}
 				return rtk != null ? rtk : "";
@@ -225,7 +225,7 @@ static readonly object licenseManagerLock = new object();
 						// every 10 ms until it completes, so the event still behaves synchronously
 						// for the caller; the lock on syncObj is held for the whole wait.
 						IAsyncResult iar = invoker.BeginInvoke(OnAttachment, new object[] {this, e});
-						while (!iar.IsCompleted) WaitHelper.C(syncObj, 10);
+						while (!iar.IsCompleted) WaitHelper.Wait(syncObj, 10);
 						invoker.EndInvoke(iar);
 					}
 				}
@@ -237,8 +237,8 @@ static readonly object licenseManagerLock = new object();
 				CertException trap = new CertException(ex, -1, "External application error: " + ex.Message);
 				if (OnError != null) {
 					SplistErrorEventArgs errorEvent = new SplistErrorEventArgs();
-					errorEvent._ErrorCode = trap.r();
-					errorEvent._Description = trap.m();
+					errorEvent._ErrorCode = trap.GetErrorCode();
+					errorEvent._Description = trap.GetErrorMessage();
 					OnError(this, errorEvent);
 				}
 				obj.K(trap);
@@ -258,7 +258,7 @@ static readonly object licenseManagerLock = new object();
 				if (invoker != null && invoker.InvokeRequired) {
 					lock (syncObj) {
 						IAsyncResult iar = invoker.BeginInvoke(OnError, new object[] {this, e});
-						while (!iar.IsCompleted) WaitHelper.C(syncObj, 10);
+						while (!iar.IsCompleted) WaitHelper.Wait(syncObj, 10);
 						invoker.EndInvoke(iar);
 					}
 				}
@@ -286,7 +286,7 @@ static readonly object licenseManagerLock = new object();
 				if (invoker != null && invoker.InvokeRequired) {
 					lock (syncObj) {
 						IAsyncResult iar = invoker.BeginInvoke(OnItem, new object[] {this, e});
-						while (!iar.IsCompleted) WaitHelper.C(syncObj, 10);
+						while (!iar.IsCompleted) WaitHelper.Wait(syncObj, 10);
 						invoker.EndInvoke(iar);
 					}
 				}
@@ -295,8 +295,8 @@ static readonly object licenseManagerLock = new object();
 				CertException trap = new CertException(ex, -1, "External application error: " + ex.Message);
 				if (OnError != null) {
 					SplistErrorEventArgs errorEvent = new SplistErrorEventArgs();
-					errorEvent._ErrorCode = trap.r();
-					errorEvent._Description = trap.m();
+					errorEvent._ErrorCode = trap.GetErrorCode();
+					errorEvent._Description = trap.GetErrorMessage();
 					OnError(this, errorEvent);
 				}
 				obj.K(trap);
@@ -320,7 +320,7 @@ static readonly object licenseManagerLock = new object();
 				if (invoker != null && invoker.InvokeRequired) {
 					lock (syncObj) {
 						IAsyncResult iar = invoker.BeginInvoke(OnSSLServerAuthentication, new object[] {this, e});
-						while (!iar.IsCompleted) WaitHelper.C(syncObj, 10);
+						while (!iar.IsCompleted) WaitHelper.Wait(syncObj, 10);
 						invoker.EndInvoke(iar);
 					}
 				}
@@ -329,8 +329,8 @@ static readonly object licenseManagerLock = new object();
 				CertException trap = new CertException(ex, -1, "External application error: " + ex.Message);
 				if (OnError != null) {
 					SplistErrorEventArgs errorEvent = new SplistErrorEventArgs();
-					errorEvent._ErrorCode = trap.r();
-					errorEvent._Description = trap.m();
+					errorEvent._ErrorCode = trap.GetErrorCode();
+					errorEvent._Description = trap.GetErrorMessage();
 					OnError(this, errorEvent);
 				}
 				obj.K(trap);
@@ -353,7 +353,7 @@ static readonly object licenseManagerLock = new object();
 				if (invoker != null && invoker.InvokeRequired) {
 					lock (syncObj) {
 						IAsyncResult iar = invoker.BeginInvoke(OnSSLStatus, new object[] {this, e});
-						while (!iar.IsCompleted) WaitHelper.C(syncObj, 10);
+						while (!iar.IsCompleted) WaitHelper.Wait(syncObj, 10);
 						invoker.EndInvoke(iar);
 					}
 				}
@@ -362,8 +362,8 @@ static readonly object licenseManagerLock = new object();
 				CertException trap = new CertException(ex, -1, "External application error: " + ex.Message);
 				if (OnError != null) {
 					SplistErrorEventArgs errorEvent = new SplistErrorEventArgs();
-					errorEvent._ErrorCode = trap.r();
-					errorEvent._Description = trap.m();
+					errorEvent._ErrorCode = trap.GetErrorCode();
+					errorEvent._Description = trap.GetErrorMessage();
 					OnError(this, errorEvent);
 				}
 				obj.K(trap);
@@ -659,7 +659,7 @@ static readonly object licenseManagerLock = new object();
 
 			// The key check runs once per instance; after the first call rtk_pass stays true and
 			// later calls skip it.
-			if (!rtk_pass) { LicenseHelper.V(11, typeof(Splist), rtk); rtk_pass = true; }
+			if (!rtk_pass) { LicenseHelper.ValidateRuntimeKey(11, typeof(Splist), rtk); rtk_pass = true; }
 			try {
 				obj.AddAttachment(itemId, fileName);
 			} catch (CertException e) {
@@ -669,7 +669,7 @@ static readonly object licenseManagerLock = new object();
 		/// <summary>Delivers the data contained in the Items collection.</summary>
 		public void AddItems() {
 
-			if (!rtk_pass) { LicenseHelper.V(11, typeof(Splist), rtk); rtk_pass = true; }
+			if (!rtk_pass) { LicenseHelper.ValidateRuntimeKey(11, typeof(Splist), rtk); rtk_pass = true; }
 			try {
 				obj.NewItem();
 			} catch (CertException e) {
@@ -679,11 +679,11 @@ static readonly object licenseManagerLock = new object();
 		/// <summary>Sets or retrieves a configuration setting.</summary>
 		public string Config(string configurationString) {
 
-			if (!rtk_pass) { LicenseHelper.V(11, typeof(Splist), rtk); rtk_pass = true; }
+			if (!rtk_pass) { LicenseHelper.ValidateRuntimeKey(11, typeof(Splist), rtk); rtk_pass = true; }
 			// NodeID is answered locally and never reaches the underlying client.
-			if (configurationString == "NodeID") return ComponentInfo.V();
+			if (configurationString == "NodeID") return ComponentInfo.GetNodeId();
 			try {
-				return ((IConfigSource)obj).NW(configurationString);
+				return ((IConfigSource)obj).Config(configurationString);
 			} catch (CertException e) {
 				throw new InSPSplistException(e);
 			}
@@ -691,7 +691,7 @@ static readonly object licenseManagerLock = new object();
 		/// <summary>Deletes an attachment from an item.</summary>
 		public void DeleteAttachment(string itemId, string fileName) {
 
-			if (!rtk_pass) { LicenseHelper.V(11, typeof(Splist), rtk); rtk_pass = true; }
+			if (!rtk_pass) { LicenseHelper.ValidateRuntimeKey(11, typeof(Splist), rtk); rtk_pass = true; }
 			try {
 				obj.DeleteAttachment(itemId, fileName);
 			} catch (CertException e) {
@@ -701,7 +701,7 @@ static readonly object licenseManagerLock = new object();
 		/// <summary>Deletes the specified items from the target list.</summary>
 		public void DeleteItems() {
 
-			if (!rtk_pass) { LicenseHelper.V(11, typeof(Splist), rtk); rtk_pass = true; }
+			if (!rtk_pass) { LicenseHelper.ValidateRuntimeKey(11, typeof(Splist), rtk); rtk_pass = true; }
 			try {
 				obj.DeleteItem();
 			} catch (CertException e) {
@@ -711,7 +711,7 @@ static readonly object licenseManagerLock = new object();
 		/// <summary>Processes events from the internal message queue.</summary>
 		public void DoEvents() {
 
-			if (!rtk_pass) { LicenseHelper.V(11, typeof(Splist), rtk); rtk_pass = true; }
+			if (!rtk_pass) { LicenseHelper.ValidateRuntimeKey(11, typeof(Splist), rtk); rtk_pass = true; }
 			try {
 				((ITimeoutSettings)obj).Fo();
 			} catch (CertException e) {
@@ -721,7 +721,7 @@ static readonly object licenseManagerLock = new object();
 		/// <summary>Retrieves an attachment.</summary>
 		public void GetAttachment(string remoteFile) {
 
-			if (!rtk_pass) { LicenseHelper.V(11, typeof(Splist), rtk); rtk_pass = true; }
+			if (!rtk_pass) { LicenseHelper.ValidateRuntimeKey(11, typeof(Splist), rtk); rtk_pass = true; }
 			try {
 				obj.UploadFile(remoteFile);
 			} catch (CertException e) {
@@ -731,7 +731,7 @@ static readonly object licenseManagerLock = new object();
 		/// <summary>Retrieves the specified item field's value.</summary>
 		public string GetItemField(int itemIndex, string fieldName) {
 
-			if (!rtk_pass) { LicenseHelper.V(11, typeof(Splist), rtk); rtk_pass = true; }
+			if (!rtk_pass) { LicenseHelper.ValidateRuntimeKey(11, typeof(Splist), rtk); rtk_pass = true; }
 			try {
 				return obj.GetFieldValue(itemIndex, fieldName);
 			} catch (CertException e) {
@@ -741,7 +741,7 @@ static readonly object licenseManagerLock = new object();
 		/// <summary>Retrieves the specified attribute of the list's metadata.</summary>
 		public string GetXAttribute(string xpath) {
 
-			if (!rtk_pass) { LicenseHelper.V(11, typeof(Splist), rtk); rtk_pass = true; }
+			if (!rtk_pass) { LicenseHelper.ValidateRuntimeKey(11, typeof(Splist), rtk); rtk_pass = true; }
 			try {
 				return obj.CT(xpath);
 			} catch (CertException e) {
@@ -751,7 +751,7 @@ static readonly object licenseManagerLock = new object();
 		/// <summary>Interrupt the current method.</summary>
 		public void Interrupt() {
 
-			if (!rtk_pass) { LicenseHelper.V(11, typeof(Splist), rtk); rtk_pass = true; }
+			if (!rtk_pass) { LicenseHelper.ValidateRuntimeKey(11, typeof(Splist), rtk); rtk_pass = true; }
 			try {
 				obj.NW();
 			} catch (CertException e) {
@@ -761,7 +761,7 @@ static readonly object licenseManagerLock = new object();
 		/// <summary>Retrieves the list of attachments to this item.</summary>
 		public void ListAttachments(string itemId) {
 
-			if (!rtk_pass) { LicenseHelper.V(11, typeof(Splist), rtk); rtk_pass = true; }
+			if (!rtk_pass) { LicenseHelper.ValidateRuntimeKey(11, typeof(Splist), rtk); rtk_pass = true; }
 			try {
 				obj.GetAttachments(itemId);
 			} catch (CertException e) {
@@ -771,7 +771,7 @@ static readonly object licenseManagerLock = new object();
 		/// <summary>Retrieves the items of the currently selected list.</summary>
 		public void ListItems() {
 
-			if (!rtk_pass) { LicenseHelper.V(11, typeof(Splist), rtk); rtk_pass = true; }
+			if (!rtk_pass) { LicenseHelper.ValidateRuntimeKey(11, typeof(Splist), rtk); rtk_pass = true; }
 			try {
 				obj.GetListItems();
 			} catch (CertException e) {
@@ -781,7 +781,7 @@ static readonly object licenseManagerLock = new object();
 		/// <summary>Resets the component.</summary>
 		public void Reset() {
 
-			if (!rtk_pass) { LicenseHelper.V(11, typeof(Splist), rtk); rtk_pass = true; }
+			if (!rtk_pass) { LicenseHelper.ValidateRuntimeKey(11, typeof(Splist), rtk); rtk_pass = true; }
 			try {
 				obj.Reset();
 			} catch (CertException e) {
@@ -791,7 +791,7 @@ static readonly object licenseManagerLock = new object();
 		/// <summary>Sends a custom request to the server using the specified HTTP method.</summary>
 		public string SendCustomRequest(string URL, string requestData, string otherHeaders) {
 
-			if (!rtk_pass) { LicenseHelper.V(11, typeof(Splist), rtk); rtk_pass = true; }
+			if (!rtk_pass) { LicenseHelper.ValidateRuntimeKey(11, typeof(Splist), rtk); rtk_pass = true; }
 			try {
 				return obj.P(URL, requestData, otherHeaders);
 			} catch (CertException e) {
@@ -801,7 +801,7 @@ static readonly object licenseManagerLock = new object();
 		/// <summary>Provide a download stream.</summary>
 		public void SetDownloadStream(System.IO.Stream downloadStream) {
 
-			if (!rtk_pass) { LicenseHelper.V(11, typeof(Splist), rtk); rtk_pass = true; }
+			if (!rtk_pass) { LicenseHelper.ValidateRuntimeKey(11, typeof(Splist), rtk); rtk_pass = true; }
 			try {
 				// The stream is cast to SplistStream, so any other Stream type raises
 				// InvalidCastException, which is not converted to InSPSplistException.
@@ -813,7 +813,7 @@ static readonly object licenseManagerLock = new object();
 		/// <summary>Provide an upload stream.</summary>
 		public void SetUploadStream(System.IO.Stream uploadStream) {
 
-			if (!rtk_pass) { LicenseHelper.V(11, typeof(Splist), rtk); rtk_pass = true; }
+			if (!rtk_pass) { LicenseHelper.ValidateRuntimeKey(11, typeof(Splist), rtk); rtk_pass = true; }
 			try {
 				obj.SetUploadStream((SplistStream)uploadStream);
 			} catch (CertException e) {
@@ -823,7 +823,7 @@ static readonly object licenseManagerLock = new object();
 		/// <summary>Updates the selected items with the values in the Items collection.</summary>
 		public void UpdateItems() {
 
-			if (!rtk_pass) { LicenseHelper.V(11, typeof(Splist), rtk); rtk_pass = true; }
+			if (!rtk_pass) { LicenseHelper.ValidateRuntimeKey(11, typeof(Splist), rtk); rtk_pass = true; }
 			try {
 				obj.UpdateItem();
 			} catch (CertException e) {

@@ -145,7 +145,7 @@ namespace nsoftware.InSP {
                     int rtkAttemptCount = 0;
                     // Any failure while fetching the key is ignored, and the getter then returns
                     // an empty string, never null.
-                    rtk = LicenseHelper.GetRuntimeKey((Int32)12, typeof(Spsite), ref rtkAttemptCount);
+                    rtk = LicenseHelper.GetLicenseKey((Int32)12, typeof(Spsite), ref rtkAttemptCount);
                 } catch (Exception) {
                 }
 
@@ -406,8 +406,8 @@ namespace nsoftware.InSP {
 					CertException exception = new CertException(_ex, -1, "External application error: " + _ex.Message);
 					if (onError != null) {
 						SpsiteErrorEventArgs e1 = new SpsiteErrorEventArgs();
-						e1._ErrorCode = (int)exception.GetCode();
-						e1._Description = (string)exception.GetDescription();
+						e1._ErrorCode = (int)exception.GetErrorCode();
+						e1._Description = (string)exception.GetErrorMessage();
 						onError(this, e1);
 					}
 					obj.ReportError(exception);
@@ -450,8 +450,8 @@ namespace nsoftware.InSP {
 					CertException exception = new CertException(_ex, -1, "External application error: " + _ex.Message);
 					if (onError != null) {
 						SpsiteErrorEventArgs e1 = new SpsiteErrorEventArgs();
-						e1._ErrorCode = (int)exception.GetCode();
-						e1._Description = (string)exception.GetDescription();
+						e1._ErrorCode = (int)exception.GetErrorCode();
+						e1._Description = (string)exception.GetErrorMessage();
 						onError(this, e1);
 					}
 					obj.ReportError(exception);
@@ -494,8 +494,8 @@ namespace nsoftware.InSP {
 					CertException exception = new CertException(_ex, -1, "External application error: " + _ex.Message);
 					if (onError != null) {
 						SpsiteErrorEventArgs e1 = new SpsiteErrorEventArgs();
-						e1._ErrorCode = (int)exception.GetCode();
-						e1._Description = (string)exception.GetDescription();
+						e1._ErrorCode = (int)exception.GetErrorCode();
+						e1._Description = (string)exception.GetErrorMessage();
 						onError(this, e1);
 					}
 					obj.ReportError(exception);
@@ -579,8 +579,8 @@ namespace nsoftware.InSP {
 					CertException exception = new CertException(_ex, -1, "External application error: " + _ex.Message);
 					if (onError != null) {
 						SpsiteErrorEventArgs e1 = new SpsiteErrorEventArgs();
-						e1._ErrorCode = (int)exception.GetCode();
-						e1._Description = (string)exception.GetDescription();
+						e1._ErrorCode = (int)exception.GetErrorCode();
+						e1._Description = (string)exception.GetErrorMessage();
 						onError(this, e1);
 					}
 					obj.ReportError(exception);
@@ -623,8 +623,8 @@ namespace nsoftware.InSP {
 					CertException exception = new CertException(_ex, -1, "External application error: " + _ex.Message);
 					if (onError != null) {
 						SpsiteErrorEventArgs e1 = new SpsiteErrorEventArgs();
-						e1._ErrorCode = (int)exception.GetCode();
-						e1._Description = (string)exception.GetDescription();
+						e1._ErrorCode = (int)exception.GetErrorCode();
+						e1._Description = (string)exception.GetErrorMessage();
 						onError(this, e1);
 					}
 					obj.ReportError(exception);
@@ -664,8 +664,8 @@ namespace nsoftware.InSP {
 					CertException exception = new CertException(_ex, -1, "External application error: " + _ex.Message);
 					if (onError != null) {
 						SpsiteErrorEventArgs e1 = new SpsiteErrorEventArgs();
-						e1._ErrorCode = (int)exception.GetCode();
-						e1._Description = (string)exception.GetDescription();
+						e1._ErrorCode = (int)exception.GetErrorCode();
+						e1._Description = (string)exception.GetErrorMessage();
 						onError(this, e1);
 					}
 					obj.ReportError(exception);
@@ -705,8 +705,8 @@ namespace nsoftware.InSP {
 					CertException exception = new CertException(_ex, -1, "External application error: " + _ex.Message);
 					if (onError != null) {
 						SpsiteErrorEventArgs e1 = new SpsiteErrorEventArgs();
-						e1._ErrorCode = (int)exception.GetCode();
-						e1._Description = (string)exception.GetDescription();
+						e1._ErrorCode = (int)exception.GetErrorCode();
+						e1._Description = (string)exception.GetErrorMessage();
 						onError(this, e1);
 					}
 					obj.ReportError(exception);
@@ -748,8 +748,8 @@ namespace nsoftware.InSP {
 					CertException exception = new CertException(_ex, -1, "External application error: " + _ex.Message);
 					if (onError != null) {
 						SpsiteErrorEventArgs e1 = new SpsiteErrorEventArgs();
-						e1._ErrorCode = (int)exception.GetCode();
-						e1._Description = (string)exception.GetDescription();
+						e1._ErrorCode = (int)exception.GetErrorCode();
+						e1._Description = (string)exception.GetErrorMessage();
 						onError(this, e1);
 					}
 					obj.ReportError(exception);

@@ -59,7 +59,7 @@ internal sealed class SpsiteExtraValues : System.ComponentModel.LicenseProvider
       try
       {
         // A resolved key is saved into the context so a later runtime lookup can find it.
-        key = LicenseHelper.N(12, type, ref brand);
+        key = LicenseHelper.GetLicenseKey(12, type, ref brand);
       }
       catch (Exception)
       {
@@ -84,7 +84,7 @@ public class AboutSpsiteTypeEditor : UITypeEditorBase
   {
     // All editing is delegated to the base helper with the same selector value used for key lookup
     // above.
-    return c(12, context, provider, value);
+    return EditAbout(12, context, provider, value);
   }
 }
 
@@ -127,7 +127,7 @@ public class SpviewSSLServerAuthenticationEventArgs : EventArgs
     {
       // Decoded on each read from the raw bytes using Charset; a null Charset is passed through as
       // is.
-      return TextCodec.x(CertEncodedB, Charset);
+      return TextCodec.Decode(CertEncodedB, Charset);
     }
   }
   public String CertSubject

@@ -86,11 +86,11 @@ namespace nsoftware.InSP {
     // License checks are tried in order: the configuration source, then an explicit runtime key,
     // then a runtime license context, then normal LicenseManager validation. The first one that
     // applies decides, and only the first two set rtk_pass during construction.
-    if (IConfigSource.r()) {
+    if (IConfigSource.IsLicenseVerified()) {
       rtk_pass = true;
     } else if (rtk != null) {
       this.rtk = rtk;
-      LicenseHelper.V(16, typeof(Spview), rtk);
+      LicenseHelper.ValidateRuntimeKey(16, typeof(Spview), rtk);
       rtk_pass = true;
     }
     else if (GetHttpContext() != null && System.ComponentModel.LicenseManager.CurrentContext.UsageMode == System.ComponentModel.LicenseUsageMode.Runtime) {
@@ -154,7 +154,7 @@ namespace nsoftware.InSP {
       try {
         int o = 0;
         rtk =
-          LicenseHelper.N(16, typeof(Spview), ref o);
+          LicenseHelper.GetLicenseKey(16, typeof(Spview), ref o);
       }catch(Exception) {
         
       }
@@ -278,7 +278,7 @@ namespace nsoftware.InSP {
             while (!ct.IsCompleted)
             {
               // Wait on object synchronization, while locking out other events.
-              WaitHelper.C(this.syncObj, 10);
+              WaitHelper.Wait(this.syncObj, 10);
             }
           // EndInvoke rethrows any exception raised by the handler on the UI thread. The catch
           // below then wraps it like a direct call.
@@ -323,7 +323,7 @@ namespace nsoftware.InSP {
             while (!ct.IsCompleted)
             {
               // Wait on object synchronization, while locking out other events.
-              WaitHelper.C(this.syncObj, 10);
+              WaitHelper.Wait(this.syncObj, 10);
             }
               invoker.EndInvoke(ct);
           } 
@@ -338,8 +338,8 @@ namespace nsoftware.InSP {
         CertException fireExc = new CertException(fireException, -1, "External application error: " + fireException.Message);
         if (OnError != null) {
           SpviewErrorEventArgs errorArgs = new SpviewErrorEventArgs();
-          errorArgs._ErrorCode = fireExc.r();
-          errorArgs._Description = fireExc.m();
+          errorArgs._ErrorCode = fireExc.GetErrorCode();
+          errorArgs._Description = fireExc.GetErrorMessage();
           OnError(this, errorArgs);
         }
         obj.K(fireExc);
@@ -367,7 +367,7 @@ namespace nsoftware.InSP {
             while (!ct.IsCompleted)
             {
               // Wait on object synchronization, while locking out other events.
-              WaitHelper.C(this.syncObj, 10);
+              WaitHelper.Wait(this.syncObj, 10);
             }
             invoker.EndInvoke(ct);
           } 
@@ -382,8 +382,8 @@ namespace nsoftware.InSP {
         CertException fireExc = new CertException(fireException, -1, "External application error: " + fireException.Message);
         if (OnError != null) {
           SpviewErrorEventArgs errorArgs = new SpviewErrorEventArgs();
-          errorArgs._ErrorCode = fireExc.r();
-          errorArgs._Description = fireExc.m();
+          errorArgs._ErrorCode = fireExc.GetErrorCode();
+          errorArgs._Description = fireExc.GetErrorMessage();
           OnError(this, errorArgs);
         }
         obj.K(fireExc);
@@ -411,7 +411,7 @@ namespace nsoftware.InSP {
             while (!ct.IsCompleted)
             {
               // Wait on object synchronization, while locking out other events.
-              WaitHelper.C(this.syncObj, 10);
+              WaitHelper.Wait(this.syncObj, 10);
             }
               invoker.EndInvoke(ct);
           } 
@@ -426,8 +426,8 @@ namespace nsoftware.InSP {
         CertException fireExc = new CertException(fireException, -1, "External application error: " + fireException.Message);
         if (OnError != null) {
           SpviewErrorEventArgs errorArgs = new SpviewErrorEventArgs();
-          errorArgs._ErrorCode = fireExc.r();
-          errorArgs._Description = fireExc.m();
+          errorArgs._ErrorCode = fireExc.GetErrorCode();
+          errorArgs._Description = fireExc.GetErrorMessage();
           OnError(this, errorArgs);
         }
         obj.K(fireExc);
@@ -894,7 +894,7 @@ namespace nsoftware.InSP {
     // Every public method checks the license once on first use when the constructor did not settle
     // it. LicenseHelper.V throws when the key is not valid, so the operation never starts.
     if (rtk_pass == false) {
-      LicenseHelper.V(16, typeof(Spview), rtk);
+      LicenseHelper.ValidateRuntimeKey(16, typeof(Spview), rtk);
       rtk_pass = true;
     }
 
@@ -912,20 +912,20 @@ namespace nsoftware.InSP {
   /// </remarks>
   public string Config(string configurationString) {
     if (rtk_pass == false) {
-      LicenseHelper.V(16, typeof(Spview), rtk);
+      LicenseHelper.ValidateRuntimeKey(16, typeof(Spview), rtk);
       rtk_pass = true;
     }
 
     // "NodeID" is answered locally, before the license-checked configuration lookup in obj, and
     // never reaches obj.
     if (configurationString == "NodeID") {
-      return ComponentInfo.V();
+      return ComponentInfo.GetNodeId();
 	}
 
     try {
       // Every other configuration string is passed to obj. A CertException there is rethrown like
       // the other members.
-      return ((IConfigSource)obj).NW(configurationString);
+      return ((IConfigSource)obj).Config(configurationString);
     }
     catch (CertException e) { throw new InSPSpviewException(e); }
   }
@@ -938,7 +938,7 @@ namespace nsoftware.InSP {
   /// </remarks>
   public void DeleteView() {
     if (rtk_pass == false) {
-      LicenseHelper.V(16, typeof(Spview), rtk);
+      LicenseHelper.ValidateRuntimeKey(16, typeof(Spview), rtk);
       rtk_pass = true;
     }
 
@@ -956,7 +956,7 @@ namespace nsoftware.InSP {
   /// </remarks>
   public void DoEvents() {
     if (rtk_pass == false) {
-      LicenseHelper.V(16, typeof(Spview), rtk);
+      LicenseHelper.ValidateRuntimeKey(16, typeof(Spview), rtk);
       rtk_pass = true;
     }
 
@@ -976,7 +976,7 @@ namespace nsoftware.InSP {
   /// </remarks>
   public void GetViewInfo() {
     if (rtk_pass == false) {
-      LicenseHelper.V(16, typeof(Spview), rtk);
+      LicenseHelper.ValidateRuntimeKey(16, typeof(Spview), rtk);
       rtk_pass = true;
     }
 
@@ -994,7 +994,7 @@ namespace nsoftware.InSP {
   /// </remarks>
   public string GetXAttribute(string xpath) {
     if (rtk_pass == false) {
-      LicenseHelper.V(16, typeof(Spview), rtk);
+      LicenseHelper.ValidateRuntimeKey(16, typeof(Spview), rtk);
       rtk_pass = true;
     }
 
@@ -1012,7 +1012,7 @@ namespace nsoftware.InSP {
   /// </remarks>
   public void Interrupt() {
     if (rtk_pass == false) {
-      LicenseHelper.V(16, typeof(Spview), rtk);
+      LicenseHelper.ValidateRuntimeKey(16, typeof(Spview), rtk);
       rtk_pass = true;
     }
 
@@ -1031,7 +1031,7 @@ namespace nsoftware.InSP {
   /// </remarks>
   public void ListViews() {
     if (rtk_pass == false) {
-      LicenseHelper.V(16, typeof(Spview), rtk);
+      LicenseHelper.ValidateRuntimeKey(16, typeof(Spview), rtk);
       rtk_pass = true;
     }
 
@@ -1051,7 +1051,7 @@ namespace nsoftware.InSP {
   /// </remarks>
   public void Reset() {
     if (rtk_pass == false) {
-      LicenseHelper.V(16, typeof(Spview), rtk);
+      LicenseHelper.ValidateRuntimeKey(16, typeof(Spview), rtk);
       rtk_pass = true;
     }
 
@@ -1069,7 +1069,7 @@ namespace nsoftware.InSP {
   /// </summary>
   public string SendCustomRequest(string URL, string requestData, string otherHeaders) {
     if (rtk_pass == false) {
-      LicenseHelper.V(16, typeof(Spview), rtk);
+      LicenseHelper.ValidateRuntimeKey(16, typeof(Spview), rtk);
       rtk_pass = true;
     }
 
@@ -1087,7 +1087,7 @@ namespace nsoftware.InSP {
   /// </remarks>
   public void UpdateView() {
     if (rtk_pass == false) {
-      LicenseHelper.V(16, typeof(Spview), rtk);
+      LicenseHelper.ValidateRuntimeKey(16, typeof(Spview), rtk);
       rtk_pass = true;
     }
 

@@ -1,0 +1,67 @@
+using System;
+
+namespace CertStore
+{
+	/// <summary>One configuration request: "Name" reads a setting, "Name=Value" sets it.</summary>
+	internal class IRequestOptions
+	{
+		public string Name;
+		private string value;
+		private bool isGet;
+
+		public IRequestOptions(string nameAndValue)
+		{
+			if (nameAndValue == null)
+				nameAndValue = "";
+			int eq = nameAndValue.IndexOf('=');
+			isGet = eq < 0;
+			Name = (isGet ? nameAndValue : nameAndValue.Substring(0, eq)).Trim();
+			value = isGet ? "" : nameAndValue.Substring(eq + 1);
+		}
+
+		// name matches
+		public bool P(string name)
+		{
+			return string.Equals(Name, name, StringComparison.OrdinalIgnoreCase);
+		}
+
+		// is a get
+		public bool m()
+		{
+			return isGet;
+		}
+
+		public string u()
+		{
+			return value;
+		}
+
+		public string Q()
+		{
+			return value;
+		}
+
+		public int Y()
+		{
+			int n;
+			return int.TryParse(value.Trim(), out n) ? n : 0;
+		}
+
+		public long B()
+		{
+			long n;
+			return long.TryParse(value.Trim(), out n) ? n : 0;
+		}
+
+		public bool P()
+		{
+			string v = value.Trim();
+			return v == "1" || string.Equals(v, "true", StringComparison.OrdinalIgnoreCase);
+		}
+
+		public int r()
+		{
+			return Y();
+		}
+	}
+}

@@ -1,0 +1,38 @@
+using System;
+using System.Collections.Generic;
+
+namespace CertStore
+{
+	/// <summary>A list of strings that grows or shrinks to a given size.</summary>
+	internal class StringList
+	{
+		private List<string> items = new List<string>();
+
+		// count
+		public int NH()
+		{
+			return items.Count;
+		}
+
+		public string NW(int i)
+		{
+			return i >= 0 && i < items.Count ? items[i] : "";
+		}
+
+		// set the size: new entries are empty, extra ones are dropped
+		public void Nl(int count)
+		{
+			while (items.Count < count)
+				items.Add("");
+			if (items.Count > count)
+				items.RemoveRange(count, items.Count - count);
+		}
+
+		public void Q(int i, string value)
+		{
+			if (i >= items.Count)
+				Nl(i + 1);
+			items[i] = value;
+		}
+	}
+}

@@ -1,0 +1,229 @@
+using System;
+using System.Text;
+
+namespace CertStore
+{
+	/// <summary>
+	/// A mutable string. Bytes written with IV/Write are kept as they are, so that NW() gives back
+	/// the same bytes; text is otherwise encoded as UTF-8.
+	/// </summary>
+	internal class TextBuilder
+	{
+		private StringBuilder sb = new StringBuilder();
+		private byte[] raw;
+
+		private void Changed()
+		{
+			raw = null;
+		}
+
+		// get text
+		public string NH()
+		{
+			return sb.ToString();
+		}
+
+		public override string ToString()
+		{
+			return sb.ToString();
+		}
+
+		// assign
+		public void NZ(string s)
+		{
+			Changed();
+			sb.Length = 0;
+			sb.Append(s);
+		}
+
+		public void IY(string s)
+		{
+			NZ(s);
+		}
+
+		public void Ir(TextBuilder other)
+		{
+			NZ(other.NH());
+			raw = other.raw;
+		}
+
+		// parse the text as an integer
+		public int NZ()
+		{
+			int n;
+			return int.TryParse(sb.ToString().Trim(), out n) ? n : 0;
+		}
+
+		// append
+		public void NW(string s)
+		{
+			Changed();
+			sb.Append(s);
+		}
+
+		public void Append(char c)
+		{
+			Changed();
+			sb.Append(c);
+		}
+
+		// content as bytes
+		public byte[] NW()
+		{
+			return raw != null ? (byte[])raw.Clone() : Encoding.UTF8.GetBytes(sb.ToString());
+		}
+
+		public int NJ()
+		{
+			return sb.Length;
+		}
+
+		public void NJ(int n)
+		{
+			Changed();
+			sb.Append(n);
+		}
+
+		public void NS(long n)
+		{
+			Changed();
+			sb.Append(n);
+		}
+
+		// clear
+		public void Nl()
+		{
+			Changed();
+			sb.Length = 0;
+		}
+
+		// trim
+		public void NS()
+		{
+			NZ(sb.ToString().Trim());
+		}
+
+		public char At(int index)
+		{
+			return sb[index];
+		}
+
+		public void Replace(string oldText, string newText)
+		{
+			Changed();
+			sb.Replace(oldText, newText);
+		}
+
+		// append, URL-encoded
+		public void IB(string s)
+		{
+			NW(Uri.EscapeDataString(s == null ? "" : s));
+		}
+
+		// append, escaping every character whose entry in allowed is not true
+		public void o(string s, bool[] allowed)
+		{
+			Changed();
+			foreach (byte b in Encoding.UTF8.GetBytes(s == null ? "" : s))
+			{
+				if (b < allowed.Length && allowed[b])
+					sb.Append((char)b);
+				else
+					sb.Append('%').Append(b.ToString("X2"));
+			}
+		}
+
+		// equals, ignoring case
+		public bool IC(string s)
+		{
+			return string.Equals(sb.ToString(), s, StringComparison.OrdinalIgnoreCase);
+		}
+
+		// equals
+		public bool II(string s)
+		{
+			return string.Equals(sb.ToString(), s, StringComparison.Ordinal);
+		}
+
+		public int IE(string s)
+		{
+			return sb.ToString().IndexOf(s, StringComparison.Ordinal);
+		}
+
+		public int P(string s, int start)
+		{
+			return sb.ToString().IndexOf(s, start, StringComparison.Ordinal);
+		}
+
+		public int Y(char c, int start)
+		{
+			return sb.ToString().IndexOf(c, start);
+		}
+
+		public int IG(string s)
+		{
+			return sb.ToString().LastIndexOf(s, StringComparison.Ordinal);
+		}
+
+		public int Ia(char c)
+		{
+			return sb.ToString().LastIndexOf(c);
+		}
+
+		public bool IT(string s)
+		{
+			return sb.ToString().StartsWith(s, StringComparison.Ordinal);
+		}
+
+		public bool Ix(string s)
+		{
+			return sb.ToString().EndsWith(s, StringComparison.Ordinal);
+		}
+
+		// remove the first count characters
+		public void IN(int count)
+		{
+			Changed();
+			sb.Remove(0, Math.Min(count, sb.Length));
+		}
+
+		public void Iu(int count)
+		{
+			IN(count);
+		}
+
+		// truncate to length
+		public void IQ(int length)
+		{
+			Changed();
+			if (length < sb.Length)
+				sb.Length = length;
+		}
+
+		// keep the characters from start up to end
+		public void u(int start, int end)
+		{
+			NZ(sb.ToString().Substring(start, end - start));
+		}
+
+		// prepend
+		public void IP(string s)
+		{
+			Changed();
+			sb.Insert(0, s);
+		}
+
+		// assign from bytes, kept as they are
+		public void IV(byte[] data)
+		{
+			NZ(Encoding.GetEncoding(28591).GetString(data == null ? new byte[0] : data));
+			raw = data == null ? new byte[0] : (byte[])data.Clone();
+		}
+
+		// assign the base64 form of the first length bytes
+		public void K(byte[] data, int length)
+		{
+			NZ(Convert.ToBase64String(data, 0, Math.Min(length, data.Length)));
+		}
+	}
+}
