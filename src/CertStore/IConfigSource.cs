@@ -52,12 +52,12 @@ namespace CertStore
 		{
 		}
 
-		public object m()
+		public object GetSyncRoot()
 		{
 			return kq;
 		}
 
-		public void P(object syncRoot)
+		public void SetSyncRoot(object syncRoot)
 		{
 			kq = syncRoot;
 		}

@@ -207,8 +207,8 @@ static readonly object licenseManagerLock = new object();
 		public object SyncRoot {
 			// SyncRoot is held by the client object, not by syncObj, so the two locks are
 			// separate.
-			get { return obj.m(); }
-			set { obj.P(value); }
+			get { return obj.GetSyncRoot(); }
+			set { obj.SetSyncRoot(value); }
 		}
 		
 		/// <summary>Internal.</summary>

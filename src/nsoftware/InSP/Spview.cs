@@ -247,8 +247,8 @@ namespace nsoftware.InSP {
   public object SyncRoot {
     // SyncRoot is stored in obj and is separate from syncObj, which the Fire methods lock while
     // waiting on InvokeThrough.
-    get { return obj.m(); }
-    set { obj.P(value); }
+    get { return obj.GetSyncRoot(); }
+    set { obj.SetSyncRoot(value); }
   }
 
   /// <summary>

@@ -1,0 +1,155 @@
+using System;
+using CertStore;
+
+namespace nsoftware.InSP {
+
+public class SplistErrorEventArgs : EventArgs
+{
+  internal String Charset = null;
+  
+  public int ErrorCode
+  {
+    get
+    {
+      return _ErrorCode;
+    }
+  }
+  internal int _ErrorCode;
+  public String Description
+  {
+    get
+    {
+      return _Description;
+    }
+  }
+  internal String _Description;
+}
+
+public class SplistSSLServerAuthenticationEventArgs : EventArgs
+{
+  internal String Charset = null;
+  public byte[] CertEncodedB
+  {
+    get
+    {
+      return _CertEncodedB;
+    }
+  }
+  internal byte[] _CertEncodedB;
+  public String CertEncoded
+  {
+    get
+    {
+      // Decoded on each read from the raw bytes using Charset; a null Charset is passed through as
+      // is.
+      return TextCodec.Decode(CertEncodedB, Charset);
+    }
+  }
+  public String CertSubject
+  {
+    get
+    {
+      return _CertSubject;
+    }
+  }
+  internal String _CertSubject;
+  public String CertIssuer
+  {
+    get
+    {
+      return _CertIssuer;
+    }
+  }
+  internal String _CertIssuer;
+  public String Status
+  {
+    get
+    {
+      return _Status;
+    }
+  }
+  internal String _Status;
+  /// <summary>
+  /// The only writable member; handlers set it to decide whether the server certificate is
+  /// accepted.
+  /// </summary>
+  public bool Accept
+  {
+    get
+    {
+      return _Accept;
+    }
+    set
+    {
+      _Accept = value;
+    }
+  }
+  internal bool _Accept;
+}
+
+public class SplistSSLStatusEventArgs : EventArgs
+{
+  internal String Charset = null;
+  
+  public String Message
+  {
+    get
+    {
+      return _Message;
+    }
+  }
+  internal String _Message;
+}
+
+public class SplistAttachmentEventArgs : EventArgs
+{
+  internal String Charset = null;
+  
+  public String URL
+  {
+    get
+    {
+      return _URL;
+    }
+  }
+  internal String _URL;
+}
+
+public class SplistItemEventArgs : EventArgs
+{
+  internal String Charset = null;
+  
+  public int ItemIndex
+  {
+    get
+    {
+      return _ItemIndex;
+    }
+  }
+  internal int _ItemIndex;
+  public String ItemId
+  {
+    get
+    {
+      return _ItemId;
+    }
+  }
+  internal String _ItemId;
+  public String Title
+  {
+    get
+    {
+      return _Title;
+    }
+  }
+  internal String _Title;
+  public String Created
+  {
+    get
+    {
+      return _Created;
+    }
+  }
+  internal String _Created;
+}
+}
