@@ -233,14 +233,14 @@ namespace CertStore
       }
     }
 
-    public void SetUploadStream(SplistStream stream)
+    public void SetUploadStream(Stream stream)
     {
       NZ(stream);
       // input was specified successfully; clear any previous specification of the attached file
       if (stream != null) uz = IConfigSource.kb;
     }
 
-    public void SetPostStream(SplistStream stream)
+    public void SetPostStream(Stream stream)
     {
       NJ(stream);
       // input was specified successfully; clear any previous specification of the local file
@@ -1501,7 +1501,7 @@ namespace CertStore
           {
             try
             {
-              FJ(false);
+              G(false, false);
             }
             catch (CertException)
             {
@@ -3352,7 +3352,7 @@ namespace CertStore
     {
       if (events != null)
       {
-        events.V(code, text);
+        events.OnConnected(code, text);
       }
     }
 
@@ -3360,7 +3360,7 @@ namespace CertStore
     {
       if (events != null)
       {
-        events.V(location, code, text);
+        events.OnConnectionStatus(location, code, text);
       }
     }
 
@@ -3368,7 +3368,7 @@ namespace CertStore
     {
       if (events != null)
       {
-        events.F(code, text);
+        events.OnError(code, text);
       }
     }
 
@@ -3376,7 +3376,7 @@ namespace CertStore
     {
       if (events != null)
       {
-        events.F(direction);
+        events.OnStartTransfer(direction);
       }
     }
 
@@ -3390,7 +3390,7 @@ namespace CertStore
     {
       if (events != null)
       {
-        events.V(direction, transferred, percent, data);
+        events.OnTransfer(direction, transferred, percent, data);
       }
     }
 
@@ -3408,7 +3408,7 @@ namespace CertStore
     {
       if (events != null)
       {
-        events.V(direction);
+        events.OnEndTransfer(direction);
       }
     }
 
@@ -3416,7 +3416,7 @@ namespace CertStore
     {
       if (events != null)
       {
-        events.N(code, text);
+        events.OnDisconnected(code, text);
       }
     }
 
@@ -3439,7 +3439,7 @@ namespace CertStore
     {
       if (events != null && this.kn == null)
       {
-        events.I(name, value);
+        events.OnHeader(name, value);
       }
     }
 
@@ -3447,7 +3447,7 @@ namespace CertStore
     {
       if (events != null)
       {
-        events.F(version, code, text);
+        events.OnStatus(version, code, text);
       }
     }
 
@@ -3464,14 +3464,14 @@ namespace CertStore
       {
         cookies.Y(cookie);
       }
-      RaiseCookie(cookie.No(), cookie.NH(), cookie.NW(), cookie.Nl(), cookie.NJ(), cookie.NS());
+      RaiseCookie(cookie.GetName(), cookie.GetValue(), cookie.NW(), cookie.Nl(), cookie.NJ(), cookie.NS());
     }
 
     public virtual void RaiseCookie(string name, string value, string expiration, string domain, string path, bool secure)
     {
       if (events != null && this.kn == null)
       {
-        events.V(name, value, expiration, domain, path, secure);
+        events.OnSetCookie(name, value, expiration, domain, path, secure);
       }
     }
 
@@ -3479,7 +3479,7 @@ namespace CertStore
     {
       if (events != null)
       {
-        events.C(location, accept);
+        events.OnRedirect(location, accept);
       }
     }
 

@@ -1,0 +1,135 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace CertStore
+{
+  /// <summary>String, byte and codec helpers, under the short names the engines use.</summary>
+  internal static class CertUtil
+  {
+    private static readonly Encoding Latin1 = Encoding.GetEncoding(28591);
+
+    // substring [start, end)
+    public static string m(string s, int start, int end)
+    {
+      return s.Substring(start, end - start);
+    }
+
+    // substring from start
+    public static string H(string s, int start)
+    {
+      return s.Substring(start);
+    }
+
+    // equal, ignoring case
+    public static bool W(string a, string b)
+    {
+      return string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+    }
+
+    public static string P(string s)
+    {
+      return s == null ? "" : s;
+    }
+
+    public static bool FP(string s)
+    {
+      return string.IsNullOrEmpty(s);
+    }
+
+    public static string[] G(string s, string separator, bool trim)
+    {
+      string[] parts = s.Split(new string[] { separator }, StringSplitOptions.None);
+      if (trim)
+        for (int i = 0; i < parts.Length; i++)
+          parts[i] = parts[i].Trim();
+      return parts;
+    }
+
+    // 1: base64 of the text, one byte a character
+    public static string G(int kind, string s)
+    {
+      if (kind != 1)
+        throw new ArgumentException("Unknown encoding " + kind + ".");
+      return Convert.ToBase64String(FT(s));
+    }
+
+    // text and bytes, one byte a character
+    public static byte[] FT(string s)
+    {
+      return Latin1.GetBytes(s);
+    }
+
+    public static string FI(byte[] b)
+    {
+      return Latin1.GetString(b);
+    }
+
+    // a received line
+    public static string FC(byte[] b)
+    {
+      return Latin1.GetString(b);
+    }
+
+    // UTF-8
+    public static byte[] FG(string s)
+    {
+      return Encoding.UTF8.GetBytes(s);
+    }
+
+    public static string Fx(byte[] b)
+    {
+      return Encoding.UTF8.GetString(b);
+    }
+
+    public static byte[] F(byte[] b, int offset, int count)
+    {
+      byte[] part = new byte[count];
+      Buffer.BlockCopy(b, offset, part, 0, count);
+      return part;
+    }
+
+    // a copy; empty for null
+    public static byte[] B(byte[] b)
+    {
+      return b == null ? new byte[0] : (byte[])b.Clone();
+    }
+
+    // 6: MD5; 8: lowercase hex text
+    public static byte[] a(int kind, byte[] b)
+    {
+      switch (kind)
+      {
+        case 6:
+          using (MD5 md5 = MD5.Create())
+            return md5.ComputeHash(b);
+        case 8:
+          StringBuilder hex = new StringBuilder(b.Length * 2);
+          foreach (byte x in b)
+            hex.Append(x.ToString("x2"));
+          return FT(hex.ToString());
+      }
+      throw new CertException(160, "Unsupported hash algorithm.");
+    }
+
+    // value as width bytes, most significant first
+    public static byte[] r(int value, int width)
+    {
+      byte[] b = new byte[width];
+      for (int i = width - 1; i >= 0; i--, value >>= 8)
+        b[i] = (byte)value;
+      return b;
+    }
+
+    // hex, as a chunk size
+    public static string Fa(int n)
+    {
+      return n.ToString("x");
+    }
+
+    public static char K(RequestBuilder b, int index)
+    {
+      return b.Y()[index];
+    }
+  }
+}

@@ -1,0 +1,714 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using Mono.Security.Protocol.Ntlm;
+
+namespace CertStore
+{
+  /// <summary>Timeout and event pumping of a client, as the components reach them.</summary>
+  internal interface ITimeoutSettings
+  {
+    // handles what has already arrived, without waiting
+    void FP();
+    // waits up to the timeout for data and hands it on
+    void FH();
+    void DoEvents();
+    int GetTimeout();
+  }
+
+  /// <remarks>
+  /// The TCP client under HttpRequestClient: TLS through SslStream, tunnels through a firewall. It is
+  /// pumped, not threaded: ITimeoutSettings.FH() reads the socket and hands the data to
+  /// ProcessResponseData a line or a block at a time, and the mode is read again after every
+  /// callback, since the callback may change it.
+  /// </remarks>
+  internal class HttpClientBase : IConfigSource, ITimeoutSettings
+  {
+    public int vf; // remote port
+    public int vc; // auth scheme
+    public long vd; // body bytes sent
+    public TransferProgress[] ve = { new TransferProgress(), new TransferProgress() }; // upload, download
+    public FirewallSettings no = new FirewallSettings();
+    public string ph = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings"; // system proxy list
+    public bool pg = true; // SSL available
+    public string pe = ""; // last line read by FH()
+    public string N = ""; // LocalFile
+    public string uz = ""; // AttachedFile
+    public SplistStream k; // upload stream
+    public SplistStream e; // download stream
+    public bool ob; // close the upload stream after use
+    public string nj = ""; // domain for the platform client
+    public bool useUtf8; // request text in UTF-8
+    public RequestEncoder km;
+    public HeaderParser xm = new HeaderParser();
+    public LineReceiver ni = new LineReceiver();
+    public NonceSource IJ = new NonceSource();
+    protected internal CertificateData SslAcceptServerCert; // accepted even when it does not verify
+    protected internal CertificateData SslCert; // client certificate
+    protected internal CertificateData SslServerCert; // server certificate of the last connection
+
+    private string remoteHost = "";
+    private string localHost = "";
+    private bool preferIPv6;
+    private int sslMode = 3; // 1 TLS right after connecting, 3 plain
+    private int timeout = 60;
+    private int inSize = 65536;
+    private int outSize = 65536;
+    private Socket socket;
+    private Stream stream;
+    private bool connected;
+    private bool interrupted;
+    private bool acceptData;
+    private bool lineMode = true;
+    private byte[] eol = kg;
+    private byte[] inBuf = new byte[0];
+    private int inStart, inCount;
+    private Stream localFile;
+
+    public HttpClientBase(object owner, object syncRoot) : base(syncRoot)
+    {
+      km = new RequestEncoder(this);
+    }
+
+    // extra headers as CRLF-ended lines
+    public static string IV(string headers)
+    {
+      StringBuilder text = new StringBuilder();
+      foreach (string line in (headers == null ? kb : headers).Replace("\r\n", "\n").Split('\n'))
+        if (line.Trim().Length > 0)
+          text.Append(line).Append(kd);
+      return text.ToString();
+    }
+
+    public void FW(string host) { remoteHost = host == null ? kb : host; }
+    public void Fl(int port) { vf = port; }
+    public void FC(bool ipv6) { preferIPv6 = ipv6; }
+    public void Fa(int mode) { sslMode = mode; }
+    public int Fd() { return sslMode; }
+    // service principal name for Negotiate: none is set, so HTTP/host is used
+    public string Fa() { return kb; }
+    public string FJ() { return localHost; }
+    public void Fo(string host) { localHost = host == null ? kb : host; }
+    public void Na(int size) { inSize = size; }
+    public void Nr(int size) { outSize = size; }
+    public long NE() { return inSize; }
+    public void SetTimeout(int seconds)
+    {
+      timeout = seconds;
+      if (socket != null)
+        socket.ReceiveTimeout = socket.SendTimeout = timeout > 0 ? timeout * 1000 : 0;
+    }
+
+    int ITimeoutSettings.GetTimeout() { return timeout; }
+    public string GetCharset() { return "utf-8"; }
+    public void Interrupt() { Abort(); }
+
+    // receiver
+    public void FZ(bool enable) { acceptData = enable; }
+    public bool NC() { return acceptData; }
+    public void Fx(bool line) { lineMode = line; }
+    public void NV(byte[] eol) { this.eol = eol; }
+    // back to CRLF lines, as a response starts
+    public void Fx() { lineMode = true; eol = kg; ni.Fd(0); }
+
+    public bool NI()
+    {
+      // Between responses a socket the server has closed is noticed here, so it is not reused.
+      if (socket != null && !ni.receiving && inCount == 0)
+      {
+        try
+        {
+          if (socket.Poll(0, SelectMode.SelectRead) && socket.Available == 0)
+            Close(0, "Connection closed by the server.", true);
+        }
+        catch (Exception ex) when (ex is SocketException || ex is ObjectDisposedException)
+        {
+          Close(0, ex.Message, true);
+        }
+      }
+      return socket != null;
+    }
+
+    // connect to FW/Fl, through the firewall when one is set, then TLS when Fd() is 1
+    public void NW()
+    {
+      if (socket != null)
+        return;
+      interrupted = false;
+      inCount = 0;
+      int type = no == null ? 0 : no.S();
+      bool firewall = type > 0 && type < 6;
+      try
+      {
+        socket = Open(firewall ? no.W() : remoteHost, firewall ? (no.J() != 0 ? no.J() : (type == 2 || type == 3 ? 1080 : 80)) : vf);
+        stream = new NetworkStream(socket, true);
+        RaiseRedirect("Remote host connection complete", 0, "OK", kb);
+        if (firewall)
+        {
+          ThroughFirewall(type, remoteHost.Trim('[', ']'), vf);
+          RaiseRedirect("Firewall connection complete", 0, "OK", kb);
+        }
+        if (sslMode == 1)
+        {
+          FireSSLStatus("Starting TLS negotiation.");
+          SslStream ssl = new SslStream(stream, false, CheckServerCertificate);
+          X509CertificateCollection certificates = new X509CertificateCollection();
+          if (SslCert != null)
+            certificates.Add(SslCert.ToX509());
+          ssl.AuthenticateAsClient(remoteHost.Trim('[', ']'), certificates, SslProtocols.Tls12 | SslProtocols.Tls11 | SslProtocols.Tls, false);
+          stream = ssl;
+          FireSSLStatus("TLS negotiation complete: " + ssl.SslProtocol + ", " + ssl.CipherAlgorithm + ".");
+          RaiseRedirect("SSL handshake complete", 0, "OK", kb);
+        }
+      }
+      catch (Exception ex) when (ex is CertException || ex is IOException || ex is SocketException || ex is AuthenticationException || ex is ObjectDisposedException)
+      {
+        CertException error = ex as CertException;
+        if (error == null)
+          error = ex is AuthenticationException ? new CertException(ex, 270, "SSL handshake failed: " + ex.Message) : Failure(ex, "Cannot connect");
+        Close(error.GetErrorCode(), error.GetErrorMessage(), true);
+        RaiseMessage(error.GetErrorCode(), error.GetErrorMessage());
+        throw error;
+      }
+      connected = true;
+      RaiseMessage(0, "Connected.");
+    }
+
+    private Socket Open(string host, int port)
+    {
+      IPAddress[] addresses = Dns.GetHostAddresses(host.Trim('[', ']'));
+      if (preferIPv6)
+        Array.Sort(addresses, (a, b) => (b.AddressFamily == AddressFamily.InterNetworkV6).CompareTo(a.AddressFamily == AddressFamily.InterNetworkV6));
+      SocketException last = new SocketException((int)SocketError.HostNotFound);
+      foreach (IPAddress address in addresses)
+      {
+        Socket s = new Socket(address.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+        try
+        {
+          s.ReceiveBufferSize = inSize;
+          s.SendBufferSize = outSize;
+          s.ReceiveTimeout = s.SendTimeout = timeout > 0 ? timeout * 1000 : 0;
+          if (localHost.Length > 0)
+            s.Bind(new IPEndPoint(IPAddress.Parse(localHost), 0));
+          IAsyncResult pending = s.BeginConnect(address, port, null, null);
+          if (!pending.AsyncWaitHandle.WaitOne(timeout > 0 ? timeout * 1000 : -1))
+          {
+            s.Close();
+            throw new CertException(201, "Timeout while connecting to " + host + ".");
+          }
+          s.EndConnect(pending);
+          return s;
+        }
+        catch (SocketException ex)
+        {
+          s.Close();
+          last = ex;
+        }
+      }
+      throw last;
+    }
+
+    private bool CheckServerCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors)
+    {
+      byte[] raw = certificate.GetRawCertData();
+      SslServerCert = new CertificateData(raw);
+      bool[] accept = { errors == SslPolicyErrors.None
+        || (SslAcceptServerCert != null && Convert.ToBase64String(SslAcceptServerCert.Io()) == Convert.ToBase64String(raw)) };
+      FireSSLServerAuthentication(CertUtil.FT(Convert.ToBase64String(raw)), certificate.Subject, certificate.Issuer,
+        errors == SslPolicyErrors.None ? "OK" : errors.ToString(), accept);
+      return accept[0];
+    }
+
+    // HTTP CONNECT (types 1, 4 NTLM, 5 Negotiate) or SOCKS (2, 3) to host:port
+    private void ThroughFirewall(int type, string host, int port)
+    {
+      string user = no.Z(), password = no.l();
+      byte[] portBytes = { (byte)(port >> 8), (byte)port };
+      if (type == 2)
+      {
+        IPAddress ip = Array.Find(Dns.GetHostAddresses(host), a => a.AddressFamily == AddressFamily.InterNetwork);
+        if (ip == null)
+          throw new CertException(118, "Firewall error: SOCKS4 needs an IPv4 address for " + host + ".");
+        Send(new byte[] { 4, 1 }, portBytes, ip.GetAddressBytes(), CertUtil.FT(user), new byte[1]);
+        if (Receive(8)[1] != 90)
+          throw new CertException(118, "Firewall error: the SOCKS4 server refused the connection.");
+        return;
+      }
+      if (type == 3)
+      {
+        Send(user.Length > 0 ? new byte[] { 5, 2, 0, 2 } : new byte[] { 5, 1, 0 });
+        byte method = Receive(2)[1];
+        if (method == 2)
+        {
+          byte[] name = CertUtil.FT(user), secret = CertUtil.FT(password);
+          Send(new byte[] { 1, (byte)name.Length }, name, new byte[] { (byte)secret.Length }, secret);
+          if (Receive(2)[1] != 0)
+            throw new CertException(118, "Firewall error: the SOCKS5 server refused the user name and password.");
+        }
+        else if (method != 0)
+          throw new CertException(118, "Firewall error: no SOCKS5 authentication method was accepted.");
+        byte[] target = CertUtil.FT(host);
+        Send(new byte[] { 5, 1, 0, 3, (byte)target.Length }, target, portBytes);
+        byte[] reply = Receive(4);
+        if (reply[1] != 0)
+          throw new CertException(118, "Firewall error: the SOCKS5 server answered " + reply[1] + ".");
+        Receive(reply[3] == 1 ? 6 : reply[3] == 4 ? 18 : Receive(1)[0] + 2);
+        return;
+      }
+      string scheme = type == 4 ? "NTLM" : type == 5 ? "Negotiate" : "Basic";
+      string token = type == 4 || type == 5 ? G(scheme, user, password, host, kb) : user.Length > 0 ? CertUtil.G(1, user + C + password) : kb;
+      for (int round = 0; ; round++)
+      {
+        string target = host + ":" + port;
+        Send(CertUtil.FT("CONNECT " + target + " HTTP/1.1" + kd + "Host: " + target + kd
+          + (token.Length > 0 ? "Proxy-Authorization: " + scheme + " " + token + kd : kb) + kd));
+        string status = FH(), challenge = kb;
+        long length = 0;
+        for (string line = FH(); line.Length > 0; line = FH())
+        {
+          string name = xm.NB(line), value = xm.NK(line);
+          if (CertUtil.W(name, "Content-Length"))
+            long.TryParse(value, out length);
+          else if (CertUtil.W(name, "Proxy-Authenticate") && value.StartsWith(scheme + " ", StringComparison.OrdinalIgnoreCase))
+            challenge = value.Substring(scheme.Length + 1).Trim();
+        }
+        Receive((int)length);
+        string[] parts = status.Split(' ');
+        if (parts.Length > 1 && parts[1] == "200")
+          return;
+        if (parts.Length > 1 && parts[1] == "407" && round == 0 && challenge.Length > 0 && (type == 4 || type == 5))
+          token = G(scheme, user, password, host, challenge);
+        else
+          throw new CertException(118, "Firewall error: " + status);
+      }
+    }
+
+    private void Send(params byte[][] parts)
+    {
+      foreach (byte[] part in parts)
+        r(part, 1);
+    }
+
+    private byte[] Receive(int count)
+    {
+      while (inCount < count)
+        if (!ReadMore())
+          throw new CertException(118, "Firewall error: the connection was closed.");
+      return Take(count, 0);
+    }
+
+    // NTLM token (Type 1 without a challenge, Type 3 answering one); Negotiate carries the same
+    public string G(string scheme, string user, string password, string host, string challenge)
+    {
+      string domain = kb;
+      int slash = user.IndexOf('\\');
+      if (slash >= 0)
+      {
+        domain = user.Substring(0, slash);
+        user = user.Substring(slash + 1);
+      }
+      if (user.Length == 0)
+        throw new CertException(160, scheme + " authentication with the logged-on user's credentials is not available here: set a user name.");
+      try
+      {
+        if (challenge.Length == 0)
+        {
+          Type1Message type1 = new Type1Message();
+          type1.Domain = domain;
+          type1.Host = Environment.MachineName;
+          return Convert.ToBase64String(type1.GetBytes());
+        }
+        Type3Message type3 = new Type3Message(new Type2Message(Convert.FromBase64String(challenge)));
+        type3.Domain = domain;
+        type3.Host = Environment.MachineName;
+        type3.Username = user;
+        type3.Password = password;
+        return Convert.ToBase64String(type3.GetBytes());
+      }
+      catch (Exception ex) when (ex is FormatException || ex is ArgumentException)
+      {
+        throw new CertException(ex, 160, "Invalid " + scheme + " challenge: " + ex.Message);
+      }
+    }
+
+    // close the connection (all callers close at once)
+    public void G(bool graceful, bool wait)
+    {
+      Close(0, "Connection closed.", true);
+    }
+
+    private void Close(int code, string text, bool clear)
+    {
+      Socket s = socket;
+      socket = null;
+      if (clear)
+        inCount = 0;
+      if (s == null)
+        return;
+      try
+      {
+        if (stream != null)
+          stream.Close();
+        s.Close();
+      }
+      catch (Exception ex) when (ex is IOException || ex is SocketException || ex is ObjectDisposedException)
+      {
+      }
+      stream = null;
+      if (connected)
+      {
+        connected = false;
+        RaiseWarning(code, text);
+      }
+    }
+
+    private CertException Failure(Exception ex, string what)
+    {
+      Exception cause = ex;
+      while (cause != null && !(cause is SocketException))
+        cause = cause.InnerException;
+      SocketException socketError = cause as SocketException;
+      CertException error;
+      if (interrupted)
+        error = new CertException(301, "Interrupted.");
+      else if (socketError != null && (socketError.SocketErrorCode == SocketError.TimedOut || socketError.SocketErrorCode == SocketError.WouldBlock))
+        error = new CertException(ex, 201, "Timeout.");
+      else
+        error = new CertException(ex, socketError != null ? socketError.ErrorCode : 10054, what + ": " + ex.Message);
+      Close(error.GetErrorCode(), error.GetErrorMessage(), true);
+      return error;
+    }
+
+    public virtual void Abort()
+    {
+      interrupted = true;
+      K(new CertException(301, "Interrupted."));
+      Close(301, "Interrupted.", true);
+    }
+
+    // sending; flag 1 marks protocol bytes, 2 body bytes, which are counted and reported
+    public void r(byte[] data, int flag)
+    {
+      I(data, 0, data.Length, flag);
+    }
+
+    public void Q(string text, int flag)
+    {
+      r(km.K(text), flag);
+    }
+
+    public void I(byte[] buffer, int offset, int count, int flag)
+    {
+      if (stream == null)
+        throw new CertException(10057, "Not connected.");
+      try
+      {
+        stream.Write(buffer, offset, count);
+      }
+      catch (Exception ex) when (ex is IOException || ex is SocketException || ex is ObjectDisposedException || ex is NotSupportedException)
+      {
+        throw Failure(ex, "Cannot send data");
+      }
+      if (flag == 2)
+      {
+        vd += count;
+        ProcessData(0, CertUtil.F(buffer, offset, count));
+      }
+    }
+
+    // a body slice the platform client has sent itself
+    public void r(int direction, long total, byte[] buffer, int offset, int count)
+    {
+      ProcessData(direction, CertUtil.F(buffer, offset, count));
+    }
+
+    // The body is framed in chunks by the caller, so chunked mode changes nothing here.
+    public void FS(bool chunked)
+    {
+    }
+
+    // receiving
+    private bool ReadMore()
+    {
+      if (stream == null)
+        return false;
+      if (inStart + inCount + inSize > inBuf.Length)
+      {
+        byte[] grown = inCount + inSize > inBuf.Length ? new byte[inCount + inSize] : inBuf;
+        Buffer.BlockCopy(inBuf, inStart, grown, 0, inCount);
+        inBuf = grown;
+        inStart = 0;
+      }
+      int n;
+      try
+      {
+        n = stream.Read(inBuf, inStart + inCount, inSize);
+      }
+      catch (Exception ex) when (ex is IOException || ex is SocketException || ex is ObjectDisposedException)
+      {
+        throw Failure(ex, "Cannot receive data");
+      }
+      inCount += n;
+      return n > 0;
+    }
+
+    private int Find(byte[] pattern)
+    {
+      for (int i = inStart, last = inStart + inCount - pattern.Length; i <= last; i++)
+      {
+        int j = 0;
+        while (j < pattern.Length && inBuf[i + j] == pattern[j])
+          j++;
+        if (j == pattern.Length)
+          return i - inStart;
+      }
+      return -1;
+    }
+
+    private byte[] Take(int count, int skip)
+    {
+      byte[] data = CertUtil.F(inBuf, inStart, count);
+      inStart += count + skip;
+      inCount -= count + skip;
+      return data;
+    }
+
+    // hands buffered data to ProcessResponseData while it is accepted
+    private bool Deliver()
+    {
+      bool delivered = false;
+      while (acceptData && inCount > 0)
+      {
+        bool line = lineMode && eol.Length > 0;
+        int end = line ? Find(eol) : -1;
+        if (line && end < 0 && inCount < inSize)
+          break; // the rest of the line has not come yet
+        int count = !line ? Math.Min(inCount, ni.limit > 0 ? ni.limit : inSize) : end < 0 ? inCount : end;
+        byte[] data = Take(count, end < 0 ? 0 : eol.Length);
+        delivered = true;
+        ProcessResponseData(data, line);
+      }
+      return delivered;
+    }
+
+    // reads one CRLF line, which is not handed to ProcessResponseData
+    public string FH()
+    {
+      int end;
+      while ((end = Find(kg)) < 0 && ReadMore())
+      {
+      }
+      pe = CertUtil.FC(end < 0 ? Take(inCount, 0) : Take(end, kg.Length));
+      if (end < 0)
+        Close(0, "Connection closed by the server.", true);
+      return pe;
+    }
+
+    void ITimeoutSettings.FH()
+    {
+      if (Deliver() || stream == null)
+        return;
+      if (ReadMore())
+        Deliver();
+      else
+        Close(0, "Connection closed by the server.", false);
+    }
+
+    void ITimeoutSettings.FP()
+    {
+      if (!Deliver() && socket != null && socket.Poll(0, SelectMode.SelectRead))
+        ((ITimeoutSettings)this).FH();
+    }
+
+    void ITimeoutSettings.DoEvents()
+    {
+      ((ITimeoutSettings)this).FP();
+    }
+
+    // upload sources and download targets
+    public void NZ(Stream source) { k = Wrap(source); }
+    public void NJ(Stream target) { e = Wrap(target); }
+    public void NS(string path) { uz = path == null ? kb : path; }
+    public void Nl(string path) { N = path == null ? kb : path; }
+    public string No() { return N; }
+    public bool Nl() { return N.Length > 0 || e != null; }
+
+    private static SplistStream Wrap(Stream plain)
+    {
+      return plain == null || plain is SplistStream ? (SplistStream)plain : new SplistStream(plain);
+    }
+
+    // size of the upload stream or AttachedFile, 0 when unknown
+    public long NJ()
+    {
+      if (k != null)
+        return k.CanSeek ? k.Length - k.Position : 0;
+      try
+      {
+        return uz.Length > 0 ? new FileInfo(uz).Length : 0;
+      }
+      catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is ArgumentException || ex is NotSupportedException)
+      {
+        throw new CertException(ex, 151, "Cannot open AttachedFile: " + ex.Message);
+      }
+    }
+
+    public void IF(long offset)
+    {
+      NS();
+      try
+      {
+        localFile = new FileStream(N, offset > 0 ? FileMode.OpenOrCreate : FileMode.Create, FileAccess.Write);
+        localFile.Seek(offset, SeekOrigin.Begin);
+      }
+      catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is ArgumentException || ex is NotSupportedException)
+      {
+        throw new CertException(ex, 303, "Cannot open LocalFile: " + ex.Message);
+      }
+    }
+
+    public void x(byte[] buffer, int offset, int count, byte[] extra)
+    {
+      Stream target = localFile != null ? localFile : e;
+      if (target == null)
+        return;
+      try
+      {
+        target.Write(buffer, offset, count);
+        target.Write(extra, 0, extra.Length);
+      }
+      catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException || ex is NotSupportedException)
+      {
+        throw new CertException(ex, 303, "Cannot write the downloaded data: " + ex.Message);
+      }
+    }
+
+    // closes the LocalFile opened for this response
+    public void NS()
+    {
+      if (localFile != null)
+      {
+        try
+        {
+          localFile.Close();
+        }
+        catch (IOException)
+        {
+        }
+        localFile = null;
+      }
+    }
+
+    public void NH()
+    {
+      vd = 0;
+    }
+
+    // reports an error that does not end the operation
+    public void Nl(CertException error)
+    {
+      RaiseError(error.GetErrorCode(), error.GetErrorMessage());
+    }
+
+    public override void Dispose2(bool disposing)
+    {
+      Close(0, "Connection closed.", true);
+      NS();
+      base.Dispose2(disposing);
+    }
+
+    // hooks: Connected, ConnectionStatus, Error, Disconnected, transfers
+    public virtual void RaiseMessage(int code, string text) { }
+    public virtual void RaiseRedirect(string name, int code, string text, string extra) { }
+    public virtual void RaiseError(int code, string text) { }
+    public virtual void RaiseWarning(int code, string text) { }
+    public virtual void RaiseStatus(int direction) { }
+    public virtual void RaiseProgress(int direction) { }
+    public virtual void RaiseTransfer(int direction, long transferred, byte[] data) { }
+    public virtual void ProcessData(int direction, byte[] data) { RaiseTransfer(direction, vd, data); }
+    public virtual void ProcessResponseData(byte[] data, bool isLine) { }
+    public virtual void FireSSLStatus(string message) { }
+    // accept[0] holds the default decision (the chain verifies, or it is SslAcceptServerCert)
+    public virtual void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) { }
+  }
+
+  internal class TransferProgress
+  {
+    public long V; // expected total
+
+    public int NW(long transferred)
+    {
+      return V > 0 ? (int)Math.Min(100, transferred * 100 / V) : 0;
+    }
+  }
+
+  internal class LineReceiver
+  {
+    public bool receiving; // a response is being read
+    public int limit; // most bytes handed over at once, 0 for the buffer size
+
+    public void FQ(bool receiving) { this.receiving = receiving; }
+    public void Fd(int length) { limit = length; }
+  }
+
+  internal class RequestEncoder
+  {
+    private HttpClientBase owner;
+
+    public RequestEncoder(HttpClientBase owner) { this.owner = owner; }
+    public byte[] K(string text) { return owner.useUtf8 ? CertUtil.FG(text) : CertUtil.FT(text); }
+  }
+
+  internal class HeaderParser
+  {
+    public void m(ObjectList headers, string text)
+    {
+      foreach (string line in text.Replace("\r\n", "\n").Split('\n'))
+      {
+        if (line.Length == 0)
+          continue;
+        if (NB(line).Length == 0 && headers.d() > 0)
+          ((HeaderEntry)headers.Q()).W(NK(line));
+        else
+          headers.Y(new HeaderEntry(NB(line), NK(line)));
+      }
+    }
+
+    // a continuation line, starting with a blank, has no name
+    public string NB(string line)
+    {
+      int colon = line.IndexOf(':');
+      return colon < 0 || line[0] == ' ' || line[0] == '\t' ? IConfigSource.kb : line.Substring(0, colon).Trim();
+    }
+
+    public string NK(string line)
+    {
+      return (NB(line).Length == 0 ? line : line.Substring(line.IndexOf(':') + 1)).Trim();
+    }
+
+    public HeaderEntry d(ObjectList headers, string name)
+    {
+      foreach (HeaderEntry header in headers)
+        if (CertUtil.W(header.H(), name))
+          return header;
+      return null;
+    }
+  }
+
+  internal class NonceSource
+  {
+    public long d()
+    {
+      byte[] bytes = new byte[8];
+      using (RandomNumberGenerator random = RandomNumberGenerator.Create())
+        random.GetBytes(bytes);
+      return BitConverter.ToInt64(bytes, 0);
+    }
+  }
+}
