@@ -2,7 +2,7 @@ namespace CertStore {
   using System.Net.Sockets;
   using nsoftware.InSP;
 
-  internal sealed class ColumnDetails {
+  internal sealed class ColumnDetails : System.IDisposable, IPropertyDescriber {
     private bool required;
     private bool hidden;
     private TextBuilder columnName;
@@ -88,6 +88,17 @@ namespace CertStore {
 
     public object Clone() {
       return MemberwiseClone();
+    }
+
+    public void Dispose() {
+    }
+
+    public string[] GetDescriptiveProps() {
+      return new string[0];
+    }
+
+    public bool GetShouldSerialize() {
+      return false;
     }
 
   }

@@ -74,19 +74,19 @@ namespace CertStore
             isReady = true;
             useCookies = false;
 
-            includedFields.Assign("Title,ID,Created");
-            websService.Assign("_vti_bin/Webs.asmx");
-            listsService.Assign("_vti_bin/Lists.asmx");
-            viewsService.Assign("_vti_bin/Views.asmx");
-            userGroupService.Assign("_vti_bin/UserGroup.asmx");
-            adminService.Assign("_vti_adm/Admin.asmx");
-            workflowService.Assign("_vti_bin/Workflow.asmx");
-            sharedSearchService.Assign("_vti_bin/spsearch.asmx");
-            searchService.Assign("_vti_bin/search.asmx");
-            copyService.Assign("_vti_bin/copy.asmx");
-            versionsService.Assign("_vti_bin/versions.asmx");
+            includedFields.NZ("Title,ID,Created");
+            websService.NZ("_vti_bin/Webs.asmx");
+            listsService.NZ("_vti_bin/Lists.asmx");
+            viewsService.NZ("_vti_bin/Views.asmx");
+            userGroupService.NZ("_vti_bin/UserGroup.asmx");
+            adminService.NZ("_vti_adm/Admin.asmx");
+            workflowService.NZ("_vti_bin/Workflow.asmx");
+            sharedSearchService.NZ("_vti_bin/spsearch.asmx");
+            searchService.NZ("_vti_bin/search.asmx");
+            copyService.NZ("_vti_bin/copy.asmx");
+            versionsService.NZ("_vti_bin/versions.asmx");
 
-            cookies.Clear();
+            cookies.Nl();
             ResetState();
         }
 
@@ -97,8 +97,8 @@ namespace CertStore
         {
             ResetSoap();
             SetTransferredDataLimit(0L);
-            ApplyUsername(username.GetText());
-            ApplyPassword(password.GetText());
+            ApplyUsername(username.NH());
+            ApplyPassword(password.NH());
         }
 
         protected internal override void AppendExtraHeaders(RequestBuilder request)
@@ -115,9 +115,9 @@ namespace CertStore
          */
         public override void RaiseRedirectCheck(String location, bool[] retry)
         {
-            if (retry[0] && useCookies && cookies.GetLength() > 0)
+            if (retry[0] && useCookies && cookies.NJ() > 0)
             {
-                IRequestOptions e = new IRequestOptions("HttpCookies=" + cookies.GetText());
+                IRequestOptions e = new IRequestOptions("HttpCookies=" + cookies.NH());
                 GetConfig(e);
             }
         }
@@ -129,20 +129,20 @@ namespace CertStore
 
         public void SetUsername(String value)
         {
-            username.Assign(value);
+            username.NZ(value);
         }
 
         public void SetPassword(String value)
         {
-            password.Assign(value);
+            password.NZ(value);
         }
 
         public void SetServerUrl(String value)
         {
-            serverUrl.Assign(value);
-            if (!serverUrl.HasSuffix("/"))
+            serverUrl.NZ(value);
+            if (!serverUrl.Ix("/"))
             {
-                serverUrl.Append("/");
+                serverUrl.NW("/");
             }
         }
 
@@ -177,17 +177,17 @@ namespace CertStore
 
         public String GetUsername()
         {
-            return username.GetText();
+            return username.NH();
         }
 
         public String GetPassword()
         {
-            return password.GetText();
+            return password.NH();
         }
 
         public String GetServerUrl()
         {
-            return serverUrl.GetText();
+            return serverUrl.NH();
         }
 
         /**
@@ -195,7 +195,7 @@ namespace CertStore
          */
         protected internal void ValidateServer()
         {
-            if (serverUrl.GetLength() == 0 && siteUrl.GetLength() == 0)
+            if (serverUrl.NJ() == 0 && siteUrl.NJ() == 0)
             {
                 throw new CertException(905, "Please provide a URL for the SharePoint server.");
             }
@@ -209,41 +209,41 @@ namespace CertStore
         protected internal void CheckSoapErrors(String method, String methodAttribute)
         {
             TextBuilder attribute = new TextBuilder();
-            attribute.Assign(methodAttribute);
+            attribute.NZ(methodAttribute);
             TextBuilder xmlbuf = new TextBuilder();
-            xmlbuf.Assign("/soap:Envelope/soap:Body/");
-            xmlbuf.Append(method);
-            xmlbuf.Append("Response/");
-            xmlbuf.Append(method);
-            xmlbuf.Append("Result/Results/");
+            xmlbuf.NZ("/soap:Envelope/soap:Body/");
+            xmlbuf.NW(method);
+            xmlbuf.NW("Response/");
+            xmlbuf.NW(method);
+            xmlbuf.NW("Result/Results/");
 
-            if (attribute.GetLength() != 0)
+            if (attribute.NJ() != 0)
             {
-                xmlbuf.Append(methodAttribute);
-                xmlbuf.Append("/");
+                xmlbuf.NW(methodAttribute);
+                xmlbuf.NW("/");
             }
 
-            if (HasXPath(xmlbuf.GetText()))
+            if (HasXPath(xmlbuf.NH()))
             {
                 /* If the "Results" exists and not empty, it could contain status
                  * information and error information
                  */
 
                 TextBuilder xml = new TextBuilder();
-                SetXPath(xmlbuf.GetText());
+                SetXPath(xmlbuf.NH());
                 int n = GetXChildCount();
 
                 for (int i = 1; i <= n; i++)
                 {
-                    xml.Assign(xmlbuf.GetText());
-                    xml.Append("[");
-                    xml.Append(i);
-                    xml.Append("]/ErrorText");
+                    xml.NZ(xmlbuf.NH());
+                    xml.NW("[");
+                    xml.NJ(i);
+                    xml.NW("]/ErrorText");
 
-                    if (HasXPath(xml.GetText()))
+                    if (HasXPath(xml.NH()))
                     {
                         /* A node named "ErrorText" is found, raise error */
-                        SetXPath(xml.GetText());
+                        SetXPath(xml.NH());
                         throw new CertException(909, GetXText());
                     }
                 }
@@ -252,32 +252,32 @@ namespace CertStore
 
         protected internal void EncodeXmlName(TextBuilder xmlBuffer, TextBuilder resultBuffer)
         {
-            resultBuffer.Clear();
-            for (int i = 0; i < xmlBuffer.GetLength(); i++)
+            resultBuffer.Nl();
+            for (int i = 0; i < xmlBuffer.NJ(); i++)
             {
                 if (xmlBuffer.At(i) == ' ')
                 {
-                    resultBuffer.Append("_x0020_");
+                    resultBuffer.NW("_x0020_");
                 }
                 else if (xmlBuffer.At(i) == '&')
                 {
-                    resultBuffer.Append("_x0026_");
+                    resultBuffer.NW("_x0026_");
                 }
                 else if (xmlBuffer.At(i) == '\'')
                 {
-                    resultBuffer.Append("_x0027_");
+                    resultBuffer.NW("_x0027_");
                 }
                 else if (xmlBuffer.At(i) == '-')
                 {
-                    resultBuffer.Append("_x002d_");
+                    resultBuffer.NW("_x002d_");
                 }
                 else if (xmlBuffer.At(i) == '{')
                 {
-                    resultBuffer.Append("_x007b_");
+                    resultBuffer.NW("_x007b_");
                 }
                 else if (xmlBuffer.At(i) == '}')
                 {
-                    resultBuffer.Append("_x007d_");
+                    resultBuffer.NW("_x007d_");
                 }
                 else
                 {
@@ -306,23 +306,23 @@ namespace CertStore
             TextBuilder actionHeader = new TextBuilder();
 
             Config("MethodNamespacePrefix=");
-            SetMethod(method);
-            methodNamespace.Assign("http://schemas.microsoft.com/sharepoint/soap/");
-            methodNamespace.Append(prefix);
+            SetMethodName(method);
+            methodNamespace.NZ("http://schemas.microsoft.com/sharepoint/soap/");
+            methodNamespace.NW(prefix);
 
             ApplyPassword(GetPassword());
             ApplyUsername(GetUsername());
-            actionHeader.Assign("http://schemas.microsoft.com/sharepoint/soap/");
-            actionHeader.Append(prefix);
-            actionHeader.Append(method);
+            actionHeader.NZ("http://schemas.microsoft.com/sharepoint/soap/");
+            actionHeader.NW(prefix);
+            actionHeader.NW(method);
 
-            SetMethodUri(methodNamespace.GetText());
-            SetSoapAction(actionHeader.GetText());
-            xmlBuffer.Assign("/soap:Envelope/soap:Body/");
-            xmlBuffer.Append(method);
-            xmlBuffer.Append("Response/");
-            xmlBuffer.Append(method);
-            xmlBuffer.Append("Result");
+            SetMethodUri(methodNamespace.NH());
+            SetSoapAction(actionHeader.NH());
+            xmlBuffer.NZ("/soap:Envelope/soap:Body/");
+            xmlBuffer.NW(method);
+            xmlBuffer.NW("Response/");
+            xmlBuffer.NW(method);
+            xmlBuffer.NW("Result");
         }
 
         /**
@@ -345,7 +345,7 @@ namespace CertStore
 
             if (postData != null)
             {
-                SetUploadData(CertUtil.GetBytes(postData));
+                SetUploadData(CertUtil.FG(postData));
                 ApplyServerUrl(url);
                 PerformAction(2);
             }
@@ -357,7 +357,7 @@ namespace CertStore
             }
 
             isReady = true;
-            return CertUtil.GetString(base.GetTransferredData());
+            return CertUtil.Fx(base.GetTransferredData());
         }
 
         /** Reads file and fills in the data (for uploading file to the server)*/
@@ -369,7 +369,7 @@ namespace CertStore
                 FileUploadSource f = new FileUploadSource(file);
                 byte[] b = new byte[(int)file.GetSize()];
                 f.Read(b, 0, (int)file.GetSize());
-                fileContent.Write(b);
+                fileContent.IV(b);
             }
             catch (System.IO.FileNotFoundException)
             {
@@ -391,56 +391,56 @@ namespace CertStore
                 /* Checks whether 'SharePoint url' has been set */
                 ValidateServer();
 
-                if (siteUrl.GetLength() > 0)
+                if (siteUrl.NJ() > 0)
                 {
-                    ApplyServerUrl(siteUrl.GetText());
+                    ApplyServerUrl(siteUrl.NH());
                 }else
                 {
-                    url.Assign(serverUrl.GetText());
-                    url.Append(servicePath);
-                    ApplyServerUrl(url.GetText());
+                    url.NZ(serverUrl.NH());
+                    url.NW(servicePath);
+                    ApplyServerUrl(url.NH());
                 }
 
                 if (useCookies)
                 {
-                     if (cookies.GetLength() == 0)
+                     if (cookies.NJ() == 0)
                          AcquireCookies();
-                    if (cookies.GetLength() == 0)
+                    if (cookies.NJ() == 0)
                         throw new CertException(909, "Failed to get security cookies of SPOnline.");
                     /* Get security cookies */
-                    IRequestOptions ecl = new IRequestOptions("HttpCookies=" + cookies.GetText());
+                    IRequestOptions ecl = new IRequestOptions("HttpCookies=" + cookies.NH());
                     GetConfig(ecl);
                 }
 
                 /* Sends request */
-                DoRequest(1);
+                ExecuteStep(1);
                 /* Receives response */
                 ValidateResponse();
             } catch (CertException e)
             {
-                err.Assign(GetReturnedContentType());
-                if (err.IndexOf("xml") > -1)
+                err.NZ(GetReturnedContentType());
+                if (err.IE("xml") > -1)
                 {
-                    splash.Assign(GetFaultString());
+                    splash.NZ(GetFaultString());
                     if (NJ(GetFaultCode()) > 0)
                     {
                         /* add status if available */
-                        splash.Append(" (");
-                        splash.Append(GetFaultCode());
-                        splash.Append(")");
+                        splash.NW(" (");
+                        splash.NW(GetFaultCode());
+                        splash.NW(")");
                     }
-                    else if (splash.Is("Guid should contain 32 digits with 4 dashes (xxxxxxxx-xxxx-xxxx-xxxx-xxxxxxxxxxxx)."))
+                    else if (splash.II("Guid should contain 32 digits with 4 dashes (xxxxxxxx-xxxx-xxxx-xxxx-xxxxxxxxxxxx)."))
                     {
-                        splash.Append("  Please check the list name.");
+                        splash.NW("  Please check the list name.");
                     }
-                    else if (NJ(splash.GetText()) == 0 && NJ(GetFaultActor()) > 0 && NJ(GetFaultDetail()) > 0)
+                    else if (NJ(splash.NH()) == 0 && NJ(GetFaultActor()) > 0 && NJ(GetFaultDetail()) > 0)
                     {
-                        splash.Assign(GetFaultActor());
-                        splash.Append(" (");
-                        splash.Append(GetFaultDetail());
-                        splash.Append(")");
+                        splash.NZ(GetFaultActor());
+                        splash.NW(" (");
+                        splash.NW(GetFaultDetail());
+                        splash.NW(")");
                     }
-                    throw new CertException(909, splash.GetText());
+                    throw new CertException(909, splash.NH());
                 } else if (base.GetTransferredData().Length > 0 && e.GetErrorCode() == 201)
                 {
                     throw new CertException(910, "The response did not contain valid XML.");
@@ -478,75 +478,75 @@ namespace CertStore
         protected internal void EscapeXml(TextBuilder input)
         {
             TextBuilder tempBuffer = new TextBuilder();
-            for (int i = 0; i < input.GetLength(); i++)
+            for (int i = 0; i < input.NJ(); i++)
             {
                 if (input.At(i) == '&')
                 {//38
-                    if (i < input.GetLength() - 4 && input.At(i + 1) == 'a' && input.At(i + 2) == 'm'
+                    if (i < input.NJ() - 4 && input.At(i + 1) == 'a' && input.At(i + 2) == 'm'
                             && input.At(i + 3) == 'p' && input.At(i + 4) == ';')
                     {
-                        tempBuffer.Append("&amp;");
+                        tempBuffer.NW("&amp;");
                         i = i + 4;
                     }
-                    else if (i < input.GetLength() - 5 && input.At(i + 1) == 'a' && input.At(i + 2) == 'p'
+                    else if (i < input.NJ() - 5 && input.At(i + 1) == 'a' && input.At(i + 2) == 'p'
                             && input.At(i + 3) == 'o' && input.At(i + 4) == 's' && input.At(i + 5) == ';')
                     {
-                        tempBuffer.Append("&apos;");
+                        tempBuffer.NW("&apos;");
                         i = i + 5;
                     }
-                    else if (i < input.GetLength() - 5 && input.At(i + 1) == 'q' && input.At(i + 2) == 'u'
+                    else if (i < input.NJ() - 5 && input.At(i + 1) == 'q' && input.At(i + 2) == 'u'
                             && input.At(i + 3) == 'o' && input.At(i + 4) == 't' && input.At(i + 5) == ';')
                     {
-                        tempBuffer.Append("&quot;");
+                        tempBuffer.NW("&quot;");
                         i = i + 5;
                     }
-                    else if (i < input.GetLength() - 3 && input.At(i + 1) == 'l' && input.At(i + 2) == 't'
+                    else if (i < input.NJ() - 3 && input.At(i + 1) == 'l' && input.At(i + 2) == 't'
                             && input.At(i + 3) == ';')
                     {
-                        tempBuffer.Append("&lt;");
+                        tempBuffer.NW("&lt;");
                         i = i + 3;
                     }
-                    else if (i < input.GetLength() - 3 && input.At(i + 1) == 'g' && input.At(i + 2) == 't'
+                    else if (i < input.NJ() - 3 && input.At(i + 1) == 'g' && input.At(i + 2) == 't'
                             && input.At(i + 3) == ';')
                     {
-                        tempBuffer.Append("&gt;");
+                        tempBuffer.NW("&gt;");
                         i = i + 3;
                     }
                     else
                     {
-                        tempBuffer.Append("&amp;");
+                        tempBuffer.NW("&amp;");
                     }
                 }
                 else if (input.At(i) == '\'')
                 {//39
-                    tempBuffer.Append("&apos;");
+                    tempBuffer.NW("&apos;");
                 }
                 else if (input.At(i) == '"')
                 {//34
-                    tempBuffer.Append("&quot;");
+                    tempBuffer.NW("&quot;");
                 }
                 else if (input.At(i) == '<')
                 {//60
-                    tempBuffer.Append("&lt;");
+                    tempBuffer.NW("&lt;");
                 }
                 else if (input.At(i) == '>')
                 {//62
-                    tempBuffer.Append("&gt;");
+                    tempBuffer.NW("&gt;");
                 }
                 else
                 {
                     tempBuffer.Append(input.At(i));
                 }
             }
-            input.Assign(tempBuffer);
+            input.Ir(tempBuffer);
         }
 
         protected internal void SetField(String fieldNodeValue, String fieldValue)
         {
             TextBuilder tempFieldValue = new TextBuilder();
-            tempFieldValue.Assign(fieldValue);
+            tempFieldValue.NZ(fieldValue);
             EscapeXml(tempFieldValue);
-            SetXmlValue(fieldNodeValue, tempFieldValue.GetText());
+            SetXmlValue(fieldNodeValue, tempFieldValue.NH());
         }
 
         protected internal void SetFieldRaw(String fieldNodeValue, String fieldValue)
@@ -557,15 +557,15 @@ namespace CertStore
         private void GenerateSoapID(TextBuilder paramName)
         {
             String soap_id = System.Guid.NewGuid().ToString();
-            paramName.Assign(soap_id);
+            paramName.NZ(soap_id);
         }
 
         private void GenerateRequestTimeStampAndExpiredTime(TextBuilder createdTime, TextBuilder expiredTime)
         {
             DateFormatter created = new DateFormatter();
             String dtFormat = "yyyy-MM-dd'T'HH:mm:ss'Z'";
-            createdTime.Assign(created.Format(dtFormat));
-            expiredTime.Assign(created.Format(dtFormat));
+            createdTime.NZ(created.Format(dtFormat));
+            expiredTime.NZ(created.Format(dtFormat));
         }
 
         protected internal void AcquireCookies()
@@ -581,85 +581,85 @@ namespace CertStore
             TextBuilder guid = new TextBuilder();
             TextBuilder rstMessage = new TextBuilder();
 
-            httpClient.SetUrl(serverUrl.GetText());
-            addr.Assign(serverUrl.GetText());
+            httpClient.SetUrl(serverUrl.NH());
+            addr.NZ(serverUrl.NH());
             int index;
             if (NJ(httpClient.GetRequestPath()) > 0 && Q(httpClient.GetRequestPath(), "/") != 0)
             {
-                index = addr.IndexOf(httpClient.GetRequestPath());
+                index = addr.IE(httpClient.GetRequestPath());
                 if (index != -1)
-                    addr.KeepRange(0, index);
+                    addr.u(0, index);
             }
-            if (!addr.HasSuffix("/"))
+            if (!addr.Ix("/"))
                 addr.Append('/');
-            sharepointSiteRoot.Assign(addr.GetText());
-            sharepointSiteRoot.Append("_forms/default.aspx?wa=wsignin1.0");
+            sharepointSiteRoot.NZ(addr.NH());
+            sharepointSiteRoot.NW("_forms/default.aspx?wa=wsignin1.0");
             httpClient.SetUrl(IConfigSource.kb);
-            cookies.Clear();
+            cookies.Nl();
 
             GenerateSoapID(guid);
             GenerateRequestTimeStampAndExpiredTime(strCreatedTime, strExpiredTime);
-            rstMessage.Append("\r\n<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\"");
-            rstMessage.Append("");
-            rstMessage.Append("\r\n    xmlns:u=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd\">");
-            rstMessage.Append("\r\n    <s:Header>");
-            rstMessage.Append("\r\n        <a:Action s:mustUnderstand=\"1\">http://schemas.xmlsoap.org/ws/2005/02/trust/RST/Issue");
-            rstMessage.Append("\r\n        </a:Action>");
-            rstMessage.Append("\r\n        <a:MessageID>urn:uuid:PARAM_GUID</a:MessageID>");
-            rstMessage.Append("\r\n        <a:ReplyTo>");
-            rstMessage.Append("\r\n            <a:Address>http://www.w3.org/2005/08/addressing/anonymous</a:Address>");
-            rstMessage.Append("\r\n        </a:ReplyTo>");
-            rstMessage.Append("\r\n        <a:To s:mustUnderstand=\"1\">PARAM_STSENDPOINT</a:To>");
-            rstMessage.Append("\r\n        <o:Security s:mustUnderstand=\"1\"");
-            rstMessage.Append("\r\n            xmlns:o=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd\">");
-            rstMessage.Append("\r\n            <u:Timestamp u:Id=\"_0\">");
-            rstMessage.Append("\r\n                <u:Created>PARAM_CREATEDTIME</u:Created>");
-            rstMessage.Append("\r\n                <u:Expires>PARAM_EXPIREDTIME</u:Expires>");
-            rstMessage.Append("\r\n            </u:Timestamp>");
-            rstMessage.Append("\r\n            <o:UsernameToken u:Id=\"uuid-14bed392-2320-44ae-859d-fa4ec83df57a-1\">");
-            rstMessage.Append("\r\n                <o:Username>PARAM_USERNAME</o:Username>");
-            rstMessage.Append("\r\n                <o:Password Type=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordText\">PARAM_PASSWORD</o:Password>");
-            rstMessage.Append("\r\n            </o:UsernameToken>");
-            rstMessage.Append("\r\n        </o:Security>");
-            rstMessage.Append("\r\n    </s:Header>");
-            rstMessage.Append("\r\n    <s:Body>");
-            rstMessage.Append("\r\n        <t:RequestSecurityToken xmlns:t=\"http://schemas.xmlsoap.org/ws/2005/02/trust\">");
-            rstMessage.Append("\r\n            <wsp:AppliesTo xmlns:wsp=\"http://schemas.xmlsoap.org/ws/2004/09/policy\">");
-            rstMessage.Append("\r\n                <a:EndpointReference>");
-            rstMessage.Append("\r\n                    <a:Address>PARAM_ENDPOINT</a:Address>");
-            rstMessage.Append("\r\n                </a:EndpointReference>");
-            rstMessage.Append("\r\n            </wsp:AppliesTo>");
-            rstMessage.Append("\r\n            <t:RequestType>http://schemas.xmlsoap.org/ws/2005/02/trust/Issue");
-            rstMessage.Append("\r\n            </t:RequestType>");
-            rstMessage.Append("\r\n        </t:RequestSecurityToken>");
-            rstMessage.Append("\r\n    </s:Body>");
-            rstMessage.Append("\r\n</s:Envelope>");
+            rstMessage.NW("\r\n<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\"");
+            rstMessage.NW("\r\n    xmlns:a=\"http://www.w3.org/2005/08/addressing\"");
+            rstMessage.NW("\r\n    xmlns:u=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd\">");
+            rstMessage.NW("\r\n    <s:Header>");
+            rstMessage.NW("\r\n        <a:Action s:mustUnderstand=\"1\">http://schemas.xmlsoap.org/ws/2005/02/trust/RST/Issue");
+            rstMessage.NW("\r\n        </a:Action>");
+            rstMessage.NW("\r\n        <a:MessageID>urn:uuid:PARAM_GUID</a:MessageID>");
+            rstMessage.NW("\r\n        <a:ReplyTo>");
+            rstMessage.NW("\r\n            <a:Address>http://www.w3.org/2005/08/addressing/anonymous</a:Address>");
+            rstMessage.NW("\r\n        </a:ReplyTo>");
+            rstMessage.NW("\r\n        <a:To s:mustUnderstand=\"1\">PARAM_STSENDPOINT</a:To>");
+            rstMessage.NW("\r\n        <o:Security s:mustUnderstand=\"1\"");
+            rstMessage.NW("\r\n            xmlns:o=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd\">");
+            rstMessage.NW("\r\n            <u:Timestamp u:Id=\"_0\">");
+            rstMessage.NW("\r\n                <u:Created>PARAM_CREATEDTIME</u:Created>");
+            rstMessage.NW("\r\n                <u:Expires>PARAM_EXPIREDTIME</u:Expires>");
+            rstMessage.NW("\r\n            </u:Timestamp>");
+            rstMessage.NW("\r\n            <o:UsernameToken u:Id=\"uuid-14bed392-2320-44ae-859d-fa4ec83df57a-1\">");
+            rstMessage.NW("\r\n                <o:Username>PARAM_USERNAME</o:Username>");
+            rstMessage.NW("\r\n                <o:Password Type=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordText\">PARAM_PASSWORD</o:Password>");
+            rstMessage.NW("\r\n            </o:UsernameToken>");
+            rstMessage.NW("\r\n        </o:Security>");
+            rstMessage.NW("\r\n    </s:Header>");
+            rstMessage.NW("\r\n    <s:Body>");
+            rstMessage.NW("\r\n        <t:RequestSecurityToken xmlns:t=\"http://schemas.xmlsoap.org/ws/2005/02/trust\">");
+            rstMessage.NW("\r\n            <wsp:AppliesTo xmlns:wsp=\"http://schemas.xmlsoap.org/ws/2004/09/policy\">");
+            rstMessage.NW("\r\n                <a:EndpointReference>");
+            rstMessage.NW("\r\n                    <a:Address>PARAM_ENDPOINT</a:Address>");
+            rstMessage.NW("\r\n                </a:EndpointReference>");
+            rstMessage.NW("\r\n            </wsp:AppliesTo>");
+            rstMessage.NW("\r\n            <t:RequestType>http://schemas.xmlsoap.org/ws/2005/02/trust/Issue");
+            rstMessage.NW("\r\n            </t:RequestType>");
+            rstMessage.NW("\r\n        </t:RequestSecurityToken>");
+            rstMessage.NW("\r\n    </s:Body>");
+            rstMessage.NW("\r\n</s:Envelope>");
 
             TextBuilder escapedUsername = new TextBuilder();
-            escapedUsername.Assign(GetUsername());
+            escapedUsername.NZ(GetUsername());
             EscapeXml(escapedUsername);
             TextBuilder escapedPassword = new TextBuilder();
-            escapedPassword.Assign(GetPassword());
+            escapedPassword.NZ(GetPassword());
             EscapeXml(escapedPassword);
 
             /* Create security tokens---xml format */
-            rstMessage.Replace("PARAM_GUID", guid.GetText());
+            rstMessage.Replace("PARAM_GUID", guid.NH());
             rstMessage.Replace("PARAM_STSENDPOINT", stsEndPoint);
-            rstMessage.Replace("PARAM_CREATEDTIME", strCreatedTime.GetText());
-            rstMessage.Replace("PARAM_EXPIREDTIME", strExpiredTime.GetText());
-            rstMessage.Replace("PARAM_USERNAME", escapedUsername.GetText());
-            rstMessage.Replace("PARAM_PASSWORD", escapedPassword.GetText());
-            rstMessage.Replace("PARAM_ENDPOINT", addr.GetText());
+            rstMessage.Replace("PARAM_CREATEDTIME", strCreatedTime.NH());
+            rstMessage.Replace("PARAM_EXPIREDTIME", strExpiredTime.NH());
+            rstMessage.Replace("PARAM_USERNAME", escapedUsername.NH());
+            rstMessage.Replace("PARAM_PASSWORD", escapedPassword.NH());
+            rstMessage.Replace("PARAM_ENDPOINT", addr.NH());
 
             /* Request user credential security token: url */
             httpClient.SetAuthScheme(0);
             httpClient.SetContentType("application/soap+xml; charset=utf-8");
             httpClient.useUtf8 = true;
-            httpClient.SetUploadData(CertUtil.EncodeString(rstMessage.GetText()));
+            httpClient.SetUploadData(CertUtil.FG(rstMessage.NH()));
             httpClient.SetUrl(stsEndPoint);
             httpClient.PerformAction(2);
             stsReader.SetBuildDom(true);
-            stsReader.LoadXml(CertUtil.DecodeString(httpClient.GetTransferredData()));
+            stsReader.LoadXml(CertUtil.Fx(httpClient.GetTransferredData()));
 
             bool checkXpath = stsReader.HasXPath("/S:Envelope/S:Body/wst:RequestSecurityTokenResponse/wst:RequestedSecurityToken/wsse:BinarySecurityToken/");
             if (!checkXpath)
@@ -673,9 +673,9 @@ namespace CertStore
             /* Send the request token to the sign-in page with a POST request
             (application/x-www-form-urlencoded) and read the FedAuth and rtFa
             cookies of the response */
-            httpClient.SetUploadData(CertUtil.EncodeString(requestToken));
+            httpClient.SetUploadData(CertUtil.FG(requestToken));
             httpClient.SetContentType("application/x-www-form-urlencoded");
-            httpClient.SetUrl(sharepointSiteRoot.GetText());
+            httpClient.SetUrl(sharepointSiteRoot.NH());
             httpClient.SetFollowRedirects(base.GetFollowRedirects());
             try
             {
@@ -691,11 +691,11 @@ namespace CertStore
                 String cookieValue = httpClient.GetCookie(i).GetValue();
                 if (Q(cookieName, "FedAuth") != 0 && Q(cookieName, "rtFa") != 0)
                     continue;
-                if (cookies.GetLength() > 0)
-                    cookies.Append(";");
-                cookies.Append(cookieName);
-                cookies.Append("=");
-                cookies.Append(cookieValue);
+                if (cookies.NJ() > 0)
+                    cookies.NW(";");
+                cookies.NW(cookieName);
+                cookies.NW("=");
+                cookies.NW(cookieValue);
             }
         }
 
@@ -707,22 +707,22 @@ namespace CertStore
             TextBuilder tmpstr = new TextBuilder();
             String result = "";
 
-            tmpS1.Assign(Config("SoapResponse"));
-            if (tmpS1.GetLength() > 0)
+            tmpS1.NZ(Config("SoapResponse"));
+            if (tmpS1.NJ() > 0)
             {
-                tmpstr.Assign(str_xml);
-                int cnt = tmpstr.Find("@");
+                tmpstr.NZ(str_xml);
+                int cnt = tmpstr.IE("@");
                 if (cnt != -1)
                 {
-                    indexv.Assign(tmpstr.GetText());
-                    indexv.RemoveStart(cnt + 1);
-                    tmpstr.KeepRange(0, cnt);
+                    indexv.NZ(tmpstr.NH());
+                    indexv.IN(cnt + 1);
+                    tmpstr.u(0, cnt);
                 }
-                SetXPath(tmpstr.GetText());
+                SetXPath(tmpstr.NH());
 
-                if (!indexv.Is(""))
+                if (!indexv.II(""))
                 {
-                    result = GetValue(indexv.GetText());
+                    result = GetValue(indexv.NH());
                 }
                 else
                 {
@@ -734,69 +734,69 @@ namespace CertStore
 
         protected internal override String GetConfig(IRequestOptions param)
         {
-            if (param.Is("SoapResponse"))
+            if (param.P("SoapResponse"))
             {
-                if (param.IsGet())
+                if (param.m())
                 {
                     return this.GetSoapResponse();
                 }
             }
-            else if (param.Is("SoapRequest"))
+            else if (param.P("SoapRequest"))
             {
-                if (param.IsGet())
+                if (param.m())
                 {
                     return this.GetSoapRequest();
                 }
             }
-            else if (param.Is("TransferredHeaders"))
+            else if (param.P("TransferredHeaders"))
             {
-                if (param.IsGet())
+                if (param.m())
                 {
                     return base.GetResponseText();
                 }
             }
-            else if (param.Is("SiteURL"))
+            else if (param.P("SiteURL"))
             {
-                if (param.IsGet())
+                if (param.m())
                 {
-                    return siteUrl.GetText();
+                    return siteUrl.NH();
                 }
                 else
                 {
-                    siteUrl.Assign(param.Value());
+                    siteUrl.NZ(param.u());
                 }
             }
-            else if (param.Is("IncludedFields"))
+            else if (param.P("IncludedFields"))
             {
-                if (param.IsGet())
+                if (param.m())
                 {
-                    return includedFields.GetText();
+                    return includedFields.NH();
                 }
                 else
                 {
-                    includedFields.Assign(param.Value());
+                    includedFields.NZ(param.u());
                 }
             }
-            else if (param.Is("FullRequest") && param.IsGet())
+            else if (param.P("FullRequest") && param.m())
             {
                 if (!IsTransferLogEnabled())
                     throw new CertException(909, "You must set TransferredRequest to On first.");
-                return CertUtil.GetString(SentHeaders) + CertUtil.GetString(TransferLog.ToArray());
+                return CertUtil.Fx(SentHeaders) + CertUtil.Fx(TransferLog.ToArray());
             }
-            else if (param.Is("FullResponse") && param.IsGet())
+            else if (param.P("FullResponse") && param.m())
             {
-                return GetResponseStatusLine() + "\r\n" + base.GetResponseText() + "\r\n" + CertUtil.DecodeString(base.GetTransferredData());
+                return GetResponseStatusLine() + "\r\n" + base.GetResponseText() + "\r\n" + CertUtil.Fx(base.GetTransferredData());
             }
-            else if (param.Is("SPOnlineSecurityCookies") && param.IsGet())
+            else if (param.P("SPOnlineSecurityCookies") && param.m())
             {
                 AcquireCookies();
-                return cookies.GetText();
+                return cookies.NH();
             }
-            else if (param.Is("SPOnlineAuth"))
+            else if (param.P("SPOnlineAuth"))
             {
-                if (param.IsGet())
+                if (param.m())
                     return "" + useCookies;
-                EnableCookies(param.BoolValue());
+                EnableCookies(param.P());
             }
             else
             {

@@ -79,7 +79,7 @@ namespace CertStore {
       requestBody.NZ("");
       request.NZ("");
       pendingUpload = false;
-      base.IH();
+      base.InitializeEndpoints();
     }
 
     /// <summary>
@@ -107,20 +107,20 @@ namespace CertStore {
     private void PostRequest(TextBuilder body, TextBuilder result) {
       base.ResetRequest();
       this.SetFollowRedirects(1);
-      base.IW(base.IJ());
-      base.Il(base.IS());
+      base.ApplyUsername(base.GetUsername());
+      base.ApplyPassword(base.GetPassword());
       this.SetContentType("application/x-vermeer-urlencoded");
       this.SetExtraHeaders("X-Vermeer-Content-Type: application/x-vermeer-urlencoded");
       this.SetTransferredDataLimit(0L);
       // In this mode the security cookies must be present before posting. One refresh is tried,
       // and if the value is still empty the call fails with 909.
-      if (base.F) {
-        if (this.Y.NJ() == 0)
-          base.CF();
-        if (this.Y.NJ() == 0)
+      if (base.useCookies) {
+        if (this.cookies.NJ() == 0)
+          base.AcquireCookies();
+        if (this.cookies.NJ() == 0)
           throw new CertException(909, "Failed to get security cookies of SPOnline.");
-        IRequestOptions options = new IRequestOptions("HttpCookies=" + this.Y.NH());
-        this.ResolveParameter(options);
+        IRequestOptions options = new IRequestOptions("HttpCookies=" + this.cookies.NH());
+        this.GetConfig(options);
       }
       // The file is only attached when the upload flag was set by PutDocument, so other commands
       // never send file content.
@@ -129,15 +129,15 @@ namespace CertStore {
       this.SetUploadData(body.NW());
       // If the alternate endpoint is set it is used as is. Otherwise the request goes to
       // _vti_bin/_vti_aut/author.dll under the base URL.
-      if (amr.NJ() > 0) {
-        base.IJ(amr.NH());
+      if (siteUrl.NJ() > 0) {
+        base.ApplyServerUrl(siteUrl.NH());
         this.PerformAction(2);
       }
       else {
         TextBuilder url = new TextBuilder();
-        url.NZ(amq.NH());
+        url.NZ(serverUrl.NH());
         url.NW("_vti_bin/_vti_aut/author.dll");
-        base.IJ(url.NH());
+        base.ApplyServerUrl(url.NH());
         this.PerformAction(2);
       }
       result.IV(this.GetTransferredData());
@@ -241,7 +241,7 @@ namespace CertStore {
       this.CheckResponse(this.response.NH());
     }
 
-    public override void DeleteDocument(string remoteName) {
+    public void DeleteDocument(string remoteName) {
       this.CheckLibrary();
       if (remoteName.Length == 0)
         throw new CertException(908, "The remote filename you provided is invalid.");
@@ -266,21 +266,21 @@ namespace CertStore {
         throw new CertException(908, "The remote filename you provided is invalid.");
       base.ResetRequest();
       this.SetFollowRedirects(1);
-      base.IW(base.IJ());
-      base.Il(base.IS());
+      base.ApplyUsername(base.GetUsername());
+      base.ApplyPassword(base.GetPassword());
       if (this.e == null)
         ((HttpClientBase) this).Nl(this.GetRemoteFilename());
       // Without a version URL the library path of the current document is used. With one, that
       // exact version is fetched.
       if (this.versionUrl.NJ() == 0) {
-        this.request.NZ(this.amq.NH());
+        this.request.NZ(this.serverUrl.NH());
         this.request.IB(this.GetAsciiLibraryName());
         this.request.NW("/");
         this.request.IB(remoteName);
       }
       else
         this.request.Ir(this.versionUrl);
-      base.IJ(this.request.NH());
+      base.ApplyServerUrl(this.request.NH());
       this.PerformAction(1);
       // A version URL is used for one download only and is cleared afterwards, so the next
       // download falls back to the library path.
@@ -293,21 +293,21 @@ namespace CertStore {
       TextBuilder basePath = new TextBuilder();
       TextBuilder path = new TextBuilder();
       TextBuilder options = new TextBuilder();
-      base.IW();
+      base.ResetState();
       this.CheckLibrary();
-      this.J("GetListItems", basePath);
-      this.S("listName", this.GetListName());
-      this.S("viewName", "");
+      this.BuildRequest("GetListItems", basePath);
+      this.SetField("listName", this.GetListName());
+      this.SetField("viewName", "");
       // Items are ordered by ID, which the p_ID paging value relies on.
-      base.Z("query", "<Query><OrderBy><FieldRef Name=\"ID\" /></OrderBy></Query>");
+      base.SetFieldRaw("query", "<Query><OrderBy><FieldRef Name=\"ID\" /></OrderBy></Query>");
       TextBuilder viewFields = new TextBuilder();
       viewFields.NZ("<ViewFields><FieldRef Name=\"LinkFilename\" />");
       viewFields.NW("<FieldRef Name=\"FileRef\" /><FieldRef Name=\"Created_x0020_Date\" />");
       viewFields.NW("<FieldRef Name=\"Last_x0020_Modified\" /><FieldRef Name=\"Editor\" />");
       viewFields.NW("<FieldRef Name=\"CheckoutUser\" /><FieldRef Name=\"owshiddenversion\" />");
       viewFields.NW("<FieldRef Name=\"FSObjType\" /></ViewFields>");
-      base.Z("viewFields", viewFields.NH());
-      this.S("rowLimit", this.rowLimit.NH());
+      base.SetFieldRaw("viewFields", viewFields.NH());
+      this.SetField("rowLimit", this.rowLimit.NH());
       options.NZ("<QueryOptions>");
       // Folder, paging and scope elements are only added when their settings are non-empty. An
       // empty value means library root, first page and default scope.
@@ -327,17 +327,17 @@ namespace CertStore {
         options.NW("\" />");
       }
       options.NW("</QueryOptions>");
-      base.Z("queryOptions", options.NH());
-      this.S("webID", "");
-      base.CV(base.N.NH());
+      base.SetFieldRaw("queryOptions", options.NH());
+      this.SetField("webID", "");
+      base.CallService(base.listsService.NH());
       path.NZ(basePath.NH());
       path.NW("/listitems/rs:data/");
-      this.IN(path.NH());
+      this.SetXPath(path.NH());
       TextBuilder position = new TextBuilder();
       // The paging ID is cleared before the reply is read, so after the last page it stays empty
       // and no stale position is reused.
       this.pagingId.Nl();
-      position.NZ(base.CF("ListItemCollectionPositionNext"));
+      position.NZ(base.GetValue("ListItemCollectionPositionNext"));
       // From "Paged=TRUE&p_ID=42&View=x" the value "42" is kept. If no "&" follows, everything
       // after "p_ID=" is kept.
       if (position.IE("Paged=TRUE") > -1) {
@@ -346,14 +346,14 @@ namespace CertStore {
         position.u(start, end > 0 ? end : position.NJ());
         this.pagingId.NZ(position.NH());
       }
-      int count = this.IN();
+      int count = this.GetXChildCount();
       for (int index = 0; index < count; ++index) {
         path.NZ(basePath.NH());
         path.NW("/listitems/rs:data/[");
         path.NJ(index + 1);
         path.NW("]");
-        this.IN(path.NH());
-        this.rawEntry.NZ(this.NZ());
+        this.SetXPath(path.NH());
+        this.rawEntry.NZ(this.GetXSubTree());
         TextBuilder name = new TextBuilder();
         TextBuilder fileRef = new TextBuilder();
         TextBuilder created = new TextBuilder();
@@ -375,7 +375,7 @@ namespace CertStore {
         this.ReadField("ows_owshiddenversion", version);
         this.ReadField("ows_FSObjType", objectType);
         // The last argument is the folder flag, taken from FSObjType compared with "1".
-        this.RaiseDocument(name.NH(), fileRef.NH(), created.NH(), modified.NH(), editor.NH(), checkoutUser.NH(), version.NH(), this.u(objectType.NH(), "1") == 0);
+        this.RaiseDocument(name.NH(), fileRef.NH(), created.NH(), modified.NH(), editor.NH(), checkoutUser.NH(), version.NH(), this.Q(objectType.NH(), "1") == 0);
         // The raw entry is only available while its item's event is being raised.
         this.rawEntry.Nl();
       }
@@ -405,7 +405,7 @@ namespace CertStore {
     /// </summary>
     private void ReadField(string field, TextBuilder value) {
       TextBuilder separator = new TextBuilder();
-      value.NZ(base.CF(field));
+      value.NZ(base.GetValue(field));
       separator.NZ(";#");
       int position = value.IE(separator.NH());
       if (position < 0)
@@ -424,7 +424,7 @@ namespace CertStore {
     }
 
     private void CheckLibrary() {
-      base.CV();
+      base.ValidateServer();
       if (this.library.IH() == 0)
         throw new CertException(904, "No Library has been specified.");
     }
@@ -455,17 +455,17 @@ namespace CertStore {
       // The name is XML-escaped so that characters like "<" or "&" cannot break the CAML query.
       query.NW(SecurityElement.Escape(documentName));
       query.NW("</Value></Eq></Where></Query>");
-      base.IW();
-      this.J("GetListItems", basePath);
-      this.S("listName", this.GetListName());
-      base.Z("query", query.NH());
-      base.CV(base.N.NH());
+      base.ResetState();
+      this.BuildRequest("GetListItems", basePath);
+      this.SetField("listName", this.GetListName());
+      base.SetFieldRaw("query", query.NH());
+      base.CallService(base.listsService.NH());
       basePath.NW("/listitems/rs:data");
       // A zero item count skips the metadata read and goes straight to the 909 error.
-      if (((IConfigSource) this).Q(base.CF("ItemCount"), "0") != 0) {
+      if (((IConfigSource) this).Q(base.GetValue("ItemCount"), "0") != 0) {
         basePath.NW("/z:row");
-        this.IN(basePath.NH());
-        metaInfo.NZ(base.CF("ows_MetaInfo"));
+        this.SetXPath(basePath.NH());
+        metaInfo.NZ(base.GetValue("ows_MetaInfo"));
         if (metaInfo.NJ() > 0) {
           LineReader reader = new LineReader();
           reader.Q(metaInfo.NH(), "\r\n");
@@ -491,35 +491,35 @@ namespace CertStore {
       TextBuilder fileName = new TextBuilder();
       TextBuilder path = new TextBuilder();
       this.versions.Clear();
-      base.IW();
-      this.J("GetVersions", basePath);
+      base.ResetState();
+      this.BuildRequest("GetVersions", basePath);
       fileName.NZ(this.GetAsciiLibraryName());
       // Adds the separator only when the library name does not already end with "/".
       if (!fileName.Ix("/"))
         fileName.NW("/");
       fileName.IB(remoteName);
-      this.S("fileName", fileName.NH());
-      base.CV(base.m.NH());
+      this.SetField("fileName", fileName.NH());
+      base.CallService(base.versionsService.NH());
       basePath.NW("/results");
-      this.IN(basePath.NH());
+      this.SetXPath(basePath.NH());
       // Three of the counted child nodes are not treated as versions. With a count of 7, only
       // result[1] to result[4] are read.
-      int count = this.IN() - 3;
+      int count = this.GetXChildCount() - 3;
       for (int index = 0; index < count; ++index) {
         ListInfo version = new ListInfo();
         path.NZ(basePath.NH());
         path.NW("/result[");
         path.NJ(index + 1);
         path.NW("]");
-        this.IN(path.NH());
+        this.SetXPath(path.NH());
         // The ListInfo setters are used as slots for the version fields. RaiseVersion reads them
         // back in its own argument order, so both places must change together.
-        version.SetDefaultViewUrl(base.CF("version"));
-        version.SetModified(base.CF("url"));
-        version.SetDescription(base.CF("createdBy"));
-        version.SetTitle(base.CF("comments"));
-        version.SetCreated(base.CF("created"));
-        version.SetItemCount(this.IY(base.CF("size")));
+        version.SetDefaultViewUrl(base.GetValue("version"));
+        version.SetModified(base.GetValue("url"));
+        version.SetDescription(base.GetValue("createdBy"));
+        version.SetTitle(base.GetValue("comments"));
+        version.SetCreated(base.GetValue("created"));
+        version.SetItemCount(this.ParseInt(base.GetValue("size")));
         this.versions.Add((object) version);
         this.RaiseVersion(version.GetTitle(), version.GetDescription(), version.GetCreated(), version.GetItemCount(), version.GetModified(), version.GetDefaultViewUrl());
       }
@@ -571,7 +571,7 @@ namespace CertStore {
     /// Each known option is read when queried, otherwise stored. Unknown names are passed to the
     /// base class.
     /// </summary>
-    protected internal override string ResolveParameter(IRequestOptions option) {
+    protected internal override string GetConfig(IRequestOptions option) {
       if (option.P("RowLimit")) {
         if (option.m())
           return this.rowLimit.NH();
@@ -613,19 +613,19 @@ namespace CertStore {
         this.versionUrl.NZ(option.Q());
       }
       else
-        return base.ResolveParameter(option);
+        return base.GetConfig(option);
       return IConfigSource.kb;
     }
 
-    public override void OnConnected(int code, string description) {
-      base.OnConnected(code, description);
+    public override void RaiseMessage(int code, string description) {
+      base.RaiseMessage(code, description);
       if (this.events == null)
         return;
       this.events.FireConnected(code, description);
     }
 
-    public override void OnDisconnected(int code, string description) {
-      base.OnDisconnected(code, description);
+    public override void RaiseWarning(int code, string description) {
+      base.RaiseWarning(code, description);
       if (this.events == null)
         return;
       this.events.FireDisconnected(code, description);
@@ -637,35 +637,35 @@ namespace CertStore {
       this.events.FireDocument(name, fileRef, created, modified, editor, checkoutUser, version, isFolder);
     }
 
-    public override void OnEndTransfer(int direction) {
-      base.OnEndTransfer(direction);
+    public override void RaiseProgress(int direction) {
+      base.RaiseProgress(direction);
       if (this.events == null)
         return;
       this.events.FireEndTransfer(direction);
     }
 
-    public override void OnError(int code, string description) {
-      base.OnError(code, description);
+    public override void RaiseError(int code, string description) {
+      base.RaiseError(code, description);
       if (this.events == null)
         return;
       this.events.FireError(code, description);
     }
 
-    public override void OnStartTransfer(int direction) {
-      base.OnStartTransfer(direction);
+    public override void RaiseStatus(int direction) {
+      base.RaiseStatus(direction);
       if (this.events == null)
         return;
       this.events.FireStartTransfer(direction);
     }
 
-    public override void OnTransferData(int direction, long bytesTransferred, byte[] text) {
+    public override void RaiseTransfer(int direction, long bytesTransferred, byte[] text) {
       // The percentage is derived per direction from the bytes transferred, then handed to
-      // OnTransfer.
-      this.OnTransfer(direction, bytesTransferred, this.ve[direction].NW(bytesTransferred), text);
+      // RaiseTransferData.
+      this.RaiseTransferData(direction, bytesTransferred, this.ve[direction].NW(bytesTransferred), text);
     }
 
-    public override void OnTransfer(int direction, long bytesTransferred, int percentDone, byte[] text) {
-      base.OnTransfer(direction, bytesTransferred, percentDone, text);
+    public override void RaiseTransferData(int direction, long bytesTransferred, int percentDone, byte[] text) {
+      base.RaiseTransferData(direction, bytesTransferred, percentDone, text);
       if (this.events == null)
         return;
       this.events.FireTransfer(direction, bytesTransferred, percentDone, text);
@@ -778,7 +778,7 @@ namespace CertStore {
   /// Three parallel lists addressed by one cursor. Rows must be added and removed through this
   /// class so the lists keep the same length.
   /// </summary>
-  internal sealed class KeyedRowTable : System.ICloneable {
+  internal sealed class KeyedRowTable : System.ICloneable, System.IDisposable, IPropertyDescriber {
 
 
     private int position;
@@ -847,6 +847,17 @@ namespace CertStore {
     /// </summary>
     public object Clone() {
       return this.MemberwiseClone();
+    }
+
+    public void Dispose() {
+    }
+
+    public string[] GetDescriptiveProps() {
+      return new string[0];
+    }
+
+    public bool GetShouldSerialize() {
+      return false;
     }
   }
 }

@@ -2,7 +2,7 @@ namespace CertStore {
   using System.Net.Sockets;
   using nsoftware.InSP;
 
-  internal sealed class ListInfo {
+  internal sealed class ListInfo : System.IDisposable, IPropertyDescriber {
     private int itemCount;
     private TextBuilder title;
     private TextBuilder description;
@@ -68,6 +68,17 @@ namespace CertStore {
 
     public object Clone() {
       return MemberwiseClone();
+    }
+
+    public void Dispose() {
+    }
+
+    public string[] GetDescriptiveProps() {
+      return new string[0];
+    }
+
+    public bool GetShouldSerialize() {
+      return false;
     }
 
   }

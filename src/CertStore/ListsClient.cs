@@ -37,70 +37,70 @@ namespace CertStore {
 			moderate = false;
 			expandRecurrence = false;
 			includeUnspecifiedFields = true;
-			base.IH();
+			base.InitializeEndpoints();
 		}
 		public void AddAttachment(string listItemID, string filename) {
 			TextBuilder request = new TextBuilder();
 			TextBuilder filenameOnly = new TextBuilder();
 			TextBuilder attachmentValue = new TextBuilder();
 	
-			base.IW();
+			base.ResetState();
 			checkListNameIsSet();
 			FileSource source = new FileSource(filename);
-			base.IZ(filename);
+			base.LoadFile(filename);
 	
-			attachmentValue.K(amo.NW(), amo.NJ());
+			attachmentValue.K(fileContent.NW(), fileContent.NJ());
 			filenameOnly.NZ(filename);
 			if (!(filenameOnly.Ia('/') < 0)) {
 				filenameOnly.IN(filenameOnly.Ia('/') + 1);
 			} // if
 	
-			J("AddAttachment", request);
-			S("listName", listName.NH());
-			S("listItemID", listItemID);
-			S("fileName", filenameOnly.NH());
-			S("attachment", attachmentValue.NH());
-			base.CV(base.N.NH());
+			BuildRequest("AddAttachment", request);
+			SetField("listName", listName.NH());
+			SetField("listItemID", listItemID);
+			SetField("fileName", filenameOnly.NH());
+			SetField("attachment", attachmentValue.NH());
+			base.CallService(base.listsService.NH());
 		}
 	
 		public void NewItem() {
-			base.IW();
+			base.ResetState();
 			checkListNameIsSet();
 			Update("New");
 		}
 	
 		public void DeleteAttachment(string itemID, string fileURL) {
 			TextBuilder request = new TextBuilder();
-			base.IW();
+			base.ResetState();
 			checkListNameIsSet();
 	
-			J("DeleteAttachment", request);
-			S("listName", listName.NH());
-			S("listItemID", itemID);
-			S("url", fileURL);
-			base.CV(base.N.NH());
+			BuildRequest("DeleteAttachment", request);
+			SetField("listName", listName.NH());
+			SetField("listItemID", itemID);
+			SetField("url", fileURL);
+			base.CallService(base.listsService.NH());
 		}
 		public void DeleteItem() {
-			base.IW();
+			base.ResetState();
 			checkListNameIsSet();
 			Update("Delete");
 		}
 		public void GetAttachments(string itemID) {
 			TextBuilder request = new TextBuilder();
 			TextBuilder p = new TextBuilder();
-			base.IW();
+			base.ResetState();
 			checkListNameIsSet();
 	
-			J("GetAttachmentCollection", request);
-			S("listName", listName.NH());
-			S("listItemID", itemID);
-			base.CV(base.N.NH());
+			BuildRequest("GetAttachmentCollection", request);
+			SetField("listName", listName.NH());
+			SetField("listItemID", itemID);
+			base.CallService(base.listsService.NH());
 	
 			p.NZ(request.NH());
 			p.NW("/Attachments");
 	
-			IN(p.NH());
-			int entryCount = IN();
+			SetXPath(p.NH());
+			int entryCount = GetXChildCount();
 			for (int i = 0; i < entryCount; i++) {
 				TextBuilder SegmentPath = new TextBuilder();
 				TextBuilder url = new TextBuilder();
@@ -109,8 +109,8 @@ namespace CertStore {
 				SegmentPath.NJ(i+1);
 				SegmentPath.NW("]");
 	
-				IN(SegmentPath.NH());
-				setTagValuePair(II(), url);
+				SetXPath(SegmentPath.NH());
+				setTagValuePair(GetXText(), url);
 	
 				RaiseAttachment(url.NH());
 			} // for
@@ -127,19 +127,19 @@ namespace CertStore {
 			TextBuilder p = new TextBuilder();
 			TextBuilder queryOptions = new TextBuilder();
 			
-			base.IW();
+			base.ResetState();
 			checkListNameIsSet();
 	
-			J("GetListItems", request);
-			S("listName", listName.NH());
-			S("viewName", viewName.NH());
-			Z("query", query.NH());
+			BuildRequest("GetListItems", request);
+			SetField("listName", listName.NH());
+			SetField("viewName", viewName.NH());
+			SetFieldRaw("query", query.NH());
 			queryOptions.NW("<ViewFields>");
 			if (listItemCollectionPositionNext.NJ() == 0) {
 				items.Clear();
 			} // if
 			LineReader specific = new LineReader();
-			specific.Q(amn.NH(), ",");
+			specific.Q(includedFields.NH(), ",");
 			while(specific.Nl())
 			{
 				queryOptions.NW("<FieldRef Name=\"");
@@ -148,8 +148,8 @@ namespace CertStore {
 			} // while
 			
 			queryOptions.NW("</ViewFields>");
-			Z("viewFields", viewName.NJ() > 0 ? "" : queryOptions.NH());
-			S("rowLimit", rowLimit.NH());
+			SetFieldRaw("viewFields", viewName.NJ() > 0 ? "" : queryOptions.NH());
+			SetField("rowLimit", rowLimit.NH());
 			TextBuilder queryOptions2 = new TextBuilder();
 			queryOptions2.NZ("<QueryOptions>");
 			if (rawQueryOptions.NJ() > 0) {
@@ -176,17 +176,17 @@ namespace CertStore {
 				} // if
 			} // if
 			queryOptions2.NW("</QueryOptions>");
-			Z("queryOptions", queryOptions2.NH());
-			S("webID", "");
-			base.CV(base.N.NH());
+			SetFieldRaw("queryOptions", queryOptions2.NH());
+			SetField("webID", "");
+			base.CallService(base.listsService.NH());
 	
 			p.NZ(request.NH());
 			p.NW("/listitems/rs:data/");
 	
-			IN(p.NH());
+			SetXPath(p.NH());
 			
-			listItemCollectionPositionNext.NZ(CF("ListItemCollectionPositionNext"));
-			int entryCount = IN();
+			listItemCollectionPositionNext.NZ(GetValue("ListItemCollectionPositionNext"));
+			int entryCount = GetXChildCount();
 			for (int entryIndex = 0; entryIndex < entryCount; entryIndex++) {
 				TextBuilder SegmentPath = new TextBuilder();
 				SegmentPath.NZ(request.NH());
@@ -194,22 +194,22 @@ namespace CertStore {
 				SegmentPath.NJ(entryIndex + 1);
 				SegmentPath.NW("]");
 	
-				IN(SegmentPath.NH());
+				SetXPath(SegmentPath.NH());
 				KeyedRowTable theEntry = new KeyedRowTable();
 				this.items.Add(theEntry);
 				KeyedRowTable listItem = (KeyedRowTable)items.Q();
 	
-				int metaDataFieldsCount = IC();
+				int metaDataFieldsCount = GetXAttrCount();
 				for (int j = 0; j < metaDataFieldsCount; j++) {
-					if (ShouldUseField(IC(j))) {
+					if (ShouldUseField(GetNodeName(j))) {
 						listItem.AppendRow();
-						listItem.SetCurrentKey(IC(j));
-						listItem.SetCurrentValue(Ix(j));
+						listItem.SetCurrentKey(GetNodeName(j));
+						listItem.SetCurrentValue(GetNodeValue(j));
 					} //if shouldusefield
 				} // for
 	
-				rawRow.NZ(NZ());
-				RaiseItem(entryIndex, CF("ows_ID"), CF("ows_Title"), CF("ows_Created"));
+				rawRow.NZ(GetXSubTree());
+				RaiseItem(entryIndex, GetValue("ows_ID"), GetValue("ows_Title"), GetValue("ows_Created"));
 				rawRow.Nl();
 			} // for
 			Y();
@@ -226,7 +226,7 @@ namespace CertStore {
 		}
 	
 		public void UpdateItem() {
-			base.IW();
+			base.ResetState();
 			checkListNameIsSet();
 			Update("Update");
 		}
@@ -247,17 +247,17 @@ namespace CertStore {
 				throw new CertException(908, "The remote filename you provided is invalid.");
 			}
 	
-			base.NS();
-			CG(1);
-			base.IW(base.IJ());
-			base.Il(base.IS());
+			base.ResetRequest();
+			SetFollowRedirects(1);
+			base.ApplyUsername(base.GetUsername());
+			base.ApplyPassword(base.GetPassword());
 			tmp = base.e != null;
 			if (!tmp) {
 				((HttpClientBase) this).Nl(GetRawRequest());
 			}
 	
-			base.IJ(remoteFile);
-			base.IB(1);
+			base.ApplyServerUrl(remoteFile);
+			base.PerformAction(1);
 		}
 	
 		private void setTagValuePair(string _tag, TextBuilder value) {
@@ -287,7 +287,7 @@ namespace CertStore {
 			for (int methodCount = 0; methodCount < items.d(); methodCount++) {	
 				Request.NW("<Method ID=\"");
 				Request.NJ(methodCount);
-				Request.NW("");
+				Request.NW("\" Cmd=\"");
 				if (moderate) {
 					Request.NW("Moderate");
 				} else {
@@ -302,7 +302,7 @@ namespace CertStore {
 					TextBuilder itemName = new TextBuilder();
 					TextBuilder itemName2 = new TextBuilder();
 					itemName.NZ(thisEntry.GetCurrentKey());
-					l(itemName, itemName2);
+					EncodeXmlName(itemName, itemName2);
 					Request.NW("<Field Name=\"");
 					Request.NW(itemName2.NH());
 					Request.NW("\">");
@@ -318,37 +318,37 @@ namespace CertStore {
 			TextBuilder result = new TextBuilder();
 			TextBuilder resultPath = new TextBuilder();
 	
-			J("UpdateListItems", result);
-			S("listName", listName.NH());
-			Z("updates", Request.NH());
-			base.CV(base.N.NH());
-			base.W("UpdateListItems", "");
+			BuildRequest("UpdateListItems", result);
+			SetField("listName", listName.NH());
+			SetFieldRaw("updates", Request.NH());
+			base.CallService(base.listsService.NH());
+			base.CheckSoapErrors("UpdateListItems", "");
 			if (returnItems) {
 				resultPath.NZ(result.NH());
 				resultPath.NW("/Results/");
-				IN(resultPath.NH());
+				SetXPath(resultPath.NH());
 				items.Clear();
-				int itemsCount = IN();
+				int itemsCount = GetXChildCount();
 				for (int methodCount = 0; methodCount < itemsCount; methodCount++) {
 	
 					resultPath.NZ(result.NH());
 					resultPath.NW("/Results/[");
 					resultPath.NJ(methodCount + 1);
 					resultPath.NW("]/z:row");
-					if (IF(resultPath.NH())) {
-					IN(resultPath.NH());
+					if (HasXPath(resultPath.NH())) {
+					SetXPath(resultPath.NH());
 					KeyedRowTable theEntry = new KeyedRowTable();
 					items.Add(theEntry);
 					KeyedRowTable listItem = (KeyedRowTable)items.Q();
-					int metaDataFieldsCount = IC();
+					int metaDataFieldsCount = GetXAttrCount();
 					for (int j = 0; j < metaDataFieldsCount; j++) {
 						listItem.AppendRow();
-						listItem.SetCurrentKey(IC(j));
-						listItem.SetCurrentValue(Ix(j));
+						listItem.SetCurrentKey(GetNodeName(j));
+						listItem.SetCurrentValue(GetNodeValue(j));
 					} // for
 	
-					rawRow.NZ(NZ());
-					RaiseItem(methodCount, CF("ows_ID"), CF("ows_Title"), CF("ows_Created"));
+					rawRow.NZ(GetXSubTree());
+					RaiseItem(methodCount, GetValue("ows_ID"), GetValue("ows_Title"), GetValue("ows_Created"));
 					rawRow.Nl();
 					}
 				} // for
@@ -360,7 +360,7 @@ namespace CertStore {
 				return true;
 			} //if this is set then we skip all the rest
 	
-			if(amn.NJ() == 0) { //no specific fields are being queried
+			if(includedFields.NJ() == 0) { //no specific fields are being queried
 				return true;
 			} else {
 				TextBuilder result = new TextBuilder();
@@ -370,7 +370,7 @@ namespace CertStore {
 					result.IN(4);
 				}
 				LineReader specific = new LineReader();
-				specific.Q(amn.NH(), ",");
+				specific.Q(includedFields.NH(), ",");
 				while(specific.Nl())
 				{
 					TextBuilder spec = new TextBuilder();
@@ -434,16 +434,16 @@ namespace CertStore {
 		/// </summary>
 		/// <param name="ErrorCode">Flag indicating the type last error that occurred.</param>
 		/// <param name="Description">Text describing the error that occurred.</param>
-		public override void OnError(int ErrorCode, string Description) {
-			base.OnError(ErrorCode, Description);
+		public override void RaiseError(int ErrorCode, string Description) {
+			base.RaiseError(ErrorCode, Description);
 			if (owner != null) {
 				owner.FireError(ErrorCode, Description);
 			}
 		}
 	
-		protected internal override string ResolveParameter(IRequestOptions V) {
+		protected internal override string GetConfig(IRequestOptions V) {
 			if (V.P("RowLimit")) {
-				if (!V.m()) {
+				if (V.m()) {
 					return rowLimit.NH();
 				}
 				else {
@@ -451,7 +451,7 @@ namespace CertStore {
 				}
 			}
 			else if (V.P("RawEntry")) {
-				if (!V.m()) {
+				if (V.m()) {
 					return rawRow.NH();
 				}
 				else {
@@ -459,7 +459,7 @@ namespace CertStore {
 				}
 			}
 			else if (V.P("Subfolder")) {
-				if (!V.m()) {
+				if (V.m()) {
 					return subFolder.NH();
 				}
 				else {
@@ -467,7 +467,7 @@ namespace CertStore {
 				}
 			}
 			else if (V.P("ExpandRecurrence")) {
-				if (!V.m()) {
+				if (V.m()) {
 					return "" + expandRecurrence;
 				}
 				else {
@@ -475,7 +475,7 @@ namespace CertStore {
 				}
 			}
 			else if (V.P("IncludeUnspecifiedFields")) {
-				if (!V.m()) {
+				if (V.m()) {
 					return "" + includeUnspecifiedFields;
 				}
 				else {
@@ -483,7 +483,7 @@ namespace CertStore {
 				}
 			}
 			else if (V.P("Scope")) {
-				if (!V.m()) {
+				if (V.m()) {
 					return scope.NH();
 				}
 				else {
@@ -491,7 +491,7 @@ namespace CertStore {
 				}
 			}
 			else if (V.P("QueryOptions")) {
-				if (!V.m()) {
+				if (V.m()) {
 					return rawQueryOptions.NH();
 				}
 				else {
@@ -499,7 +499,7 @@ namespace CertStore {
 				}
 			}
 			else if (V.P("ViewId")) {
-				if (!V.m()) {
+				if (V.m()) {
 					return viewName.NH();
 				}
 				else {
@@ -507,7 +507,7 @@ namespace CertStore {
 				}
 			}
 			else if (V.P("ReturnItems")) {
-				if (!V.m()) {
+				if (V.m()) {
 					return "" + returnItems;
 				}
 				else {
@@ -515,7 +515,7 @@ namespace CertStore {
 				}
 			}
 			else if (V.P("Moderate")) {
-				if (!V.m()) {
+				if (V.m()) {
 					return "" + moderate;
 				}
 				else {
@@ -524,7 +524,7 @@ namespace CertStore {
 			}
 			
 			else {
-				return base.ResolveParameter(V); //else leave it to the base class to handle
+				return base.GetConfig(V); //else leave it to the base class to handle
 			}
 			
 			return IConfigSource.kb;

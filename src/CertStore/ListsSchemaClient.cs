@@ -22,7 +22,7 @@ namespace CertStore {
     }
 
     private int Reset() {
-      base.IH();
+      base.InitializeEndpoints();
       includeHidden = false;
       listItemCount = 0;
       this.rawEntry.NZ("");
@@ -34,108 +34,108 @@ namespace CertStore {
       string result = "";
       TextBuilder resultPath = new TextBuilder();
       TextBuilder fieldsXml = new TextBuilder();
-      base.IW();
-      this.J("CreateContentType", resultPath);
-      base.S("displayName", displayName);
-      base.S("parentType", parentType);
+      base.ResetState();
+      this.BuildRequest("CreateContentType", resultPath);
+      base.SetField("displayName", displayName);
+      base.SetField("parentType", parentType);
       this.BuildFieldsXml("New", fieldsXml);
-      base.Z("newFields", fieldsXml.NH());
-      base.S("contentTypeProperties", "");
-      this.CV(this.C.NH());
-      this.IN(resultPath.NH());
-      result = this.II();
+      base.SetFieldRaw("newFields", fieldsXml.NH());
+      base.SetField("contentTypeProperties", "");
+      this.CallService(this.websService.NH());
+      this.SetXPath(resultPath.NH());
+      result = this.GetXText();
       return result;
     }
 
     public void ApplyContentTypeToList(string contentTypeId, string listName) {
       TextBuilder resultPath = new TextBuilder();
-      base.IW();
-      this.J("ApplyContentTypeToList", resultPath);
-      base.S("webUrl", amr.NH());
-      base.S("contentTypeId", contentTypeId);
-      base.S("listName", listName);
-      this.CV(base.N.NH());
+      base.ResetState();
+      this.BuildRequest("ApplyContentTypeToList", resultPath);
+      base.SetField("webUrl", siteUrl.NH());
+      base.SetField("contentTypeId", contentTypeId);
+      base.SetField("listName", listName);
+      this.CallService(base.listsService.NH());
     }
 
     public void AddList(string listName, int templateId) {
       TextBuilder resultPath = new TextBuilder();
       TextBuilder templateText = new TextBuilder();
-      base.IW();
+      base.ResetState();
       templateText.NJ(templateId);
-      this.J("AddList", resultPath);
-      base.S("listName", listName);
-      base.S("templateID", templateText.NH());
-      this.CV(base.N.NH());
+      this.BuildRequest("AddList", resultPath);
+      base.SetField("listName", listName);
+      base.SetField("templateID", templateText.NH());
+      this.CallService(base.listsService.NH());
     }
 
     public void AddListWithDescription(string listName, string description, int templateId) {
       TextBuilder resultPath = new TextBuilder();
       TextBuilder templateText = new TextBuilder();
-      base.IW();
+      base.ResetState();
       templateText.NJ(templateId);
-      this.J("AddList", resultPath);
-      base.S("listName", listName);
-      base.S("description", description);
-      base.S("templateID", templateText.NH());
-      this.CV(base.N.NH());
+      this.BuildRequest("AddList", resultPath);
+      base.SetField("listName", listName);
+      base.SetField("description", description);
+      base.SetField("templateID", templateText.NH());
+      this.CallService(base.listsService.NH());
     }
 
     public void DeleteContentType(string contentTypeId) {
       TextBuilder resultPath = new TextBuilder();
-      base.IW();
-      this.J("DeleteContentType", resultPath);
-      base.S("contentTypeId", contentTypeId);
-      this.CV(this.C.NH());
+      base.ResetState();
+      this.BuildRequest("DeleteContentType", resultPath);
+      base.SetField("contentTypeId", contentTypeId);
+      this.CallService(this.websService.NH());
     }
 
     public void DeleteContentTypeFromList(string contentTypeId, string listName) {
       TextBuilder resultPath = new TextBuilder();
-      base.IW();
-      this.J("DeleteContentType", resultPath);
-      base.S("listName", listName);
-      base.S("contentTypeId", contentTypeId);
-      this.CV(base.N.NH());
+      base.ResetState();
+      this.BuildRequest("DeleteContentType", resultPath);
+      base.SetField("listName", listName);
+      base.SetField("contentTypeId", contentTypeId);
+      this.CallService(base.listsService.NH());
     }
 
     public void DeleteList(string listName) {
       TextBuilder resultPath = new TextBuilder();
-      base.IW();
-      this.J("DeleteList", resultPath);
-      base.S("listName", listName);
-      this.CV(base.N.NH());
+      base.ResetState();
+      this.BuildRequest("DeleteList", resultPath);
+      base.SetField("listName", listName);
+      this.CallService(base.listsService.NH());
     }
 
     public void GetContentType(string contentTypeId) {
       TextBuilder resultPath = new TextBuilder();
       TextBuilder xpath = new TextBuilder();
-      base.IW();
-      this.J("GetContentType", resultPath);
-      base.S("contentTypeId", contentTypeId);
-      this.CV(this.C.NH());
+      base.ResetState();
+      this.BuildRequest("GetContentType", resultPath);
+      base.SetField("contentTypeId", contentTypeId);
+      this.CallService(this.websService.NH());
       xpath.NZ(resultPath.NH());
       xpath.NW("/ContentType");
-      this.IN(xpath.NH());
-      this.RaiseContentType(this.CF("ID"), this.CF("Name"), this.CF("Group"), this.CF("Description"), this.CF("Version"));
-      this.IN("Fields");
+      this.SetXPath(xpath.NH());
+      this.RaiseContentType(this.GetValue("ID"), this.GetValue("Name"), this.GetValue("Group"), this.GetValue("Description"), this.GetValue("Version"));
+      this.SetXPath("Fields");
       fields.Clear();
-      for (int count = this.IN(), index = 0; index < count; index++) {
+      for (int count = this.GetXChildCount(), index = 0; index < count; index++) {
         DirectorySettings column = new DirectorySettings();
         xpath.NZ(resultPath.NH());
         xpath.NW("/ContentType/Fields/[");
         xpath.NJ(index + 1);
         xpath.NW("]");
-        this.IN(xpath.NH());
-        column.SetDescription(this.CF("ColName"));
-        column.SetTableName(this.CF("Type"));
-        column.SetServer(this.CF("Name"));
-        column.SetDatabase(this.CF("DisplayName"));
-        column.SetDebug(this.CN("Required"));
-        column.SetEnabled(this.CN("FromBaseType"));
-        column.SetCached(this.CN("ReadOnly"));
-        column.SetVisible(this.CN("Hidden"));
-        column.SetSecure(this.CN("PrimaryKey"));
-        column.SetMode(this.CI("MaxLength"));
-        column.SetCustomValue(this.NZ());
+        this.SetXPath(xpath.NH());
+        column.SetDescription(this.GetValue("ColName"));
+        column.SetTableName(this.GetValue("Type"));
+        column.SetServer(this.GetValue("Name"));
+        column.SetDatabase(this.GetValue("DisplayName"));
+        column.SetDebug(this.GetBool("Required"));
+        column.SetEnabled(this.GetBool("FromBaseType"));
+        column.SetCached(this.GetBool("ReadOnly"));
+        column.SetVisible(this.GetBool("Hidden"));
+        column.SetSecure(this.GetBool("PrimaryKey"));
+        column.SetMode(this.GetInt("MaxLength"));
+        column.SetCustomValue(this.GetXSubTree());
         fields.Add(column);
         this.RaiseColumn(column.GetTableName(), column.GetServer(), column.GetDatabase(), column.IsVisible(), column.GetDescription());
       }
@@ -145,37 +145,37 @@ namespace CertStore {
     public void GetListContentType(string listName, string contentTypeId) {
       TextBuilder resultPath = new TextBuilder();
       TextBuilder xpath = new TextBuilder();
-      base.IW();
-      this.J("GetListContentType", resultPath);
-      base.S("listName", listName);
-      base.S("contentTypeId", contentTypeId);
-      this.CV(base.N.NH());
+      base.ResetState();
+      this.BuildRequest("GetListContentType", resultPath);
+      base.SetField("listName", listName);
+      base.SetField("contentTypeId", contentTypeId);
+      this.CallService(base.listsService.NH());
       xpath.NZ(resultPath.NH());
       xpath.NW("/ContentType");
-      this.IN(xpath.NH());
-      this.RaiseContentType(this.CF("ID"), this.CF("Name"), this.CF("Group"), this.CF("Description"), this.CF("Version"));
-      this.IN("Fields");
+      this.SetXPath(xpath.NH());
+      this.RaiseContentType(this.GetValue("ID"), this.GetValue("Name"), this.GetValue("Group"), this.GetValue("Description"), this.GetValue("Version"));
+      this.SetXPath("Fields");
       fields.Clear();
-      for (int count = this.IN(), index = 0; index < count; index++) {
+      for (int count = this.GetXChildCount(), index = 0; index < count; index++) {
         DirectorySettings column = new DirectorySettings();
         xpath.NZ(resultPath.NH());
         xpath.NW("/ContentType/Fields/[");
         xpath.NJ(index + 1);
         xpath.NW("]");
-        this.IN(xpath.NH());
-        column.SetDescription(this.CF("ColName"));
-        column.SetTableName(this.CF("Type"));
-        column.SetServer(this.CF("Name"));
-        column.SetDatabase(this.CF("DisplayName"));
-        column.SetDebug(this.CN("Required"));
-        column.SetEnabled(this.CN("FromBaseType"));
-        column.SetCached(this.CN("ReadOnly"));
-        column.SetVisible(this.CN("Hidden"));
-        column.SetSecure(this.CN("PrimaryKey"));
-        column.SetMode(this.CI("MaxLength"));
-        column.SetCustomValue(this.NZ());
+        this.SetXPath(xpath.NH());
+        column.SetDescription(this.GetValue("ColName"));
+        column.SetTableName(this.GetValue("Type"));
+        column.SetServer(this.GetValue("Name"));
+        column.SetDatabase(this.GetValue("DisplayName"));
+        column.SetDebug(this.GetBool("Required"));
+        column.SetEnabled(this.GetBool("FromBaseType"));
+        column.SetCached(this.GetBool("ReadOnly"));
+        column.SetVisible(this.GetBool("Hidden"));
+        column.SetSecure(this.GetBool("PrimaryKey"));
+        column.SetMode(this.GetInt("MaxLength"));
+        column.SetCustomValue(this.GetXSubTree());
         fields.Add(column);
-        this.RaiseColumn(column.GetTableName(), column.GetServer(), column.GetDatabase(), column.IsVisible(), this.CF("ColName"));
+        this.RaiseColumn(column.GetTableName(), column.GetServer(), column.GetDatabase(), column.IsVisible(), this.GetValue("ColName"));
       }
       this.Y();
     }
@@ -184,36 +184,36 @@ namespace CertStore {
       TextBuilder resultPath = new TextBuilder();
       TextBuilder xpath = new TextBuilder();
       listItemCount = 0;
-      base.IW();
-      this.J("GetList", resultPath);
-      base.S("listName", listName);
-      this.CV(base.N.NH());
+      base.ResetState();
+      this.BuildRequest("GetList", resultPath);
+      base.SetField("listName", listName);
+      this.CallService(base.listsService.NH());
       xpath.NZ(resultPath.NH());
       xpath.NW("/List");
-      this.IN(xpath.NH());
-      listItemCount = this.CI("ItemCount");
+      this.SetXPath(xpath.NH());
+      listItemCount = this.GetInt("ItemCount");
       xpath.NW("/Fields");
-      this.IN(xpath.NH());
+      this.SetXPath(xpath.NH());
       fields.Clear();
-      for (int count = this.IN(), index = 0; index < count; index++) {
+      for (int count = this.GetXChildCount(), index = 0; index < count; index++) {
         DirectorySettings column = new DirectorySettings();
         xpath.NZ(resultPath.NH());
         xpath.NW("/List/Fields/[");
         xpath.NJ(index + 1);
         xpath.NW("]");
-        this.IN(xpath.NH());
-        column.SetDescription(this.CF("ColName"));
-        column.SetTableName(this.CF("Type"));
-        column.SetServer(this.CF("Name"));
-        column.SetDatabase(this.CF("DisplayName"));
-        column.SetDebug(this.CN("Required"));
-        column.SetEnabled(this.CN("FromBaseType"));
-        column.SetCached(this.CN("ReadOnly"));
-        column.SetVisible(this.CN("Hidden"));
-        column.SetSecure(this.CN("PrimaryKey"));
-        column.SetMode(this.CI("MaxLength"));
+        this.SetXPath(xpath.NH());
+        column.SetDescription(this.GetValue("ColName"));
+        column.SetTableName(this.GetValue("Type"));
+        column.SetServer(this.GetValue("Name"));
+        column.SetDatabase(this.GetValue("DisplayName"));
+        column.SetDebug(this.GetBool("Required"));
+        column.SetEnabled(this.GetBool("FromBaseType"));
+        column.SetCached(this.GetBool("ReadOnly"));
+        column.SetVisible(this.GetBool("Hidden"));
+        column.SetSecure(this.GetBool("PrimaryKey"));
+        column.SetMode(this.GetInt("MaxLength"));
         column.SetTimeout(2);
-        column.SetCustomValue(this.NZ());
+        column.SetCustomValue(this.GetXSubTree());
         fields.Add(column);
         this.RaiseColumn(column.GetTableName(), column.GetServer(), column.GetDatabase(), column.IsVisible(), column.GetDescription());
       }
@@ -223,32 +223,32 @@ namespace CertStore {
     public void GetColumns() {
       TextBuilder resultPath = new TextBuilder();
       TextBuilder xpath = new TextBuilder();
-      base.IW();
-      this.J("GetColumns", resultPath);
-      this.CV(this.C.NH());
+      base.ResetState();
+      this.BuildRequest("GetColumns", resultPath);
+      this.CallService(this.websService.NH());
       xpath.NZ(resultPath.NH());
       xpath.NW("/Fields");
-      this.IN(xpath.NH());
+      this.SetXPath(xpath.NH());
       fields.Clear();
-      for (int count = this.IN(), index = 0; index < count; index++) {
+      for (int count = this.GetXChildCount(), index = 0; index < count; index++) {
         DirectorySettings column = new DirectorySettings();
         xpath.NZ(resultPath.NH());
         xpath.NW("/Fields/[");
         xpath.NJ(index + 1);
         xpath.NW("]");
-        this.IN(xpath.NH());
-        column.SetDescription(this.CF("ColName"));
-        column.SetTableName(this.CF("Type"));
-        column.SetServer(this.CF("Name"));
-        column.SetDatabase(this.CF("DisplayName"));
-        column.SetDebug(this.CN("Required"));
-        column.SetEnabled(this.CN("FromBaseType"));
-        column.SetCached(this.CN("ReadOnly"));
-        column.SetVisible(this.CN("Hidden"));
-        column.SetSecure(this.CN("PrimaryKey"));
-        column.SetMode(this.CI("MaxLength"));
+        this.SetXPath(xpath.NH());
+        column.SetDescription(this.GetValue("ColName"));
+        column.SetTableName(this.GetValue("Type"));
+        column.SetServer(this.GetValue("Name"));
+        column.SetDatabase(this.GetValue("DisplayName"));
+        column.SetDebug(this.GetBool("Required"));
+        column.SetEnabled(this.GetBool("FromBaseType"));
+        column.SetCached(this.GetBool("ReadOnly"));
+        column.SetVisible(this.GetBool("Hidden"));
+        column.SetSecure(this.GetBool("PrimaryKey"));
+        column.SetMode(this.GetInt("MaxLength"));
         column.SetTimeout(2);
-        column.SetCustomValue(this.NZ());
+        column.SetCustomValue(this.GetXSubTree());
         fields.Add(column);
         this.RaiseColumn(column.GetTableName(), column.GetServer(), column.GetDatabase(), column.IsVisible(), column.GetDescription());
       }
@@ -258,20 +258,20 @@ namespace CertStore {
     public void GetContentTypes() {
       TextBuilder resultPath = new TextBuilder();
       TextBuilder xpath = new TextBuilder();
-      base.IW();
-      this.J("GetContentTypes", resultPath);
-      this.CV(this.C.NH());
+      base.ResetState();
+      this.BuildRequest("GetContentTypes", resultPath);
+      this.CallService(this.websService.NH());
       xpath.NZ(resultPath.NH());
       xpath.NW("/ContentTypes");
-      this.IN(xpath.NH());
-      for (int count = this.IN(), index = 0; index < count; index++) {
+      this.SetXPath(xpath.NH());
+      for (int count = this.GetXChildCount(), index = 0; index < count; index++) {
         xpath.NZ(resultPath.NH());
         xpath.NW("/ContentTypes/ContentType[");
         xpath.NJ(index + 1);
         xpath.NW("]");
-        this.IN(xpath.NH());
-        this.rawEntry.NZ(this.NZ());
-        this.RaiseContentType(this.CF("ID"), this.CF("Name"), this.CF("Group"), this.CF("Description"), this.CF("Version"));
+        this.SetXPath(xpath.NH());
+        this.rawEntry.NZ(this.GetXSubTree());
+        this.RaiseContentType(this.GetValue("ID"), this.GetValue("Name"), this.GetValue("Group"), this.GetValue("Description"), this.GetValue("Version"));
         this.rawEntry.Nl();
       }
       this.Y();
@@ -280,22 +280,22 @@ namespace CertStore {
     public void GetListContentTypes(string listName) {
       TextBuilder resultPath = new TextBuilder();
       TextBuilder xpath = new TextBuilder();
-      base.IW();
-      this.J("GetListContentTypes", resultPath);
-      base.S("listName", listName);
-      base.S("contentTypeId", "");
-      this.CV(base.N.NH());
+      base.ResetState();
+      this.BuildRequest("GetListContentTypes", resultPath);
+      base.SetField("listName", listName);
+      base.SetField("contentTypeId", "");
+      this.CallService(base.listsService.NH());
       xpath.NZ(resultPath.NH());
       xpath.NW("/ContentTypes");
-      this.IN(xpath.NH());
-      for (int count = this.IN(), index = 0; index < count; index++) {
+      this.SetXPath(xpath.NH());
+      for (int count = this.GetXChildCount(), index = 0; index < count; index++) {
         xpath.NZ(resultPath.NH());
         xpath.NW("/ContentTypes/ContentType[");
         xpath.NJ(index + 1);
         xpath.NW("]");
-        this.IN(xpath.NH());
-        this.rawEntry.NZ(this.NZ());
-        this.RaiseContentType(this.CF("ID"), this.CF("Name"), this.CF("Group"), this.CF("Description"), this.CF("Version"));
+        this.SetXPath(xpath.NH());
+        this.rawEntry.NZ(this.GetXSubTree());
+        this.RaiseContentType(this.GetValue("ID"), this.GetValue("Name"), this.GetValue("Group"), this.GetValue("Description"), this.GetValue("Version"));
         this.rawEntry.Nl();
       }
       this.Y();
@@ -306,26 +306,26 @@ namespace CertStore {
       TextBuilder xpath = new TextBuilder();
       TextBuilder baseType = new TextBuilder();
       TextBuilder hidden = new TextBuilder();
-      base.IW();
-      this.J("GetListCollection", resultPath);
-      this.CV(base.N.NH());
+      base.ResetState();
+      this.BuildRequest("GetListCollection", resultPath);
+      this.CallService(base.listsService.NH());
       xpath.NZ(resultPath.NH());
       xpath.NW("/Lists");
-      this.IN(xpath.NH());
-      int count = this.IN();
+      this.SetXPath(xpath.NH());
+      int count = this.GetXChildCount();
       for (int index = 0; index < count; index++) {
         xpath.NZ(resultPath.NH());
         xpath.NW("/Lists/[");
         xpath.NJ(index + 1);
         xpath.NW("]");
-        this.IN(xpath.NH());
-        baseType.NZ(this.CF("BaseType"));
-        hidden.NZ(this.CF("Hidden"));
+        this.SetXPath(xpath.NH());
+        baseType.NZ(this.GetValue("BaseType"));
+        hidden.NZ(this.GetValue("Hidden"));
         if (!baseType.II("1") || !includeHidden && !hidden.IC("false")) {
           continue;
         }
-        this.rawEntry.NZ(this.NZ());
-        this.libraryName.NZ(this.CF("DefaultViewUrl"));
+        this.rawEntry.NZ(this.GetXSubTree());
+        this.libraryName.NZ(this.GetValue("DefaultViewUrl"));
         if (this.libraryName.IE("/Forms/") > 0) {
           this.libraryName.u(0, this.libraryName.IG("/Forms/"));
           this.libraryName.IN(this.libraryName.IG("/") + 1);
@@ -333,7 +333,7 @@ namespace CertStore {
         else {
           this.libraryName.Nl();
         }
-        this.RaiseDocumentLibrary(this.CF("Title"), this.CF("Description"), this.CF("Created"), this.CF("Modified"), this.CI("ItemCount"));
+        this.RaiseDocumentLibrary(this.GetValue("Title"), this.GetValue("Description"), this.GetValue("Created"), this.GetValue("Modified"), this.GetInt("ItemCount"));
         this.rawEntry.Nl();
         this.libraryName.Nl();
       }
@@ -344,25 +344,25 @@ namespace CertStore {
       TextBuilder resultPath = new TextBuilder();
       TextBuilder xpath = new TextBuilder();
       TextBuilder hidden = new TextBuilder();
-      base.IW();
-      this.J("GetListCollection", resultPath);
-      this.CV(base.N.NH());
+      base.ResetState();
+      this.BuildRequest("GetListCollection", resultPath);
+      this.CallService(base.listsService.NH());
       xpath.NZ(resultPath.NH());
       xpath.NW("/Lists");
-      this.IN(xpath.NH());
-      int count = this.IN();
+      this.SetXPath(xpath.NH());
+      int count = this.GetXChildCount();
       for (int index = 0; index < count; index++) {
         xpath.NZ(resultPath.NH());
         xpath.NW("/Lists/[");
         xpath.NJ(index + 1);
         xpath.NW("]");
-        this.IN(xpath.NH());
-        hidden.NZ(this.CF("Hidden"));
+        this.SetXPath(xpath.NH());
+        hidden.NZ(this.GetValue("Hidden"));
         if (!includeHidden && !hidden.IC("false")) {
           continue;
         }
-        this.rawEntry.NZ(this.NZ());
-        this.RaiseList(this.CF("ID"), this.CI("ServerTemplate"), this.CI("BaseType"), this.CF("Title"), this.CF("Description"), this.CF("Created"), this.CF("Modified"), this.CI("ItemCount"), this.CF("DefaultViewUrl"));
+        this.rawEntry.NZ(this.GetXSubTree());
+        this.RaiseList(this.GetValue("ID"), this.GetInt("ServerTemplate"), this.GetInt("BaseType"), this.GetValue("Title"), this.GetValue("Description"), this.GetValue("Created"), this.GetValue("Modified"), this.GetInt("ItemCount"), this.GetValue("DefaultViewUrl"));
         this.rawEntry.Nl();
       }
       this.Y();
@@ -371,19 +371,19 @@ namespace CertStore {
     public void GetWebCollection() {
       TextBuilder resultPath = new TextBuilder();
       TextBuilder xpath = new TextBuilder();
-      base.IW();
-      this.J("GetWebCollection", resultPath);
-      this.CV(this.C.NH());
+      base.ResetState();
+      this.BuildRequest("GetWebCollection", resultPath);
+      this.CallService(this.websService.NH());
       xpath.NZ(resultPath.NH());
       xpath.NW("/Webs");
-      this.IN(xpath.NH());
-      for (int count = this.IN(), index = 0; index < count; index++) {
+      this.SetXPath(xpath.NH());
+      for (int count = this.GetXChildCount(), index = 0; index < count; index++) {
         xpath.NZ(resultPath.NH());
         xpath.NW("/Webs/[");
         xpath.NJ(index + 1);
         xpath.NW("]");
-        this.IN(xpath.NH());
-        this.RaiseSubSite(this.CF("Title"), this.CF("Url"));
+        this.SetXPath(xpath.NH());
+        this.RaiseSubSite(this.GetValue("Title"), this.GetValue("Url"));
       }
       this.Y();
     }
@@ -391,19 +391,19 @@ namespace CertStore {
     public void GetListTemplates() {
       TextBuilder resultPath = new TextBuilder();
       TextBuilder xpath = new TextBuilder();
-      base.IW();
-      this.J("GetListTemplates", resultPath);
-      this.CV(this.C.NH());
+      base.ResetState();
+      this.BuildRequest("GetListTemplates", resultPath);
+      this.CallService(this.websService.NH());
       xpath.NZ(resultPath.NH());
       xpath.NW("/ListTemplates");
-      this.IN(xpath.NH());
-      for (int count = this.IN(), index = 0; index < count; index++) {
+      this.SetXPath(xpath.NH());
+      for (int count = this.GetXChildCount(), index = 0; index < count; index++) {
         xpath.NZ(resultPath.NH());
         xpath.NW("/ListTemplates/[");
         xpath.NJ(index + 1);
         xpath.NW("]");
-        this.IN(xpath.NH());
-        this.RaiseTemplate(this.CF("Name"), this.CF("DisplayName"), this.CF("Type"), this.CF("Description"));
+        this.SetXPath(xpath.NH());
+        this.RaiseTemplate(this.GetValue("Name"), this.GetValue("DisplayName"), this.GetValue("Type"), this.GetValue("Description"));
       }
       this.Y();
     }
@@ -411,115 +411,115 @@ namespace CertStore {
     public void UpdateList(string listName) {
       TextBuilder resultPath = new TextBuilder();
       TextBuilder fieldsXml = new TextBuilder();
-      base.IW();
-      this.J("UpdateList", resultPath);
-      base.S("listName", listName);
-      base.S("listProperties", "");
+      base.ResetState();
+      this.BuildRequest("UpdateList", resultPath);
+      base.SetField("listName", listName);
+      base.SetField("listProperties", "");
       this.BuildFieldsXml("New", fieldsXml);
-      base.Z("newFields", fieldsXml.NH());
+      base.SetFieldRaw("newFields", fieldsXml.NH());
       fieldsXml.Nl();
       this.BuildFieldsXml("Update", fieldsXml);
-      base.Z("updateFields", fieldsXml.NH());
+      base.SetFieldRaw("updateFields", fieldsXml.NH());
       fieldsXml.Nl();
       this.BuildFieldsXml("Delete", fieldsXml);
-      base.Z("deleteFields", fieldsXml.NH());
-      base.S("listVersion", "");
-      this.CV(base.N.NH());
-      base.W("UpdateList", "NewFields");
-      base.W("UpdateList", "UpdateFields");
-      base.W("UpdateList", "DeleteFields");
+      base.SetFieldRaw("deleteFields", fieldsXml.NH());
+      base.SetField("listVersion", "");
+      this.CallService(base.listsService.NH());
+      base.CheckSoapErrors("UpdateList", "NewFields");
+      base.CheckSoapErrors("UpdateList", "UpdateFields");
+      base.CheckSoapErrors("UpdateList", "DeleteFields");
       this.Y();
     }
 
     public void UpdateColumns() {
       TextBuilder resultPath = new TextBuilder();
       TextBuilder fieldsXml = new TextBuilder();
-      base.IW();
-      this.J("UpdateColumns", resultPath);
+      base.ResetState();
+      this.BuildRequest("UpdateColumns", resultPath);
       this.BuildFieldsXml("New", fieldsXml);
-      base.Z("newFields", fieldsXml.NH());
+      base.SetFieldRaw("newFields", fieldsXml.NH());
       fieldsXml.Nl();
       this.BuildFieldsXml("Update", fieldsXml);
-      base.Z("updateFields", fieldsXml.NH());
+      base.SetFieldRaw("updateFields", fieldsXml.NH());
       fieldsXml.Nl();
       this.BuildFieldsXml("Delete", fieldsXml);
-      base.Z("deleteFields", fieldsXml.NH());
-      this.CV(this.C.NH());
-      base.W("UpdateColumns", "NewFields");
-      base.W("UpdateColumns", "UpdateFields");
-      base.W("UpdateColumns", "DeleteFields");
+      base.SetFieldRaw("deleteFields", fieldsXml.NH());
+      this.CallService(this.websService.NH());
+      base.CheckSoapErrors("UpdateColumns", "NewFields");
+      base.CheckSoapErrors("UpdateColumns", "UpdateFields");
+      base.CheckSoapErrors("UpdateColumns", "DeleteFields");
       this.Y();
     }
 
     public void UpdateContentType(string contentTypeId) {
       TextBuilder resultPath = new TextBuilder();
       TextBuilder fieldsXml = new TextBuilder();
-      base.IW();
-      this.J("UpdateContentType", resultPath);
-      base.S("contentTypeId", contentTypeId);
-      base.Z("contentTypeProperties", "<ContentType/>");
+      base.ResetState();
+      this.BuildRequest("UpdateContentType", resultPath);
+      base.SetField("contentTypeId", contentTypeId);
+      base.SetFieldRaw("contentTypeProperties", "<ContentType/>");
       this.BuildFieldsXml("New", fieldsXml);
-      base.Z("newFields", fieldsXml.NH());
+      base.SetFieldRaw("newFields", fieldsXml.NH());
       fieldsXml.Nl();
       this.BuildFieldsXml("Update", fieldsXml);
-      base.Z("updateFields", fieldsXml.NH());
+      base.SetFieldRaw("updateFields", fieldsXml.NH());
       fieldsXml.Nl();
       this.BuildFieldsXml("Delete", fieldsXml);
-      base.Z("deleteFields", fieldsXml.NH());
-      this.CV(this.C.NH());
+      base.SetFieldRaw("deleteFields", fieldsXml.NH());
+      this.CallService(this.websService.NH());
       this.Y();
     }
 
     public void UpdateContentTypeInList(string listName, string contentTypeId, bool addToView) {
       TextBuilder resultPath = new TextBuilder();
       TextBuilder fieldsXml = new TextBuilder();
-      base.IW();
-      this.J("UpdateContentType", resultPath);
-      base.S("listName", listName);
-      base.S("contentTypeId", contentTypeId);
-      base.Z("contentTypeProperties", "<ContentType/>");
+      base.ResetState();
+      this.BuildRequest("UpdateContentType", resultPath);
+      base.SetField("listName", listName);
+      base.SetField("contentTypeId", contentTypeId);
+      base.SetFieldRaw("contentTypeProperties", "<ContentType/>");
       this.BuildFieldsXml("New", fieldsXml);
-      base.Z("newFields", fieldsXml.NH());
+      base.SetFieldRaw("newFields", fieldsXml.NH());
       fieldsXml.Nl();
       this.BuildFieldsXml("Update", fieldsXml);
-      base.Z("updateFields", fieldsXml.NH());
+      base.SetFieldRaw("updateFields", fieldsXml.NH());
       fieldsXml.Nl();
       this.BuildFieldsXml("Delete", fieldsXml);
-      base.Z("deleteFields", fieldsXml.NH());
-      base.S("addToView", addToView ? "true" : "false");
-      this.CV(base.N.NH());
+      base.SetFieldRaw("deleteFields", fieldsXml.NH());
+      base.SetField("addToView", addToView ? "true" : "false");
+      this.CallService(base.listsService.NH());
       this.Y();
     }
 
     public void UpdateListProperty(string listName, string propertyName, string propertyValue) {
       TextBuilder resultPath = new TextBuilder();
       TextBuilder properties = new TextBuilder();
-      base.IW();
-      this.J("UpdateList", resultPath);
-      base.S("listName", listName);
+      base.ResetState();
+      this.BuildRequest("UpdateList", resultPath);
+      base.SetField("listName", listName);
       properties.NW("<List ");
       properties.NW(propertyName);
       properties.NW("=\"");
       properties.IP(propertyValue);
       properties.NW("\" />");
-      base.Z("listProperties", properties.NH());
-      base.S("newFields", "");
-      base.S("updateFields", "");
-      base.S("deleteFields", "");
-      base.S("listVersion", "");
-      this.CV(base.N.NH());
+      base.SetFieldRaw("listProperties", properties.NH());
+      base.SetField("newFields", "");
+      base.SetField("updateFields", "");
+      base.SetField("deleteFields", "");
+      base.SetField("listVersion", "");
+      this.CallService(base.listsService.NH());
     }
 
     private void BuildFieldsXml(string method, TextBuilder xml) {
       xml.NZ("<Fields>");
       for (int index = 0; index < fields.d(); index++) {
         DirectorySettings column = (DirectorySettings)fields.o(index);
-        if ((this.u(method, "new") != 0 || column.GetTimeout() == 0)
-            && (this.u(method, "update") != 0 || column.GetTimeout() == 2)
-            && (this.u(method, "delete") != 0 || column.GetTimeout() == 1)) {
+        if ((this.Q(method, "new") != 0 || column.GetTimeout() == 0)
+            && (this.Q(method, "update") != 0 || column.GetTimeout() == 2)
+            && (this.Q(method, "delete") != 0 || column.GetTimeout() == 1)) {
           xml.NW("<Method ID=\"");
           xml.NJ(index + 1);
-          xml.NW("");
+          xml.NW("\" Cmd=\"");
           xml.NW(method);
           xml.NW("\">");
           if (!column.IsValid()) {
@@ -531,11 +531,11 @@ namespace CertStore {
             xml.NW(column.GetServer());
             xml.NW("\" ");
             xml.NW(column.IsCached() ? "ReadOnly=\"TRUE\" " : "");
-            if (CertStore.IConfigSource.NJ(column.GetTableName()) > 0) {
+            if (((IConfigSource)this).NJ(column.GetTableName()) > 0) {
               xml.NW("Type=\"");
               xml.NW(column.GetTableName());
               xml.NW("\" ");
-              if (this.u(column.GetTableName(), "Lookup") == 0) {
+              if (this.Q(column.GetTableName(), "Lookup") == 0) {
                 string message = "Lookup types must contain \"List\" and \"ShowField\" params.  Please use the RawXML property to specify this type.";
                 throw new CertException(909, message);
               }
@@ -546,7 +546,7 @@ namespace CertStore {
             if (column.IsSecure()) {
               xml.NW("PrimaryKey=\"TRUE\" ");
             }
-            if (CertStore.IConfigSource.NJ(column.GetDatabase()) > 0) {
+            if (((IConfigSource)this).NJ(column.GetDatabase()) > 0) {
               xml.NW("DisplayName=\"");
               xml.NW(column.GetDatabase());
               xml.NW("\" ");
@@ -566,10 +566,10 @@ namespace CertStore {
       SoapReader reader = new SoapReader(null, this);
       TextBuilder xpath = new TextBuilder();
       xpath.NZ("/Field/Customization/ArrayOfProperty");
-      reader.IT(true);
-      reader.IG(column.GetCustomValue());
+      reader.SetBuildDom(true);
+      reader.LoadXml(column.GetCustomValue());
       try {
-        reader.Id(xpath.NH());
+        reader.SetXPath(xpath.NH());
       }
       catch (Exception) {
         value.Nl();
@@ -585,8 +585,8 @@ namespace CertStore {
         xpath.NJ(index);
         xpath.NW("]");
         xpath.NW("/Name");
-        reader.Id(xpath.NH());
-        if (CertStore.IConfigSource.Q(reader.Ix(), propertyName) == 0) {
+        reader.SetXPath(xpath.NH());
+        if (((IConfigSource)this).Q(reader.GetXText(), propertyName) == 0) {
           break;
         }
       }
@@ -596,8 +596,8 @@ namespace CertStore {
         xpath.NJ(index);
         xpath.NW("]");
         xpath.NW("/Value");
-        reader.Id(xpath.NH());
-        value.NZ(reader.Ix());
+        reader.SetXPath(xpath.NH());
+        value.NZ(reader.GetXText());
       }
     }
 
@@ -641,14 +641,14 @@ namespace CertStore {
       }
     }
 
-    public override void OnError(int code, string message) {
-      base.OnError(code, message);
+    public override void RaiseError(int code, string message) {
+      base.RaiseError(code, message);
       if (events != null) {
         events.FireError(code, message);
       }
     }
 
-    protected internal override string ResolveQueryValue(IRequestOptions query) {
+    protected internal override string GetConfig(IRequestOptions query) {
       int index;
       DirectorySettings column;
       TextBuilder value;
@@ -713,7 +713,7 @@ namespace CertStore {
           }
         }
         else {
-          return base.ResolveQueryValue(query);
+          return base.GetConfig(query);
         }
       }
       return CertStore.IConfigSource.kb;

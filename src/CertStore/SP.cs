@@ -148,7 +148,7 @@ namespace CertStore {
 
         public override string ToString() {
             RequestBuilder builder = new RequestBuilder();
-            builder.P("");
+            builder.P("xmlns");
             if (!this.prefix.Equals("xmlns")) {
                 builder.P(":" + this.prefix);
             }
@@ -228,8 +228,8 @@ namespace CertStore {
         }
 
         public string ResolvePrefix(string prefix) {
-            for (int i = 0; i < Attributes.d(); i++) {
-                NamespaceDeclaration declaration = (NamespaceDeclaration)Attributes.o(i);
+            for (int i = 0; i < Namespaces.d(); i++) {
+                NamespaceDeclaration declaration = (NamespaceDeclaration)Namespaces.o(i);
                 if (declaration.GetPrefix().Equals(prefix) || declaration.GetUri().Equals(prefix)) {
                     return declaration.GetUri();
                 }
@@ -253,7 +253,7 @@ namespace CertStore {
                     predicate = CertUtil.m(step, start + 1, end).Trim();
                     step = CertUtil.m(step, 0, start).Trim();
                 }
-                if ((start = step.IndexOf(":")) != -1) {
+                if ((start = step.IndexOf(":")) != -1 && this.ResolvePrefix(CertUtil.m(step, 0, start).Trim()).Length > 0) {
                     string uri = this.ResolvePrefix(CertUtil.m(step, 0, start).Trim());
                     if (uri.Length == 0) {
                         return null;
@@ -384,8 +384,8 @@ namespace CertStore {
                 prefix = CertUtil.m(name, 0, separator);
                 name = CertUtil.H(name, separator + 1);
             }
-            for (int i = 0; i < Namespaces.d(); i++) {
-                XmlAttribute attribute = (XmlAttribute)Namespaces.K(i);
+            for (int i = 0; i < Attributes.d(); i++) {
+                XmlAttribute attribute = (XmlAttribute)Attributes.K(i);
                 if (prefix.Length <= 0 || attribute.GetPrefix().Equals(prefix)) {
                     if (attribute.GetLocalName().Equals(name) && attribute.GetValue().Equals(value)) {
                         return true;
@@ -452,7 +452,7 @@ namespace CertStore {
         private string methodNamespacePrefix = "m";
         private string encodingStylePrefix = "encodingStyle";
         private string methodAttributes = IConfigSource.kb;
-        private SoapReader reader = null;
+        protected internal SoapReader reader = null;
         private SoapEventSink events = null;
 
         public SoapEnvelopeBuilder(object owner, object context) : base(owner, context) {
@@ -463,7 +463,7 @@ namespace CertStore {
             reader = new SoapReader(null, context);
             try {
                 reader.IE(true);
-                reader.IT(true);
+                reader.SetBuildDom(true);
                 this.SetParameterCount(0);
             } catch (CertException) {
             }
@@ -475,13 +475,13 @@ namespace CertStore {
             base.Dispose2(disposing);
         }
 
-        public string RemoveExpiredCookies() {
+        public string GetSoapRequest() {
             return requestPacket;
         }
 
         protected internal override string GetConfig(IRequestOptions option) {
             if (option.P("IgnoreBadAttributePrefixes") || option.P("IgnoreBadElementPrefixes") || option.P("CacheContent") || option.P("PreserveWhitespace")) {
-                return reader.u(option);
+                return reader.GetConfig(option);
             }
             if (option.P("MethodNamespacePrefix")) {
                 if (option.m()) {
@@ -495,10 +495,10 @@ namespace CertStore {
                 encodingStylePrefix = option.u();
             } else {
                 if (option.P("XSubTree") && option.m()) {
-                    return this.ResetAuthState();
+                    return this.GetXSubTree();
                 }
                 if (option.P("RequestPacket") && option.m()) {
-                    return this.RemoveExpiredCookies();
+                    return this.GetSoapRequest();
                 }
                 if (option.P("MethodAttributes")) {
                     if (option.m()) {
@@ -516,7 +516,7 @@ namespace CertStore {
             this.ExecuteStep(0);
         }
 
-        public void UseXmlBody() {
+        public void ResetSoap() {
             this.ExecuteStep(2);
         }
 
@@ -524,7 +524,7 @@ namespace CertStore {
             this.ExecuteStep(1);
         }
 
-        public void AddParameter(string name, string value) {
+        public void SetXmlValue(string name, string value) {
             parameters.Add((object)new SoapParameter(name, value));
         }
 
@@ -539,18 +539,18 @@ namespace CertStore {
             }
         }
 
-        public void Post(string uri) {
+        public void SetMethodUri(string uri) {
             methodUri = uri != null ? uri : IConfigSource.kb;
             if (methodUri.Length > 0 || methodName.Length > 0) {
                 this.soapAction = methodUri + "#" + methodName;
             }
         }
 
-        public int ResetRequest() {
+        public int GetSoapVersion() {
             return soapVersion;
         }
 
-        public string ResetAuthState() {
+        public string GetXSubTree() {
             return reader.IC();
         }
 
@@ -569,7 +569,7 @@ namespace CertStore {
             parameters.Add((object)parameter);
         }
 
-        public string GetEnvelopeString() {
+        public string GetSoapResponse() {
             byte[] data = this.GetTransferredData();
             return CertUtil.Fx(data.Length != 0 ? data : base.GetUploadData());
         }
@@ -578,26 +578,26 @@ namespace CertStore {
             bodyFormat = format;
         }
 
-        public int ResetResponseState() {
+        public int GetXChildCount() {
             return reader.IV().d();
         }
 
-        public bool HasPath(string path) {
-            return reader.Ir(path);
+        public bool HasXPath(string path) {
+            return reader.HasXPath(path);
         }
 
-        public void SelectPath(string path) {
-            reader.Id(path);
+        public void SetXPath(string path) {
+            reader.SetXPath(path);
         }
 
         public string IsIdle() {
             string value = "";
             switch (bodyFormat) {
                 case 0:
-                    value = EscapeXml(reader.IG(), false);
+                    value = EscapeXml(reader.GetXText(), false);
                     break;
                 case 1:
-                    value = reader.IG();
+                    value = reader.GetXText();
                     break;
                 case 2:
                     value = this.GetProxySettings();
@@ -606,11 +606,11 @@ namespace CertStore {
             return value;
         }
 
-        public string GetNamespaceUri(string prefix) {
+        public string GetXAttr(string prefix) {
             return reader.IV(prefix);
         }
 
-        public int GetRequestPath() {
+        public int GetXAttrCount() {
             return reader.NS();
         }
 
@@ -623,21 +623,21 @@ namespace CertStore {
         }
 
         public string GetProxySettings() {
-            if (reader.IG().Length > 0) {
-                return "<" + reader.IT() + ">" + reader.IG() + "</" + reader.IT() + ">";
+            if (reader.GetXText().Length > 0) {
+                return "<" + reader.IT() + ">" + reader.GetXText() + "</" + reader.IT() + ">";
             }
             return "<" + reader.IT() + "/>";
         }
 
         public string GetUploadData() {
-            if (this.ResetRequest() == 1) {
+            if (this.GetSoapVersion() == 1) {
                 return Soap12EnvelopeNamespace;
             }
             return Soap11EnvelopeNamespace;
         }
 
-        public string GetReturnedContentType() {
-            if (this.ResetRequest() == 1) {
+        public string GetSoapContentType() {
+            if (this.GetSoapVersion() == 1) {
                 return "application/soap+xml; action=\"" + this.soapAction + "\";charset=UTF-8";
             }
             return "text/xml;charset=UTF-8";
@@ -725,7 +725,7 @@ namespace CertStore {
                     currentAction = 0;
                     if (kn != null) {
                         if (kn.GetErrorCode() == 201) {
-                            this.NT();
+                            this.G(false, false);
                         }
                         this.Y();
                     }
@@ -734,7 +734,7 @@ namespace CertStore {
         }
 
         protected internal override void AppendExtraHeaders(RequestBuilder headers) {
-            if (this.ResetRequest() == 0) {
+            if (this.GetSoapVersion() == 0) {
                 headers.P("SOAPAction: " + this.soapAction + "\r\n");
             }
         }
@@ -761,7 +761,7 @@ namespace CertStore {
             if (methodUri.Length == 0) {
                 throw new CertException(172, "No method URI. Please specify a valid MethodURI.");
             }
-            this.SetContentType(this.GetReturnedContentType());
+            this.SetContentType(this.GetSoapContentType());
             string prefix = this.GetEnvelopePrefix();
             string envelopeUri = this.GetUploadData();
             RequestBuilder packet = new RequestBuilder();
@@ -786,7 +786,7 @@ namespace CertStore {
             }
             packet.P(methodName);
             if (methodUri.Length > 0) {
-                packet.P("");
+                packet.P(" xmlns");
                 if (methodNamespacePrefix.Length > 0) {
                     packet.P(":" + methodNamespacePrefix);
                 }
@@ -838,20 +838,20 @@ namespace CertStore {
         }
 
         protected internal void GetAllowCompression() {
-            reader.Q(this.GetEnvelopeString(), false);
+            reader.LoadXml(this.GetSoapResponse());
         }
 
         protected internal void GetChunkedEncoding() {
             this.GetAllowCompression();
-            if (reader.Ir("/Envelope/Body/Fault")) {
-                reader.Id("/Envelope/Body/Fault");
+            if (reader.HasXPath("/Envelope/Body/Fault")) {
+                reader.SetXPath("/Envelope/Body/Fault");
                 throw new CertException(173, "SOAP Fault. See the FaultCode or FaultString property for details.");
             }
             this.SetParameterCount(0);
-            reader.Id("/Envelope/Body/[1]");
+            reader.SetXPath("/Envelope/Body/[1]");
             int count = reader.IV().d();
             for (int i = 1; i <= count; i++) {
-                reader.Id("/Envelope/Body/[1]/[" + i + "]");
+                reader.SetXPath("/Envelope/Body/[1]/[" + i + "]");
                 RequestBuilder attributes = new RequestBuilder();
                 bool first = true;
                 for (int j = 0; j < reader.aae.d(); j++) {
@@ -860,114 +860,114 @@ namespace CertStore {
                     attributes.P(attribute.GetLocalName()).P("=\"").P(attribute.GetValue()).P("\"");
                     first = false;
                 }
-                parameters.Add((object)new SoapParameter(reader.IT(), reader.IG(), attributes.Y()));
+                parameters.Add((object)new SoapParameter(reader.IT(), reader.GetXText(), attributes.Y()));
             }
         }
 
-        public string GetAuthorization() {
+        public string GetFaultCode() {
             string code = "";
-            if (this.ResetRequest() == 1) {
-                if (reader.Ir("/Envelope/Body/Fault/Code/Value")) {
-                    reader.Id("/Envelope/Body/Fault/Code/Value");
-                    code = reader.IG();
-                    if (reader.Ir("../Subcode/Value")) {
-                        reader.Id("../Subcode/Value");
-                        code = code + " " + reader.IG();
+            if (this.GetSoapVersion() == 1) {
+                if (reader.HasXPath("/Envelope/Body/Fault/Code/Value")) {
+                    reader.SetXPath("/Envelope/Body/Fault/Code/Value");
+                    code = reader.GetXText();
+                    if (reader.HasXPath("../Subcode/Value")) {
+                        reader.SetXPath("../Subcode/Value");
+                        code = code + " " + reader.GetXText();
                     }
                 }
-            } else if (reader.Ir("/Envelope/Body/Fault/faultcode")) {
-                reader.Id("/Envelope/Body/Fault/faultcode");
-                code = reader.IG();
+            } else if (reader.HasXPath("/Envelope/Body/Fault/faultcode")) {
+                reader.SetXPath("/Envelope/Body/Fault/faultcode");
+                code = reader.GetXText();
             }
             return code;
         }
 
         public string GetFaultString() {
-            if (this.ResetRequest() == 1) {
-                if (reader.Ir("/Envelope/Body/Fault/Reason/Text")) {
-                    reader.Id("/Envelope/Body/Fault/Reason/Text");
-                    return reader.IG();
+            if (this.GetSoapVersion() == 1) {
+                if (reader.HasXPath("/Envelope/Body/Fault/Reason/Text")) {
+                    reader.SetXPath("/Envelope/Body/Fault/Reason/Text");
+                    return reader.GetXText();
                 }
-            } else if (reader.Ir("")) {
-                reader.Id("");
-                return reader.IG();
+            } else if (reader.HasXPath("/Envelope/Body/Fault/faultstring")) {
+                reader.SetXPath("/Envelope/Body/Fault/faultstring");
+                return reader.GetXText();
             }
             return "";
         }
 
-        public string GetFaultDetailCode() {
-            if (this.ResetRequest() == 1) {
-                if (reader.Ir("/Envelope/Body/Fault/Detail/errorcode")) {
-                    reader.Id("/Envelope/Body/Fault/Detail/errorcode");
-                    return reader.IG();
+        public string GetFaultDetail() {
+            if (this.GetSoapVersion() == 1) {
+                if (reader.HasXPath("/Envelope/Body/Fault/Detail/errorcode")) {
+                    reader.SetXPath("/Envelope/Body/Fault/Detail/errorcode");
+                    return reader.GetXText();
                 }
-            } else if (reader.Ir("/Envelope/Body/Fault/detail/errorcode")) {
-                reader.Id("/Envelope/Body/Fault/detail/errorcode");
-                return reader.IG();
+            } else if (reader.HasXPath("/Envelope/Body/Fault/detail/errorcode")) {
+                reader.SetXPath("/Envelope/Body/Fault/detail/errorcode");
+                return reader.GetXText();
             }
             return "";
         }
 
-        public string GetAuthScheme() {
-            if (this.ResetRequest() == 1) {
-                if (reader.Ir("/Envelope/Body/Fault/Detail/errorstring")) {
-                    reader.Id("/Envelope/Body/Fault/Detail/errorstring");
-                    return reader.IG();
+        public string GetFaultActor() {
+            if (this.GetSoapVersion() == 1) {
+                if (reader.HasXPath("/Envelope/Body/Fault/Detail/errorstring")) {
+                    reader.SetXPath("/Envelope/Body/Fault/Detail/errorstring");
+                    return reader.GetXText();
                 }
-            } else if (reader.Ir("/Envelope/Body/Fault/detail/errorstring")) {
-                reader.Id("/Envelope/Body/Fault/detail/errorstring");
-                return reader.IG();
+            } else if (reader.HasXPath("/Envelope/Body/Fault/detail/errorstring")) {
+                reader.SetXPath("/Envelope/Body/Fault/detail/errorstring");
+                return reader.GetXText();
             }
             return "";
         }
 
         public override void RaiseMessage(int code, string text) {
-            if (events != null) events.V(code, text);
+            if (events != null) events.OnConnected(code, text);
         }
 
         public override void RaiseRedirect(string location, int code, string description, string extra) {
-            if (events != null) events.V(location, code, description);
+            if (events != null) events.OnConnectionStatus(location, code, description);
         }
 
         public override void RaiseRedirectCheck(string location, bool[] accept) {
-            if (events != null) events.I(location, accept);
+            if (events != null) events.OnRedirect(location, accept);
         }
 
         public override void RaiseError(int code, string description) {
             base.RaiseError(code, description);
             if (events != null) {
-                events.F(code, description);
+                events.OnError(code, description);
             }
         }
 
         public override void RaiseHeader(string field, string value) {
-            if (events != null) events.N(field, value);
+            if (events != null) events.OnHeader(field, value);
         }
 
         public override void RaiseCookie(string name, string value, string expires, string domain, string path, bool secure) {
-            if (events != null) events.V(name, value, expires, domain, path, secure);
+            if (events != null) events.OnSetCookie(name, value, expires, domain, path, secure);
         }
 
         public override void RaiseStatus(int direction) {
             if (direction == 1 && events != null) {
-                events.V(direction);
+                events.OnStartTransfer(direction);
             }
         }
 
         public override void RaiseTransfer(int direction, long bytesTransferred, byte[] data) {
             if (direction == 1 && events != null) {
-                events.N(direction, bytesTransferred, ve[direction].NW(bytesTransferred));
+                events.OnTransfer(direction, bytesTransferred, ve[direction].NW(bytesTransferred));
             }
         }
 
         public override void RaiseProgress(int direction) {
             if (direction == 1 && events != null) {
-                events.F(direction);
+                events.OnEndTransfer(direction);
             }
         }
 
         public override void RaiseWarning(int code, string text) {
-            if (events != null) events.C(code, text);
+            if (events != null) events.OnDisconnected(code, text);
         }
     }
 
@@ -1002,110 +1002,6 @@ namespace CertStore {
 
         public override object Clone() {
             return MemberwiseClone();
-        }
-    }
-
-    internal abstract class PrivateKeyFactory {
-        protected string algorithm = null;
-
-        protected PrivateKeyFactory(string algorithm) {
-            this.algorithm = algorithm;
-        }
-
-        public static PrivateKeyFactory CreateFromAlgorithm(string name) {
-            return CreateFromAlgorithmAndData(name, null);
-        }
-
-        public static PrivateKeyFactory CreateFromAlgorithmAndData(string name, string data) {
-            if (name.Equals("RSA")) {
-                return new RsaKey(data);
-            }
-            if (name.Equals("DSA")) {
-                return new DsaKey(data);
-            }
-            throw new System.Exception("Unknown private key algorithm: " + name);
-        }
-
-        public abstract KeySigner CreateSigner(IKeyPair parameters);
-
-        public abstract KeyVerifier CreateVerifier(IKeyPair parameters);
-    }
-
-    internal sealed class KeyPair : IKeyPair {
-        private KeyParameter modulus = null;
-        private KeyParameter exponent = null;
-
-        public KeyPair(KeyParameter modulus, KeyParameter exponent) {
-            this.modulus = modulus;
-            this.exponent = exponent;
-        }
-
-        public KeyParameter IC() {
-            return this.modulus;
-        }
-
-        public KeyParameter Ix() {
-            return this.exponent;
-        }
-    }
-
-    internal class KeyComponents : IKeyPair {
-        private KeyParameter modulus = null;
-        private KeyParameter exponent = null;
-
-        public KeyComponents(KeyParameter modulus, KeyParameter exponent) {
-            this.modulus = modulus;
-            this.exponent = exponent;
-        }
-
-        public KeyParameter IC() {
-            return this.modulus;
-        }
-
-        public KeyParameter Ix() {
-            return this.exponent;
-        }
-    }
-
-    internal sealed class ExtendedKeyComponents : KeyComponents {
-        private KeyParameter publicExponent = null;
-        private KeyParameter primeP = null;
-        private KeyParameter primeQ = null;
-        private KeyParameter exponentP = null;
-        private KeyParameter exponentQ = null;
-        private KeyParameter coefficient = null;
-
-        public ExtendedKeyComponents(KeyParameter modulus, KeyParameter publicExponent, KeyParameter privateExponent, KeyParameter primeP, KeyParameter primeQ, KeyParameter exponentP, KeyParameter exponentQ, KeyParameter coefficient) : base(modulus, privateExponent) {
-            this.publicExponent = publicExponent;
-            this.primeP = primeP;
-            this.primeQ = primeQ;
-            this.exponentP = exponentP;
-            this.exponentQ = exponentQ;
-            this.coefficient = coefficient;
-        }
-
-        public KeyParameter IC() {
-            return this.publicExponent;
-        }
-
-        public KeyParameter Ix() {
-            return this.primeP;
-        }
-
-        public KeyParameter GetComponentFour() {
-            return this.primeQ;
-        }
-
-        public KeyParameter GetComponentFive() {
-            return this.exponentP;
-        }
-
-        public KeyParameter GetComponentSix() {
-            return this.exponentQ;
-        }
-
-        public KeyParameter GetComponentSeven() {
-            return this.coefficient;
         }
     }
 }

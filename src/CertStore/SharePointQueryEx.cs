@@ -57,7 +57,7 @@ namespace CertStore
 				eventSink = (IErrorEvents) owner;
 			}
 			resultsReader = new SoapReader(null, settings);
-			resultsReader.IT(true);
+			resultsReader.SetBuildDom(true);
 
             try
             {
@@ -246,7 +246,7 @@ namespace CertStore
             // The reader's element path is one-based, so zero-based row 0 becomes [1].
             resultPath.NJ(index+1);
 			resultPath.NW("]");
-			reader.Id(resultPath.NH());
+			reader.SetXPath(resultPath.NH());
 			this.currentProperties.Clear(); 
             // Read after positioning on the row, so resultType always reflects the most recently
             // loaded row, not necessarily the selected one.
@@ -258,10 +258,10 @@ namespace CertStore
                 // Child elements are one-based too: k = 0 addresses the first property as [1].
                 propertyPath.NJ(k + 1);
                 propertyPath.NW("]");
-				reader.Id(propertyPath.NH());
+				reader.SetXPath(propertyPath.NH());
                 ParameterPair property = new ParameterPair();
 				property.SetName(reader.IT());
-				property.SetValue(reader.IG());
+				property.SetValue(reader.GetXText());
 				currentProperties.Add(property);
 			}
 		}
@@ -285,25 +285,25 @@ namespace CertStore
             ((IConfigSource)this).Config("MethodNamespacePrefix=");
 			// The method name, credentials and namespaces must be set before the service reference
 			// is chosen and the call is made.
-			this.Nl("Status");
-			this.Il(base.IS());
-			this.IW(base.IJ());
+			this.SetMethodName("Status");
+			this.ApplyPassword(base.GetPassword());
+			this.ApplyUsername(base.GetUsername());
 
 			// Set the method namespace
-            this.NJ("urn:Microsoft.Search");
-            this.NW("urn:Microsoft.Search/Status");
+            this.SetMethodUri("urn:Microsoft.Search");
+            this.SetSoapAction("urn:Microsoft.Search/Status");
 
 			// Choose the service reference by the targeted version
 			if (HasVersionFlag(5))
             {
-				base.CV(base.G.NH());
+				base.CallService(base.sharedSearchService.NH());
             }
             else
             {
-                base.CV(base.a.NH());
+                base.CallService(base.searchService.NH());
             }
-			this.IN("/soap:Envelope/soap:Body/StatusResponse/StatusResult");
-            statusResult.NZ(this.II());
+			this.SetXPath("/soap:Envelope/soap:Body/StatusResponse/StatusResult");
+            statusResult.NZ(this.GetXText());
 			return statusResult.NH();
 		}
 
@@ -324,27 +324,27 @@ namespace CertStore
 
 			// User and URL are checked before anything is sent, so an empty value fails with 909
 			// instead of a server round trip.
-			if(((IConfigSource)this).NJ(base.IJ()) == 0) throw new CertException(909,"The User provided is invalid.");
-			if(((IConfigSource)this).NJ(base.IZ()) == 0) throw new CertException(909,"The URL provided is invalid.");
+			if(((IConfigSource)this).NJ(base.GetUsername()) == 0) throw new CertException(909,"The User provided is invalid.");
+			if(((IConfigSource)this).NJ(base.GetServerUrl()) == 0) throw new CertException(909,"The URL provided is invalid.");
 
-			base.IW();
+			base.ResetState();
 
 			// Set the invoke info.
             ((IConfigSource)this).Config("MethodNamespacePrefix=");
-			this.Nl("QueryEx");
-			this.Il(base.IS());
-			this.IW(base.IJ()); 
+			this.SetMethodName("QueryEx");
+			this.ApplyPassword(base.GetPassword());
+			this.ApplyUsername(base.GetUsername()); 
 
 			// Set the appropriate Namespace for the targeted version
 			if (HasVersionFlag(5))
             {
-                this.NJ("http://microsoft.com/webservices/SharePoint/QueryService");
-                this.NW("http://microsoft.com/webservices/SharePoint/QueryService/QueryEx");
+                this.SetMethodUri("http://microsoft.com/webservices/SharePoint/QueryService");
+                this.SetSoapAction("http://microsoft.com/webservices/SharePoint/QueryService/QueryEx");
 			}
 			else
 			{
-                this.NJ("http://microsoft.com/webservices/OfficeServer/QueryService");
-                this.NW("http://microsoft.com/webservices/OfficeServer/QueryService/QueryEx");
+                this.SetMethodUri("http://microsoft.com/webservices/OfficeServer/QueryService");
+                this.SetSoapAction("http://microsoft.com/webservices/OfficeServer/QueryService/QueryEx");
 			}
 
 			// Build the soap body.
@@ -528,15 +528,15 @@ namespace CertStore
             body.NW("</QueryPacket>");
 
 			// Build the Request
-			this.CC(body);
+			this.EscapeXml(body);
 
-			this.Z("queryXml",body.NH());
+			this.SetFieldRaw("queryXml",body.NH());
 
 			// Check to see which service reference to use.
             if (this.HasVersionFlag(5))
-                base.CV(base.G.NH());
+                base.CallService(base.sharedSearchService.NH());
             else
-                base.CV(base.a.NH());
+                base.CallService(base.searchService.NH());
 
 			// Row state is cleared before the response is read, so if the call fails partway the
 			// component reports no results rather than rows from the last query.
@@ -546,9 +546,9 @@ namespace CertStore
 
 			buffer = new TextBuilder();
 			// Get the elapsed time and the total row count
-			this.IN("/soap:Envelope/soap:Body/QueryExResponse/QueryExResult/xs:schema/xs:element");
+			this.SetXPath("/soap:Envelope/soap:Body/QueryExResponse/QueryExResult/xs:schema/xs:element");
 
-			buffer.NZ(this.CF("ElapsedTime"));
+			buffer.NZ(this.GetValue("ElapsedTime"));
 			elapsedTime = buffer.NZ();
 
 			// Totals are summed over every choice in the schema; the result counts as exact only
@@ -557,8 +557,8 @@ namespace CertStore
 			totalRows = 0;
 			this.isTotalResultsExact = true;
 
-			this.IN("/soap:Envelope/soap:Body/QueryExResponse/QueryExResult/xs:schema/xs:element/xs:complexType/xs:choice");
-			choiceCount = this.IN();
+			this.SetXPath("/soap:Envelope/soap:Body/QueryExResponse/QueryExResult/xs:schema/xs:element/xs:complexType/xs:choice");
+			choiceCount = this.GetXChildCount();
 			
 			for (n = 0; n < choiceCount; n++)
 			{
@@ -567,30 +567,30 @@ namespace CertStore
 				buffer.NJ(n + 1);
                 buffer.NW("]");
 
-				this.IN(buffer.NH());
+				this.SetXPath(buffer.NH());
 
-                buffer.NZ(this.CF("TotalRows"));
+                buffer.NZ(this.GetValue("TotalRows"));
 				totalRows += buffer.NZ();
 
-                buffer.NZ(this.CF("IsTotalRowsExact"));
+                buffer.NZ(this.GetValue("IsTotalRowsExact"));
 				this.isTotalResultsExact = (this.isTotalResultsExact && (buffer.II("True")));
 			}
 
             // Set the appropriate Xpath expression for the XML
             //  document to grab the selected element.
             buffer.NZ("/soap:Envelope/soap:Body/QueryExResponse/QueryExResult/diffgr:diffgram/Results");
-			this.IN("/");
-			responseText.NZ(this.NZ());
+			this.SetXPath("/");
+			responseText.NZ(this.GetXSubTree());
 
 			// The results reader is closed and reformatted before loading the new response so rows
 			// from the previous query cannot be read.
 			resultsReader.II();            // Close the results doc.
-			resultsReader.IT(true);        // Make sure it is still formatted.
-			resultsReader.IF(responseText.NH());    // Set the element to find.
+			resultsReader.SetBuildDom(true);        // Make sure it is still formatted.
+			resultsReader.LoadXml(responseText.NH());    // Set the element to find.
 			// If the response has no Results element, resultCount stays 0 and no row is selected.
-			if (resultsReader.Ir(buffer.NH())) 
+			if (resultsReader.HasXPath(buffer.NH())) 
 			{
-				resultsReader.Id(buffer.NH()); // load the parsed xml
+				resultsReader.SetXPath(buffer.NH()); // load the parsed xml
 				resultCount = resultsReader.IE(); // Get the element count
 				// Selecting row 0 here makes the first row's properties available straight after a
 				// query.
@@ -633,10 +633,10 @@ namespace CertStore
 			ignoreAllNoiseQuery = true;
 			enableStemming = true;
 			resultsReader.II();
-			resultsReader.IT(true);
+			resultsReader.SetBuildDom(true);
 			// Also called from the constructor, where exceptions raised by the default values are
 			// caught and ignored.
-			base.IH();
+			base.InitializeEndpoints();
 		}
 
 		/// <summary>
@@ -668,7 +668,7 @@ namespace CertStore
 		}
 		#endregion
 
-        public override void FireError(int code, String description)
+        public override void RaiseError(int code, String description)
         {
             if( eventSink != null ) eventSink.FireError(code, description);
         }
@@ -687,7 +687,7 @@ namespace CertStore
         /// <summary>
         /// Gets or sets a configuration setting of the component.
         /// </summary>
-        protected internal override String GetConfigValue(IRequestOptions setting)
+        protected internal override String GetConfig(IRequestOptions setting)
         {
             if (setting.P("CapitalizeFirstLetters")) {
                 // Each entry returns the current value when read; a write to a version-specific
@@ -752,7 +752,7 @@ namespace CertStore
             }else if (setting.P("IsTotalResultsExact")) {
                 if (setting.m()) return "" + isTotalResultsExact;
                 return IConfigSource.kb;
-            }else return base.GetConfigValue(setting);
+            }else return base.GetConfig(setting);
         }
 	}
 

@@ -41,7 +41,7 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 		// Any failure surfaces later, on the first request.
 		try
 		{
-			base.IH();
+			base.InitializeEndpoints();
 		}
 		catch (CertException)
 		{
@@ -107,17 +107,17 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 				throw new CertException(909, "The group name provided is invalid.");
 			// The request state must be reset before each item. Otherwise parameters from the
 			// previous item would carry over.
-			base.IW();
-			this.u("AddGroup", "directory/", responsePath);
-			this.S("groupName", group.GetDocumentPath());
-			this.S("ownerIdentifier", group.GetAuthCookie());
+			base.ResetState();
+			this.BuildSoapEnvelope("AddGroup", "directory/", responsePath);
+			this.SetField("groupName", group.GetDocumentPath());
+			this.SetField("ownerIdentifier", group.GetAuthCookie());
 			// A status code of 0 marks the owner as a user. Any other value marks it as a group.
-			this.S("ownerType", group.GetStatusCode() == 0 ? "User" : "Group");
-			this.S("defaultUserLoginName", group.GetUserName());
-			this.S("description", group.GetServerUrl());
+			this.SetField("ownerType", group.GetStatusCode() == 0 ? "User" : "Group");
+			this.SetField("defaultUserLoginName", group.GetUserName());
+			this.SetField("description", group.GetServerUrl());
 			try
 			{
-				base.CV(this.x.NH());
+				base.CallService(this.userGroupService.NH());
 			}
 			catch (CertException ex)
 			{
@@ -142,13 +142,13 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 		for (int index = 0; index < groups.d(); index++)
 		{
 			ConnectionState group = ((ConnectionState) (groups.o(index)));
-			base.IW();
-			this.u("AddGroupToRole", "directory/", responsePath);
-			this.S("roleName", roleName);
-			this.S("groupName", group.GetDocumentPath());
+			base.ResetState();
+			this.BuildSoapEnvelope("AddGroupToRole", "directory/", responsePath);
+			this.SetField("roleName", roleName);
+			this.SetField("groupName", group.GetDocumentPath());
 			try
 			{
-				base.CV(this.x.NH());
+				base.CallService(this.userGroupService.NH());
 			}
 			catch (CertException ex)
 			{
@@ -173,16 +173,16 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 		for (int index = 0; index < this.roles.d(); index++)
 		{
 			ListItemRecord role = ((ListItemRecord) (this.roles.o(index)));
-			base.IW();
-			this.u("AddRoleDef", "directory/", responsePath);
-			this.S("roleName", role.GetTitle());
-			this.S("description", role.GetItemId());
+			base.ResetState();
+			this.BuildSoapEnvelope("AddRoleDef", "directory/", responsePath);
+			this.SetField("roleName", role.GetTitle());
+			this.SetField("description", role.GetItemId());
 			TextBuilder mask = new TextBuilder();
 			mask.NS(role.GetSize());
-			this.S("permissionMask", mask.NH());
+			this.SetField("permissionMask", mask.NH());
 			try
 			{
-				base.CV(this.x.NH());
+				base.CallService(this.userGroupService.NH());
 			}
 			catch (CertException ex)
 			{
@@ -198,62 +198,62 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 	}
 
 	/// <summary>
-	/// Creates the site through a different endpoint (J and T) from the directory calls. Failures
+	/// Creates the site through a different endpoint (BuildRequest and adminService) from the directory calls. Failures
 	/// here are not rewrapped with an index.
 	/// </summary>
 	public void CreateSite()
 	{
 		TextBuilder responsePath = new TextBuilder();
-		base.IW();
-		this.J("CreateSite", responsePath);
-		this.S("Url", siteInfo.GetTitle());
-		this.S("Title", siteInfo.GetDescription());
-		this.S("Description", siteInfo.GetColumnName());
-		this.S("Lcid", "1033");
+		base.ResetState();
+		this.BuildRequest("CreateSite", responsePath);
+		this.SetField("Url", siteInfo.GetTitle());
+		this.SetField("Title", siteInfo.GetDescription());
+		this.SetField("Description", siteInfo.GetColumnName());
+		this.SetField("Lcid", "1033");
 		// Position 12 selects a custom template, which must be set beforehand. A position outside
 		// 0–12 matches no case, so no WebTemplate parameter is sent at all.
 		switch (siteInfo.GetPosition())
 		{
 		case 0: 
-			this.S("WebTemplate", "STS#0");
+			this.SetField("WebTemplate", "STS#0");
 			break;
 		case 1: 
-			this.S("WebTemplate", "STS#1");
+			this.SetField("WebTemplate", "STS#1");
 			break;
 		case 2: 
-			this.S("WebTemplate", "STS#2");
+			this.SetField("WebTemplate", "STS#2");
 			break;
 		case 3: 
-			this.S("WebTemplate", "MPS#0");
+			this.SetField("WebTemplate", "MPS#0");
 			break;
 		case 4: 
-			this.S("WebTemplate", "MPS#1");
+			this.SetField("WebTemplate", "MPS#1");
 			break;
 		case 5: 
-			this.S("WebTemplate", "MPS#2");
+			this.SetField("WebTemplate", "MPS#2");
 			break;
 		case 6: 
-			this.S("WebTemplate", "MPS#3");
+			this.SetField("WebTemplate", "MPS#3");
 			break;
 		case 7: 
-			this.S("WebTemplate", "MPS#4");
+			this.SetField("WebTemplate", "MPS#4");
 			break;
 		case 8: 
-			this.S("WebTemplate", "BLOG#0");
+			this.SetField("WebTemplate", "BLOG#0");
 			break;
 		case 9: 
-			this.S("WebTemplate", "WIKI#0");
+			this.SetField("WebTemplate", "WIKI#0");
 			break;
 		case 10: 
-			this.S("WebTemplate", "SGS#0");
+			this.SetField("WebTemplate", "SGS#0");
 			break;
 		case 11: 
-			this.S("WebTemplate", "SGS#1");
+			this.SetField("WebTemplate", "SGS#1");
 			break;
 		case 12: 
 			if (customWebTemplate.NJ() > 0)
 			{
-				this.S("WebTemplate", customWebTemplate.NH());
+				this.SetField("WebTemplate", customWebTemplate.NH());
 			}
 			else
 			{
@@ -261,13 +261,13 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 			}
 			break;
 		}
-		this.S("OwnerLogin", siteInfo.GetDisplayName());
-		this.S("OwnerName", siteInfo.GetGroup());
-		this.S("OwnerEmail", siteInfo.GetColumnType());
+		this.SetField("OwnerLogin", siteInfo.GetDisplayName());
+		this.SetField("OwnerName", siteInfo.GetGroup());
+		this.SetField("OwnerEmail", siteInfo.GetColumnType());
 		// Both portal fields are always sent, as empty strings.
-		this.S("PortalUrl", "");
-		this.S("PortalName", "");
-		base.CV(this.T.NH());
+		this.SetField("PortalUrl", "");
+		this.SetField("PortalName", "");
+		base.CallService(this.adminService.NH());
 	}
 
 	/// <summary>
@@ -294,11 +294,11 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 			xml.NW("'/>");
 		}
 		xml.NW("</Users>");
-		base.IW();
-		this.u("AddUserCollectionToGroup", "directory/", responsePath);
-		this.S("groupName", groupName);
-		this.Z("usersInfoXml", xml.NH());
-		base.CV(this.x.NH());
+		base.ResetState();
+		this.BuildSoapEnvelope("AddUserCollectionToGroup", "directory/", responsePath);
+		this.SetField("groupName", groupName);
+		this.SetFieldRaw("usersInfoXml", xml.NH());
+		base.CallService(this.userGroupService.NH());
 	}
 
 	/// <summary>
@@ -324,48 +324,48 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 			xml.NW("'/>");
 		}
 		xml.NW("</Users>");
-		base.IW();
-		this.u("AddUserCollectionToRole", "directory/", responsePath);
-		this.S("roleName", roleName);
-		this.Z("usersInfoXml", xml.NH());
-		base.CV(this.x.NH());
+		base.ResetState();
+		this.BuildSoapEnvelope("AddUserCollectionToRole", "directory/", responsePath);
+		this.SetField("roleName", roleName);
+		this.SetFieldRaw("usersInfoXml", xml.NH());
+		base.CallService(this.userGroupService.NH());
 	}
 
 	public void RemoveGroup(string groupName)
 	{
 		TextBuilder responsePath = new TextBuilder();
-		base.IW();
-		this.u("RemoveGroup", "directory/", responsePath);
-		this.S("groupName", groupName);
-		base.CV(this.x.NH());
+		base.ResetState();
+		this.BuildSoapEnvelope("RemoveGroup", "directory/", responsePath);
+		this.SetField("groupName", groupName);
+		base.CallService(this.userGroupService.NH());
 	}
 
 	public void RemoveGroupFromRole(string roleName, string groupName)
 	{
 		TextBuilder responsePath = new TextBuilder();
-		base.IW();
-		this.u("RemoveGroupFromRole", "directory/", responsePath);
-		this.S("roleName", roleName);
-		this.S("groupName", groupName);
-		base.CV(this.x.NH());
+		base.ResetState();
+		this.BuildSoapEnvelope("RemoveGroupFromRole", "directory/", responsePath);
+		this.SetField("roleName", roleName);
+		this.SetField("groupName", groupName);
+		base.CallService(this.userGroupService.NH());
 	}
 
 	public void RemoveRole(string roleName)
 	{
 		TextBuilder responsePath = new TextBuilder();
-		base.IW();
-		this.u("RemoveRole", "directory/", responsePath);
-		this.S("roleName", roleName);
-		base.CV(this.x.NH());
+		base.ResetState();
+		this.BuildSoapEnvelope("RemoveRole", "directory/", responsePath);
+		this.SetField("roleName", roleName);
+		base.CallService(this.userGroupService.NH());
 	}
 
 	public void DeleteSite(string url)
 	{
 		TextBuilder responsePath = new TextBuilder();
-		base.IW();
-		this.J("DeleteSite", responsePath);
-		this.S("Url", url);
-		base.CV(this.T.NH());
+		base.ResetState();
+		this.BuildRequest("DeleteSite", responsePath);
+		this.SetField("Url", url);
+		base.CallService(this.adminService.NH());
 	}
 
 	/// <summary>
@@ -375,30 +375,30 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 	{
 		TextBuilder responsePath = new TextBuilder();
 		string operation = scope == 0 ? "RemoveUserFromSite" : "RemoveUserFromWeb";
-		base.IW();
-		this.u(operation, "directory/", responsePath);
-		this.S("userLoginName", userLoginName);
-		base.CV(this.x.NH());
+		base.ResetState();
+		this.BuildSoapEnvelope(operation, "directory/", responsePath);
+		this.SetField("userLoginName", userLoginName);
+		base.CallService(this.userGroupService.NH());
 	}
 
 	public void RemoveUserFromGroup(string groupName, string userLoginName)
 	{
 		TextBuilder responsePath = new TextBuilder();
-		base.IW();
-		this.u("RemoveUserFromGroup", "directory/", responsePath);
-		this.S("groupName", groupName);
-		this.S("userLoginName", userLoginName);
-		base.CV(this.x.NH());
+		base.ResetState();
+		this.BuildSoapEnvelope("RemoveUserFromGroup", "directory/", responsePath);
+		this.SetField("groupName", groupName);
+		this.SetField("userLoginName", userLoginName);
+		base.CallService(this.userGroupService.NH());
 	}
 
 	public void RemoveUserFromRole(string roleName, string userLoginName)
 	{
 		TextBuilder responsePath = new TextBuilder();
-		base.IW();
-		this.u("RemoveUserFromRole", "directory/", responsePath);
-		this.S("roleName", roleName);
-		this.S("userLoginName", userLoginName);
-		base.CV(this.x.NH());
+		base.ResetState();
+		this.BuildSoapEnvelope("RemoveUserFromRole", "directory/", responsePath);
+		this.SetField("roleName", roleName);
+		this.SetField("userLoginName", userLoginName);
+		base.CallService(this.userGroupService.NH());
 	}
 
 	/// <summary>
@@ -410,18 +410,18 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 		TextBuilder responsePath = new TextBuilder();
 		TextBuilder xpath = new TextBuilder();
 		string operation = scope == 0 ? "GetGroupCollectionFromSite" : "GetGroupCollectionFromWeb";
-		base.IW();
+		base.ResetState();
 		groups.Clear();
-		this.u(operation, "directory/", responsePath);
-		base.CV(this.x.NH());
+		this.BuildSoapEnvelope(operation, "directory/", responsePath);
+		base.CallService(this.userGroupService.NH());
 		xpath.NZ(responsePath.NH());
 		xpath.NW("/");
 		xpath.NW(operation);
 		xpath.NW("/Groups");
-		// Selecting the container first lets the parameterless IN() return its child count. Each
+		// Selecting the container first lets the parameterless GetXChildCount() return its child count. Each
 		// child is then selected by position.
-		this.IN(xpath.NH());
-		for (int count = this.IN(), index = 0; index < count; index++)
+		this.SetXPath(xpath.NH());
+		for (int count = this.GetXChildCount(), index = 0; index < count; index++)
 		{
 			xpath.NZ(responsePath.NH());
 			xpath.NW("/");
@@ -430,17 +430,17 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 			xpath.NW("/Groups/[");
 			xpath.NJ(index + 1);
 			xpath.NW("]");
-			this.IN(xpath.NH());
+			this.SetXPath(xpath.NH());
 			ConnectionState newGroup = new ConnectionState();
 			// The new entry is added first, then fetched back as the last item of the list and
 			// filled in place.
 			groups.Add(newGroup);
 			ConnectionState group = ((ConnectionState) (groups.Q()));
-			group.SetSiteName(base.CF("ID"));
-			group.SetDocumentPath(base.CF("Name"));
-			group.SetServerUrl(base.CF("Description"));
+			group.SetSiteName(base.GetValue("ID"));
+			group.SetDocumentPath(base.GetValue("Name"));
+			group.SetServerUrl(base.GetValue("Description"));
 			// Owner fields are not read from the response, so they are reported as empty strings.
-			this.RaiseGroupEvent(base.CF("Description"), base.CF("ID"), base.CF("Name"), "", "");
+			this.RaiseGroupEvent(base.GetValue("Description"), base.GetValue("ID"), base.GetValue("Name"), "", "");
 		}
 		this.Y();
 	}
@@ -453,33 +453,33 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 	{
 		TextBuilder responsePath = new TextBuilder();
 		TextBuilder xpath = new TextBuilder();
-		base.IW();
+		base.ResetState();
 		this.roles.Clear();
-		this.u("GetRolesAndPermissionsForSite", "directory/", responsePath);
-		base.CV(this.x.NH());
+		this.BuildSoapEnvelope("GetRolesAndPermissionsForSite", "directory/", responsePath);
+		base.CallService(this.userGroupService.NH());
 		xpath.NZ(responsePath.NH());
 		xpath.NW("/Roles/");
-		this.IN(xpath.NH());
-		for (int count = this.IN(), index = 0; index < count; index++)
+		this.SetXPath(xpath.NH());
+		for (int count = this.GetXChildCount(), index = 0; index < count; index++)
 		{
 			xpath.NZ(responsePath.NH());
 			xpath.NW("/Roles/[");
 			xpath.NJ(index + 1);
 			xpath.NW("]");
-			this.IN(xpath.NH());
+			this.SetXPath(xpath.NH());
 			ListItemRecord newRole = new ListItemRecord();
 			this.roles.Add(newRole);
 			ListItemRecord role = ((ListItemRecord) (this.roles.Q()));
-			role.SetUrl(base.CF("ID"));
-			role.SetTitle(base.CF("Name"));
-			role.SetItemId(base.CF("Description"));
+			role.SetUrl(base.GetValue("ID"));
+			role.SetTitle(base.GetValue("Name"));
+			role.SetItemId(base.GetValue("Description"));
 			// The Hidden flag is true only when the text compares equal to "True". Any other text,
 			// including an empty string, gives false.
-			role.SetIsFolder(this.u("True", base.CF("Hidden")) == 0);
-			role.SetOwner(base.CF("Type"));
+			role.SetIsFolder(this.Q("True", base.GetValue("Hidden")) == 0);
+			role.SetOwner(base.GetValue("Type"));
 			// A BasePermissions value of "FullMask" is stored as -1. Any other value is parsed as
-			// a number by IY.
-			role.SetSize(((IConfigSource) this).Q("FullMask", base.CF("BasePermissions")) == 0 ? -1 : this.IY(base.CF("BasePermissions")));
+			// a number by ParseInt.
+			role.SetSize(((IConfigSource) this).Q("FullMask", base.GetValue("BasePermissions")) == 0 ? -1 : this.ParseInt(base.GetValue("BasePermissions")));
 			this.RaiseRoleEvent(role.GetItemId(), role.IsFolder(), role.GetUrl(), role.GetTitle(), role.GetSize(), role.GetCreated());
 		}
 		this.Y();
@@ -494,16 +494,16 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 		TextBuilder responsePath = new TextBuilder();
 		TextBuilder xpath = new TextBuilder();
 		string operation = scope == 0 ? "GetUserCollectionFromSite" : "GetUserCollectionFromWeb";
-		base.IW();
+		base.ResetState();
 		users.Clear();
-		this.u(operation, "directory/", responsePath);
-		base.CV(this.x.NH());
+		this.BuildSoapEnvelope(operation, "directory/", responsePath);
+		base.CallService(this.userGroupService.NH());
 		xpath.NZ(responsePath.NH());
 		xpath.NW("/");
 		xpath.NW(operation);
 		xpath.NW("/Users");
-		this.IN(xpath.NH());
-		for (int count = this.IN(), index = 0; index < count; index++)
+		this.SetXPath(xpath.NH());
+		for (int count = this.GetXChildCount(), index = 0; index < count; index++)
 		{
 			xpath.NZ(responsePath.NH());
 			xpath.NW("/");
@@ -511,20 +511,20 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 			xpath.NW("/Users/[");
 			xpath.NJ(index + 1);
 			xpath.NW("]");
-			this.IN(xpath.NH());
+			this.SetXPath(xpath.NH());
 			ColumnDetails newUser = new ColumnDetails();
 			users.Add(newUser);
 			ColumnDetails user = ((ColumnDetails) (users.Q()));
-			user.SetColumnType(base.CF("ID"));
-			user.SetTitle(base.CF("Sid"));
-			user.SetGroup(base.CF("Name"));
-			user.SetDisplayName(base.CF("LoginName"));
-			user.SetColumnName(base.CF("Email"));
-			user.SetDescription(base.CF("Notes"));
+			user.SetColumnType(base.GetValue("ID"));
+			user.SetTitle(base.GetValue("Sid"));
+			user.SetGroup(base.GetValue("Name"));
+			user.SetDisplayName(base.GetValue("LoginName"));
+			user.SetColumnName(base.GetValue("Email"));
+			user.SetDescription(base.GetValue("Notes"));
 			// IsSiteAdmin is stored in the hidden flag and IsDomainGroup in the required flag.
 			// RaiseUserEvent reads them back in that order.
-			user.SetHidden(this.u("True", base.CF("IsSiteAdmin")) == 0);
-			user.SetRequired(this.u("True", base.CF("IsDomainGroup")) == 0);
+			user.SetHidden(this.Q("True", base.GetValue("IsSiteAdmin")) == 0);
+			user.SetRequired(this.Q("True", base.GetValue("IsDomainGroup")) == 0);
 			this.RaiseUserEvent(user.GetColumnName(), user.GetColumnType(), user.IsRequired(), user.IsHidden(), user.GetDisplayName(), user.GetGroup(), user.GetDescription(), user.GetTitle());
 		}
 		this.Y();
@@ -540,16 +540,16 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 		for (int index = 0; index < groups.d(); index++)
 		{
 			ConnectionState group = ((ConnectionState) (groups.o(index)));
-			base.IW();
-			this.u("UpdateGroupInfo", "directory/", responsePath);
-			this.S("oldGroupName", group.GetDocumentPath());
-			this.S("groupName", ((IConfigSource) this).NJ(group.GetReferer()) == 0 ? group.GetDocumentPath() : group.GetReferer());
-			this.S("ownerIdentifier", group.GetAuthCookie());
-			this.S("ownerType", group.GetStatusCode() == 0 ? "User" : "Group");
-			this.S("description", group.GetServerUrl());
+			base.ResetState();
+			this.BuildSoapEnvelope("UpdateGroupInfo", "directory/", responsePath);
+			this.SetField("oldGroupName", group.GetDocumentPath());
+			this.SetField("groupName", ((IConfigSource) this).NJ(group.GetReferer()) == 0 ? group.GetDocumentPath() : group.GetReferer());
+			this.SetField("ownerIdentifier", group.GetAuthCookie());
+			this.SetField("ownerType", group.GetStatusCode() == 0 ? "User" : "Group");
+			this.SetField("description", group.GetServerUrl());
 			try
 			{
-				base.CV(this.x.NH());
+				base.CallService(this.userGroupService.NH());
 			}
 			catch (CertException ex)
 			{
@@ -570,19 +570,19 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 		for (int index = 0; index < this.roles.d(); index++)
 		{
 			ListItemRecord role = ((ListItemRecord) (this.roles.o(index)));
-			base.IW();
-			this.u("UpdateRoleDefInfo", "directory/", responsePath);
-			this.S("oldRoleName", role.GetTitle());
+			base.ResetState();
+			this.BuildSoapEnvelope("UpdateRoleDefInfo", "directory/", responsePath);
+			this.SetField("oldRoleName", role.GetTitle());
 			// The role is renamed only when the owner field holds a non-empty new name. Otherwise
 			// the title is sent as both old and new name.
-			this.S("roleName", ((IConfigSource) this).NJ(role.GetOwner()) == 0 ? role.GetTitle() : role.GetOwner());
-			this.S("description", role.GetItemId());
+			this.SetField("roleName", ((IConfigSource) this).NJ(role.GetOwner()) == 0 ? role.GetTitle() : role.GetOwner());
+			this.SetField("description", role.GetItemId());
 			TextBuilder mask = new TextBuilder();
 			mask.NS(role.GetSize());
-			this.S("permissionMask", mask.NH());
+			this.SetField("permissionMask", mask.NH());
 			try
 			{
-				base.CV(this.x.NH());
+				base.CallService(this.userGroupService.NH());
 			}
 			catch (CertException ex)
 			{
@@ -607,15 +607,15 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 		for (int index = 0; index < users.d(); index++)
 		{
 			ColumnDetails user = ((ColumnDetails) (users.o(index)));
-			base.IW();
-			this.u("UpdateUserInfo", "directory/", responsePath);
-			this.S("userLoginName", user.GetDisplayName());
-			this.S("userName", user.GetGroup());
-			this.S("userEmail", user.GetColumnName());
-			this.S("userNotes", user.GetDescription());
+			base.ResetState();
+			this.BuildSoapEnvelope("UpdateUserInfo", "directory/", responsePath);
+			this.SetField("userLoginName", user.GetDisplayName());
+			this.SetField("userName", user.GetGroup());
+			this.SetField("userEmail", user.GetColumnName());
+			this.SetField("userNotes", user.GetDescription());
 			try
 			{
-				base.CV(this.x.NH());
+				base.CallService(this.userGroupService.NH());
 			}
 			catch (CertException ex)
 			{
@@ -638,28 +638,28 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 	{
 		TextBuilder responsePath = new TextBuilder();
 		TextBuilder xpath = new TextBuilder();
-		base.IW();
+		base.ResetState();
 		groups.Clear();
-		this.u("GetGroupCollectionFromUser", "directory/", responsePath);
-		this.S("userLoginName", userLoginName);
-		base.CV(this.x.NH());
+		this.BuildSoapEnvelope("GetGroupCollectionFromUser", "directory/", responsePath);
+		this.SetField("userLoginName", userLoginName);
+		base.CallService(this.userGroupService.NH());
 		xpath.NZ(responsePath.NH());
 		xpath.NW("/GetGroupCollectionFromUser/Groups/");
-		this.IN(xpath.NH());
-		for (int count = this.IN(), index = 0; index < count; index++)
+		this.SetXPath(xpath.NH());
+		for (int count = this.GetXChildCount(), index = 0; index < count; index++)
 		{
 			xpath.NZ(responsePath.NH());
 			xpath.NW("/GetGroupCollectionFromUser/Groups/[");
 			xpath.NJ(index + 1);
 			xpath.NW("]");
-			this.IN(xpath.NH());
+			this.SetXPath(xpath.NH());
 			ConnectionState newGroup = new ConnectionState();
 			groups.Add(newGroup);
 			ConnectionState group = ((ConnectionState) (groups.Q()));
-			group.SetSiteName(base.CF("ID"));
-			group.SetDocumentPath(base.CF("Name"));
-			group.SetServerUrl(base.CF("Description"));
-			this.RaiseGroupEvent(base.CF("Description"), base.CF("ID"), base.CF("Name"), "", "");
+			group.SetSiteName(base.GetValue("ID"));
+			group.SetDocumentPath(base.GetValue("Name"));
+			group.SetServerUrl(base.GetValue("Description"));
+			this.RaiseGroupEvent(base.GetValue("Description"), base.GetValue("ID"), base.GetValue("Name"), "", "");
 		}
 		this.Y();
 	}
@@ -672,30 +672,30 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 	{
 		TextBuilder responsePath = new TextBuilder();
 		TextBuilder xpath = new TextBuilder();
-		base.IW();
+		base.ResetState();
 		this.roles.Clear();
-		this.u("GetRoleCollectionFromUser", "directory/", responsePath);
-		this.S("userLoginName", userLoginName);
-		base.CV(this.x.NH());
+		this.BuildSoapEnvelope("GetRoleCollectionFromUser", "directory/", responsePath);
+		this.SetField("userLoginName", userLoginName);
+		base.CallService(this.userGroupService.NH());
 		xpath.NZ(responsePath.NH());
 		xpath.NW("/GetRoleCollectionFromUser/Roles/");
-		this.IN(xpath.NH());
-		for (int count = this.IN(), index = 0; index < count; index++)
+		this.SetXPath(xpath.NH());
+		for (int count = this.GetXChildCount(), index = 0; index < count; index++)
 		{
 			xpath.NZ(responsePath.NH());
 			xpath.NW("/GetRoleCollectionFromUser/Roles/[");
 			xpath.NJ(index + 1);
 			xpath.NW("]");
-			this.IN(xpath.NH());
+			this.SetXPath(xpath.NH());
 			ListItemRecord newRole = new ListItemRecord();
 			this.roles.Add(newRole);
 			ListItemRecord role = ((ListItemRecord) (this.roles.Q()));
-			role.SetUrl(base.CF("ID"));
-			role.SetTitle(base.CF("Name"));
-			role.SetItemId(base.CF("Description"));
-			role.SetIsFolder(this.u("True", base.CF("Hidden")) == 0);
-			role.SetOwner(base.CF("Type"));
-			role.SetSize(((IConfigSource) this).Q("FullMask", base.CF("BasePermissions")) == 0 ? -1 : this.IY(base.CF("BasePermissions")));
+			role.SetUrl(base.GetValue("ID"));
+			role.SetTitle(base.GetValue("Name"));
+			role.SetItemId(base.GetValue("Description"));
+			role.SetIsFolder(this.Q("True", base.GetValue("Hidden")) == 0);
+			role.SetOwner(base.GetValue("Type"));
+			role.SetSize(((IConfigSource) this).Q("FullMask", base.GetValue("BasePermissions")) == 0 ? -1 : this.ParseInt(base.GetValue("BasePermissions")));
 			this.RaiseRoleEvent(role.GetItemId(), role.IsFolder(), role.GetUrl(), role.GetTitle(), role.GetSize(), role.GetCreated());
 		}
 		this.Y();
@@ -722,7 +722,7 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 	/// <summary>
 	/// Errors are forwarded only when a listener is attached. Otherwise they are dropped.
 	/// </summary>
-	public override void I(int code, string description)
+	public override void RaiseError(int code, string description)
 	{
 		if (EventSink != null)
 			EventSink.FireError(code, description);
@@ -744,9 +744,9 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 			EventSink.FireSSLStatus(message);
 	}
     
-	protected internal override string u(IRequestOptions options)
+	protected internal override string GetConfig(IRequestOptions options)
 	{
-		return base.u(options);
+		return base.GetConfig(options);
 	}
 }
 }

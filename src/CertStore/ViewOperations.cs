@@ -173,8 +173,8 @@ namespace CertStore
 			try {
 				element.NZ(responsePath.NH());
 				element.NW(path);
-				IN(element.NH());
-				count = IN();
+				SetXPath(element.NH());
+				count = GetXChildCount();
 			} catch (System.Exception) {
 			}
 
@@ -187,14 +187,14 @@ namespace CertStore
 
 			element.NZ(responsePath.NH());
 			element.NW(path);
-			IN(element.NH());
+			SetXPath(element.NH());
 			// The response element's "Name" is the view id and "DisplayName" is the view name, so
 			// the server id and the user-facing title land in different fields.
-			SetViewId(II("Name"));
-			SetViewName(II("DisplayName"));
-			SetViewType(II("Type"));
-			SetViewUrl(II("Url"));
-			SetDefaultView(CN("DefaultView"));
+			SetViewId(GetValue("Name"));
+			SetViewName(GetValue("DisplayName"));
+			SetViewType(GetValue("Type"));
+			SetViewUrl(GetValue("Url"));
+			SetDefaultView(GetBool("DefaultView"));
 		}
 
 
@@ -209,15 +209,15 @@ namespace CertStore
 				target.Nl();
 				element.NZ(responsePath.NH());
 				element.NW(path);
-				IN(element.NH());
+				SetXPath(element.NH());
 				// Mode 1 takes the element's inner markup, mode 0 its text, mode 2 wraps non-empty
 				// text in a CalendarViewStyles element; any other mode leaves the target cleared.
 				if ( mode == 1 ) {
-					target.NZ(NZ());
+					target.NZ(GetXSubTree());
 				} else if ( mode == 0 ) {
-					target.NZ(II());
+					target.NZ(GetXText());
 				} else if ( mode == 2 ) {
-					styles.NZ(II());
+					styles.NZ(GetXText());
 					if ( styles.NJ() > 0 ) {
 						target.NZ("<CalendarViewStyles>");
 						target.IY(styles.NH());
@@ -251,8 +251,8 @@ namespace CertStore
 				// Child positions in the path are one-based, so index 0 selects "[1]".
 				element.NJ(index + 1);
 				element.NW("]");
-				IN(element.NH());
-				string name = II("Name");
+				SetXPath(element.NH());
+				string name = GetValue("Name");
 				// Names are joined with commas and no leading comma, e.g. "Title,Created".
 				if ( viewFields.NJ() > 0 ) {
 					viewFields.NW(",");
@@ -309,7 +309,7 @@ namespace CertStore
 			AppendAttribute("Type",viewType.NH(),attributes);
 			AppendAttribute("DisplayName",viewName.NH(),attributes);
 			AppendAttribute("Url",viewUrl.NH(),attributes);
-			r("View",attributes.NH(),"");
+			AddNamedParameter("View",attributes.NH(),"");
 		}
 
 		private void Execute()
@@ -318,42 +318,42 @@ namespace CertStore
 			TextBuilder element = new TextBuilder();
 
 			int count = 0;
-			base.IW();
+			base.ResetState();
 			// Every operation needs a list name, so this check runs before any request is built.
 			CheckListName();
 			switch(operation) {
 				case 1:
-					J("AddView",responsePath);
-					S("listName",listName.NH());
-					S("viewName",viewName.NH());
+					BuildRequest("AddView",responsePath);
+					SetField("listName",listName.NH());
+					SetField("viewName",viewName.NH());
 					// The same body builder is reused for each parameter; BuildViewFields and
 					// BuildRowLimit start with NZ, which appears to replace the earlier content
 					// before each parameter is built.
 					BuildViewFields(body);
-					Z("viewFields",body.NH());
-					Z("query",query.NH());
+					SetFieldRaw("viewFields",body.NH());
+					SetFieldRaw("query",query.NH());
 					BuildRowLimit(body);
-					Z("rowLimit",body.NH());
-					S("type", viewType.NH());
-					S("makeViewDefault",defaultView ? "true" : "false");
-					base.CV(base.I.NH());
+					SetFieldRaw("rowLimit",body.NH());
+					SetField("type", viewType.NH());
+					SetField("makeViewDefault",defaultView ? "true" : "false");
+					base.CallService(base.viewsService.NH());
 					ReadView("/View");
 					ReadElement("/View/Query",1,query);
 					ReadViewFields();
 					break;
 				case 2:
-					J("DeleteView",responsePath);
-					S("listName",listName.NH());
+					BuildRequest("DeleteView",responsePath);
+					SetField("listName",listName.NH());
 					// Delete, get and update address the view by its id, while add sends the
 					// display name.
-					S("viewName",viewId.NH());
-					base.CV(base.I.NH());
+					SetField("viewName",viewId.NH());
+					base.CallService(base.viewsService.NH());
 					break;
 				case 3:
-					J("GetView",responsePath);
-					S("listName",listName.NH());
-					S("viewName",viewId.NH());
-					base.CV(base.I.NH());
+					BuildRequest("GetView",responsePath);
+					SetField("listName",listName.NH());
+					SetField("viewName",viewId.NH());
+					base.CallService(base.viewsService.NH());
 					ReadView("/View");
 					ReadElement("/View/Query",1,query);
 					ReadElement("/View/ViewData",1,viewData);
@@ -364,9 +364,9 @@ namespace CertStore
 					rowLimit = ReadInt("/View/RowLimit",100);
 					break;
 				case 4:
-					J("GetViewCollection",responsePath);
-					S("listName",listName.NH());
-					base.CV(base.I.NH());
+					BuildRequest("GetViewCollection",responsePath);
+					SetField("listName",listName.NH());
+					base.CallService(base.viewsService.NH());
 					// Each listed view is reported to the listener in server order; with no views
 					// nothing is raised.
 					count = GetChildCount("/Views");
@@ -375,21 +375,21 @@ namespace CertStore
 						element.NW("/Views/[");
 						element.NJ(index+1);
 						element.NW("]");
-						IN(element.NH());
-						OnViewListed(II("Name"),II("DisplayName"),II("Type"),II("Url"),CN("DefaultView"));
+						SetXPath(element.NH());
+						OnViewListed(GetValue("Name"),GetValue("DisplayName"),GetValue("Type"),GetValue("Url"),GetBool("DefaultView"));
 					}
 					break;
 				case 5:
-					J("UpdateView",responsePath);
-					S("listName",listName.NH());
-					S("viewName",viewId.NH());
+					BuildRequest("UpdateView",responsePath);
+					SetField("listName",listName.NH());
+					SetField("viewName",viewId.NH());
 					BuildViewProperties();
-					Z("query",query.NH());
+					SetFieldRaw("query",query.NH());
 					BuildViewFields(body);
-					Z("viewFields",body.NH());
+					SetFieldRaw("viewFields",body.NH());
 					BuildRowLimit(body);
-					Z("rowLimit",body.NH());
-					base.CV(base.I.NH());
+					SetFieldRaw("rowLimit",body.NH());
+					base.CallService(base.viewsService.NH());
 					ReadView("/View");
 					ReadElement("/View/Query",1,query);
 					ReadViewFields();
@@ -418,7 +418,7 @@ namespace CertStore
 			if ( viewData == null ) viewData = new TextBuilder();
 			if ( calendarViewStyles == null ) calendarViewStyles = new TextBuilder();
 
-			base.IH();
+			base.InitializeEndpoints();
 			listName.Nl();
 			viewName.Nl();
 			viewId.Nl();
@@ -484,16 +484,16 @@ namespace CertStore
 			}
 		}
 
-		public override void ReportError(int code, string description)
+		public override void RaiseError(int code, string description)
 		{
 				// The base class handles the error first, then the listener, if any, is notified.
-				base.ReportError(code,description);
+				base.RaiseError(code,description);
 				if ( events != null ) {
 					events.FireError(code,description);
 				}
 		}
 
-		protected internal override string ReadResponseValue(IRequestOptions option)
+		protected internal override string GetConfig(IRequestOptions option)
 		{
 			// A read of RowLimit returns it as text; a write stores the given number and returns
 			// the shared constant.
@@ -510,7 +510,7 @@ namespace CertStore
 				} else if ( option.P("CalendarViewStyles") && option.m() ) {
 					return calendarViewStyles.NH();
 				}
-				return base.ReadResponseValue(option);
+				return base.GetConfig(option);
 			}
 			return IConfigSource.kb;
 		}

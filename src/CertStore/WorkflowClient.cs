@@ -68,7 +68,7 @@ public void SelectTodo(int index) {
    path.NZ("/soap:Envelope/soap:Body/GetToDosForItemResponse/GetToDosForItemResult/ToDoData/xml/rs:data/z:row[");
    path.NJ(selectedTodo + 1);
    path.NW("]");
-   todoReader.Id(path.NH());
+   todoReader.SetXPath(path.NH());
    int count = todoReader.NS();
    for(int k = 0; k < count; k++) {
     ParameterPair pair = new ParameterPair();
@@ -93,11 +93,11 @@ public void SelectTemplate(int index) {
 "TemplateData/WorkflowTemplates/WorkflowTemplate[");
    path.NJ(index + 1);
    path.NW("]");
-   templateReader.Id(path.NH());
+   templateReader.SetXPath(path.NH());
    templateDescription.NZ(templateReader.IV("Description"));
    templateName.NZ(templateReader.IV("Name"));
    path.NW("/WorkflowTemplateIdSet");
-   templateReader.Id(path.NH());
+   templateReader.SetXPath(path.NH());
    templateId.NZ(templateReader.IV("TemplateId"));
    LoadAssociationData();
   }
@@ -121,10 +121,10 @@ public void Reset() {
  selectedTemplate = 0;
  selectedTodo = 0;
  templateReader.II();
- templateReader.IT(true);
+ templateReader.SetBuildDom(true);
  todoReader.II();
- todoReader.IT(true);
- base.IH();
+ todoReader.SetBuildDom(true);
+ base.InitializeEndpoints();
 }
 
 public void ListTodos() {
@@ -133,22 +133,22 @@ public void ListTodos() {
  todoCount = 0;
  selectedTodo = 0;
  todoReader.II();
- todoReader.IT(true);
+ todoReader.SetBuildDom(true);
  todos.Clear();
- base.IW();
- base.u("GetToDosForItem", "workflow/", path);
+ base.ResetState();
+ base.BuildSoapEnvelope("GetToDosForItem", "workflow/", path);
  BuildItemUrl(itemUrl);
- base.S("item", itemUrl.NH());
- CV(E.NH());
+ base.SetField("item", itemUrl.NH());
+ CallService(workflowService.NH());
  todoReader.II();
- todoReader.IT(true);
- todoReader.IF(base.Il());
+ todoReader.SetBuildDom(true);
+ todoReader.LoadXml(base.GetResult());
  path.NW("/ToDoData");
- todoReader.Id(path.NH());
+ todoReader.SetXPath(path.NH());
  if(todoReader.IE() > 0) {
   try {
-   path.NW("");
-   todoReader.Id(path.NH());
+   path.NW("/xml/rs:data");
+   todoReader.SetXPath(path.NH());
    todoCount = todoReader.IE();
    SelectTodo(0);
   } catch(CertException) {}
@@ -162,33 +162,33 @@ public void ListTemplates() {
  templateCount = 0;
  selectedTemplate = 0;
  templateReader.II();
- templateReader.IT(true);
+ templateReader.SetBuildDom(true);
  templateDescription.NZ("");
  templateId.NZ("");
  templateName.NZ("");
  parameters.Clear();
- base.IW();
- base.u("GetTemplatesForItem", "workflow/", path);
+ base.ResetState();
+ base.BuildSoapEnvelope("GetTemplatesForItem", "workflow/", path);
  BuildItemUrl(itemUrl);
- base.S("item", itemUrl.NH());
- CV(E.NH());
+ base.SetField("item", itemUrl.NH());
+ CallService(workflowService.NH());
  templateReader.II();
- templateReader.IT(true);
- templateReader.IF(base.Il());
+ templateReader.SetBuildDom(true);
+ templateReader.LoadXml(base.GetResult());
  path.NW("/TemplateData/WorkflowTemplates");
- templateReader.Id(path.NH());
+ templateReader.SetXPath(path.NH());
  templateCount = templateReader.IE();
  for(int k = 0; k < templateCount; k++) {
   templatePath.NZ(path.NH());
   templatePath.NW("/WorkflowTemplate[");
   templatePath.NJ(k + 1);
   templatePath.NW("]");
-  templateReader.Id(templatePath.NH());
+  templateReader.SetXPath(templatePath.NH());
   string name = templateReader.IV("Name");
   string description = templateReader.IV("Description");
   string instantiationUrl = templateReader.IV("InstantiationUrl");
   templatePath.NW("/WorkflowTemplateIdSet");
-  templateReader.Id(templatePath.NH());
+  templateReader.SetXPath(templatePath.NH());
   string id = templateReader.IV("TemplateId");
   string baseId = templateReader.IV("BaseId");
   RaiseWorkflowEvent(baseId, description, id, instantiationUrl, name);
@@ -205,16 +205,16 @@ public void StartWorkflow() {
  TextBuilder itemUrl = new TextBuilder();
  BuildWorkflowParameters(workflowParameters);
  if(extraParameters) {
-  a("", -1, workflowParameters.NH());
+  RaiseStatusLine("", -1, workflowParameters.NH());
  }
- base.IW();
- base.u("StartWorkflow", "workflow/", path);
+ base.ResetState();
+ base.BuildSoapEnvelope("StartWorkflow", "workflow/", path);
  BuildItemUrl(itemUrl);
- base.S("item", itemUrl.NH());
- base.S("templateId", templateId.NH());
- Z("workflowParameters", workflowParameters.NH());
+ base.SetField("item", itemUrl.NH());
+ base.SetField("templateId", templateId.NH());
+ SetFieldRaw("workflowParameters", workflowParameters.NH());
  try {
-  CV(E.NH());
+  CallService(workflowService.NH());
  } catch(CertException ex) {
   string message = ex.GetErrorMessage();
   TextBuilder text = new TextBuilder();
@@ -236,7 +236,7 @@ public void AlterTodo() {
  if(0 == todos.d())
   throw new CertException(909, "No task parameters specified.");
  taskData.NZ("<ToDoData xmlns=\"http://schemas.microsoft.com/sharepoint/soap/workflow/\">");
- taskData.NW("");
+ taskData.NW("<xml xmlns:rs=\"urn:schemas-microsoft-com:rowset\" xmlns:z=\"#RowsetSchema\">");
  taskData.NW("<rs:data ItemCount=\"1\">");
  taskData.NW("<z:row ");
  for(int k = 0; k < todos.d(); k++) {
@@ -250,26 +250,26 @@ public void AlterTodo() {
   taskData.NW(pair.GetName());
   taskData.NW("=\"");
   escaped.NZ(pair.GetValue());
-  CC(escaped);
+  EscapeXml(escaped);
   taskData.NW(escaped.NH());
   taskData.NW("\" ");
  }
  taskData.NW(" />");
  taskData.NW("</rs:data>");
- taskData.NW("");
+ taskData.NW("</xml>");
  taskData.NW("</ToDoData>");
  if(0 == ((IConfigSource)this).NJ(todoId))
   throw new CertException(909, "Task id must be specified.");
  if(0 == ((IConfigSource)this).NJ(todoListId))
   throw new CertException(909, "Todo list id must be specified.");
- base.IW();
- base.u("AlterToDo", "workflow/", path);
+ base.ResetState();
+ base.BuildSoapEnvelope("AlterToDo", "workflow/", path);
  BuildItemUrl(itemUrl);
- base.S("item", itemUrl.NH());
- base.S("todoId", todoId);
- base.S("todoListId", todoListId);
- Z("taskData", taskData.NH());
- CV(E.NH());
+ base.SetField("item", itemUrl.NH());
+ base.SetField("todoId", todoId);
+ base.SetField("todoListId", todoListId);
+ SetFieldRaw("taskData", taskData.NH());
+ CallService(workflowService.NH());
 }
 
 private void LoadAssociationData() {
@@ -279,12 +279,12 @@ private void LoadAssociationData() {
 "TemplateData/WorkflowTemplates/WorkflowTemplate[");
  path.NJ(selectedTemplate + 1);
  path.NW("]/AssociationData/string");
- templateReader.Id(path.NH());
- xml.NZ(templateReader.IG());
+ templateReader.SetXPath(path.NH());
+ xml.NZ(templateReader.GetXText());
  SoapReader reader = new SoapReader(null, kq);
- reader.IT(true);
- reader.IF(xml.NH());
- reader.Id("/");
+ reader.SetBuildDom(true);
+ reader.LoadXml(xml.NH());
+ reader.SetXPath("/");
  ParseAssociationData(reader);
 }
 
@@ -507,7 +507,7 @@ private void ParseAssociationData(SoapReader reader) {
   path.NZ("/my:myFields/[");
   path.NJ(k + 1);
   path.NW("]");
-  reader.Id(path.NH());
+  reader.SetXPath(path.NH());
   string element = reader.IT();
   if(0 == ((IConfigSource)this).Q(element, "my:Reviewers")) {
    ParsePersons(reader, path.NH(), "Reviewers");
@@ -536,12 +536,12 @@ private void ParseAssociationData(SoapReader reader) {
 
 private void KeepRawAssociationData(SoapReader reader) {
  parameters.Clear();
- reader.Id("/");
+ reader.SetXPath("/");
  associationData.NZ(reader.IC());
 }
 
 private void ParsePersons(SoapReader reader, string path, string prefix) {
- reader.Id(path);
+ reader.SetXPath(path);
  int personCount = reader.IE();
  TextBuilder personPath = new TextBuilder();
  TextBuilder name = new TextBuilder();
@@ -550,7 +550,7 @@ private void ParsePersons(SoapReader reader, string path, string prefix) {
   personPath.NW("/my:Person[");
   personPath.NJ(p + 1);
   personPath.NW("]");
-  reader.Id(personPath.NH());
+  reader.SetXPath(personPath.NH());
   int fieldCount = reader.IE();
   TextBuilder fieldPath = new TextBuilder();
   for(int f = 0; f < fieldCount; f++) {
@@ -558,11 +558,11 @@ private void ParsePersons(SoapReader reader, string path, string prefix) {
    fieldPath.NW("/[");
    fieldPath.NJ(f + 1);
    fieldPath.NW("]");
-   reader.Id(fieldPath.NH());
+   reader.SetXPath(fieldPath.NH());
    name.NZ(reader.IT());
    name.IN(3);
    string field = name.NH();
-   string value = reader.IG();
+   string value = reader.GetXText();
    name.NZ(prefix);
    name.NW("Person");
    name.NW(field);
@@ -572,7 +572,7 @@ private void ParsePersons(SoapReader reader, string path, string prefix) {
 }
 
 private void ParseSignatureSpots(SoapReader reader, string path, string prefix) {
- reader.Id(path);
+ reader.SetXPath(path);
  int spotCount = reader.IE();
  TextBuilder spotPath = new TextBuilder();
  TextBuilder name = new TextBuilder();
@@ -581,7 +581,7 @@ private void ParseSignatureSpots(SoapReader reader, string path, string prefix) 
   spotPath.NW("/[");
   spotPath.NJ(sp + 1);
   spotPath.NW("]");
-  reader.Id(spotPath.NH());
+  reader.SetXPath(spotPath.NH());
   for(int at = 0; at < reader.NS(); at++) {
    name.NZ(reader.NS(at));
    name.IN(3);
@@ -596,7 +596,7 @@ private void ParseSignatureSpots(SoapReader reader, string path, string prefix) 
 }
 
 private void ParseAttachments(SoapReader reader, string path, string prefix) {
- reader.Id(path);
+ reader.SetXPath(path);
  int count = reader.IE();
  TextBuilder itemPath = new TextBuilder();
  TextBuilder name = new TextBuilder();
@@ -605,10 +605,10 @@ private void ParseAttachments(SoapReader reader, string path, string prefix) {
   itemPath.NW("[");
   itemPath.NJ(k + 1);
   itemPath.NW("]");
-  reader.Id(itemPath.NH());
+  reader.SetXPath(itemPath.NH());
   name.NZ(prefix);
   name.NW("EawfAttachment");
-  AddIndexedParameter(name.NH(), reader.IG(), (count > 1), k + 1);
+  AddIndexedParameter(name.NH(), reader.GetXText(), (count > 1), k + 1);
  }
 }
 
@@ -616,7 +616,7 @@ private void ParseField(SoapReader reader) {
  TextBuilder name = new TextBuilder();
  name.NZ(reader.IT());
  name.IN(3);
- AddParameter(name.NH(), reader.IG());
+ AddParameter(name.NH(), reader.GetXText());
 }
 
 private void AddParameter(string name, string value)  {
@@ -641,8 +641,8 @@ private void BuildItemUrl(TextBuilder url) {
  item.NZ(serviceUrl.NH());
  bool[] allowed;
  if(!(item.IT("http"))) {
-  url.NZ(amq.NH());
-  if((!(amq.Ix("/")))) {
+  url.NZ(serverUrl.NH());
+  if((!(serverUrl.Ix("/")))) {
    url.NW("/");
   }
   allowed = new bool[] {
