@@ -108,6 +108,13 @@ namespace CertStore
     int ITimeoutSettings.GetTimeout() { return timeout; }
     public string GetCharset() { return "utf-8"; }
     public void Interrupt() { Abort(); }
+    public FirewallSettings GetFirewall() { return no; }
+    public void SetFirewall(FirewallSettings value) { no = value != null ? value : new FirewallSettings(); }
+    public CertificateData GetSslAcceptServerCert() { return SslAcceptServerCert; }
+    public void SetSslAcceptServerCert(CertificateData value) { SslAcceptServerCert = value; }
+    public CertificateData GetSslCert() { return SslCert; }
+    public void SetSslCert(CertificateData value) { SslCert = value; }
+    public CertificateData GetSslServerCert() { return SslServerCert; }
 
     // receiver
     public void FZ(bool enable) { acceptData = enable; }

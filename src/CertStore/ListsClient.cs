@@ -209,7 +209,7 @@ namespace CertStore {
 				} // for
 	
 				rawRow.NZ(GetXSubTree());
-				RaiseItem(entryIndex, GetValue("ows_ID"), GetValue("ows_Title"), GetValue("ows_Created"));
+				RaiseItem(items.d() - 1, GetValue("ows_ID"), GetValue("ows_Title"), GetValue("ows_Created"));
 				rawRow.Nl();
 			} // for
 			Y();
@@ -348,7 +348,7 @@ namespace CertStore {
 					} // for
 	
 					rawRow.NZ(GetXSubTree());
-					RaiseItem(methodCount, GetValue("ows_ID"), GetValue("ows_Title"), GetValue("ows_Created"));
+					RaiseItem(items.d() - 1, GetValue("ows_ID"), GetValue("ows_Title"), GetValue("ows_Created"));
 					rawRow.Nl();
 					}
 				} // for

@@ -36,9 +36,10 @@ namespace CertStore
 			sb.Append(s);
 		}
 
+		// append
 		public void IY(string s)
 		{
-			NZ(s);
+			NW(s);
 		}
 
 		public void Ir(TextBuilder other)
@@ -206,11 +207,10 @@ namespace CertStore
 			NZ(sb.ToString().Substring(start, end - start));
 		}
 
-		// prepend
+		// append, escaped for XML text and attribute values
 		public void IP(string s)
 		{
-			Changed();
-			sb.Insert(0, s);
+			NW(System.Security.SecurityElement.Escape(s == null ? "" : s));
 		}
 
 		// assign from bytes, kept as they are

@@ -62,11 +62,11 @@ private static object GetHttpContext() {
 				obj.SetNextPage("");
 				obj.SetListName("");
 				obj.SetRawRequest("");
-				((IConnectionSettings2)obj).Io("");
+				((IConnectionSettings2)obj).SetPassword("");
 				obj.SetQuery("");
-				obj.o(60);
-				((IConnectionSettings2)obj).IH("");
-				((IConnectionSettings2)obj).IK("");
+				obj.SetTimeout(60);
+				((IConnectionSettings2)obj).SetServerUrl("");
+				((IConnectionSettings2)obj).SetUsername("");
 			} catch (CertException) {}
 
 			// When this check passes, no runtime key or license validation is done and every
@@ -216,7 +216,7 @@ static readonly object licenseManagerLock = new object();
 		public void FireAttachment(string URL) {
 			if (OnAttachment != null) {
 				SplistAttachmentEventArgs e = new SplistAttachmentEventArgs();
-				e.Charset = obj.u();
+				e.Charset = obj.GetCharset();
 				e._URL = URL;
 			try {
 				if (invoker != null && invoker.InvokeRequired) {
@@ -251,7 +251,7 @@ static readonly object licenseManagerLock = new object();
 		public void FireError(int errorCode, string description) {
 			if (OnError != null) {
 				SplistErrorEventArgs e = new SplistErrorEventArgs();
-				e.Charset = obj.u();
+				e.Charset = obj.GetCharset();
 				e._ErrorCode = errorCode;
 				e._Description = description;
 			try {
@@ -277,7 +277,7 @@ static readonly object licenseManagerLock = new object();
 		public void FireItem(int itemIndex, string itemId, string title, string created) {
 			if (OnItem != null) {
 				SplistItemEventArgs e = new SplistItemEventArgs();
-				e.Charset = obj.u();
+				e.Charset = obj.GetCharset();
 				e._ItemIndex = itemIndex;
 				e._ItemId = itemId;
 				e._Title = title;
@@ -309,7 +309,7 @@ static readonly object licenseManagerLock = new object();
 		public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) {
 			if (OnSSLServerAuthentication != null) {
 				SplistSSLServerAuthenticationEventArgs e = new SplistSSLServerAuthenticationEventArgs();
-				e.Charset = obj.u();
+				e.Charset = obj.GetCharset();
 				e._CertEncodedB = certEncoded;
 				e._CertSubject = certSubject;
 				e._CertIssuer = certIssuer;
@@ -347,7 +347,7 @@ static readonly object licenseManagerLock = new object();
 		public void FireSSLStatus(string message) {
 			if (OnSSLStatus != null) {
 				SplistSSLStatusEventArgs e = new SplistSSLStatusEventArgs();
-				e.Charset = obj.u();
+				e.Charset = obj.GetCharset();
 				e._Message = message;
 			try {
 				if (invoker != null && invoker.InvokeRequired) {
@@ -379,7 +379,7 @@ static readonly object licenseManagerLock = new object();
 		public Firewall Firewall {
 			get {
 				try {
-					FirewallSettings xf = obj.FW();
+					FirewallSettings xf = obj.GetFirewall();
 					// A new wrapper is created on every read, so each get returns a distinct
 					// object; null from the client passes through as null.
 					return xf != null ? new Firewall(xf) : null;
@@ -387,7 +387,7 @@ static readonly object licenseManagerLock = new object();
 					throw new InSPSplistException(ex);
 				}
 			}
-		set { try { obj.FB(value != null ? value.Unwrap() : null); } catch (CertException ex) { throw new InSPSplistException(ex); } }
+		set { try { obj.SetFirewall(value != null ? value.Unwrap() : null); } catch (CertException ex) { throw new InSPSplistException(ex); } }
 		}
 		/// <summary>Internal.</summary>
 		[EditorBrowsable(EditorBrowsableState.Never)]
@@ -439,13 +439,13 @@ static readonly object licenseManagerLock = new object();
 		public Certificate SSLAcceptServerCert {
 			get {
 				try {
-					CertificateData ej = obj.FP();
+					CertificateData ej = obj.GetSslAcceptServerCert();
 					return ej != null ? new Certificate(ej) : null;
 				} catch (CertException ex) {
 					throw new InSPSplistException(ex);
 				}
 			}
-		set { try { obj.FQ(value != null ? value.Unwrap() : null); } catch (CertException ex) { throw new InSPSplistException(ex); } }
+		set { try { obj.SetSslAcceptServerCert(value != null ? value.Unwrap() : null); } catch (CertException ex) { throw new InSPSplistException(ex); } }
 		}
 		/// <summary>Internal.</summary>
 		[EditorBrowsable(EditorBrowsableState.Never)]
@@ -460,13 +460,13 @@ static readonly object licenseManagerLock = new object();
 		public Certificate SSLCert {
 			get {
 				try {
-					CertificateData ej = obj.FF();
+					CertificateData ej = obj.GetSslCert();
 					return ej != null ? new Certificate(ej) : null;
 				} catch (CertException ex) {
 					throw new InSPSplistException(ex);
 				}
 			}
-		set { try { obj.FV(value != null ? value.Unwrap() : null); } catch (CertException ex) { throw new InSPSplistException(ex); } }
+		set { try { obj.SetSslCert(value != null ? value.Unwrap() : null); } catch (CertException ex) { throw new InSPSplistException(ex); } }
 		}
 		/// <summary>Internal.</summary>
 		[EditorBrowsable(EditorBrowsableState.Never)]
@@ -481,7 +481,7 @@ static readonly object licenseManagerLock = new object();
 		public Certificate SSLServerCert {
 			get {
 				try {
-					CertificateData ej = obj.FB();
+					CertificateData ej = obj.GetSslServerCert();
 					return ej != null ? new Certificate(ej) : null;
 				} catch (CertException ex) {
 					throw new InSPSplistException(ex);
@@ -581,12 +581,12 @@ static readonly object licenseManagerLock = new object();
 		public string Password {
 			get {
 				try {
-					return ((IConnectionSettings2)obj).IS();
+					return ((IConnectionSettings2)obj).GetPassword();
 				} catch (CertException ex) {
 					throw new InSPSplistException(ex);
 				}
 			}
-		set { try { ((IConnectionSettings2)obj).Io(value); } catch (CertException ex) { throw new InSPSplistException(ex); } }
+		set { try { ((IConnectionSettings2)obj).SetPassword(value); } catch (CertException ex) { throw new InSPSplistException(ex); } }
 		}
 
 		/// <summary>The query to be used while listing the list items.</summary>
@@ -613,13 +613,13 @@ static readonly object licenseManagerLock = new object();
 		public int Timeout {
 			get {
 				try {
-					return ((ITimeoutSettings)obj).Fm();
+					return ((ITimeoutSettings)obj).GetTimeout();
 				} catch (CertException ex) {
 					throw new InSPSplistException(ex);
 				}
 			}
 		// The default timeout is 60, the value set in the constructor.
-		set { try { obj.o(value); } catch (CertException ex) { throw new InSPSplistException(ex); } }
+		set { try { obj.SetTimeout(value); } catch (CertException ex) { throw new InSPSplistException(ex); } }
 		}
 
 		/// <summary>The base URL for the site.</summary>
@@ -630,12 +630,12 @@ static readonly object licenseManagerLock = new object();
 		public string URL {
 			get {
 				try {
-					return ((IConnectionSettings2)obj).IZ();
+					return ((IConnectionSettings2)obj).GetServerUrl();
 				} catch (CertException ex) {
 					throw new InSPSplistException(ex);
 				}
 			}
-		set { try { ((IConnectionSettings2)obj).IH(value); } catch (CertException ex) { throw new InSPSplistException(ex); } }
+		set { try { ((IConnectionSettings2)obj).SetServerUrl(value); } catch (CertException ex) { throw new InSPSplistException(ex); } }
 		}
 
 		/// <summary>The user account to use for authentication.</summary>
@@ -646,12 +646,12 @@ static readonly object licenseManagerLock = new object();
 		public string User {
 			get {
 				try {
-					return ((IConnectionSettings2)obj).IJ();
+					return ((IConnectionSettings2)obj).GetUsername();
 				} catch (CertException ex) {
 					throw new InSPSplistException(ex);
 				}
 			}
-		set { try { ((IConnectionSettings2)obj).IK(value); } catch (CertException ex) { throw new InSPSplistException(ex); } }
+		set { try { ((IConnectionSettings2)obj).SetUsername(value); } catch (CertException ex) { throw new InSPSplistException(ex); } }
 		}
 
 		/// <summary>Adds an attachment to an item.</summary>
@@ -713,7 +713,7 @@ static readonly object licenseManagerLock = new object();
 
 			if (!rtk_pass) { LicenseHelper.ValidateRuntimeKey(11, typeof(Splist), rtk); rtk_pass = true; }
 			try {
-				((ITimeoutSettings)obj).Fo();
+				((ITimeoutSettings)obj).DoEvents();
 			} catch (CertException e) {
 				throw new InSPSplistException(e);
 			}
@@ -743,7 +743,7 @@ static readonly object licenseManagerLock = new object();
 
 			if (!rtk_pass) { LicenseHelper.ValidateRuntimeKey(11, typeof(Splist), rtk); rtk_pass = true; }
 			try {
-				return obj.CT(xpath);
+				return obj.ExtractResponse(xpath);
 			} catch (CertException e) {
 				throw new InSPSplistException(e);
 			}
@@ -753,7 +753,7 @@ static readonly object licenseManagerLock = new object();
 
 			if (!rtk_pass) { LicenseHelper.ValidateRuntimeKey(11, typeof(Splist), rtk); rtk_pass = true; }
 			try {
-				obj.NW();
+				obj.Interrupt();
 			} catch (CertException e) {
 				throw new InSPSplistException(e);
 			}
@@ -793,7 +793,7 @@ static readonly object licenseManagerLock = new object();
 
 			if (!rtk_pass) { LicenseHelper.ValidateRuntimeKey(11, typeof(Splist), rtk); rtk_pass = true; }
 			try {
-				return obj.P(URL, requestData, otherHeaders);
+				return obj.RunOperation(URL, requestData, otherHeaders);
 			} catch (CertException e) {
 				throw new InSPSplistException(e);
 			}
@@ -803,9 +803,7 @@ static readonly object licenseManagerLock = new object();
 
 			if (!rtk_pass) { LicenseHelper.ValidateRuntimeKey(11, typeof(Splist), rtk); rtk_pass = true; }
 			try {
-				// The stream is cast to SplistStream, so any other Stream type raises
-				// InvalidCastException, which is not converted to InSPSplistException.
-				obj.SetPostStream((SplistStream)downloadStream);
+				obj.SetPostStream(downloadStream);
 			} catch (CertException e) {
 				throw new InSPSplistException(e);
 			}
@@ -815,7 +813,7 @@ static readonly object licenseManagerLock = new object();
 
 			if (!rtk_pass) { LicenseHelper.ValidateRuntimeKey(11, typeof(Splist), rtk); rtk_pass = true; }
 			try {
-				obj.SetUploadStream((SplistStream)uploadStream);
+				obj.SetUploadStream(uploadStream);
 			} catch (CertException e) {
 				throw new InSPSplistException(e);
 			}
