@@ -61,6 +61,8 @@ namespace InSP.Tests {
 
 		[Fact]
 		public void ListItemsFiresOnItemAndFillsItems() {
+			server.AuthMode = AuthMode.Ntlm;
+			splist.AuthScheme = SplistAuthSchemes.authNtlm;
 			engine.GetListItems();
 			Assert.Equal(new[] { "one", "two", "three" }, items.ConvertAll(e => e.Title));
 			Assert.Equal("2", items[1].ItemId);
