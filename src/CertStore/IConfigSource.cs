@@ -41,10 +41,9 @@ namespace CertStore
 			}
 		}
 
+		// settings no class in the chain knows read as empty and are ignored when set
 		protected internal virtual string GetConfig(IRequestOptions option)
 		{
-			if (option.m())
-				throw new CertException(111, "Unknown configuration setting: " + option.Name);
 			return kb;
 		}
 

@@ -5,7 +5,7 @@ namespace CertStore
 	/// <summary>One configuration request: "Name" reads a setting, "Name=Value" sets it.</summary>
 	internal class IRequestOptions
 	{
-		public string Name;
+		private string name;
 		private string value;
 		private bool isGet;
 
@@ -15,14 +15,14 @@ namespace CertStore
 				nameAndValue = "";
 			int eq = nameAndValue.IndexOf('=');
 			isGet = eq < 0;
-			Name = (isGet ? nameAndValue : nameAndValue.Substring(0, eq)).Trim();
+			name = (isGet ? nameAndValue : nameAndValue.Substring(0, eq)).Trim();
 			value = isGet ? "" : nameAndValue.Substring(eq + 1);
 		}
 
 		// name matches
 		public bool P(string name)
 		{
-			return string.Equals(Name, name, StringComparison.OrdinalIgnoreCase);
+			return string.Equals(this.name, name, StringComparison.OrdinalIgnoreCase);
 		}
 
 		// is a get
