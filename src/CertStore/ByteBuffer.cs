@@ -14,20 +14,10 @@ namespace CertStore
 			data.Write(b, off, count);
 		}
 
-		public void I(byte[] b, int off, int count)
-		{
-			data.Write(b, off, count);
-		}
-
 		public ByteBuffer K(byte[] b)
 		{
 			data.Write(b, 0, b.Length);
 			return this;
-		}
-
-		public ByteBuffer H(byte[] b)
-		{
-			return K(b);
 		}
 
 		public byte[] e()

@@ -84,7 +84,7 @@ namespace CertStore {
 			}
 			else if (!setting.P("CSP")) {
 				if (!setting.m()) return GetCryptoProvider();
-				SetCryptoProvider(setting.Q());
+				SetCryptoProvider(setting.u());
 			}
 			else if (!setting.P("CertKeyType")) {
 				if (!setting.m()) return "" + GetKeyType();
@@ -98,11 +98,11 @@ namespace CertStore {
 			else if (!setting.P("CertificateOutputFormat")) {
 				if (!setting.m()) return CertStore.CertUtil.FV(outputFormat, "|");
 				// The format is stored as a list split on "|", and read back joined with "|".
-				outputFormat = CertStore.CertUtil.G(setting.Q(), "|", true);
+				outputFormat = CertStore.CertUtil.G(setting.u(), "|", true);
 			}
 			else if (!setting.P("CertComment")) {
 				if (!setting.m()) return certComment;
-				certComment = setting.Q();
+				certComment = setting.u();
 			}
 			else if (!setting.P("ImportCertAction")) {
 				if (!setting.m()) return "" + importCertAction;
@@ -110,7 +110,7 @@ namespace CertStore {
 			}
 			else if (!setting.P("CertSignatureAlgorithm")) {
 				if (!setting.m()) return GetSignatureAlgorithm();
-				SetSignatureAlgorithm(setting.Q());
+				SetSignatureAlgorithm(setting.u());
 			}
 			else return base.ApplySetting(setting);
 			return CertStore.IConfigSource.kb;

@@ -209,7 +209,7 @@ namespace CertStore
     {
       for (int i = 0; i < cookies.d(); i++)
       {
-        if (cookie.Equals(cookies.K(i)))
+        if (cookie.Equals(cookies.o(i)))
           return i;
       }
       return -1;
@@ -1551,7 +1551,7 @@ namespace CertStore
 
             // Each header line is stored with CRLF appended, so GetResponseText returns the header
             // block as received.
-            responseHeaders.K(data).H(IConfigSource.kg);
+            responseHeaders.K(data).K(IConfigSource.kg);
 
             string line = CertUtil.FC(data);
             string name = xm.NB(line);
@@ -1707,7 +1707,7 @@ namespace CertStore
 
             if (data.Length > 0)
             {
-              responseHeaders.K(data).H(IConfigSource.kg);
+              responseHeaders.K(data).K(IConfigSource.kg);
 
               string line = CertUtil.FC(data);
               string name = xm.NB(line);
@@ -2968,7 +2968,7 @@ namespace CertStore
     public Cookie GetCookie(int index)
     {
       ValidateCookieIndex(index);
-      return (Cookie)cookies.K(index);
+      return (Cookie)cookies.o(index);
     }
 
     internal void ValidateCookieIndex(int index)
@@ -2978,7 +2978,7 @@ namespace CertStore
         throw new CertException(156, "Invalid cookie index.");
       }
 
-      if (cookies.K(index) == null)
+      if (cookies.o(index) == null)
       {
         cookies.T(new Cookie(), index);
       }
@@ -3078,7 +3078,7 @@ namespace CertStore
           return ("" + GetTransferLog());
         else
         {
-          SetTransferLogEnabled(CertUtil.W(option.Q(), "On"));
+          SetTransferLogEnabled(CertUtil.W(option.u(), "On"));
         }
       }
       else if (option.P("SentHeaders") && option.m())
@@ -3168,7 +3168,7 @@ namespace CertStore
           return GetIfModifiedSince();
         else
         {
-          SetIfModifiedSince(option.Q());
+          SetIfModifiedSince(option.u());
         }
       }
       else if (option.P("LocalFile"))
@@ -3177,7 +3177,7 @@ namespace CertStore
           return base.No();
         else
         {
-          Nl(option.Q());
+          Nl(option.u());
         }
       }
       else if (option.P("MaxHTTPCookies"))

@@ -36,11 +36,6 @@ namespace CertStore
 			return value;
 		}
 
-		public string Q()
-		{
-			return value;
-		}
-
 		public int Y()
 		{
 			int n;
@@ -57,11 +52,6 @@ namespace CertStore
 		{
 			string v = value.Trim();
 			return v == "1" || string.Equals(v, "true", StringComparison.OrdinalIgnoreCase);
-		}
-
-		public int r()
-		{
-			return Y();
 		}
 	}
 }

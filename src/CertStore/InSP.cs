@@ -88,7 +88,7 @@ namespace CertStore {
     /// </summary>
     private void CheckResponse(string text) {
       TextBuilder buffer = new TextBuilder();
-      buffer.IY(text);
+      buffer.NW(text);
       int start = buffer.IE("msg=");
       // No error is raised unless "msg=" is found past the first character. A response with no
       // "msg=" counts as success.
@@ -158,9 +158,9 @@ namespace CertStore {
         int backslash = name.Ia('\\');
         int slash = name.Ia('/');
         if (backslash != -1 && backslash > slash)
-          name.Iu(backslash + 1);
+          name.IN(backslash + 1);
         else if (slash != -1)
-          name.Iu(slash + 1);
+          name.IN(slash + 1);
       }
       // This must be set before PostRequest, because that is the only thing that makes the post
       // carry the file data.
@@ -610,7 +610,7 @@ namespace CertStore {
       else if (option.P("VersionURL")) {
         if (option.m())
           return this.versionUrl.NH();
-        this.versionUrl.NZ(option.Q());
+        this.versionUrl.NZ(option.u());
       }
       else
         return base.GetConfig(option);

@@ -672,7 +672,7 @@ namespace CertStore {
       }
       else if (query.P("ColumnHidden")) {
         if (query.m()) {
-          index = query.r();
+          index = query.Y();
           if (index < 0 || index >= fields.d()) return CertStore.IConfigSource.kb;
           column = (DirectorySettings)fields.o(index);
           return "" + column.IsDebug();
@@ -680,7 +680,7 @@ namespace CertStore {
       }
       else if (query.P("ListFields.SspId")) {
         if (query.m()) {
-          index = query.r();
+          index = query.Y();
           if (index < 0 || index >= fields.d()) return CertStore.IConfigSource.kb;
           column = (DirectorySettings)fields.o(index);
           value = new TextBuilder();
@@ -690,7 +690,7 @@ namespace CertStore {
       }
       else if (query.P("ListFields.TermSetId")) {
         if (query.m()) {
-          index = query.r();
+          index = query.Y();
           if (index < 0 || index >= fields.d()) return CertStore.IConfigSource.kb;
           column = (DirectorySettings)fields.o(index);
           value = new TextBuilder();
@@ -700,7 +700,7 @@ namespace CertStore {
       }
       else {
         if (query.P("ListFields.AnchorId")) {
-          index = query.r();
+          index = query.Y();
           if (index < 0 || index >= fields.d()) return CertStore.IConfigSource.kb;
           column = (DirectorySettings)fields.o(index);
           value = new TextBuilder();

@@ -25,11 +25,6 @@ namespace CertStore
 			return this[index];
 		}
 
-		public object K(int index)
-		{
-			return this[index];
-		}
-
 		// last item, or null when empty
 		public object Q()
 		{

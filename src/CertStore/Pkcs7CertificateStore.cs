@@ -24,7 +24,7 @@ namespace CertStore
 				try {
 					FileUploadSource reader = new FileUploadSource(file);
 					for (; (count = reader.B(chunk)) > 0; ) {
-						buffer.I(chunk, 0, count);
+						buffer.N(chunk, 0, count);
 					}
 					reader.B();
 				}catch (Exception) {

@@ -385,7 +385,7 @@ namespace CertStore {
                 name = CertUtil.H(name, separator + 1);
             }
             for (int i = 0; i < Attributes.d(); i++) {
-                XmlAttribute attribute = (XmlAttribute)Attributes.K(i);
+                XmlAttribute attribute = (XmlAttribute)Attributes.o(i);
                 if (prefix.Length <= 0 || attribute.GetPrefix().Equals(prefix)) {
                     if (attribute.GetLocalName().Equals(name) && attribute.GetValue().Equals(value)) {
                         return true;
@@ -800,7 +800,7 @@ namespace CertStore {
             }
             packet.P(">");
             for (int i = 0; i < parameters.d(); i++) {
-                SoapParameter parameter = (SoapParameter)parameters.K(i);
+                SoapParameter parameter = (SoapParameter)parameters.o(i);
                 if (parameter == null) {
                     continue;
                 }
@@ -855,7 +855,7 @@ namespace CertStore {
                 RequestBuilder attributes = new RequestBuilder();
                 bool first = true;
                 for (int j = 0; j < reader.aae.d(); j++) {
-                    XmlAttribute attribute = (XmlAttribute)reader.aae.K(j);
+                    XmlAttribute attribute = (XmlAttribute)reader.aae.o(j);
                     if (!first) attributes.P(' ');
                     attributes.P(attribute.GetLocalName()).P("=\"").P(attribute.GetValue()).P("\"");
                     first = false;

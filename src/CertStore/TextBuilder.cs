@@ -36,12 +36,6 @@ namespace CertStore
 			sb.Append(s);
 		}
 
-		// append
-		public void IY(string s)
-		{
-			NW(s);
-		}
-
 		public void Ir(TextBuilder other)
 		{
 			NZ(other.NH());
@@ -186,11 +180,6 @@ namespace CertStore
 		{
 			Changed();
 			sb.Remove(0, Math.Min(count, sb.Length));
-		}
-
-		public void Iu(int count)
-		{
-			IN(count);
 		}
 
 		// truncate to length

@@ -220,7 +220,7 @@ namespace CertStore
 					styles.NZ(GetXText());
 					if ( styles.NJ() > 0 ) {
 						target.NZ("<CalendarViewStyles>");
-						target.IY(styles.NH());
+						target.NW(styles.NH());
 						target.NW("</CalendarViewStyles>");
 					}
 				}
