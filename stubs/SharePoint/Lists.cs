@@ -39,38 +39,13 @@ namespace SharePointStandIn {
 		}
 	}
 
-	/// <summary>A SOAP 1.1 fault (HTTP 500), or the error of one Method of an UpdateListItems batch.</summary>
-	internal sealed class SoapFault : Exception {
-		public readonly string Code, ErrorString, ErrorCode;
-
-		public SoapFault(string code, string faultString, string errorString, string errorCode) : base(faultString) {
-			Code = code;
-			ErrorString = errorString;
-			ErrorCode = errorCode;
-		}
-		public static SoapFault Server(string errorString, string errorCode) {
-			return new SoapFault("soap:Server", "Exception of type 'SoapServerException' was thrown.", errorString, errorCode);
-		}
-		public static SoapFault Client(string message) {
-			return new SoapFault("soap:Client", message, message, null);
-		}
-	}
-
 	public sealed partial class SharePointServer {
-		private const string Ns = "http://schemas.microsoft.com/sharepoint/soap/";
-		private const string EnvelopeNs = "http://schemas.xmlsoap.org/soap/envelope/";
-		private const string EnvelopeStart = "<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"" + EnvelopeNs
-			+ "\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\"><soap:Body>";
 		private const string NoList = "List does not exist.\n\nThe page you selected contains a list that does not exist.  It may have been deleted by another user.";
 		private const string NoItem = "Item does not exist. It may have been deleted by another user.";
 		private const string BadField = "One or more field types are not installed properly. Go to the list settings page to delete these fields.";
 		private const int DefaultRowLimit = 100;
-		private static readonly string[] OperationNames = { "GetListItems", "UpdateListItems", "GetAttachmentCollection", "AddAttachment", "DeleteAttachment" };
 		private static readonly Regex AttachmentPath = new Regex("/Lists/([^/]+)/Attachments/(\\d+)/([^/]+)$", RegexOptions.IgnoreCase);
-		private readonly object sync = new object();
 		private readonly List<SpList> lists = new List<SpList>();
-		private readonly List<string> operations = new List<string>();
-		private string lastRequest = "";
 
 		//seeding and reading state
 		/// <summary>Creates a list; each field is "Name" or "Name:Type" (Text, Number, DateTime, Boolean). Returns the list's GUID in braces.</summary>
@@ -149,12 +124,6 @@ namespace SharePointStandIn {
 			lock (sync) return AttachmentBytes(Seeded(list), itemId.ToString(), fileName);
 		}
 
-		/// <summary>The body of the last SOAP request received.</summary>
-		public string LastRequest { get { lock (sync) return lastRequest; } }
-
-		/// <summary>The names of the SOAP operations received, in order.</summary>
-		public IList<string> Operations { get { lock (sync) return operations.ToList(); } }
-
 		/// <summary>The bytes behind an attachment path (.../Lists/LIST/Attachments/ID/FILE), or null.</summary>
 		private byte[] AttachmentByPath(string path) {
 			Match m = AttachmentPath.Match(path);
@@ -167,72 +136,35 @@ namespace SharePointStandIn {
 		}
 
 		//SOAP
-		/// <summary>Answers one SOAP request; siteUrl is the absolute site URL, ending in "/".</summary>
-		private string HandleSoap(byte[] body, string soapAction, string siteUrl, out int status) {
-			status = 200;
-			try {
-				XmlDocument doc = new XmlDocument();
-				lock (sync) lastRequest = Encoding.UTF8.GetString(body);
-				try {
-					using (XmlReader reader = XmlReader.Create(new MemoryStream(body), new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null })) {
-						doc.Load(reader);
-					}
-				} catch (XmlException e) {
-					throw SoapFault.Client("Server was unable to read request. ---> There is an error in XML document (" + e.LineNumber + ", " + e.LinePosition + "). ---> " + e.Message);
-				}
-				string op;
-				XmlElement method = Method(doc, soapAction, out op);
-				lock (sync) {
-					operations.Add(op);
-					SpList list = FindList(Required(method, "listName")) ?? throw SoapFault.Server(NoList, "0x82000006");
-					string result = null;
-					if (op == "GetListItems") {
-						result = GetListItems(method, list);
-					} else if (op == "UpdateListItems") {
-						result = UpdateListItems(method, list);
-					} else {
-						SpItem item = list.Item(Required(method, "listItemID")) ?? throw SoapFault.Server(NoItem, "0x81020016");
-						if (op == "GetAttachmentCollection") {
-							result = "<Attachments>" + string.Concat(item.Attachments.Select(a => "<Attachment>" + Escape(AttachmentUrl(siteUrl, list, item, a.Key)) + "</Attachment>")) + "</Attachments>";
-						} else if (op == "AddAttachment") {
-							result = Escape(Attach(list, item, Required(method, "fileName"), Base64(Required(method, "attachment")), siteUrl));
-						} else {
-							DeleteAttachment(list, item, Required(method, "url"));
-						}
-					}
-					string inner = result == null ? "" : "<" + op + "Result>" + result + "</" + op + "Result>";
-					return EnvelopeStart + "<" + op + "Response xmlns=\"" + Ns + "\">" + inner + "</" + op + "Response></soap:Body></soap:Envelope>";
-				}
-			} catch (SoapFault fault) {
-				status = 500;
-				string code = fault.ErrorCode == null ? "" : "<errorcode xmlns=\"" + Ns + "\">" + fault.ErrorCode + "</errorcode>";
-				return EnvelopeStart + "<soap:Fault><faultcode>" + fault.Code + "</faultcode><faultstring>" + Escape(fault.Message) + "</faultstring><detail><errorstring xmlns=\""
-					+ Ns + "\">" + Escape(fault.ErrorString) + "</errorstring>" + code + "</detail></soap:Fault></soap:Body></soap:Envelope>";
-			}
+		private void RegisterLists() {
+			Soap("lists.asmx", Ns, "GetListItems", (method, siteUrl) => GetListItems(method, ListOf(method)));
+			Soap("lists.asmx", Ns, "UpdateListItems", (method, siteUrl) => UpdateListItems(method, ListOf(method)));
+			Soap("lists.asmx", Ns, "GetAttachmentCollection", (method, siteUrl) => {
+				SpList list = ListOf(method);
+				SpItem item = ItemOf(method, list);
+				return "<Attachments>" + string.Concat(item.Attachments.Select(a => "<Attachment>" + Escape(AttachmentUrl(siteUrl, list, item, a.Key)) + "</Attachment>")) + "</Attachments>";
+			});
+			Soap("lists.asmx", Ns, "AddAttachment", (method, siteUrl) => {
+				SpList list = ListOf(method);
+				return Escape(Attach(list, ItemOf(method, list), Required(method, "fileName"), Base64(Required(method, "attachment")), siteUrl));
+			});
+			Soap("lists.asmx", Ns, "DeleteAttachment", (method, siteUrl) => {
+				SpList list = ListOf(method);
+				DeleteAttachment(list, ItemOf(method, list), Required(method, "url"));
+				return null;
+			});
+			plainHandlers.Add((request, body, path) => {
+				byte[] file = request.HttpMethod == "GET" ? AttachmentByPath(path) : null;
+				return file == null ? null : new Reply { Body = file };
+			});
 		}
 
-		/// <summary>The operation element, named by the SOAPAction header or, without one, by the body.</summary>
-		private static XmlElement Method(XmlDocument doc, string soapAction, out string op) {
-			XmlElement envelope = doc.DocumentElement;
-			if (envelope.LocalName != "Envelope" || envelope.NamespaceURI != EnvelopeNs) {
-				throw new SoapFault("soap:VersionMismatch", "Possible SOAP version mismatch: Envelope namespace " + envelope.NamespaceURI + " was unexpected. Expecting " + EnvelopeNs + ".", "Possible SOAP version mismatch.", null);
-			}
-			XmlElement body = Elements(envelope).FirstOrDefault(e => e.LocalName == "Body" && e.NamespaceURI == EnvelopeNs);
-			XmlElement method = body == null ? null : Elements(body).FirstOrDefault();
-			string action = (soapAction ?? "").Trim().Trim('"');
-			if (action.Length > 0) {
-				op = action.StartsWith(Ns) ? action.Substring(Ns.Length) : null;
-			} else {
-				op = method == null || method.NamespaceURI != Ns ? null : method.LocalName;
-			}
-			if (op == null || !OperationNames.Contains(op)) {
-				throw SoapFault.Client("Server did not recognize the value of HTTP Header SOAPAction: " + action + ".");
-			}
-			if (method == null || method.LocalName != op || method.NamespaceURI != Ns) {
-				string found = method == null ? "(no element)" : "<" + method.LocalName + " xmlns='" + method.NamespaceURI + "'>";
-				throw SoapFault.Client("Server was unable to read request. ---> There is an error in XML document. ---> " + found + " was not expected.");
-			}
-			return method;
+		private SpList ListOf(XmlElement method) {
+			return FindList(Required(method, "listName")) ?? throw SoapFault.Server(NoList, "0x82000006");
+		}
+
+		private static SpItem ItemOf(XmlElement method, SpList list) {
+			return list.Item(Required(method, "listItemID")) ?? throw SoapFault.Server(NoItem, "0x81020016");
 		}
 
 		private static string GetListItems(XmlElement method, SpList list) {

@@ -1,22 +1,70 @@
 // Stand-in for a SharePoint server, used for tests and examples: the HTTP listener, its routing and
-// the public API that tests use to start and stop it (Lists.cs holds the state and its seeding API).
+// the public API that tests use to start and stop it, and the SOAP envelope common to every web service.
+// Each service file registers its operations and plain (non-SOAP) handlers from the constructor.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Xml;
 
 namespace SharePointStandIn {
 	/// <summary>How the server authenticates requests.</summary>
 	public enum AuthMode { None, Basic, Digest, Ntlm, Negotiate }
 
+	/// <summary>Answers one SOAP operation under the server's lock: the inner XML of its &lt;OpResult&gt;, or null for an empty response.</summary>
+	internal delegate string SoapOperation(XmlElement method, string siteUrl);
+
+	/// <summary>Answers a plain (non-SOAP) request under the server's lock, or returns null to pass it on.</summary>
+	internal delegate Reply PlainHandler(HttpListenerRequest request, byte[] body, string path);
+
+	internal sealed class Reply {
+		public int Status = 200;
+		public string ContentType = "application/octet-stream";
+		public byte[] Body;
+		public Dictionary<string, string> Headers = new Dictionary<string, string>();
+	}
+
+	/// <summary>A web service: the XML namespace of its operations and their handlers.</summary>
+	internal sealed class SoapService {
+		public string Ns;
+		public Dictionary<string, SoapOperation> Operations = new Dictionary<string, SoapOperation>();
+	}
+
+	/// <summary>A SOAP 1.1 fault (HTTP 500), or the error of one entry of a batch.</summary>
+	internal sealed class SoapFault : Exception {
+		public readonly string Code, ErrorString, ErrorCode;
+
+		public SoapFault(string code, string faultString, string errorString, string errorCode) : base(faultString) {
+			Code = code;
+			ErrorString = errorString;
+			ErrorCode = errorCode;
+		}
+		public static SoapFault Server(string errorString, string errorCode) {
+			return new SoapFault("soap:Server", "Exception of type 'SoapServerException' was thrown.", errorString, errorCode);
+		}
+		public static SoapFault Client(string message) {
+			return new SoapFault("soap:Client", message, message, null);
+		}
+	}
+
 	/// <summary>
-	/// An in-memory stand-in for a SharePoint site: serves _vti_bin/Lists.asmx under any site path and
-	/// the attachment URLs it hands out, on http://127.0.0.1:PORT/.
+	/// An in-memory stand-in for a SharePoint site: serves its web services (_vti_bin/NAME.asmx) under any site
+	/// path and the URLs it hands out, on http://127.0.0.1:PORT/.
 	/// </summary>
 	public sealed partial class SharePointServer : IDisposable {
-		private const string ListsPath = "_vti_bin/lists.asmx";
+		private const string Ns = "http://schemas.microsoft.com/sharepoint/soap/";
+		private const string EnvelopeNs = "http://schemas.xmlsoap.org/soap/envelope/";
+		private const string EnvelopeStart = "<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"" + EnvelopeNs
+			+ "\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\"><soap:Body>";
+		private readonly object sync = new object();
+		private readonly List<string> operations = new List<string>();
+		private string lastRequest = "";
+		private readonly Dictionary<string, SoapService> services = new Dictionary<string, SoapService>(StringComparer.OrdinalIgnoreCase);
+		private readonly List<PlainHandler> plainHandlers = new List<PlainHandler>();
 		private readonly HttpListener listener = new HttpListener();
 		private readonly Authenticator auth;
 		private readonly string user;
@@ -29,6 +77,7 @@ namespace SharePointStandIn {
 			this.user = user;
 			AuthMode = AuthMode.Negotiate;
 			listener.Prefixes.Add(Url);
+			RegisterLists();
 		}
 
 		public int Port { get; private set; }
@@ -74,6 +123,21 @@ namespace SharePointStandIn {
 			listener.Close();
 		}
 
+		/// <summary>The body of the last SOAP request received.</summary>
+		public string LastRequest { get { lock (sync) return lastRequest; } }
+
+		/// <summary>The names of the SOAP operations received, in order.</summary>
+		public IList<string> Operations { get { lock (sync) return operations.ToList(); } }
+
+		/// <summary>Registers an operation of the web service at _vti_bin/SERVICE (e.g. "lists.asmx") in namespace ns.</summary>
+		private void Soap(string service, string ns, string op, SoapOperation handler) {
+			SoapService found;
+			if (!services.TryGetValue(service, out found)) {
+				services[service] = found = new SoapService { Ns = ns };
+			}
+			found.Operations[op] = handler;
+		}
+
 		//serving
 		private void Listen() {
 			while (listener.IsListening) {
@@ -99,15 +163,24 @@ namespace SharePointStandIn {
 				}
 				string path = request.Url.AbsolutePath;
 				string site = request.Url.GetLeftPart(UriPartial.Authority);
-				if (request.HttpMethod == "POST" && path.EndsWith("/" + ListsPath, StringComparison.OrdinalIgnoreCase)) {
+				int bin = path.LastIndexOf("/_vti_bin/", StringComparison.OrdinalIgnoreCase);
+				SoapService service;
+				if (request.HttpMethod == "POST" && bin >= 0 && services.TryGetValue(path.Substring(bin + 10), out service)) {
 					int status;
-					string xml = HandleSoap(body, request.Headers["SOAPAction"], site + path.Substring(0, path.Length - ListsPath.Length), out status);
+					string xml = HandleSoap(body, request.Headers["SOAPAction"], site + path.Substring(0, bin + 1), service, out status);
 					Send(context, status, "text/xml; charset=utf-8", new UTF8Encoding(false).GetBytes(xml), null);
 					return;
 				}
-				byte[] file = request.HttpMethod == "GET" ? AttachmentByPath(Uri.UnescapeDataString(path)) : null;
-				if (file != null) {
-					Send(context, 200, "application/octet-stream", file, null);
+				Reply reply = null;
+				lock (sync) {
+					foreach (PlainHandler handler in plainHandlers) {
+						if ((reply = handler(request, body, Uri.UnescapeDataString(path))) != null) {
+							break;
+						}
+					}
+				}
+				if (reply != null) {
+					Send(context, reply.Status, reply.ContentType, reply.Body, null, reply.Headers);
 				} else {
 					Send(context, 404, "text/html", Encoding.ASCII.GetBytes("<html><body>404 NOT FOUND</body></html>"), null);
 				}
@@ -125,8 +198,13 @@ namespace SharePointStandIn {
 			return bytes.ToArray();
 		}
 
-		private static void Send(HttpListenerContext context, int status, string contentType, byte[] body, string[] challenges) {
+		private static void Send(HttpListenerContext context, int status, string contentType, byte[] body, string[] challenges, Dictionary<string, string> headers = null) {
 			HttpListenerResponse response = context.Response;
+			if (headers != null) {
+				foreach (KeyValuePair<string, string> header in headers) {
+					response.AppendHeader(header.Key, header.Value);
+				}
+			}
 			response.StatusCode = status;
 			response.ContentType = contentType;
 			if (challenges != null) {
@@ -137,6 +215,61 @@ namespace SharePointStandIn {
 			response.ContentLength64 = body.Length;
 			response.OutputStream.Write(body, 0, body.Length);
 			response.Close();
+		}
+
+		//SOAP
+		/// <summary>Answers one SOAP request; siteUrl is the absolute site URL, ending in "/".</summary>
+		private string HandleSoap(byte[] body, string soapAction, string siteUrl, SoapService service, out int status) {
+			status = 200;
+			try {
+				XmlDocument doc = new XmlDocument();
+				lock (sync) lastRequest = Encoding.UTF8.GetString(body);
+				try {
+					using (XmlReader reader = XmlReader.Create(new MemoryStream(body), new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null })) {
+						doc.Load(reader);
+					}
+				} catch (XmlException e) {
+					throw SoapFault.Client("Server was unable to read request. ---> There is an error in XML document (" + e.LineNumber + ", " + e.LinePosition + "). ---> " + e.Message);
+				}
+				string op;
+				XmlElement method = Method(doc, soapAction, service, out op);
+				lock (sync) {
+					operations.Add(op);
+					string result = service.Operations[op](method, siteUrl);
+					string inner = result == null ? "" : "<" + op + "Result>" + result + "</" + op + "Result>";
+					return EnvelopeStart + "<" + op + "Response xmlns=\"" + service.Ns + "\">" + inner + "</" + op + "Response></soap:Body></soap:Envelope>";
+				}
+			} catch (SoapFault fault) {
+				status = 500;
+				string code = fault.ErrorCode == null ? "" : "<errorcode xmlns=\"" + Ns + "\">" + fault.ErrorCode + "</errorcode>";
+				return EnvelopeStart + "<soap:Fault><faultcode>" + fault.Code + "</faultcode><faultstring>" + Escape(fault.Message) + "</faultstring><detail><errorstring xmlns=\""
+					+ Ns + "\">" + Escape(fault.ErrorString) + "</errorstring>" + code + "</detail></soap:Fault></soap:Body></soap:Envelope>";
+			}
+		}
+
+		/// <summary>The operation element, named by the SOAPAction header or, without one, by the body.</summary>
+		private static XmlElement Method(XmlDocument doc, string soapAction, SoapService service, out string op) {
+			XmlElement envelope = doc.DocumentElement;
+			if (envelope.LocalName != "Envelope" || envelope.NamespaceURI != EnvelopeNs) {
+				throw new SoapFault("soap:VersionMismatch", "Possible SOAP version mismatch: Envelope namespace " + envelope.NamespaceURI + " was unexpected. Expecting " + EnvelopeNs + ".", "Possible SOAP version mismatch.", null);
+			}
+			XmlElement body = Elements(envelope).FirstOrDefault(e => e.LocalName == "Body" && e.NamespaceURI == EnvelopeNs);
+			XmlElement method = body == null ? null : Elements(body).FirstOrDefault();
+			string action = (soapAction ?? "").Trim().Trim('"');
+			string prefix = service.Ns.EndsWith("/") ? service.Ns : service.Ns + "/";
+			if (action.Length > 0) {
+				op = action.StartsWith(prefix) ? action.Substring(prefix.Length) : null;
+			} else {
+				op = method == null || method.NamespaceURI != service.Ns ? null : method.LocalName;
+			}
+			if (op == null || !service.Operations.ContainsKey(op)) {
+				throw SoapFault.Client("Server did not recognize the value of HTTP Header SOAPAction: " + action + ".");
+			}
+			if (method == null || method.LocalName != op || method.NamespaceURI != service.Ns) {
+				string found = method == null ? "(no element)" : "<" + method.LocalName + " xmlns='" + method.NamespaceURI + "'>";
+				throw SoapFault.Client("Server was unable to read request. ---> There is an error in XML document. ---> " + found + " was not expected.");
+			}
+			return method;
 		}
 	}
 }
