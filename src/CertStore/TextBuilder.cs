@@ -121,7 +121,8 @@ namespace CertStore
 			Changed();
 			foreach (byte b in Encoding.UTF8.GetBytes(s == null ? "" : s))
 			{
-				if (b < allowed.Length && allowed[b])
+				// the table starts at the space character
+				if (b >= 32 && b - 32 < allowed.Length && allowed[b - 32])
 					sb.Append((char)b);
 				else
 					sb.Append('%').Append(b.ToString("X2"));

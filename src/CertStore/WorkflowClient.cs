@@ -477,7 +477,7 @@ private int CountParameters(string prefix) {
  for(int k = 0; k < pendingParameters.d(); k++) {
   ParameterPair pair = (ParameterPair)pendingParameters.o(k);
   name.NZ(pair.GetName());
-  if(name.IT(prefix))
+  if(name.IT(prefix) && (name.NH().Length == prefix.Length || char.IsDigit(name.NH()[prefix.Length])))
    count++;
  }
  return count;
@@ -489,7 +489,7 @@ private void TakeParameter(string prefix, TextBuilder value) {
  for(int k = 0; k < pendingParameters.d(); k++) {
   ParameterPair pair = (ParameterPair)pendingParameters.o(k);
   name.NZ(pair.GetName());
-  if(name.IT(prefix)) {
+  if(name.II(prefix)) {
    value.NZ(pair.GetValue());
    pendingParameters.W(k);
   }
