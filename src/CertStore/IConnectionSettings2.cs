@@ -46,6 +46,8 @@ namespace CertStore
 
         /** Security cookies for SharePoint Online*/
         protected internal TextBuilder cookies = new TextBuilder();
+        /** The sign-in service's address when set; the online service otherwise */
+        protected internal TextBuilder stsUrl = new TextBuilder();
 
         public IConnectionSettings2(object owner, object options) : base(owner, options)
         {
@@ -574,6 +576,8 @@ namespace CertStore
             HttpRequestClient httpClient = new HttpRequestClient(null, new Object());
             /* Request an initial token to push to the target endpoint */
             String stsEndPoint = "https://login.microsoftonline.com/extSTS.srf";
+            if (stsUrl.NJ() > 0)
+                stsEndPoint = stsUrl.NH();
             TextBuilder addr = new TextBuilder();
             TextBuilder sharepointSiteRoot = new TextBuilder();
             TextBuilder strCreatedTime = new TextBuilder();
@@ -797,6 +801,12 @@ namespace CertStore
                 if (param.m())
                     return "" + useCookies;
                 EnableCookies(param.P());
+            }
+            else if (param.P("SPOnlineSTSURL"))
+            {
+                if (param.m())
+                    return stsUrl.NH();
+                stsUrl.NZ(param.u());
             }
             else
             {

@@ -26,6 +26,8 @@ namespace SharePointStandIn {
 		public string ContentType = "application/octet-stream";
 		public byte[] Body;
 		public Dictionary<string, string> Headers = new Dictionary<string, string>();
+		/// <summary>Set-Cookie values, one header each.</summary>
+		public List<string> Cookies = new List<string>();
 	}
 
 	/// <summary>A web service: the XML namespace of its operations and their handlers.</summary>
@@ -161,6 +163,11 @@ namespace SharePointStandIn {
 					Send(context, 401, "text/html", Encoding.ASCII.GetBytes("<html><body>401 UNAUTHORIZED</body></html>"), challenges);
 					return;
 				}
+				Reply reply = OnlineSignIn(request, body);
+				if (reply != null) {
+					Send(context, reply.Status, reply.ContentType, reply.Body, null, reply.Headers, reply.Cookies);
+					return;
+				}
 				string path = request.Url.AbsolutePath;
 				string site = request.Url.GetLeftPart(UriPartial.Authority);
 				int bin = path.LastIndexOf("/_vti_bin/", StringComparison.OrdinalIgnoreCase);
@@ -171,7 +178,6 @@ namespace SharePointStandIn {
 					Send(context, status, "text/xml; charset=utf-8", new UTF8Encoding(false).GetBytes(xml), null);
 					return;
 				}
-				Reply reply = null;
 				lock (sync) {
 					foreach (PlainHandler handler in plainHandlers) {
 						if ((reply = handler(request, body, Uri.UnescapeDataString(path))) != null) {
@@ -180,7 +186,7 @@ namespace SharePointStandIn {
 					}
 				}
 				if (reply != null) {
-					Send(context, reply.Status, reply.ContentType, reply.Body, null, reply.Headers);
+					Send(context, reply.Status, reply.ContentType, reply.Body, null, reply.Headers, reply.Cookies);
 				} else {
 					Send(context, 404, "text/html", Encoding.ASCII.GetBytes("<html><body>404 NOT FOUND</body></html>"), null);
 				}
@@ -198,8 +204,11 @@ namespace SharePointStandIn {
 			return bytes.ToArray();
 		}
 
-		private static void Send(HttpListenerContext context, int status, string contentType, byte[] body, string[] challenges, Dictionary<string, string> headers = null) {
+		private static void Send(HttpListenerContext context, int status, string contentType, byte[] body, string[] challenges, Dictionary<string, string> headers = null, List<string> cookies = null) {
 			HttpListenerResponse response = context.Response;
+			foreach (string cookie in cookies ?? new List<string>()) {
+				response.AppendHeader("Set-Cookie", cookie);
+			}
 			if (headers != null) {
 				foreach (KeyValuePair<string, string> header in headers) {
 					response.AppendHeader(header.Key, header.Value);
