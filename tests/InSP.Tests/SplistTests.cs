@@ -187,7 +187,7 @@ namespace InSP.Tests {
 			ManualResetEvent ready = new ManualResetEvent(false);
 			Thread ui = new Thread(() => {
 				form = new Form();
-				form.Load += (s, e) => ready.Set();
+				form.Shown += (s, e) => ready.Set();
 				formThread = Thread.CurrentThread.ManagedThreadId;
 				Application.Run(form);
 			});
