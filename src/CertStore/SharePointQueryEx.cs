@@ -281,6 +281,8 @@ namespace CertStore
 		/// </summary>
 		public String BuildStatusQuery()
 		{
+			base.ResetState();
+
 			// Set the invoke data   
             ((IConfigSource)this).Config("MethodNamespacePrefix=");
 			// The method name, credentials and namespaces must be set before the service reference

@@ -63,7 +63,7 @@ namespace nsoftware.InSP {
         obj.SetAuthScheme(4);
         obj.SetEnableStemming(true);
         obj.SetIgnoreAllNoiseQuery(true);
-        obj.SetUserPassword("");
+        obj.SetPassword("");
         obj.SetCount(10);
         obj.SetStartAt(1);
         obj.SelectResult(0);
@@ -71,8 +71,8 @@ namespace nsoftware.InSP {
         obj.SetSharePointVersion(0);
         obj.SetTimeout(60);
         obj.SetTrimDuplicates(true);
-        obj.SetSiteUrl("");
-        obj.SetUrl("");
+        obj.SetServerUrl("");
+        obj.SetUsername("");
       } catch (CertStore.CertException) {
       }
       // There are three license paths. Bypass accepts with no key. An explicit key is checked now.
@@ -317,7 +317,7 @@ namespace nsoftware.InSP {
 				// A handler exception goes back to the engine with code -1. It is not raised again
 				// as OnError, which avoids looping through the same handler.
 				CertStore.CertException objIPException = new CertStore.CertException(objException, -1, "External application error: " + objException.Message);
-				obj.ReportError(objIPException);
+				obj.K(objIPException);
 			}
 		}
 	}
@@ -354,7 +354,7 @@ namespace nsoftware.InSP {
 					errorArgs._Description = objIPException.GetErrorMessage();
 					myOnErrorHandler(this, errorArgs);
 				}
-				obj.ReportError(objIPException);
+				obj.K(objIPException);
 			}
 			// This runs after the catch too, so the verdict reflects any change the handler made
 			// before it threw.
@@ -389,7 +389,7 @@ namespace nsoftware.InSP {
 					errorArgs._Description = objIPException.GetErrorMessage();
 					myOnErrorHandler(this, errorArgs);
 				}
-				obj.ReportError(objIPException);
+				obj.K(objIPException);
 			}
 		}
 	}
@@ -489,7 +489,7 @@ namespace nsoftware.InSP {
     public Certificate SSLAcceptServerCert {
       get {
         try {
-          CertStore.CertificateData cert = obj.GetSSLAcceptServerCert();
+          CertStore.CertificateData cert = obj.GetSslAcceptServerCert();
           return cert != null ? new Certificate(cert) : null;
         } catch (CertStore.CertException e) {
           throw new InSPSpsearchException(e);
@@ -497,7 +497,7 @@ namespace nsoftware.InSP {
       }
       set {
         try {
-          obj.SetSSLAcceptServerCert(value != null ? value.Unwrap() : null);
+          obj.SetSslAcceptServerCert(value != null ? value.Unwrap() : null);
         } catch (CertStore.CertException e) {
           throw new InSPSpsearchException(e);
         }
@@ -517,7 +517,7 @@ namespace nsoftware.InSP {
     public Certificate SSLCert {
       get {
         try {
-          CertStore.CertificateData cert = obj.GetSSLCert();
+          CertStore.CertificateData cert = obj.GetSslCert();
           return cert != null ? new Certificate(cert) : null;
         } catch (CertStore.CertException e) {
           throw new InSPSpsearchException(e);
@@ -525,7 +525,7 @@ namespace nsoftware.InSP {
       }
       set {
         try {
-          obj.SetSSLCert(value != null ? value.Unwrap() : null);
+          obj.SetSslCert(value != null ? value.Unwrap() : null);
         } catch (CertStore.CertException e) {
           throw new InSPSpsearchException(e);
         }
@@ -545,7 +545,7 @@ namespace nsoftware.InSP {
     public Certificate SSLServerCert {
       get {
         try {
-          CertStore.CertificateData cert = obj.GetSSLServerCert();
+          CertStore.CertificateData cert = obj.GetSslServerCert();
           return cert != null ? new Certificate(cert) : null;
         } catch (CertStore.CertException e) {
           throw new InSPSpsearchException(e);
@@ -657,7 +657,7 @@ namespace nsoftware.InSP {
       }
       set {
         try {
-          obj.SetUserPassword(value);
+          obj.SetPassword(value);
         } catch (CertStore.CertException e) {
           throw new InSPSpsearchException(e);
         }
@@ -850,14 +850,14 @@ namespace nsoftware.InSP {
     public string URL {
       get {
         try {
-          return ((CertStore.IConnectionSettings2)obj).GetUrl();
+          return ((CertStore.IConnectionSettings2)obj).GetServerUrl();
         } catch (CertStore.CertException e) {
           throw new InSPSpsearchException(e);
         }
       }
       set {
         try {
-          obj.SetSiteUrl(value);
+          obj.SetServerUrl(value);
         } catch (CertStore.CertException e) {
           throw new InSPSpsearchException(e);
         }
@@ -871,14 +871,14 @@ namespace nsoftware.InSP {
     public string User {
       get {
         try {
-          return ((CertStore.IConnectionSettings2)obj).GetUser();
+          return ((CertStore.IConnectionSettings2)obj).GetUsername();
         } catch (CertStore.CertException e) {
           throw new InSPSpsearchException(e);
         }
       }
       set {
         try {
-          obj.SetUrl(value);
+          obj.SetUsername(value);
         } catch (CertStore.CertException e) {
           throw new InSPSpsearchException(e);
         }
