@@ -81,6 +81,7 @@ namespace SharePointStandIn {
 			listener.Prefixes.Add(Url);
 			RegisterLists();
 			RegisterWorkflow();
+			RegisterSearch();
 		}
 
 		public int Port { get; private set; }
