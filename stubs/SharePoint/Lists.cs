@@ -13,6 +13,8 @@ namespace SharePointStandIn {
 	internal sealed class SpField {
 		public string Name, DisplayName, Type;
 		public bool ReadOnly;
+		public Guid Id = Guid.NewGuid();
+		public Dictionary<string, string> Attributes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 	}
 
 	internal sealed class SpItem {
@@ -29,6 +31,10 @@ namespace SharePointStandIn {
 		public int NextId = 1;
 		public List<SpField> Fields = new List<SpField>();
 		public List<SpItem> Items = new List<SpItem>();
+		public string Description = "", Created = DateTime.Now.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture), Modified;
+		public int Template = 100;
+		public bool Hidden;
+		public List<SpContentType> ContentTypes;
 
 		public SpField Field(string name) {
 			return Fields.FirstOrDefault(f => string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase));
