@@ -25,7 +25,8 @@ namespace SharePointStandIn {
 
 	public sealed partial class SharePointServer {
 		private const string NoContentType = "Value does not fall within the expected range.";
-		private static readonly SpTemplate[] Templates = {
+		private const string TitleInUse = "A list, survey, discussion board, or document library with the specified title already exists in this Web site.  Please choose another title.";
+		private static readonly SpTemplate[] SiteTemplates = {
 			new SpTemplate { Type = 100, BaseType = 0, Name = "custlist", DisplayName = "Custom List", ContentType = "0x01", Description = "Create a custom list when you want to specify your own columns." },
 			new SpTemplate { Type = 101, BaseType = 1, Name = "doclib", DisplayName = "Document Library", ContentType = "0x0101", Description = "Create a document library when you have a collection of documents or other files that you want to share." },
 			new SpTemplate { Type = 103, BaseType = 0, Name = "links", DisplayName = "Links", ContentType = "0x0105", Description = "Create a links list when you have links to Web pages or other resources that you want to share." },
@@ -70,7 +71,7 @@ namespace SharePointStandIn {
 
 		/// <summary>The attributes of a list as GetList describes it (Title, Description, Hidden, ServerTemplate...).</summary>
 		public IDictionary<string, string> GetListProperties(string list) {
-			lock (sync) return Attributes(ListXml(Seeded(list), Url, "List", false));
+			lock (sync) return AttributesOf(ListSchema(Seeded(list), Url, "List", false));
 		}
 
 		/// <summary>The internal names of a list's fields, or of the site columns when list is null.</summary>
@@ -83,7 +84,7 @@ namespace SharePointStandIn {
 			lock (sync) {
 				SpList found = list == null ? null : Seeded(list);
 				SpField f = (found == null ? siteColumns : found.Fields).FirstOrDefault(c => Same(c.Name, field));
-				return f == null ? null : Attributes(FieldXml(found, f));
+				return f == null ? null : AttributesOf(FieldSchema(found, f));
 			}
 		}
 
@@ -100,7 +101,7 @@ namespace SharePointStandIn {
 			}
 		}
 
-		private static IDictionary<string, string> Attributes(string xml) {
+		private static IDictionary<string, string> AttributesOf(string xml) {
 			XmlDocument doc = new XmlDocument();
 			doc.LoadXml(xml);
 			return doc.DocumentElement.Attributes.Cast<XmlAttribute>().ToDictionary(a => a.Name, a => a.Value);
@@ -110,14 +111,14 @@ namespace SharePointStandIn {
 		private void RegisterSite() {
 			SeedSite();
 			Soap("lists.asmx", Ns, "GetListCollection", (method, siteUrl) =>
-				"<Lists xmlns=\"" + Ns + "\">" + string.Concat(lists.Select(l => ListXml(l, siteUrl, "List", false))) + "</Lists>");
-			Soap("lists.asmx", Ns, "GetList", (method, siteUrl) => ListXml(ListOf(method), siteUrl, "List", true));
+				"<Lists xmlns=\"" + Ns + "\">" + string.Concat(lists.Select(l => ListSchema(l, siteUrl, "List", false))) + "</Lists>");
+			Soap("lists.asmx", Ns, "GetList", (method, siteUrl) => ListSchema(ListOf(method), siteUrl, "List", true));
 			Soap("lists.asmx", Ns, "AddList", (method, siteUrl) => {
 				int template;
 				if (!int.TryParse(Required(method, "templateID"), NumberStyles.Integer, CultureInfo.InvariantCulture, out template)) {
 					throw BadQuery();
 				}
-				return ListXml(NewList(Required(method, "listName"), template, Text(method, "description")), siteUrl, "List", true);
+				return ListSchema(NewList(Required(method, "listName"), template, Text(method, "description")), siteUrl, "List", true);
 			});
 			Soap("lists.asmx", Ns, "DeleteList", (method, siteUrl) => {
 				lists.Remove(ListOf(method));
@@ -130,15 +131,15 @@ namespace SharePointStandIn {
 					SetListProperties(list, properties);
 				}
 				string results = FieldChanges(method, list, list.Fields);
-				return "<Results xmlns=\"" + Ns + "\">" + results + ListXml(list, siteUrl, "ListProperties", false) + "</Results>";
+				return "<Results xmlns=\"" + Ns + "\">" + results + ListSchema(list, siteUrl, "ListProperties", false) + "</Results>";
 			});
 			Soap("lists.asmx", Ns, "GetListContentTypes", (method, siteUrl) => {
 				SpList list = ListOf(method);
-				return "<ContentTypes xmlns=\"" + Ns + "\">" + string.Concat(ListTypes(list).Select(c => ContentTypeXml(list, c, ListUrl(list, siteUrl), false))) + "</ContentTypes>";
+				return "<ContentTypes xmlns=\"" + Ns + "\">" + string.Concat(ListTypes(list).Select(c => ContentTypeXml(list, c, ListRootUrl(list, siteUrl), false))) + "</ContentTypes>";
 			});
 			Soap("lists.asmx", Ns, "GetListContentType", (method, siteUrl) => {
 				SpList list = ListOf(method);
-				return ContentTypeXml(list, ContentTypeOf(ListTypes(list), method), ListUrl(list, siteUrl), true);
+				return ContentTypeXml(list, ContentTypeOf(ListTypes(list), method), ListRootUrl(list, siteUrl), true);
 			});
 			Soap("lists.asmx", Ns, "ApplyContentTypeToList", (method, siteUrl) => {
 				SpList list = ListOf(method);
@@ -168,10 +169,10 @@ namespace SharePointStandIn {
 				return "<Webs xmlns=\"" + Ns + "\">" + string.Concat(webs.Where(w => w.Key.LastIndexOf('/') < 0 ? path.Length == 0 : w.Key.Substring(0, w.Key.LastIndexOf('/')) == path)
 					.Select(w => "<Web Title=\"" + Escape(w.Value) + "\" Url=\"" + Escape(root + w.Key) + "\" />")) + "</Webs>";
 			});
-			Soap("webs.asmx", Ns, "GetListTemplates", (method, siteUrl) => "<ListTemplates xmlns=\"" + Ns + "\">" + string.Concat(Templates.Select(t => "<ListTemplate Name=\""
+			Soap("webs.asmx", Ns, "GetListTemplates", (method, siteUrl) => "<ListTemplates xmlns=\"" + Ns + "\">" + string.Concat(SiteTemplates.Select(t => "<ListTemplate Name=\""
 				+ t.Name + "\" DisplayName=\"" + Escape(t.DisplayName) + "\" Type=\"" + t.Type + "\" BaseType=\"" + t.BaseType + "\" Unique=\"FALSE\" Hidden=\"FALSE\" Description=\""
 				+ Escape(t.Description) + "\" />")) + "</ListTemplates>");
-			Soap("webs.asmx", Ns, "GetColumns", (method, siteUrl) => "<Fields xmlns=\"" + Ns + "\">" + string.Concat(siteColumns.Select(f => FieldXml(null, f))) + "</Fields>");
+			Soap("webs.asmx", Ns, "GetColumns", (method, siteUrl) => "<Fields xmlns=\"" + Ns + "\">" + string.Concat(siteColumns.Select(f => FieldSchema(null, f))) + "</Fields>");
 			Soap("webs.asmx", Ns, "UpdateColumns", (method, siteUrl) => "<Results xmlns=\"" + Ns + "\">" + FieldChanges(method, null, siteColumns) + "</Results>");
 			Soap("webs.asmx", Ns, "GetContentTypes", (method, siteUrl) =>
 				"<ContentTypes xmlns=\"" + Ns + "\">" + string.Concat(contentTypes.Select(c => ContentTypeXml(null, c, siteUrl, false))) + "</ContentTypes>");
@@ -227,9 +228,9 @@ namespace SharePointStandIn {
 
 		//lists
 		private SpList NewList(string title, int template, string description) {
-			SpTemplate found = Templates.FirstOrDefault(t => t.Type == template) ?? throw BadQuery();
+			SpTemplate found = SiteTemplates.FirstOrDefault(t => t.Type == template) ?? throw BadQuery();
 			if (FindList(title) != null) {
-				throw SoapFault.Server("A list, survey, discussion board, or document library with the specified title already exists in this Web site.  Please choose another title.", "0x81020012");
+				throw SoapFault.Server(TitleInUse, "0x81020012");
 			}
 			SpList list = FindList(CreateList(title));
 			list.Template = template;
@@ -237,16 +238,21 @@ namespace SharePointStandIn {
 			SpContentType type = contentTypes.FirstOrDefault(c => c.Id == found.ContentType);
 			foreach (SpField column in type == null ? new List<SpField>() : type.Fields) {
 				if (list.Field(column.Name) == null) {
-					list.Fields.Insert(2, Copy(column));
+					list.Fields.Insert(2, CopyColumn(column));
 				}
 			}
 			return list;
 		}
 
-		private static void SetListProperties(SpList list, XmlElement properties) {
+		private void SetListProperties(SpList list, XmlElement properties) {
 			foreach (XmlAttribute property in properties.Attributes) {
 				if (property.Name == "Title") {
-					list.Title = property.Value.Length > 0 ? property.Value : throw SoapFault.Server("Parameter Title is missing or invalid.", "0x82000000");
+					if (property.Value.Length == 0) {
+						throw SoapFault.Server("Parameter Title is missing or invalid.", "0x82000000");
+					} else if (lists.Any(l => l != list && Same(l.Title, property.Value))) {
+						throw SoapFault.Server(TitleInUse, "0x81020012");
+					}
+					list.Title = property.Value;
 				} else if (property.Name == "Description") {
 					list.Description = property.Value;
 				} else if (property.Name == "Hidden") {
@@ -257,35 +263,35 @@ namespace SharePointStandIn {
 		}
 
 		/// <summary>The list's server-relative URL ("/site/Lists/Tasks", "/site/Shared Documents").</summary>
-		private static string ListPath(SpList list, string siteUrl) {
-			return new Uri(siteUrl).AbsolutePath + (BaseType(list) == 1 ? "" : "Lists/") + list.Title;
+		private static string ListRootPath(SpList list, string siteUrl) {
+			return new Uri(siteUrl).AbsolutePath + (ListBaseType(list) == 1 ? "" : "Lists/") + list.Title;
 		}
 
-		private static string ListUrl(SpList list, string siteUrl) {
-			return new Uri(siteUrl).GetLeftPart(UriPartial.Authority) + ListPath(list, siteUrl);
+		private static string ListRootUrl(SpList list, string siteUrl) {
+			return new Uri(siteUrl).GetLeftPart(UriPartial.Authority) + ListRootPath(list, siteUrl);
 		}
 
-		private static int BaseType(SpList list) {
-			SpTemplate template = Templates.FirstOrDefault(t => t.Type == list.Template);
+		private static int ListBaseType(SpList list) {
+			SpTemplate template = SiteTemplates.FirstOrDefault(t => t.Type == list.Template);
 			return template == null ? 0 : template.BaseType;
 		}
 
-		private static string ListXml(SpList list, string siteUrl, string element, bool withFields) {
-			string path = ListPath(list, siteUrl);
-			StringBuilder xml = new StringBuilder("<" + element + " DocTemplateUrl=\"\" DefaultViewUrl=\"" + Escape(path + (BaseType(list) == 1 ? "/Forms" : "") + "/AllItems.aspx"));
+		private static string ListSchema(SpList list, string siteUrl, string element, bool withFields) {
+			string path = ListRootPath(list, siteUrl);
+			StringBuilder xml = new StringBuilder("<" + element + " DocTemplateUrl=\"\" DefaultViewUrl=\"" + Escape(path + (ListBaseType(list) == 1 ? "/Forms" : "") + "/AllItems.aspx"));
 			xml.Append("\" ID=\"" + Braced(list.Id) + "\" Title=\"" + Escape(list.Title) + "\" Description=\"" + Escape(list.Description) + "\" ImageUrl=\"/_layouts/images/"
-				+ (BaseType(list) == 1 ? "itdl.gif" : "itgen.gif") + "\" Name=\"" + Braced(list.Id) + "\" BaseType=\"" + BaseType(list) + "\" ServerTemplate=\"" + list.Template);
+				+ (ListBaseType(list) == 1 ? "itdl.gif" : "itgen.gif") + "\" Name=\"" + Braced(list.Id) + "\" BaseType=\"" + ListBaseType(list) + "\" ServerTemplate=\"" + list.Template);
 			xml.Append("\" Created=\"" + list.Created + "\" Modified=\"" + (list.Modified ?? list.Created) + "\" ItemCount=\"" + list.Items.Count + "\" RootFolder=\"" + Escape(path));
-			xml.Append("\" WebFullUrl=\"" + Escape(new Uri(siteUrl).AbsolutePath.TrimEnd('/')) + "\" EnableAttachments=\"" + (BaseType(list) == 1 ? "False" : "True") + "\" Hidden=\"" + (list.Hidden ? "True" : "False") + "\"");
+			xml.Append("\" WebFullUrl=\"" + Escape(new Uri(siteUrl).AbsolutePath.TrimEnd('/')) + "\" EnableAttachments=\"" + (ListBaseType(list) == 1 ? "False" : "True") + "\" Hidden=\"" + (list.Hidden ? "True" : "False") + "\"");
 			if (!withFields) {
 				return xml.Append(" />").ToString();
 			}
-			return xml.Append("><Fields>" + string.Concat(list.Fields.Select(f => FieldXml(list, f))) + "</Fields></" + element + ">").ToString();
+			return xml.Append("><Fields>" + string.Concat(list.Fields.Select(f => FieldSchema(list, f))) + "</Fields></" + element + ">").ToString();
 		}
 
 		//fields
 		/// <summary>A field's schema; list is null for a site column.</summary>
-		private static string FieldXml(SpList list, SpField field) {
+		private static string FieldSchema(SpList list, SpField field) {
 			StringBuilder xml = new StringBuilder("<Field ID=\"" + Braced(field.Id) + "\" Name=\"" + Escape(field.Name) + "\" StaticName=\"" + Escape(field.Name)
 				+ "\" DisplayName=\"" + Escape(field.DisplayName) + "\" Type=\"" + Escape(field.Type) + "\"");
 			if (list != null) {
@@ -328,7 +334,7 @@ namespace SharePointStandIn {
 			return field.Attributes["ColName"];
 		}
 
-		private static SpField Copy(SpField column) {
+		private static SpField CopyColumn(SpField column) {
 			SpField copy = new SpField { Id = column.Id, Name = column.Name, DisplayName = column.DisplayName, Type = column.Type, ReadOnly = column.ReadOnly };
 			foreach (KeyValuePair<string, string> attribute in column.Attributes.Where(a => !Same(a.Key, "Group") && !Same(a.Key, "ColName"))) {
 				copy.Attributes[attribute.Key] = attribute.Value;
@@ -340,7 +346,7 @@ namespace SharePointStandIn {
 		private static SpField ListField(SpList list, SpField column) {
 			SpField found = list.Fields.FirstOrDefault(f => f == column) ?? list.Field(column.Name);
 			if (found == null) {
-				list.Fields.Add(found = Copy(column));
+				list.Fields.Add(found = CopyColumn(column));
 			}
 			return found;
 		}
@@ -375,7 +381,7 @@ namespace SharePointStandIn {
 					xml.Append("<Method ID=\"" + Escape(spec.Key) + "\">");
 					try {
 						SpField changed = ChangeField(list, fields, change, spec.Value);
-						xml.Append("<ErrorCode>0x00000000</ErrorCode>" + (changed == null ? "" : FieldXml(list, changed)));
+						xml.Append("<ErrorCode>0x00000000</ErrorCode>" + (changed == null ? "" : FieldSchema(list, changed)));
 					} catch (SoapFault e) {
 						xml.Append("<ErrorCode>" + e.ErrorCode + "</ErrorCode><ErrorText>" + Escape(e.ErrorString) + "</ErrorText>");
 					}
@@ -438,7 +444,7 @@ namespace SharePointStandIn {
 		/// <summary>The list's content types; a list starts with a child of its template's content type.</summary>
 		private List<SpContentType> ListTypes(SpList list) {
 			if (list.ContentTypes == null) {
-				SpTemplate template = Templates.FirstOrDefault(t => t.Type == list.Template);
+				SpTemplate template = SiteTemplates.FirstOrDefault(t => t.Type == list.Template);
 				SpContentType parent = contentTypes.FirstOrDefault(c => template != null && c.Id == template.ContentType) ?? contentTypes.First(c => c.Id == "0x01");
 				list.ContentTypes = new List<SpContentType> { Derive(parent, parent.Name, parent.Fields.Select(f => ListField(list, f))) };
 			}
@@ -496,7 +502,7 @@ namespace SharePointStandIn {
 			string xml = "<ContentType ID=\"" + type.Id + "\" Name=\"" + Escape(type.Name) + "\" Group=\"" + Escape(type.Group) + "\" Description=\"" + Escape(type.Description)
 				+ "\" Scope=\"" + Escape(scope) + "\" Version=\"" + type.Version + "\"";
 			return !withFields ? xml + " />"
-				: xml + "><Folder TargetName=\"\" /><Fields>" + string.Concat(type.Fields.Select(f => FieldXml(list, f))) + "</Fields><XmlDocuments /></ContentType>";
+				: xml + "><Folder TargetName=\"\" /><Fields>" + string.Concat(type.Fields.Select(f => FieldSchema(list, f))) + "</Fields><XmlDocuments /></ContentType>";
 		}
 	}
 }
