@@ -282,7 +282,7 @@ namespace SharePointStandIn {
 			xml.Append("\" ID=\"" + Braced(list.Id) + "\" Title=\"" + Escape(list.Title) + "\" Description=\"" + Escape(list.Description) + "\" ImageUrl=\"/_layouts/images/"
 				+ (ListBaseType(list) == 1 ? "itdl.gif" : "itgen.gif") + "\" Name=\"" + Braced(list.Id) + "\" BaseType=\"" + ListBaseType(list) + "\" ServerTemplate=\"" + list.Template);
 			xml.Append("\" Created=\"" + list.Created + "\" Modified=\"" + (list.Modified ?? list.Created) + "\" ItemCount=\"" + list.Items.Count + "\" RootFolder=\"" + Escape(path));
-			xml.Append("\" WebFullUrl=\"" + Escape(new Uri(siteUrl).AbsolutePath.TrimEnd('/')) + "\" EnableAttachments=\"" + (ListBaseType(list) == 1 ? "False" : "True") + "\" Hidden=\"" + (list.Hidden ? "True" : "False") + "\"");
+			xml.Append("\" WebFullUrl=\"" + Escape(new Uri(siteUrl).AbsolutePath == "/" ? "/" : new Uri(siteUrl).AbsolutePath.TrimEnd('/')) + "\" EnableAttachments=\"" + (ListBaseType(list) == 1 ? "False" : "True") + "\" Hidden=\"" + (list.Hidden ? "True" : "False") + "\"");
 			if (!withFields) {
 				return xml.Append(" />").ToString();
 			}
