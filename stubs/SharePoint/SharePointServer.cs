@@ -82,6 +82,7 @@ namespace SharePointStandIn {
 			RegisterLists();
 			RegisterWorkflow();
 			RegisterSearch();
+			RegisterSite();
 		}
 
 		public int Port { get; private set; }
