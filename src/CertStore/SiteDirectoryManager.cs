@@ -458,12 +458,12 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 		this.BuildSoapEnvelope("GetRolesAndPermissionsForSite", "directory/", responsePath);
 		base.CallService(this.userGroupService.NH());
 		xpath.NZ(responsePath.NH());
-		xpath.NW("/Roles/");
+		xpath.NW("/GetRolesAndPermissionsForSite/Roles/");
 		this.SetXPath(xpath.NH());
 		for (int count = this.GetXChildCount(), index = 0; index < count; index++)
 		{
 			xpath.NZ(responsePath.NH());
-			xpath.NW("/Roles/[");
+			xpath.NW("/GetRolesAndPermissionsForSite/Roles/[");
 			xpath.NJ(index + 1);
 			xpath.NW("]");
 			this.SetXPath(xpath.NH());
@@ -478,8 +478,8 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 			role.SetIsFolder(this.Q("True", base.GetValue("Hidden")) == 0);
 			role.SetOwner(base.GetValue("Type"));
 			// A BasePermissions value of "FullMask" is stored as -1. Any other value is parsed as
-			// a number by ParseInt.
-			role.SetSize(((IConfigSource) this).Q("FullMask", base.GetValue("BasePermissions")) == 0 ? -1 : this.ParseInt(base.GetValue("BasePermissions")));
+			// the permission names SharePoint sends (or a number) by ParsePermissions.
+			role.SetSize(((IConfigSource) this).Q("FullMask", base.GetValue("BasePermissions")) == 0 ? -1 : ParsePermissions(base.GetValue("BasePermissions")));
 			this.RaiseRoleEvent(role.GetItemId(), role.IsFolder(), role.GetUrl(), role.GetTitle(), role.GetSize(), role.GetCreated());
 		}
 		this.Y();
@@ -695,7 +695,7 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 			role.SetItemId(base.GetValue("Description"));
 			role.SetIsFolder(this.Q("True", base.GetValue("Hidden")) == 0);
 			role.SetOwner(base.GetValue("Type"));
-			role.SetSize(((IConfigSource) this).Q("FullMask", base.GetValue("BasePermissions")) == 0 ? -1 : this.ParseInt(base.GetValue("BasePermissions")));
+			role.SetSize(((IConfigSource) this).Q("FullMask", base.GetValue("BasePermissions")) == 0 ? -1 : ParsePermissions(base.GetValue("BasePermissions")));
 			this.RaiseRoleEvent(role.GetItemId(), role.IsFolder(), role.GetUrl(), role.GetTitle(), role.GetSize(), role.GetCreated());
 		}
 		this.Y();
@@ -747,6 +747,65 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 	protected internal override string GetConfig(IRequestOptions options)
 	{
 		return base.GetConfig(options);
+	}
+
+	/// <summary>
+	/// The mask of a role's BasePermissions: the names of its permissions, separated by commas, or a
+	/// decimal mask. Text that is neither gives 0.
+	/// </summary>
+	private static long ParsePermissions(string value)
+	{
+		try
+		{
+			return (long) Enum.Parse(typeof(BasePermissions), value.Trim());
+		}
+		catch (ArgumentException)
+		{
+			return 0;
+		}
+		catch (OverflowException)
+		{
+			return 0;
+		}
+	}
+
+	[Flags]
+	private enum BasePermissions : long
+	{
+		EmptyMask = 0x0,
+		ViewListItems = 0x1,
+		AddListItems = 0x2,
+		EditListItems = 0x4,
+		DeleteListItems = 0x8,
+		ApproveItems = 0x10,
+		OpenItems = 0x20,
+		ViewVersions = 0x40,
+		DeleteVersions = 0x80,
+		CancelCheckout = 0x100,
+		ManagePersonalViews = 0x200,
+		ManageLists = 0x800,
+		ViewFormPages = 0x1000,
+		Open = 0x10000,
+		ViewPages = 0x20000,
+		AddAndCustomizePages = 0x40000,
+		ApplyThemeAndBorder = 0x80000,
+		ApplyStyleSheets = 0x100000,
+		ViewUsageData = 0x200000,
+		CreateSSCSite = 0x400000,
+		ManageSubwebs = 0x800000,
+		CreateGroups = 0x1000000,
+		ManagePermissions = 0x2000000,
+		BrowseDirectories = 0x4000000,
+		BrowseUserInfo = 0x8000000,
+		AddDelPrivateWebParts = 0x10000000,
+		UpdatePersonalWebParts = 0x20000000,
+		ManageWeb = 0x40000000,
+		UseClientIntegration = 0x1000000000,
+		UseRemoteAPIs = 0x2000000000,
+		ManageAlerts = 0x4000000000,
+		CreateAlerts = 0x8000000000,
+		EditMyUserInfo = 0x10000000000,
+		EnumeratePermissions = 0x4000000000000000
 	}
 }
 }

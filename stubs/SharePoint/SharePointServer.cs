@@ -78,6 +78,7 @@ namespace SharePointStandIn {
 			AuthMode = AuthMode.Negotiate;
 			listener.Prefixes.Add(Url);
 			RegisterLists();
+			RegisterDirectory();
 		}
 
 		public int Port { get; private set; }

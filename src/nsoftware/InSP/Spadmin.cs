@@ -56,11 +56,11 @@ namespace nsoftware.InSP {
         syncObj =  new object();
         obj = new CertStore.SiteDirectoryManager(this, syncObj);
         obj.SetAuthScheme(4);
-        obj.SetAuthPassword("");
+        obj.SetPassword("");
         obj.SetScope(0);
         obj.SetTimeout(60);
-        ((CertStore.IConnectionSettings2) obj).SetUrl("");
-        obj.SetUrl("");
+        ((CertStore.IConnectionSettings2) obj).SetServerUrl("");
+        obj.SetUsername("");
       } catch (CertStore.CertException) {}
 
 
@@ -253,7 +253,7 @@ namespace nsoftware.InSP {
           CertException ex = new CertStore.CertException(_ex, -1, "External application error: " + _ex.Message);
           
       
-          obj.ReportEventError(ex);
+          obj.K(ex);
         }
       }
     }
@@ -295,7 +295,7 @@ namespace nsoftware.InSP {
             OnError(this, e1);
           }
       
-          obj.ReportEventError(ex);
+          obj.K(ex);
         }
       }
     }
@@ -336,7 +336,7 @@ namespace nsoftware.InSP {
             OnError(this, e1);
           }
       
-          obj.ReportEventError(ex);
+          obj.K(ex);
         }
       }
     }
@@ -378,7 +378,7 @@ namespace nsoftware.InSP {
             OnError(this, e1);
           }
       
-          obj.ReportEventError(ex);
+          obj.K(ex);
         }
         // The handler's decision is copied back into the caller's one-element array even when the
         // handler threw, so a handler that fails before changing Accept leaves the value the
@@ -418,7 +418,7 @@ namespace nsoftware.InSP {
             OnError(this, e1);
           }
       
-          obj.ReportEventError(ex);
+          obj.K(ex);
         }
       }
     }
@@ -461,7 +461,7 @@ namespace nsoftware.InSP {
             OnError(this, e1);
           }
       
-          obj.ReportEventError(ex);
+          obj.K(ex);
         }
       }
     }
@@ -781,7 +781,7 @@ namespace nsoftware.InSP {
       }
       set {
         try {
-          obj.SetAuthPassword(value);
+          obj.SetPassword(value);
         }
         catch (CertException ex) {
           throw new InSPSpadminException(ex);
@@ -851,7 +851,7 @@ namespace nsoftware.InSP {
     public string URL {
       get {
         try {
-          return ((CertStore.IConnectionSettings2) obj).GetUrl();
+          return ((CertStore.IConnectionSettings2) obj).GetServerUrl();
         }
         catch (CertException ex) {
           throw new InSPSpadminException(ex);
@@ -859,7 +859,7 @@ namespace nsoftware.InSP {
       }
       set {
         try {
-          ((CertStore.IConnectionSettings2) obj).SetUrl(value);
+          ((CertStore.IConnectionSettings2) obj).SetServerUrl(value);
         }
         catch (CertException ex) {
           throw new InSPSpadminException(ex);
@@ -877,7 +877,7 @@ namespace nsoftware.InSP {
     public string User {
       get {
         try {
-          return ((CertStore.IConnectionSettings2) obj).GetUser();
+          return ((CertStore.IConnectionSettings2) obj).GetUsername();
         }
         catch (CertException ex) {
           throw new InSPSpadminException(ex);
@@ -885,7 +885,7 @@ namespace nsoftware.InSP {
       }
       set {
         try {
-          obj.SetUrl(value);
+          obj.SetUsername(value);
         }
         catch (CertException ex) {
           throw new InSPSpadminException(ex);
@@ -1237,7 +1237,7 @@ namespace nsoftware.InSP {
         rtk_pass = true;
       }
       try {
-        ((CertStore.IConnectionSettings2) obj).Reset();
+        ((CertStore.IConnectionSettings2) obj).InitializeEndpoints();
       }
       catch (CertException ex) {
         throw new InSPSpadminException(ex);
