@@ -746,6 +746,14 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
     
 	protected internal override string GetConfig(IRequestOptions options)
 	{
+		// The template CreateSite sends for wtCustomSite.
+		if (options.P("CustomWebTemplate"))
+		{
+			if (options.m())
+				return customWebTemplate.NH();
+			customWebTemplate.NZ(options.u());
+			return IConfigSource.kb;
+		}
 		return base.GetConfig(options);
 	}
 

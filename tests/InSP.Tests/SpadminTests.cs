@@ -60,6 +60,17 @@ namespace InSP.Tests {
 		}
 
 		[Fact]
+		public void AddSiteSendsTheCustomWebTemplateSettingForACustomSite() {
+			string url = server.Url + "sites/custom";
+			spadmin.SiteInfo = new SPSiteInfo { URL = url, WebTemplate = TWebTemplates.wtCustomSite, OwnerLogin = "alice" };
+			Assert.Equal(909, Assert.Throws<CertException>(() => engine.CreateSite()).GetErrorCode());
+			Assert.Null(server.GetSite(url));
+			((IConfigSource)engine).Config("CustomWebTemplate=PROJECTSITE#0");
+			engine.CreateSite();
+			Assert.Equal("PROJECTSITE#0", server.GetSite(url)["WebTemplate"]);
+		}
+
+		[Fact]
 		public void ListUsersListsTheSiteCollectionOrTheWeb() {
 			engine.GetUserCollection();
 			Assert.Equal(new[] { "alice", "bob", "carol" }, users.ConvertAll(e => e.LoginName));
