@@ -86,6 +86,18 @@ namespace InSP.Tests {
 		}
 
 		[Fact]
+		public void AnExceptionInAnEventHandlerComesOutOfTheListing() {
+			List<SpadminErrorEventArgs> errors = new List<SpadminErrorEventArgs>();
+			spadmin.OnError += (s, e) => errors.Add(e);
+			spadmin.OnUser += (s, e) => { throw new InvalidOperationException("stop"); };
+			CertException e1 = Assert.Throws<CertException>(() => engine.GetUserCollection());
+			Assert.Equal(-1, e1.GetErrorCode());
+			Assert.Equal("External application error: stop", e1.Message);
+			Assert.Equal(3, errors.Count);
+			Assert.Equal(3, users.Count);
+		}
+
+		[Fact]
 		public void UpdateUsersSendsEachUsersNameEmailAndNotes() {
 			engine.GetUserCollection();
 			SPUser bob = spadmin.Users[1];
