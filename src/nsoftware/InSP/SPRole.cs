@@ -57,7 +57,7 @@ namespace nsoftware.InSP{
     /// <summary>
     ///<para>Gets and sets the role's permission mask; -1 is full control.</para>
     ///</summary>
-    [DefaultValue(0)]
+    [DefaultValue(0L)]
     public long Permissions {
       get { return obj.GetSize(); }
       set { obj.SetSize(value); }
