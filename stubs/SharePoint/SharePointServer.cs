@@ -83,6 +83,7 @@ namespace SharePointStandIn {
 			RegisterWorkflow();
 			RegisterSearch();
 			RegisterSite();
+			RegisterDirectory();
 		}
 
 		public int Port { get; private set; }
