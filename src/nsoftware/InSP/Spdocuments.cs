@@ -86,8 +86,8 @@ namespace nsoftware.InSP {
 				obj.SetRemoteFilename("");
 				((CertStore.IConnectionSettings2) obj).SetPassword("");
 				obj.SetTimeout(60);
-				((CertStore.IConnectionSettings2) obj).SetUrl("");
-				((CertStore.IConnectionSettings2) obj).SetUser("");
+				((CertStore.IConnectionSettings2) obj).SetServerUrl("");
+				((CertStore.IConnectionSettings2) obj).SetUsername("");
 			}
 			catch (CertStore.CertException) {}
 			// rtk_pass records that licensing has already succeeded. The public methods check it
@@ -341,13 +341,13 @@ namespace nsoftware.InSP {
 		public Certificate SSLAcceptServerCert {
 			get {
 				try {
-					CertStore.CertificateData val = obj.GetAcceptServerCert();
+					CertStore.CertificateData val = obj.GetSslAcceptServerCert();
 					return (val != null)? new Certificate(val) : null;
 				}
 				catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
 			}
 			set {
-				try { obj.SetAcceptServerCert((value != null)? value.Unwrap() : null); } 
+				try { obj.SetSslAcceptServerCert((value != null)? value.Unwrap() : null); } 
 				catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
 			}
 		}
@@ -391,7 +391,7 @@ namespace nsoftware.InSP {
 		public Certificate SSLServerCert {
 			get {
 				try {
-					CertStore.CertificateData val = obj.GetServerCert();
+					CertStore.CertificateData val = obj.GetSslServerCert();
 					return (val != null)? new Certificate(val) : null;
 				}
 				catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
@@ -546,11 +546,11 @@ namespace nsoftware.InSP {
 		[Browsable(true)]
 		public string URL { 
 			get {
-				try { return ((CertStore.IConnectionSettings2) obj).GetUrl(); }
+				try { return ((CertStore.IConnectionSettings2) obj).GetServerUrl(); }
 				catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
 			}
 			set {
-				try { ((CertStore.IConnectionSettings2) obj).SetUrl(value); }
+				try { ((CertStore.IConnectionSettings2) obj).SetServerUrl(value); }
 				catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
 			}
 		}
@@ -565,11 +565,11 @@ namespace nsoftware.InSP {
 		[DefaultValue("")]
 		public string User { 
 			get {
-				try { return ((CertStore.IConnectionSettings2) obj).GetUser(); }
+				try { return ((CertStore.IConnectionSettings2) obj).GetUsername(); }
 				catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
 			}
 			set {
-				try { ((CertStore.IConnectionSettings2) obj).SetUser(value); }
+				try { ((CertStore.IConnectionSettings2) obj).SetUsername(value); }
 				catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
 			}
 		}
@@ -726,7 +726,7 @@ namespace nsoftware.InSP {
 		{
 			if (!rtk_pass) { CertStore.LicenseHelper.ValidateRuntimeKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
 		}
-			try { return obj.GetAttribute(xpath); }
+			try { return obj.ExtractResponse(xpath); }
 			catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
 		}
 
@@ -812,7 +812,7 @@ namespace nsoftware.InSP {
 		{
 			if (!rtk_pass) { CertStore.LicenseHelper.ValidateRuntimeKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
 		}
-			try { return ((CertStore.IConnectionSettings2) obj).SendCustomRequest(URL, requestData, otherHeaders); }
+			try { return ((CertStore.IConnectionSettings2) obj).RunOperation(URL, requestData, otherHeaders); }
 			catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
 		}
 
@@ -824,10 +824,7 @@ namespace nsoftware.InSP {
 		{
 			if (!rtk_pass) { CertStore.LicenseHelper.ValidateRuntimeKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
 		}
-			// The argument must actually be a CertStore.SplistStream. Any other Stream fails this
-			// cast with InvalidCastException, which is not a CertException and so passes through
-			// unwrapped.
-			try { obj.SetPostStream((CertStore.SplistStream) downloadStream); }
+			try { obj.SetPostStream(downloadStream); }
 			catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
 		}
 
@@ -839,9 +836,7 @@ namespace nsoftware.InSP {
 		{
 			if (!rtk_pass) { CertStore.LicenseHelper.ValidateRuntimeKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
 		}
-			// The same cast rule applies here: only a SplistStream is accepted, and other streams
-			// throw InvalidCastException.
-			try { obj.SetUploadStream((CertStore.SplistStream) uploadStream); }
+			try { obj.SetUploadStream(uploadStream); }
 			catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
 		}
 
@@ -887,7 +882,7 @@ namespace nsoftware.InSP {
 					f_._Description = e.GetErrorMessage();
 					errorHandler(this, f_);
 				}
-				this.obj.ReportError(e);
+				this.obj.K(e);
 				}
 			
 		}
@@ -920,7 +915,7 @@ namespace nsoftware.InSP {
 					f_._Description = e.GetErrorMessage();
 					errorHandler(this, f_);
 				}
-				this.obj.ReportError(e);
+				this.obj.K(e);
 				}
 			
 		}
@@ -959,7 +954,7 @@ namespace nsoftware.InSP {
 					f_._Description = e.GetErrorMessage();
 					errorHandler(this, f_);
 				}
-				this.obj.ReportError(e);
+				this.obj.K(e);
 				}
 			
 		}
@@ -991,7 +986,7 @@ namespace nsoftware.InSP {
 					f_._Description = e.GetErrorMessage();
 					errorHandler(this, f_);
 				}
-				this.obj.ReportError(e);
+				this.obj.K(e);
 				}
 			
 		}
@@ -1020,7 +1015,7 @@ namespace nsoftware.InSP {
 				// Unlike the other Fire methods, a failure inside the OnError handler is not fed
 				// back to OnError. That would recurse, so it goes straight to ReportError.
 				CertStore.CertException e = new CertStore.CertException(ex, -1, "External application error: " + ex.Message);
-				this.obj.ReportError(e);
+				this.obj.K(e);
 				}
 			
 		}
@@ -1056,7 +1051,7 @@ namespace nsoftware.InSP {
 					f_._Description = e.GetErrorMessage();
 					errorHandler(this, f_);
 				}
-				this.obj.ReportError(e);
+				this.obj.K(e);
 				}
 			// This runs after the catch, so the verdict is copied back even when the handler
 			// threw. In that case it is whatever Accept held at the moment of the throw.
@@ -1090,7 +1085,7 @@ namespace nsoftware.InSP {
 					f_._Description = e.GetErrorMessage();
 					errorHandler(this, f_);
 				}
-				this.obj.ReportError(e);
+				this.obj.K(e);
 				}
 			
 		}
@@ -1122,7 +1117,7 @@ namespace nsoftware.InSP {
 					f_._Description = e.GetErrorMessage();
 					errorHandler(this, f_);
 				}
-				this.obj.ReportError(e);
+				this.obj.K(e);
 				}
 			
 		}
@@ -1159,7 +1154,7 @@ namespace nsoftware.InSP {
 					f_._Description = e.GetErrorMessage();
 					errorHandler(this, f_);
 				}
-				this.obj.ReportError(e);
+				this.obj.K(e);
 				}
 			
 		}
@@ -1196,7 +1191,7 @@ namespace nsoftware.InSP {
 					f_._Description = e.GetErrorMessage();
 					errorHandler(this, f_);
 				}
-				this.obj.ReportError(e);
+				this.obj.K(e);
 				}
 			
 		}
