@@ -461,6 +461,7 @@ namespace CertStore {
       base.SetFieldRaw("query", query.NH());
       base.CallService(base.listsService.NH());
       basePath.NW("/listitems/rs:data");
+      this.SetXPath(basePath.NH());
       // A zero item count skips the metadata read and goes straight to the 909 error.
       if (((IConfigSource) this).Q(base.GetValue("ItemCount"), "0") != 0) {
         basePath.NW("/z:row");
