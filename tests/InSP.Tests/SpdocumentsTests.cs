@@ -66,8 +66,8 @@ namespace InSP.Tests {
 			engine.PutDocument("a.txt");
 			Assert.Equal(Bytes("first document"), server.GetDocument(Library, "a.txt"));
 			Assert.True(connected > 0 && disconnected > 0);
-			int length = transfers.FindLastIndex(t => t.StartsWith("transfer 0"));
-			Assert.True(transfers.IndexOf("start 0") >= 0 && transfers.IndexOf("start 0") < length && length < transfers.IndexOf("end 0"));
+			int lastTransfer = transfers.FindLastIndex(t => t.StartsWith("transfer 0"));
+			Assert.True(transfers.IndexOf("start 0") >= 0 && transfers.IndexOf("start 0") < lastTransfer && lastTransfer < transfers.IndexOf("end 0"));
 
 			docs.LocalFile = "";
 			engine.SetUploadStream(new MemoryStream(Bytes("from a stream")));
@@ -76,7 +76,7 @@ namespace InSP.Tests {
 		}
 
 		[Fact]
-		public void GetDownloadsToLocalFileToAStreamAndOneVersion() {
+		public void GetDownloadsToLocalFileAndToAStream() {
 			server.AddDocument(Library, "a.txt", Bytes("version one"));
 			server.AddDocument(Library, "a.txt", Bytes("version two"));
 			string local = Path.Combine(dir, "copy.txt");
@@ -89,9 +89,8 @@ namespace InSP.Tests {
 			docs.LocalFile = "";
 			MemoryStream stream = new MemoryStream();
 			engine.SetPostStream(stream);
-			((IConfigSource)engine).Config("VersionURL=" + server.Url + "_vti_history/512/Shared%20Documents/a.txt");
 			engine.UploadDocument("a.txt");
-			Assert.Equal(Bytes("version one"), stream.ToArray());
+			Assert.Equal(Bytes("version two"), stream.ToArray());
 		}
 
 		[Fact]
@@ -197,7 +196,7 @@ namespace InSP.Tests {
 		}
 
 		[Fact]
-		public void ListVersionsFillsVersionsAndFiresOnVersion() {
+		public void ListVersionsFillsVersionsAndFiresOnVersionAndGetTakesOneByItsURL() {
 			List<SpdocumentsVersionEventArgs> versions = new List<SpdocumentsVersionEventArgs>();
 			docs.OnVersion += (s, e) => versions.Add(e);
 			server.AddDocument(Library, "a.txt", Bytes("one"), "first");
