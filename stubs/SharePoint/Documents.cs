@@ -189,12 +189,10 @@ namespace SharePointStandIn {
 					SpEntry put = Put(library, path, content, Decode(Get(form, "comment")), Same(Decode(Get(form, "keep_checked_out")), "true"));
 					return "<p>message=successfully put document '" + Html(url) + "' as '" + Html(url) + "'\n<p>document=\n<ul>\n<li>document_name=" + Html(url) + "\n" + MetaInfo(put) + "</ul>\n";
 				case "create url-directories":
-					List<string> created = new List<string>();
 					foreach (KeyValuePair<string, object> directory in RpcList(Get(form, "urldirs"))) {
 						url = (directory.Value as List<KeyValuePair<string, object>> ?? throw BadRpc()).Where(p => p.Key == "url").Select(p => p.Value as string).FirstOrDefault() ?? throw BadRpc();
 						library = RpcResolve(url, out path);
 						CreateFolder(library, path);
-						created.Add(url);
 					}
 					return "<p>message=successfully created url-directories\n";
 				case "checkout document":
