@@ -84,6 +84,7 @@ namespace SharePointStandIn {
 			RegisterSearch();
 			RegisterSite();
 			RegisterDirectory();
+			RegisterDocuments();
 		}
 
 		public int Port { get; private set; }
