@@ -1971,8 +1971,6 @@ namespace CertStore
       holdConnection = vc == 4 || vc == 5;
       proxyAuthenticate = wwwAuthenticate = ntlmChallenge = "";
       authAttempts = 0;
-      ProxySettings.NJ("");
-      ProxySettings.No("");
       ProxySettings.V = "";
       authorization = password = userName = IConfigSource.kb;
       cookies.Clear(); // cookies
