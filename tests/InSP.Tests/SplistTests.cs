@@ -187,7 +187,8 @@ namespace InSP.Tests {
 			ManualResetEvent ready = new ManualResetEvent(false);
 			Thread ui = new Thread(() => {
 				form = new Form();
-				form.Load += (s, e) => ready.Set();
+				// Load fires while the handle is still being made, before InvokeRequired is true: signal from the message loop
+				form.Load += (s, e) => form.BeginInvoke(new MethodInvoker(() => ready.Set()));
 				formThread = Thread.CurrentThread.ManagedThreadId;
 				Application.Run(form);
 			});
