@@ -115,9 +115,11 @@ namespace RelayStandIn {
 				string name = Text(Read(stream, Read(stream, 1)[0]));
 				string secret = Text(Read(stream, Read(stream, 1)[0]));
 				bool valid = name == user && secret == password;
-				stream.Write(new byte[] { 1, (byte)(valid ? 0 : 1) }, 0, 2);
 				if (!valid) {
 					Note("SOCKS5 user " + name + " refused");
+				}
+				stream.Write(new byte[] { 1, (byte)(valid ? 0 : 1) }, 0, 2);
+				if (!valid) {
 					return;
 				}
 			}
