@@ -440,6 +440,12 @@ namespace CertStore {
 				owner.FireError(ErrorCode, Description);
 			}
 		}
+		public override void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) {
+			if (owner != null) owner.FireSSLServerAuthentication(certEncoded, certSubject, certIssuer, status, accept);
+		}
+		public override void FireSSLStatus(string message) {
+			if (owner != null) owner.FireSSLStatus(message);
+		}
 	
 		protected internal override string GetConfig(IRequestOptions V) {
 			if (V.P("RowLimit")) {

@@ -109,6 +109,7 @@ namespace SharePointStandIn {
 		}
 
 		public void Stop() {
+			StopTls();
 			if (listener.IsListening) {
 				listener.Stop();
 			}

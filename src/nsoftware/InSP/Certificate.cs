@@ -18,6 +18,20 @@ namespace nsoftware.InSP {
             obj = new CertificateData(encoded);
         }
 
+        /// <summary>Loads the certificate of the given subject from a store file (its name) of the given type, with the store's password.</summary>
+        public Certificate(CertStoreTypes storeType, string store, string storePassword, string subject)
+            : this(storeType, CertUtil.FG(store), storePassword, subject) {
+        }
+
+        /// <summary>Loads the certificate of the given subject from a store (a file name as bytes, or a blob) of the given type.</summary>
+        public Certificate(CertStoreTypes storeType, byte[] storeB, string storePassword, string subject) {
+            try {
+                obj = new CertificateData((int)storeType, storeB, storePassword, subject);
+            } catch (CertException ex) {
+                throw new InSPException(ex);
+            }
+        }
+
         internal CertificateData Unwrap() {
             return obj;
         }
