@@ -71,7 +71,7 @@ namespace CertStore {
 		internal string GetSignatureAlgorithm() { return signatureAlgorithm; }
 		
 		// miscellaneous
-		protected internal override String ApplySetting(CertStore.IRequestOptions setting) {
+		protected internal override String GetConfig(CertStore.IRequestOptions setting) {
 			// Each known setting returns its current value when m() is false and stores the new
 			// value otherwise; unknown names go to the base class.
 			if (!setting.P("CertValidityTime")) {
@@ -112,7 +112,7 @@ namespace CertStore {
 				if (!setting.m()) return GetSignatureAlgorithm();
 				SetSignatureAlgorithm(setting.u());
 			}
-			else return base.ApplySetting(setting);
+			else return base.GetConfig(setting);
 			return CertStore.IConfigSource.kb;
 		}
 		internal void Reset() { Initialize(); }
@@ -186,12 +186,13 @@ namespace CertStore {
 			}
 			return output.ToString();
 		}
-		private CertStore.ISessionClient CreateStore() {
+		internal CertStore.ISessionClient CreateStore() {
 			CertStore.ISessionClient store;
 			// Store types 0 and 1 are read as files, 2 and 3 as PKCS#12, and 6 and above by the
 			// base reader. Types 4 and 5 are rejected with error 271.
 			if (CertStore.IConfigSource.kj) store =  new CertStore.ApiStoreReader();
 			else if (storeType == 0 || storeType == 1) store =  new CertStore.FileStoreReader();
+			else if (storeType == 11 || storeType == 12) store =  new CertStore.Pkcs7CertificateStore();
 			else if (storeType >= 6) store =  new CertStore.CertificateStoreBase();
 			else if (storeType == 2 || storeType == 3) store =  new CertStore.Pkcs12Store();
 			else throw(new CertStore.CertException(271, "Store type not supported."));
@@ -239,7 +240,7 @@ namespace CertStore {
 				CertStore.FileStoreReader ss =  new CertStore.FileStoreReader();
 				ss.Open(0, CertStore.CertUtil.FT("Root"), String.Empty);
 				try {
-					if (String.IsNullOrEmpty(ss.FindCertificate(caCert2.CN(),CertStore.IConfigSource.jz).IZ()) && String.IsNullOrEmpty(ss.FindCertificate(caCert2.CI(),CertStore.IConfigSource.jz).IZ())) e |= 0x20;
+					if (String.IsNullOrEmpty(ss.FindCertificateByKey(caCert2.CN(),CertStore.IConfigSource.jz).IZ()) && String.IsNullOrEmpty(ss.FindCertificateByKey(caCert2.CI(),CertStore.IConfigSource.jz).IZ())) e |= 0x20;
 				}
 				finally {
 					ss.Close();
@@ -261,25 +262,25 @@ namespace CertStore {
 
 		// locator callbacks
 		internal void WriteCertificateLine(byte[] b, String subjectDN, String issuerDN, String thumbprint, int ve, int vp) {
-			if (sender != null) sender.V(b, subjectDN, issuerDN, thumbprint, ve, vp);
+			if (sender != null) sender.ReportCertificate(b, subjectDN, issuerDN, thumbprint, ve, vp);
 			// The status values are written in hexadecimal; for example, an error flag of 32 is
 			// written as "20".
 			output.WriteLine("{0}\t{1}\t{2}\t{3:x}\t{4:x}", subjectDN, issuerDN, thumbprint, ve, vp);
 		}
 		internal void WriteCertificateInfo(byte[] b, String subjectDN, String issuerDN, String thumbprint, bool e) {
-			if (sender != null) sender.V(b, subjectDN, issuerDN, thumbprint, e);
+			if (sender != null) sender.ReportServerCertificate(b, subjectDN, issuerDN, thumbprint, e);
 			output.WriteLine("{0}\t{1}\t{2}\t{3}", subjectDN, issuerDN, thumbprint, e);
 		}
 		internal void WriteStoreLine(String s, int k, String p, int fc) {
-			if (sender != null) sender.V(s, k, p, fc);
+			if (sender != null) sender.ReportHeader(s, k, p, fc);
 			output.WriteLine("{0}\t{1}\t{2}\t{3}", s, k, p, fc);
 		}
 		public override void ReportEvent(Int32 code, String message) {
-			if (sender != null) sender.V(code, message);
+			if (sender != null) sender.ReportError(code, message);
 		}
 
 		internal void WriteStoreName(String data) {
-			if (sender != null) sender.V(data);
+			if (sender != null) sender.ReportStatus(data);
 			output.WriteLine(data);
 		}
 		

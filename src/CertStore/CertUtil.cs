@@ -131,5 +131,64 @@ namespace CertStore
     {
       return b.Y()[index];
     }
+
+    // the certificate stores' helpers
+
+    // parse an integer
+    public static int W(string s)
+    {
+      return int.Parse(s);
+    }
+
+    // decode with the named encoding
+    public static string J(byte[] b, string encoding)
+    {
+      return (encoding == "UTF-16BE" ? Encoding.BigEndianUnicode : Encoding.GetEncoding(encoding)).GetString(b);
+    }
+
+    // 8: hex text of the string's bytes
+    public static string E(int kind, string s)
+    {
+      return FI(a(kind, FT(s)));
+    }
+
+    // 8: bytes of hex text
+    public static byte[] T(int kind, byte[] hex)
+    {
+      if (kind != 8)
+        throw new ArgumentException("Unknown encoding " + kind + ".");
+      byte[] b = new byte[hex.Length / 2];
+      for (int i = 0; i < b.Length; i++)
+        b[i] = Convert.ToByte(FI(F(hex, 2 * i, 2)), 16);
+      return b;
+    }
+
+    public static string FV(string[] parts, string separator)
+    {
+      return string.Join(separator, parts);
+    }
+
+    // a store name, from its registry key name
+    public static string FF(string s)
+    {
+      return s;
+    }
+
+    // the bytes are the same (none is never the same)
+    public static bool P(byte[] x, byte[] y)
+    {
+      if (x == null || y == null || x.Length != y.Length)
+        return false;
+      for (int i = 0; i < x.Length; i++)
+        if (x[i] != y[i])
+          return false;
+      return true;
+    }
+
+    // PEM armour
+    public static byte[] d(byte[] der, string label)
+    {
+      return FT("-----BEGIN " + label + "-----\r\n" + Convert.ToBase64String(der, Base64FormattingOptions.InsertLineBreaks) + "\r\n-----END " + label + "-----\r\n");
+    }
   }
 }

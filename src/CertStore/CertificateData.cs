@@ -4,53 +4,134 @@ using System.Security.Cryptography.X509Certificates;
 
 namespace CertStore
 {
-  /// <summary>A certificate, held as an X509Certificate2 (with its private key when it came with one).</summary>
+  /// <summary>
+  /// A certificate: its encoding and ASN.1 tree (V), or a public key a store held; with its private key when
+  /// the store had one.
+  /// </summary>
   internal class CertificateData
   {
-    private X509Certificate2 certificate;
+    // the key algorithm names
+    public static string acp = "RSA";
+    public static string F = "DSA";
 
-    public CertificateData(byte[] encoded)
+    public X509Tree V;
+    private byte[] encoded = IConfigSource.jz;
+    private X509Certificate2 certificate;
+    private string subject = IConfigSource.kb, issuer = IConfigSource.kb, thumbprint = IConfigSource.kb, friendlyName = IConfigSource.kb;
+    private KeyVerifier privateKey;
+
+    public CertificateData()
     {
-      certificate = new X509Certificate2(encoded);
     }
 
-    // from a store of CertStoreTypes (a file name or a blob), with its password: the certificate whose subject is
-    // the given one, else the first that contains it ("*" takes the first); with its private key where the store holds one
+    // DER or PEM
+    public CertificateData(byte[] encoded)
+    {
+      IF(PbeEngine.IE(encoded));
+    }
+
+    /// <summary>
+    /// From a store of a CertStoreTypes type (a file name or a blob) opened with its password, as CertStoreReader
+    /// chooses the store: the certificate (or key) the subject names, "*" for the first.
+    /// </summary>
     public CertificateData(int storeType, byte[] store, string password, string subject)
     {
-      X509Certificate2Collection found = new X509Certificate2Collection();
+      CertStoreReader reader = new CertStoreReader(null, null);
+      reader.SetStoreType(storeType);
+      reader.SetData(store);
+      reader.SetStoreName(password);
+      ISessionClient opened = reader.CreateStore();
       try
       {
-        if (storeType == 2)
-          found.Import(CertUtil.Fx(store), password, X509KeyStorageFlags.Exportable);
-        else if (storeType == 3)
-          found.Import(store, password, X509KeyStorageFlags.Exportable);
-        else
-          throw new CertException(271, "Store type not supported.");
-      }
-      catch (CryptographicException ex)
-      {
-        throw new CertException(ex, 271, "Cannot open certificate store: " + ex.Message);
-      }
-      foreach (X509Certificate2 c in found)
-        if (subject == "*" || CertUtil.W(c.Subject, subject) || certificate == null && c.Subject.ToLower().IndexOf(subject.ToLower()) >= 0)
+        CertificateBag bag = opened.FindCertificateByKey(subject, null);
+        try
         {
-          certificate = c;
-          if (subject == "*" || CertUtil.W(c.Subject, subject))
-            break;
+          IF(bag.GetPayload());
         }
-      if (certificate == null)
-        throw new CertException(272, "Cannot find specified certificate.");
+        catch (CertException)
+        {
+          encoded = bag.GetPayload();
+        }
+        this.subject = bag.IZ();
+        issuer = bag.Issuer();
+        thumbprint = bag.Sha1();
+        friendlyName = bag.FriendlyName();
+        privateKey = opened.GetPrivateKey(subject, password);
+      }
+      finally
+      {
+        opened.Close();
+      }
+    }
+
+    // decode a DER certificate
+    public void IF(byte[] der)
+    {
+      try
+      {
+        V = new X509Tree(new Mono.Security.ASN1(der));
+      }
+      catch (Exception ex)
+      {
+        throw new CertException(ex, 271, "Invalid certificate.");
+      }
+      encoded = der;
+      certificate = new X509Certificate2(der);
+      subject = certificate.Subject;
+      issuer = certificate.Issuer;
+      thumbprint = certificate.Thumbprint;
     }
 
     // encoded
-    public byte[] Io()
+    public byte[] IQ()
     {
-      return certificate.RawData;
+      return encoded;
     }
 
+    public byte[] Io()
+    {
+      return encoded;
+    }
+
+    // subject, issuer, thumbprint, friendly name
+    public string CN() { return subject; }
+    public string CI() { return issuer; }
+    public string Cm() { return thumbprint; }
+    public string IS() { return friendlyName; }
+
+    // the chain: this certificate
+    public CertificateData[] IK()
+    {
+      return new CertificateData[] { this };
+    }
+
+    public ObjectList Il()
+    {
+      ObjectList list = new ObjectList();
+      list.Add(this);
+      return list;
+    }
+
+    // native context: none off CryptoAPI
+    public IntPtr CH()
+    {
+      return IntPtr.Zero;
+    }
+
+    // with its private key, where the store held one
     public X509Certificate2 ToX509()
     {
+      if (certificate == null)
+        throw new CertException(271, "Not a certificate: " + subject);
+      if (privateKey != null && !certificate.HasPrivateKey)
+      {
+        // the certificate and its key as a PKCS#12 blob, which .NET reads with the key
+        Mono.Security.X509.PKCS12 pfx = new Mono.Security.X509.PKCS12();
+        pfx.Password = "key";
+        pfx.AddCertificate(new Mono.Security.X509.X509Certificate(encoded));
+        pfx.AddPkcs8ShroudedKeyBag(privateKey.ToAlgorithm());
+        certificate = new X509Certificate2(pfx.GetBytes(), "key", X509KeyStorageFlags.Exportable);
+      }
       return certificate;
     }
   }

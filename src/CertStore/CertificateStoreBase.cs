@@ -130,8 +130,8 @@ namespace CertStore
 			
 		}
 		
-		private global::CertificateData ParseCertificate(byte[] data){
-			global::CertificateData certificate = new global::CertificateData();
+		private CertificateData ParseCertificate(byte[] data){
+			CertificateData certificate = new CertificateData();
 			certificate.IF(data);
 			return certificate;
 		}
@@ -356,16 +356,16 @@ namespace CertStore
 			throw new CertException(702, "Not implemented.");
 		}
 		
-		protected internal byte[] GetRawPublicKey(global::CertificateData certificate) {
+		protected internal byte[] GetRawPublicKey(CertificateData certificate) {
 			return CertUtil.B(certificate.IQ());
 		}
 		
-		protected internal string GetNotBefore(global::CertificateData certificate) {
+		protected internal string GetNotBefore(CertificateData certificate) {
 			DateTime date = EW.NZ(certificate.V.V.aes.V.V);
 			return EW.P(date, "dd-MMM-yyyy HH:mm:ss");
 		}
 		
-		protected internal string GetNotAfter(global::CertificateData certificate) {
+		protected internal string GetNotAfter(CertificateData certificate) {
 			string value = certificate.V.V.aes.F.V;
 			// A 13-character time has a two-digit year: values under 50 get the prefix "20", e.g.
 			// "491231235959Z" becomes 2049, while "990101000000Z" stays two-digit.
@@ -378,7 +378,7 @@ namespace CertStore
 			return EW.P(date, "dd-MMM-yyyy HH:mm:ss");
 		}
 		
-		protected internal ObjectList GetExtensions(global::CertificateData certificate) {
+		protected internal ObjectList GetExtensions(CertificateData certificate) {
 			ObjectList result = new ObjectList();
 			if (certificate.V.V.N.F) {
 				rB extensions = new rB();
@@ -391,7 +391,7 @@ namespace CertStore
 			return result;
 		}
 		
-		protected internal string GetIssuerName(global::CertificateData certificate) {
+		protected internal string GetIssuerName(CertificateData certificate) {
 			ObjectList rdns = certificate.V.V.aer.V.aca;
 			string name = kb;
 			for (int i = 0; i < rdns.d(); i++) {
@@ -420,7 +420,7 @@ namespace CertStore
 			return name;
 		}
 		
-		protected internal static string GetPublicKeyData(global::CertificateData certificate)
+		protected internal static string GetPublicKeyData(CertificateData certificate)
 		{
 			byte[] keyBytes = certificate.V.V.aet.IQ();
 			string algorithm = certificate.V.V.aet.V.V.V;
@@ -436,7 +436,7 @@ namespace CertStore
 
 		}
 		
-		protected internal string GetKeyAlgorithm(global::CertificateData certificate) {
+		protected internal string GetKeyAlgorithm(CertificateData certificate) {
 			string algorithm = certificate.V.V.aet.V.V.V;
 			if (algorithm.Equals(ObjectIdentifiers.RsaEncryptionOid)) {
 				return CertificateData.acp;
@@ -448,7 +448,7 @@ namespace CertStore
 			
 		}
 		
-		protected internal int GetKeySize(global::CertificateData certificate) {
+		protected internal int GetKeySize(CertificateData certificate) {
 			Asn1Element element = certificate.V.V.aet.aeo;
 			if (element is aK) {
 				return RoundToKeySize(((aK) element).V.abv);
@@ -466,7 +466,7 @@ namespace CertStore
 			return (bits + 7) / 8 * 8;
 		}
 		
-		protected internal string GetSerialNumber(global::CertificateData certificate) {
+		protected internal string GetSerialNumber(CertificateData certificate) {
 			byte[] serial = certificate.V.V.aep.abv;
 			string hex = new KeyParameter(1, serial).FE(16).ToUpper();
 			// Leading zeros are put back so the hex string is two digits per serial byte, e.g.
@@ -478,7 +478,7 @@ namespace CertStore
 			return hex;
 		}
 		
-		protected internal string GetSignatureAlgorithm(global::CertificateData certificate) {
+		protected internal string GetSignatureAlgorithm(CertificateData certificate) {
 			string algorithm = certificate.V.aez.V.V;
 			// Each known OID maps to a fixed display name; any other OID is passed to
 			// PbeEngine.Iu.
@@ -496,7 +496,7 @@ namespace CertStore
 			
 		}
 		
-		protected internal string GetSubjectName(global::CertificateData certificate) {
+		protected internal string GetSubjectName(CertificateData certificate) {
 			ObjectList rdns = certificate.V.V.F.V.aca;
 			string name = kb;
 			for (int i = 0; i < rdns.d(); i++) {
@@ -522,7 +522,7 @@ namespace CertStore
 			return name;
 		}
 		
-		protected internal string GetVersion(global::CertificateData certificate) {
+		protected internal string GetVersion(CertificateData certificate) {
 			switch (((IntegerTag) certificate.V.V.V.V).V) {
 				case 0: 
 					return "V1";
@@ -571,7 +571,7 @@ namespace CertStore
 			}
 		}
 		
-		protected internal KeySigner CreatePublicKey(global::CertificateData certificate) {
+		protected internal KeySigner CreatePublicKey(CertificateData certificate) {
 			if (certificate == null) {
 				return null;
 			}
@@ -718,7 +718,7 @@ namespace CertStore
 
 		public virtual CertificateData[] GetCertificateChain(string alias) {
 			ObjectList chain = new ObjectList();
-			global::CertificateData certificate = null;
+			CertificateData certificate = null;
 			for (int i = 0; i < Entries.d(); i++) {
 				CertificateEntry entry = (CertificateEntry) Entries.o(i);
 				if (entry.Alias.Equals(alias)) {
@@ -755,7 +755,7 @@ namespace CertStore
 
 		public virtual void ExportTo(CertStoreReader reader) {
 			for (int i = 0; i < Entries.d(); i++) {
-				global::CertificateData certificate = ((CertificateEntry) Entries.o(i)).Certificate;
+				CertificateData certificate = ((CertificateEntry) Entries.o(i)).Certificate;
 				reader.WriteCertificateInfo(CertUtil.d(GetRawPublicKey(certificate), "CERTIFICATE"), GetSubjectName(certificate), GetIssuerName(certificate), GetSerialNumber(certificate), false);
 			}
 		}
@@ -797,7 +797,7 @@ namespace CertStore
     internal sealed class CertificateEntry {
         internal string Alias = IConfigSource.kb;
         internal string Tag = IConfigSource.kb;
-        internal global::CertificateData Certificate = null;
+        internal CertificateData Certificate = null;
         public CertificateEntry() {
             }
     }

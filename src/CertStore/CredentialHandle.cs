@@ -21,7 +21,7 @@ namespace CertStore {
 
 		public void Dispose() {
 			Release(true);
-			GC.SuppressFinalize(this);
+			System.GC.SuppressFinalize(this);
 		}
 
 		#endregion

@@ -97,7 +97,7 @@ namespace CertStore
 		public void Dispose()
 		{
 			Dispose2(true);
-			GC.SuppressFinalize(this);
+			System.GC.SuppressFinalize(this);
 		}
 
 		public virtual void Dispose2(bool disposing)

@@ -46,7 +46,7 @@ namespace CertStore
 			// to the first certificate.
 			for (int i = 0; i < signedData.afq.Id(); i++) {
 				CertificateEntry entry = new CertificateEntry();
-				entry.Certificate = (global::CertificateData) signedData.afq.NZ(i);
+				entry.Certificate = (CertificateData) signedData.afq.NZ(i);
 				Entries.Add(entry);
 			}
 		}

@@ -68,6 +68,11 @@ namespace CertStore
     {
       return Read(buffer, 0, buffer.Length);
     }
+
+    public void B()
+    {
+      Close();
+    }
   }
 
   internal class BufferedUploadSource : SplistStream

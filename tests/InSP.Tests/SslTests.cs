@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Text;
 using CertStore;
 using nsoftware.InSP;
 using SharePointStandIn;
@@ -10,8 +12,9 @@ using Xunit;
 
 namespace InSP.Tests {
 	// HTTPS jobs of the components against the stand-in's TLS front, and certificates loaded from stores.
-	// Certs/ holds files made with openssl: server.pfx (CN=127.0.0.1, password "server"), client.pfx
-	// (CN=InSP Test Client, password "test"), their PEM certificates and keys.
+	// Certs/ holds files made with openssl, ssh-keygen and keytool: server.pfx (CN=127.0.0.1, password "server");
+	// client.pfx (CN=InSP Test Client, password "test"); client.pem (its certificate and RSA key); client.pub.pem
+	// and client.ssh.pub (its public key); certs.p7b (both certificates); client.jks (client.pfx, password "testtest").
 	public class SslTests : IDisposable {
 		readonly SharePointServer server = new SharePointServer(SharePointServer.FreePort(), "alice", "secret");
 		readonly Splist splist = new Splist();
@@ -96,9 +99,55 @@ namespace InSP.Tests {
 		}
 
 		[Fact]
+		public void CertificateWithItsKeyFromAPemKeyFile() {
+			Certificate pem = new Certificate(CertStoreTypes.cstPEMKeyFile, Cert("client.pem"), "", "*");
+			Certificate pfx = new Certificate(CertStoreTypes.cstPFXFile, Cert("client.pfx"), "test", "*");
+			Assert.Equal("CN=InSP Test Client", pem.Subject);
+			Assert.Equal(pfx.EncodedB, pem.EncodedB);
+			RSA key = (RSA)pem.Unwrap().ToX509().PrivateKey;
+			Assert.Equal(((RSA)pfx.Unwrap().ToX509().PrivateKey).ExportParameters(true).D, key.ExportParameters(true).D);
+		}
+
+		[Fact]
+		public void PublicKeyFromAPublicKeyFileAndAnSshPublicKeyFile() {
+			Certificate key = new Certificate(CertStoreTypes.cstPublicKeyFile, Cert("client.pub.pem"), "", "*");
+			Assert.Equal(File.ReadAllText(Cert("client.pub.pem")).Trim(), Encoding.ASCII.GetString(key.EncodedB));
+			string blob = File.ReadAllText(Cert("client.ssh.pub")).Split(' ')[1].Trim();
+			Certificate ssh = new Certificate(CertStoreTypes.cstSSHPublicKeyFile, Cert("client.ssh.pub"), "", "*");
+			Assert.Equal(blob, Encoding.ASCII.GetString(ssh.EncodedB));
+			using (SHA1 sha1 = SHA1.Create())
+				Assert.Equal(BitConverter.ToString(sha1.ComputeHash(Convert.FromBase64String(blob))).Replace('-', ':').ToLower(), ssh.Unwrap().Cm());
+		}
+
+		[Fact]
+		public void CertificateFromAP7bFileBySubject() {
+			Certificate p7b = new Certificate(CertStoreTypes.cstP7BFile, Cert("certs.p7b"), "", "127.0.0.1");
+			Assert.Equal("CN=127.0.0.1", p7b.Subject);
+			Assert.Equal(serverCert.RawData, p7b.EncodedB);
+		}
+
+		[Fact]
+		public void CertificateFromTheUserAndMachineStores() {
+			X509Certificate2 client = new X509Certificate2(File.ReadAllBytes(Cert("client.pfx")), "test");
+			foreach (StoreLocation location in new[] { StoreLocation.CurrentUser, StoreLocation.LocalMachine }) {
+				X509Store store = new X509Store("InSPTests", location);
+				store.Open(OpenFlags.ReadWrite);
+				store.Add(new X509Certificate2(client.RawData));
+				try {
+					CertStoreTypes type = location == StoreLocation.CurrentUser ? CertStoreTypes.cstUser : CertStoreTypes.cstMachine;
+					Certificate found = new Certificate(type, "InSPTests", "", "InSP Test Client");
+					Assert.Equal(client.RawData, found.EncodedB);
+				} finally {
+					store.Remove(client);
+					store.Close();
+				}
+			}
+		}
+
+		[Fact]
 		public void WrongPfxPasswordAndJksStoreAreRefused() {
 			Assert.Throws<InSPException>(() => new Certificate(CertStoreTypes.cstPFXFile, Cert("client.pfx"), "wrong", "*"));
-			InSPException jks = Assert.Throws<InSPException>(() => new Certificate(CertStoreTypes.cstJKSFile, Cert("client.pfx"), "test", "*"));
+			InSPException jks = Assert.Throws<InSPException>(() => new Certificate(CertStoreTypes.cstJKSFile, Cert("client.jks"), "testtest", "*"));
 			Assert.Equal("Store type not supported.", jks.Message);
 		}
 	}
