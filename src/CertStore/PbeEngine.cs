@@ -51,7 +51,7 @@ namespace CertStore {
 			else throw new CertException(271, "Cannot open certificate store: unsupported cipher " + cipher + ".");
 			byte[] secret = CertUtil.FT(password);
 			if (ssh) iv = new byte[algorithm.BlockSize / 8];
-			algorithm.Key = DeriveKey(secret, ssh ? IConfigSource.jz : CertUtil.F(iv, 0, 8), algorithm.KeySize / 8);
+			algorithm.Key = DeriveKey(secret, ssh ? null : CertUtil.F(iv, 0, 8), algorithm.KeySize / 8);
 			algorithm.IV = iv;
 			algorithm.Mode = CipherMode.CBC;
 			algorithm.Padding = ssh ? PaddingMode.None : PaddingMode.PKCS7;
@@ -63,16 +63,17 @@ namespace CertStore {
 			}
 		}
 
-		// OpenSSL's EVP_BytesToKey with MD5 (no salt for SSH2 keys)
+		// OpenSSL's EVP_BytesToKey with MD5: MD5(last, password, salt); SSH2 keys (no salt): MD5(password, last)
 		private static byte[] DeriveKey(byte[] password, byte[] salt, int length) {
 			MemoryStream key = new MemoryStream();
 			byte[] last = IConfigSource.jz;
 			using (MD5 md5 = MD5.Create())
 				while (key.Length < length) {
 					MemoryStream input = new MemoryStream();
-					input.Write(last, 0, last.Length);
+					if (salt != null) input.Write(last, 0, last.Length);
 					input.Write(password, 0, password.Length);
-					input.Write(salt, 0, salt.Length);
+					if (salt != null) input.Write(salt, 0, salt.Length);
+					else input.Write(last, 0, last.Length);
 					last = md5.ComputeHash(input.ToArray());
 					key.Write(last, 0, last.Length);
 				}

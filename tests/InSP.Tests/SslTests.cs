@@ -13,7 +13,7 @@ using Xunit;
 namespace InSP.Tests {
 	// HTTPS jobs of the components against the stand-in's TLS front, and certificates loaded from stores.
 	// Certs/ holds files made with openssl, ssh-keygen and keytool: server.pfx (CN=127.0.0.1, password "server");
-	// client.pfx (CN=InSP Test Client, password "test"); client.pem (its certificate and RSA key); client.pub.pem
+	// client.pfx (CN=InSP Test Client, password "test"); client.pem (its certificate and RSA key), client.enc.pem (the same, the key encrypted with "pem"); client.pub.pem
 	// and client.ssh.pub (its public key); certs.p7b (both certificates); client.jks (client.pfx, password "testtest").
 	public class SslTests : IDisposable {
 		readonly SharePointServer server = new SharePointServer(SharePointServer.FreePort(), "alice", "secret");
@@ -109,9 +109,22 @@ namespace InSP.Tests {
 		}
 
 		[Fact]
-		public void PublicKeyFromAPublicKeyFileAndAnSshPublicKeyFile() {
+		public void EncryptedPemKeyNeedsItsPassword() {
+			Certificate pem = new Certificate(CertStoreTypes.cstPEMKeyFile, Cert("client.enc.pem"), "pem", "*");
+			RSA key = (RSA)pem.Unwrap().ToX509().PrivateKey;
+			Assert.Equal(((RSA)new Certificate(CertStoreTypes.cstPEMKeyFile, Cert("client.pem"), "", "*").Unwrap().ToX509().PrivateKey).ExportParameters(true).D,
+				key.ExportParameters(true).D);
+			Assert.Throws<InSPException>(() => new Certificate(CertStoreTypes.cstPEMKeyFile, Cert("client.enc.pem"), "wrong", "*"));
+		}
+
+		[Fact]
+		public void PublicKeyFromAPublicKeyFile() {
 			Certificate key = new Certificate(CertStoreTypes.cstPublicKeyFile, Cert("client.pub.pem"), "", "*");
 			Assert.Equal(File.ReadAllText(Cert("client.pub.pem")).Trim(), Encoding.ASCII.GetString(key.EncodedB));
+		}
+
+		[Fact]
+		public void PublicKeyFromAnSshPublicKeyFile() {
 			string blob = File.ReadAllText(Cert("client.ssh.pub")).Split(' ')[1].Trim();
 			Certificate ssh = new Certificate(CertStoreTypes.cstSSHPublicKeyFile, Cert("client.ssh.pub"), "", "*");
 			Assert.Equal(blob, Encoding.ASCII.GetString(ssh.EncodedB));
