@@ -15,6 +15,12 @@ namespace InSP.Tests {
 	// Certs/ holds files made with openssl, ssh-keygen and keytool: server.pfx (CN=127.0.0.1, password "server");
 	// client.pfx (CN=InSP Test Client, password "test"); client.pem (its certificate and RSA key), client.enc.pem (the same, the key encrypted with "pem"); client.pub.pem
 	// and client.ssh.pub (its public key); certs.p7b (both certificates); client.jks (client.pfx, password "testtest").
+	// Run alone: the handshakes and key work are heavy, and the store test writes the user's and machine's stores.
+	[CollectionDefinition("ssl", DisableParallelization = true)]
+	public class SslCollection {
+	}
+
+	[Collection("ssl")]
 	public class SslTests : IDisposable {
 		readonly SharePointServer server = new SharePointServer(SharePointServer.FreePort(), "alice", "secret");
 		readonly Splist splist = new Splist();
