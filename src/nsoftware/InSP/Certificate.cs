@@ -14,9 +14,13 @@ namespace nsoftware.InSP {
             this.obj = obj;
         }
 
-        /// <summary>Creates a certificate from its DER-encoded bytes.</summary>
+        /// <summary>Creates a certificate from its DER- or PEM-encoded bytes.</summary>
         public Certificate(byte[] encoded) {
-            obj = new CertificateData(encoded);
+            try {
+                obj = new CertificateData(encoded);
+            } catch (CertException ex) {
+                throw new InSPException(ex);
+            }
         }
 
         /// <summary>Loads the certificate of the given subject from a store file (its name) of the given type, with the store's password.</summary>
