@@ -116,6 +116,7 @@ namespace SharePointStandIn {
 		}
 
 		public void Stop() {
+			StopTls();
 			if (listener.IsListening) {
 				listener.Stop();
 			}
