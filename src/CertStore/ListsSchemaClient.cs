@@ -605,6 +605,14 @@ namespace CertStore {
       return fields;
     }
 
+    public override void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) {
+      if (events != null) events.FireSSLServerAuthentication(certEncoded, certSubject, certIssuer, status, accept);
+    }
+
+    public override void FireSSLStatus(string message) {
+      if (events != null) events.FireSSLStatus(message);
+    }
+
     public void RaiseColumn(string type, string name, string displayName, bool hidden, string columnName) {
       if (events != null) {
         events.FireColumn(type, name, displayName, hidden, columnName);

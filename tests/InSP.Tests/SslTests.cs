@@ -76,6 +76,19 @@ namespace InSP.Tests {
 		}
 
 		[Fact]
+		public void OtherComponentsHandTheServerCertificateToTheirHandler() {
+			Spsite spsite = new Spsite();
+			spsite.URL = server.HttpsUrl;
+			spsite.User = "alice";
+			spsite.Password = "secret";
+			spsite.AuthScheme = SpsiteAuthSchemes.authBasic;
+			List<string> subjects = new List<string>();
+			spsite.OnSSLServerAuthentication += (s, e) => { subjects.Add(e.CertSubject); e.Accept = true; };
+			Engines.Of<ListsSchemaClient>(spsite).GetWebCollection();
+			Assert.Equal(new[] { "CN=127.0.0.1" }, subjects);
+		}
+
+		[Fact]
 		public void SSLAcceptServerCertAcceptsExactlyThatCertificate() {
 			splist.SSLAcceptServerCert = new Certificate(serverCert.RawData);
 			engine.GetListItems();
