@@ -84,7 +84,7 @@ namespace nsoftware.InSP {
                 ((IConnectionSettings2)obj).SetPassword("");
                 obj.SetTimeout(60);
                 ((IConnectionSettings2)obj).SetUrl("");
-                ((IConnectionSettings2)obj).SetUser("");
+                ((IConnectionSettings2)obj).SetUsername("");
             } catch (CertException) { }
 
             
@@ -410,7 +410,7 @@ namespace nsoftware.InSP {
 						e1._Description = (string)exception.GetErrorMessage();
 						onError(this, e1);
 					}
-					obj.ReportError(exception);
+					obj.K(exception);
 					return;
 				}
 				
@@ -454,7 +454,7 @@ namespace nsoftware.InSP {
 						e1._Description = (string)exception.GetErrorMessage();
 						onError(this, e1);
 					}
-					obj.ReportError(exception);
+					obj.K(exception);
 					return;
 				}
 				
@@ -498,7 +498,7 @@ namespace nsoftware.InSP {
 						e1._Description = (string)exception.GetErrorMessage();
 						onError(this, e1);
 					}
-					obj.ReportError(exception);
+					obj.K(exception);
 					return;
 				}
 				
@@ -535,7 +535,7 @@ namespace nsoftware.InSP {
 					CertException exception = new CertException(_ex, -1, "External application error: " + _ex.Message);
 					// Code -1 marks the error as coming from the application's handler rather than
 					// from the connection.
-					obj.ReportError(exception);
+					obj.K(exception);
 					return;
 				}
 				
@@ -583,7 +583,7 @@ namespace nsoftware.InSP {
 						e1._Description = (string)exception.GetErrorMessage();
 						onError(this, e1);
 					}
-					obj.ReportError(exception);
+					obj.K(exception);
 					return;
 				}
 				
@@ -627,7 +627,7 @@ namespace nsoftware.InSP {
 						e1._Description = (string)exception.GetErrorMessage();
 						onError(this, e1);
 					}
-					obj.ReportError(exception);
+					obj.K(exception);
 				}
 				// Handing the result back through the array is the only way the caller learns
 				// whether the server certificate was accepted.
@@ -668,7 +668,7 @@ namespace nsoftware.InSP {
 						e1._Description = (string)exception.GetErrorMessage();
 						onError(this, e1);
 					}
-					obj.ReportError(exception);
+					obj.K(exception);
 					return;
 				}
 				
@@ -709,7 +709,7 @@ namespace nsoftware.InSP {
 						e1._Description = (string)exception.GetErrorMessage();
 						onError(this, e1);
 					}
-					obj.ReportError(exception);
+					obj.K(exception);
 					return;
 				}
 				
@@ -752,7 +752,7 @@ namespace nsoftware.InSP {
 						e1._Description = (string)exception.GetErrorMessage();
 						onError(this, e1);
 					}
-					obj.ReportError(exception);
+					obj.K(exception);
 					return;
 				}
 				
@@ -1019,7 +1019,7 @@ namespace nsoftware.InSP {
           public string URL {
           get {
             try {
-			return ((IConnectionSettings2)obj).GetUrl();
+			return ((IConnectionSettings2)obj).GetServerUrl();
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -1040,14 +1040,14 @@ namespace nsoftware.InSP {
           public string User {
           get {
             try {
-			return ((IConnectionSettings2)obj).GetUser();
+			return ((IConnectionSettings2)obj).GetUsername();
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
           }
           set {
             try {
-			((IConnectionSettings2)obj).SetUser((string)value);
+			((IConnectionSettings2)obj).SetUsername((string)value);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -1236,7 +1236,7 @@ namespace nsoftware.InSP {
                 rtk_pass = true;
             }
             try {
-			return obj.GetXAttribute((string)xpath);
+			return obj.ExtractResponse((string)xpath);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -1360,7 +1360,7 @@ namespace nsoftware.InSP {
                 rtk_pass = true;
             }
             try {
-			((IConnectionSettings2)obj).Reset();
+			((IConnectionSettings2)obj).InitializeEndpoints();
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -1377,7 +1377,7 @@ namespace nsoftware.InSP {
                 rtk_pass = true;
             }
             try {
-			return obj.SendCustomRequest((string)URL, (string)requestData, (string)otherHeaders);
+			return obj.RunOperation((string)URL, (string)requestData, (string)otherHeaders);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}

@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel;
-using System.ExceptionServices;
+using System.Runtime.ExceptionServices;
 using System.Security.Permissions;
 using CertStore;
 
@@ -78,10 +78,10 @@ namespace nsoftware.InSP {
       // Password, Timeout (60), URL and User, so that designer serialization and Reset stay
       // consistent.
       this.obj.SetAuthScheme(4);
-      ((IConnectionSettings2)this.obj).Io("");
-      this.obj.o(60);
-      ((IConnectionSettings2)this.obj).IH("");
-      ((IConnectionSettings2)this.obj).IK("");
+      ((IConnectionSettings2)this.obj).SetPassword("");
+      this.obj.SetTimeout(60);
+      ((IConnectionSettings2)this.obj).SetServerUrl("");
+      ((IConnectionSettings2)this.obj).SetUsername("");
     } catch (CertException) {}
     // License checks are tried in order: the configuration source, then an explicit runtime key,
     // then a runtime license context, then normal LicenseManager validation. The first one that
@@ -262,7 +262,7 @@ namespace nsoftware.InSP {
       SpviewErrorEventArgs args = new SpviewErrorEventArgs();
       // Each event's arguments carry the component's current charset so the handler can decode
       // string values consistently.
-      args.Charset = obj.u();
+      args.Charset = obj.GetCharset();
       args._ErrorCode = errorCode;
       args._Description = description;
       try 
@@ -304,7 +304,7 @@ namespace nsoftware.InSP {
   public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) {
     if (OnSSLServerAuthentication != null) {
       SpviewSSLServerAuthenticationEventArgs args = new SpviewSSLServerAuthenticationEventArgs();
-      args.Charset = obj.u();
+      args.Charset = obj.GetCharset();
       args._CertEncodedB = certEncoded;
       args._CertSubject = certSubject;
       args._CertIssuer = certIssuer;
@@ -355,7 +355,7 @@ namespace nsoftware.InSP {
   public void FireSSLStatus(string message) {
     if (OnSSLStatus != null) {
       SpviewSSLStatusEventArgs args = new SpviewSSLStatusEventArgs();
-      args.Charset = obj.u();
+      args.Charset = obj.GetCharset();
       args._Message = message;
       try 
       {
@@ -395,7 +395,7 @@ namespace nsoftware.InSP {
   public void FireViewList(string viewId, string viewName, string viewType, string viewURL, bool viewIsDefault) {
     if (OnViewList != null) {
       SpviewViewListEventArgs args = new SpviewViewListEventArgs();
-      args.Charset = obj.u();
+      args.Charset = obj.GetCharset();
       args._ViewId = viewId;
       args._ViewName = viewName;
       args._ViewType = viewType;
@@ -449,10 +449,10 @@ namespace nsoftware.InSP {
     get {
       // A new Firewall wrapper is built on every get. CertException from obj is rethrown as
       // InSPSpviewException, as in every other member.
-      try { FirewallSettings val = obj.FW(); return (val == null) ? null : new Firewall(val); } catch (CertException e) { throw new InSPSpviewException(e); }
+      try { FirewallSettings val = obj.GetFirewall(); return (val == null) ? null : new Firewall(val); } catch (CertException e) { throw new InSPSpviewException(e); }
     }
     set {
-      try { obj.FB((value == null) ? null : value.Unwrap()); } catch (CertException e) { throw new InSPSpviewException(e); }
+      try { obj.SetFirewall((value == null) ? null : value.Unwrap()); } catch (CertException e) { throw new InSPSpviewException(e); }
     }
   }
 
@@ -490,10 +490,10 @@ namespace nsoftware.InSP {
   [Browsable(true)]
   public Certificate SSLAcceptServerCert {
     get {
-      try { CertificateData val = obj.FP(); return (val == null) ? null : new Certificate(val); } catch (CertException e) { throw new InSPSpviewException(e); }
+      try { CertificateData val = obj.GetSslAcceptServerCert(); return (val == null) ? null : new Certificate(val); } catch (CertException e) { throw new InSPSpviewException(e); }
     }
     set {
-      try { obj.FQ((value == null) ? null : value.Unwrap()); } catch (CertException e) { throw new InSPSpviewException(e); }
+      try { obj.SetSslAcceptServerCert((value == null) ? null : value.Unwrap()); } catch (CertException e) { throw new InSPSpviewException(e); }
     }
   }
 
@@ -511,10 +511,10 @@ namespace nsoftware.InSP {
   [Browsable(true)]
   public Certificate SSLCert {
     get {
-      try { CertificateData val = obj.FF(); return (val == null) ? null : new Certificate(val); } catch (CertException e) { throw new InSPSpviewException(e); }
+      try { CertificateData val = obj.GetSslCert(); return (val == null) ? null : new Certificate(val); } catch (CertException e) { throw new InSPSpviewException(e); }
     }
     set {
-      try { obj.FV((value == null) ? null : value.Unwrap()); } catch (CertException e) { throw new InSPSpviewException(e); }
+      try { obj.SetSslCert((value == null) ? null : value.Unwrap()); } catch (CertException e) { throw new InSPSpviewException(e); }
     }
   }
 
@@ -532,7 +532,7 @@ namespace nsoftware.InSP {
   [Browsable(true)]
   public Certificate SSLServerCert {
     get {
-      try { CertificateData val = obj.FB(); return (val == null) ? null : new Certificate(val); } catch (CertException e) { throw new InSPSpviewException(e); }
+      try { CertificateData val = obj.GetSslServerCert(); return (val == null) ? null : new Certificate(val); } catch (CertException e) { throw new InSPSpviewException(e); }
     }
   }
 
@@ -640,13 +640,13 @@ namespace nsoftware.InSP {
   public string Password {
     get { 
       try {
-        return ((IConnectionSettings2)obj).IS();
+        return ((IConnectionSettings2)obj).GetPassword();
       }
       catch (CertException e) { throw new InSPSpviewException(e); }
     }
     set { 
       try {
-        ((IConnectionSettings2)obj).Io(value);
+        ((IConnectionSettings2)obj).SetPassword(value);
       }
       catch (CertException e) { throw new InSPSpviewException(e); }
     }
@@ -663,13 +663,13 @@ namespace nsoftware.InSP {
   public int Timeout {
     get { 
       try {
-        return ((ITimeoutSettings)obj).Fm();
+        return ((ITimeoutSettings)obj).GetTimeout();
       }
       catch (CertException e) { throw new InSPSpviewException(e); }
     }
     set { 
       try {
-        obj.o(value);
+        obj.SetTimeout(value);
       }
       catch (CertException e) { throw new InSPSpviewException(e); }
     }
@@ -686,13 +686,13 @@ namespace nsoftware.InSP {
   public string URL {
     get { 
       try {
-        return ((IConnectionSettings2)obj).IZ();
+        return ((IConnectionSettings2)obj).GetServerUrl();
       }
       catch (CertException e) { throw new InSPSpviewException(e); }
     }
     set { 
       try {
-        ((IConnectionSettings2)obj).IH(value);
+        ((IConnectionSettings2)obj).SetServerUrl(value);
       }
       catch (CertException e) { throw new InSPSpviewException(e); }
     }
@@ -709,13 +709,13 @@ namespace nsoftware.InSP {
   public string User {
     get { 
       try {
-        return ((IConnectionSettings2)obj).IJ();
+        return ((IConnectionSettings2)obj).GetUsername();
       }
       catch (CertException e) { throw new InSPSpviewException(e); }
     }
     set { 
       try {
-        ((IConnectionSettings2)obj).IK(value);
+        ((IConnectionSettings2)obj).SetUsername(value);
       }
       catch (CertException e) { throw new InSPSpviewException(e); }
     }
@@ -963,7 +963,7 @@ namespace nsoftware.InSP {
     // Pending events are processed here. Under InvokeThrough, events are marshalled separately by
     // each Fire method.
     try {
-      ((ITimeoutSettings)obj).Fo();
+      ((ITimeoutSettings)obj).DoEvents();
     }
     catch (CertException e) { throw new InSPSpviewException(e); }
   }
@@ -999,7 +999,7 @@ namespace nsoftware.InSP {
     }
 
     try {
-      return obj.CT(xpath);
+      return obj.ExtractResponse(xpath);
     }
     catch (CertException e) { throw new InSPSpviewException(e); }
   }
@@ -1017,7 +1017,7 @@ namespace nsoftware.InSP {
     }
 
     try {
-      obj.NW();
+      obj.Interrupt();
     }
     catch (CertException e) { throw new InSPSpviewException(e); }
   }
@@ -1074,7 +1074,7 @@ namespace nsoftware.InSP {
     }
 
     try {
-      return obj.P(URL, requestData, otherHeaders);
+      return obj.RunOperation(URL, requestData, otherHeaders);
     }
     catch (CertException e) { throw new InSPSpviewException(e); }
   }
