@@ -455,6 +455,10 @@ namespace CertStore
       int n;
       try
       {
+        // Mono restarts a receive that a signal (as its garbage collector sends) interrupts, and the
+        // socket's receive timeout with it, so the wait is timed by Poll, which counts down.
+        if (stream is NetworkStream && timeout > 0 && !socket.Poll((int)Math.Min(timeout * 1000000L, int.MaxValue), SelectMode.SelectRead))
+          throw new SocketException((int)SocketError.TimedOut);
         n = stream.Read(inBuf, inStart + inCount, inSize);
       }
       catch (Exception ex) when (ex is IOException || ex is SocketException || ex is ObjectDisposedException)
