@@ -309,7 +309,7 @@ namespace CertStore
 			AppendAttribute("Type",viewType.NH(),attributes);
 			AppendAttribute("DisplayName",viewName.NH(),attributes);
 			AppendAttribute("Url",viewUrl.NH(),attributes);
-			AddNamedParameter("View",attributes.NH(),"");
+			AddNamedParameter("viewProperties","","<View" + attributes.NH() + " />");
 		}
 
 		private void Execute()

@@ -78,6 +78,7 @@ namespace SharePointStandIn {
 			AuthMode = AuthMode.Negotiate;
 			listener.Prefixes.Add(Url);
 			RegisterLists();
+			RegisterViews();
 		}
 
 		public int Port { get; private set; }
