@@ -83,7 +83,7 @@ namespace nsoftware.InSP {
                 obj.SetAuthScheme((Int32)SpsiteAuthSchemes.authNtlm);
                 ((IConnectionSettings2)obj).SetPassword("");
                 obj.SetTimeout(60);
-                ((IConnectionSettings2)obj).SetUrl("");
+                ((IConnectionSettings2)obj).SetServerUrl("");
                 ((IConnectionSettings2)obj).SetUsername("");
             } catch (CertException) { }
 
@@ -1026,7 +1026,7 @@ namespace nsoftware.InSP {
           }
           set {
             try {
-			((IConnectionSettings2)obj).SetUrl((string)value);
+			((IConnectionSettings2)obj).SetServerUrl((string)value);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
