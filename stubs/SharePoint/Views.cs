@@ -30,8 +30,8 @@ namespace SharePointStandIn {
 					SpView view = NewView(found, displayName, "HTML");
 					view.Query = query;
 					view.RowLimit = rowLimit;
-					view.Fields.AddRange(fields.Select(f => Known(found, f)));
-					Add(found, view, makeDefault);
+					view.Fields.AddRange(fields.Select(f => KnownField(found, f)));
+					AddToList(found, view, makeDefault);
 					return Braced(view.Id);
 				} catch (SoapFault e) {
 					throw new ArgumentException(e.ErrorString);
@@ -60,8 +60,8 @@ namespace SharePointStandIn {
 					throw SoapFault.Server("The parameter is incorrect.", "0x80070057");
 				}
 				SpView view = NewView(list, Required(method, "viewName"), type.ToUpperInvariant());
-				Change(method, list, view);
-				Add(list, view, Same(Text(method, "makeViewDefault"), "true"));
+				ChangeView(method, list, view);
+				AddToList(list, view, Same(Text(method, "makeViewDefault"), "true"));
 				return ViewXml(siteUrl, view);
 			});
 			Soap("views.asmx", Ns, "UpdateView", (method, siteUrl) => {
@@ -76,7 +76,7 @@ namespace SharePointStandIn {
 						MakeDefault(list, view);
 					}
 				}
-				Change(method, list, view);
+				ChangeView(method, list, view);
 				return ViewXml(siteUrl, view);
 			});
 			Soap("views.asmx", Ns, "DeleteView", (method, siteUrl) => {
@@ -124,7 +124,7 @@ namespace SharePointStandIn {
 			return new SpView { Id = Guid.NewGuid(), DisplayName = displayName, Type = type, Url = url + ".aspx", Query = "" };
 		}
 
-		private void Add(SpList list, SpView view, bool makeDefault) {
+		private void AddToList(SpList list, SpView view, bool makeDefault) {
 			ViewsOf(list).Add(view);
 			if (makeDefault) {
 				MakeDefault(list, view);
@@ -138,7 +138,7 @@ namespace SharePointStandIn {
 		}
 
 		/// <summary>Applies the query, viewFields and rowLimit parameters that carry a value.</summary>
-		private static void Change(XmlElement method, SpList list, SpView view) {
+		private static void ChangeView(XmlElement method, SpList list, SpView view) {
 			XmlElement query = Inner(method, "query", "Query");
 			if (query != null) {
 				foreach (XmlElement part in Elements(query)) {
@@ -151,7 +151,7 @@ namespace SharePointStandIn {
 			}
 			XmlElement fields = Inner(method, "viewFields", "ViewFields");
 			if (fields != null && Elements(fields).Any()) {
-				List<string> names = Elements(fields).Select(f => f.LocalName == "FieldRef" ? Known(list, f.GetAttribute("Name")) : throw BadQuery()).ToList();
+				List<string> names = Elements(fields).Select(f => f.LocalName == "FieldRef" ? KnownField(list, f.GetAttribute("Name")) : throw BadQuery()).ToList();
 				view.Fields = names;
 			}
 			XmlElement rowLimit = Inner(method, "rowLimit", "RowLimit");
@@ -170,7 +170,7 @@ namespace SharePointStandIn {
 			return node.LocalName == "FieldRef" ? new[] { node } : Elements(node).SelectMany(FieldRefs);
 		}
 
-		private static string Known(SpList list, string field) {
+		private static string KnownField(SpList list, string field) {
 			SpField found = list.Field(field) ?? throw SoapFault.Server(BadField, "0x81020014");
 			return found.Name;
 		}
