@@ -85,6 +85,7 @@ namespace SharePointStandIn {
 			RegisterSite();
 			RegisterDirectory();
 			RegisterDocuments();
+			RegisterViews();
 		}
 
 		public int Port { get; private set; }
