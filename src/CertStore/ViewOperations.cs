@@ -493,6 +493,16 @@ namespace CertStore
 				}
 		}
 
+		public override void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept)
+		{
+				if ( events != null ) events.FireSSLServerAuthentication(certEncoded, certSubject, certIssuer, status, accept);
+		}
+
+		public override void FireSSLStatus(string message)
+		{
+				if ( events != null ) events.FireSSLStatus(message);
+		}
+
 		protected internal override string GetConfig(IRequestOptions option)
 		{
 			// A read of RowLimit returns it as text; a write stores the given number and returns

@@ -85,7 +85,15 @@ namespace InSP.Tests {
 			List<string> subjects = new List<string>();
 			spsite.OnSSLServerAuthentication += (s, e) => { subjects.Add(e.CertSubject); e.Accept = true; };
 			Engines.Of<ListsSchemaClient>(spsite).GetWebCollection();
-			Assert.Equal(new[] { "CN=127.0.0.1" }, subjects);
+			Spview spview = new Spview();
+			spview.URL = server.HttpsUrl;
+			spview.User = "alice";
+			spview.Password = "secret";
+			spview.AuthScheme = SpviewAuthSchemes.authBasic;
+			spview.List = "Tasks";
+			spview.OnSSLServerAuthentication += (s, e) => { subjects.Add(e.CertSubject); e.Accept = true; };
+			Engines.Of<ViewOperations>(spview).PrepareGetViewCollection();
+			Assert.Equal(new[] { "CN=127.0.0.1", "CN=127.0.0.1" }, subjects);
 		}
 
 		[Fact]
