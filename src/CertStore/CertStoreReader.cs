@@ -188,7 +188,7 @@ namespace CertStore {
 		}
 		internal CertStore.ISessionClient CreateStore() {
 			CertStore.ISessionClient store;
-			// Store types 0 and 1 are read as files, 2 and 3 as PKCS#12, and 6 and above by the
+			// Store types 0 and 1 are read as files, 2 and 3 as PKCS#12, 11 and 12 as PKCS#7, and other types from 6 by the
 			// base reader. Types 4 and 5 are rejected with error 271.
 			if (CertStore.IConfigSource.kj) store =  new CertStore.ApiStoreReader();
 			else if (storeType == 0 || storeType == 1) store =  new CertStore.FileStoreReader();
