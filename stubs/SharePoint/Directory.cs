@@ -78,13 +78,11 @@ namespace SharePointStandIn {
 
 	public sealed partial class SharePointServer {
 		private const string DirectoryNs = "http://schemas.microsoft.com/sharepoint/soap/directory/";
-		private const string AdminPath = "/_vti_adm/Admin.asmx";
 		private const string NoUser = "User cannot be found.";
 		private const string NoGroup = "Group cannot be found.";
 		private const string NoRole = "Value does not fall within the expected range.";
 		private const string NameInUse = "The specified name is already in use.\n\nPlease try again with a new name.";
 		private const string DirectoryError = "0x80131600";
-		private readonly SoapService admin = new SoapService { Ns = Ns };
 		private readonly List<SpSite> sites = new List<SpSite>();
 		private readonly List<SpUser> users = new List<SpUser>();
 		private readonly List<SpGroup> groups = new List<SpGroup>();
@@ -201,29 +199,20 @@ namespace SharePointStandIn {
 			owner.IsSiteAdmin = true;
 			roles[0].Users.Add(owner);
 
-			admin.Operations["CreateSite"] = (method, siteUrl) => CreateSite(method);
-			admin.Operations["DeleteSite"] = (method, siteUrl) => {
-				SpSite site = FindSite(DirectoryRequired(method, "Url")) ?? throw SoapFault.Server("The site " + DirectoryText(method, "Url") + " could not be found in the Web application.", "0x80070002");
+			Soap("_vti_adm/admin.asmx", Ns, "CreateSite", (method, siteUrl) => CreateSite(method));
+			Soap("_vti_adm/admin.asmx", Ns, "DeleteSite", (method, siteUrl) => {
+				SpSite site = FindSite(Required(method, "Url")) ?? throw SoapFault.Server("The site " + Text(method, "Url") + " could not be found in the Web application.", "0x80070002");
 				sites.Remove(site);
 				return null;
-			};
-			plainHandlers.Add((request, body, path) => {
-				if (request.HttpMethod != "POST" || !path.EndsWith(AdminPath, StringComparison.OrdinalIgnoreCase)) {
-					return null;
-				}
-				int status;
-				string siteUrl = request.Url.GetLeftPart(UriPartial.Authority) + path.Substring(0, path.Length - AdminPath.Length + 1);
-				string xml = HandleSoap(body, request.Headers["SOAPAction"], siteUrl, admin, out status);
-				return new Reply { Status = status, ContentType = "text/xml; charset=utf-8", Body = new UTF8Encoding(false).GetBytes(xml) };
 			});
 
 			DirectoryOp("GetUserCollectionFromSite", method => "<Users>" + string.Concat(users.Select(UserXml)) + "</Users>");
 			DirectoryOp("GetUserCollectionFromWeb", method => "<Users>" + string.Concat(users.Where(InWeb).Select(UserXml)) + "</Users>");
 			DirectoryOp("UpdateUserInfo", method => {
 				SpUser found = UserOf(method, "userLoginName");
-				found.Name = DirectoryText(method, "userName");
-				found.Email = DirectoryText(method, "userEmail");
-				found.Notes = DirectoryText(method, "userNotes");
+				found.Name = Text(method, "userName");
+				found.Email = Text(method, "userEmail");
+				found.Notes = Text(method, "userNotes");
 				return null;
 			});
 			DirectoryOp("RemoveUserFromSite", method => {
@@ -266,11 +255,11 @@ namespace SharePointStandIn {
 				return "<Groups>" + string.Concat(groups.Where(g => g.Members.Contains(found)).Select(GroupXml)) + "</Groups>";
 			});
 			DirectoryOp("AddGroup", method => {
-				string name = DirectoryRequired(method, "groupName");
+				string name = Required(method, "groupName");
 				if (FindGroup(name) != null || FindUser(name) != null) {
 					throw SoapFault.Server(NameInUse, DirectoryError);
 				}
-				SpGroup group = new SpGroup { Name = name, Description = DirectoryText(method, "description") };
+				SpGroup group = new SpGroup { Name = name, Description = Text(method, "description") };
 				SetOwner(method, group);
 				group.Members.Add(UserOf(method, "defaultUserLoginName"));
 				group.Id = nextPrincipalId++;
@@ -279,14 +268,14 @@ namespace SharePointStandIn {
 			});
 			DirectoryOp("UpdateGroupInfo", method => {
 				SpGroup group = GroupOf(method, "oldGroupName");
-				string name = DirectoryRequired(method, "groupName");
+				string name = Required(method, "groupName");
 				SpGroup other = FindGroup(name);
 				if (other != null && other != group || FindUser(name) != null) {
 					throw SoapFault.Server(NameInUse, DirectoryError);
 				}
 				SetOwner(method, group);
 				group.Name = name;
-				group.Description = DirectoryText(method, "description");
+				group.Description = Text(method, "description");
 				return null;
 			});
 			DirectoryOp("RemoveGroup", method => {
@@ -315,23 +304,23 @@ namespace SharePointStandIn {
 				return "<Roles>" + string.Concat(roles.Where(r => r.Users.Contains(found)).Select(RoleXml)) + "</Roles>";
 			});
 			DirectoryOp("AddRoleDef", method => {
-				string name = DirectoryRequired(method, "roleName");
+				string name = Required(method, "roleName");
 				if (FindRole(name) != null) {
 					throw SoapFault.Server(NameInUse, DirectoryError);
 				}
-				roles.Add(new SpRole { Id = nextRoleId++, Name = name, Description = DirectoryText(method, "description"), Mask = Mask(method) });
+				roles.Add(new SpRole { Id = nextRoleId++, Name = name, Description = Text(method, "description"), Mask = Mask(method) });
 				return null;
 			});
 			DirectoryOp("UpdateRoleDefInfo", method => {
 				SpRole role = RoleOf(method, "oldRoleName");
-				string name = DirectoryRequired(method, "roleName");
+				string name = Required(method, "roleName");
 				SpRole other = FindRole(name);
 				if (other != null && other != role) {
 					throw SoapFault.Server(NameInUse, DirectoryError);
 				}
 				role.Mask = Mask(method);
 				role.Name = name;
-				role.Description = DirectoryText(method, "description");
+				role.Description = Text(method, "description");
 				return null;
 			});
 			DirectoryOp("RemoveRole", method => {
@@ -345,22 +334,22 @@ namespace SharePointStandIn {
 		/// operation in the directory namespace, around the collection the handler returns.
 		/// </summary>
 		private void DirectoryOp(string op, Func<XmlElement, string> handler) {
-			Soap("usergroup.asmx", DirectoryNs, op, (method, siteUrl) => {
+			Soap("_vti_bin/usergroup.asmx", DirectoryNs, op, (method, siteUrl) => {
 				string result = handler(method);
 				return result == null ? null : "<" + op + " xmlns=\"" + DirectoryNs + "\">" + result + "</" + op + ">";
 			});
 		}
 
 		private string CreateSite(XmlElement method) {
-			SpSite site = new SpSite { Url = DirectoryRequired(method, "Url").TrimEnd('/'), Title = DirectoryText(method, "Title"), Description = DirectoryText(method, "Description"),
-				WebTemplate = DirectoryText(method, "WebTemplate"), OwnerLogin = DirectoryRequired(method, "OwnerLogin"), OwnerName = DirectoryText(method, "OwnerName"),
-				OwnerEmail = DirectoryText(method, "OwnerEmail") };
+			SpSite site = new SpSite { Url = Required(method, "Url").TrimEnd('/'), Title = Text(method, "Title"), Description = Text(method, "Description"),
+				WebTemplate = Text(method, "WebTemplate"), OwnerLogin = Required(method, "OwnerLogin"), OwnerName = Text(method, "OwnerName"),
+				OwnerEmail = Text(method, "OwnerEmail") };
 			Uri url;
 			if (!Uri.TryCreate(site.Url, UriKind.Absolute, out url)) {
 				throw SoapFault.Server("Invalid URI: The format of the URI could not be determined.", "0x80131537");
 			}
 			int lcid;
-			if (!int.TryParse(DirectoryText(method, "Lcid"), out lcid)) {
+			if (!int.TryParse(Text(method, "Lcid"), out lcid)) {
 				throw SoapFault.Client("Server was unable to read request. ---> There is an error in XML document. ---> Input string was not in a correct format.");
 			}
 			if (FindSite(site.Url) != null) {
@@ -398,24 +387,24 @@ namespace SharePointStandIn {
 		}
 
 		private SpUser UserOf(XmlElement method, string parameter) {
-			return FindUser(DirectoryRequired(method, parameter)) ?? throw SoapFault.Server(NoUser, DirectoryError);
+			return FindUser(Required(method, parameter)) ?? throw SoapFault.Server(NoUser, DirectoryError);
 		}
 
 		private SpGroup GroupOf(XmlElement method, string parameter) {
-			return FindGroup(DirectoryRequired(method, parameter)) ?? throw SoapFault.Server(NoGroup, DirectoryError);
+			return FindGroup(Required(method, parameter)) ?? throw SoapFault.Server(NoGroup, DirectoryError);
 		}
 
 		private SpRole RoleOf(XmlElement method, string parameter) {
-			return FindRole(DirectoryRequired(method, parameter)) ?? throw SoapFault.Server(NoRole, "0x80070057");
+			return FindRole(Required(method, parameter)) ?? throw SoapFault.Server(NoRole, "0x80070057");
 		}
 
 		/// <summary>The group's owner, a user's login name or a group's name as ownerType says.</summary>
 		private void SetOwner(XmlElement method, SpGroup group) {
-			string type = DirectoryRequired(method, "ownerType");
+			string type = Required(method, "ownerType");
 			if (Same(type, "user")) {
 				group.OwnerId = UserOf(method, "ownerIdentifier").Id;
 			} else if (Same(type, "group")) {
-				string name = DirectoryRequired(method, "ownerIdentifier");
+				string name = Required(method, "ownerIdentifier");
 				group.OwnerId = Same(name, group.Name) ? group.Id : (FindGroup(name) ?? throw SoapFault.Server(NoGroup, DirectoryError)).Id;
 			} else {
 				throw SoapFault.Server("The owner type " + type + " is not valid.", DirectoryError);
@@ -425,7 +414,7 @@ namespace SharePointStandIn {
 
 		/// <summary>The users of a usersInfoXml parameter (&lt;Users&gt;&lt;User LoginName Name Email Notes/&gt;...), added to the site collection when new.</summary>
 		private List<SpUser> UsersInfo(XmlElement method) {
-			XmlElement parameter = Elements(method).FirstOrDefault(e => e.LocalName == "usersInfoXml" && e.NamespaceURI == method.NamespaceURI);
+			XmlElement parameter = Parameter(method, "usersInfoXml");
 			XmlElement list = parameter == null ? null : Elements(parameter).FirstOrDefault();
 			if (list == null || list.LocalName != "Users") {
 				throw SoapFault.Server("Parameter usersInfoXml is missing or invalid.", "0x82000000");
@@ -447,21 +436,12 @@ namespace SharePointStandIn {
 		/// <summary>The permissionMask parameter, an xsd:unsignedLong.</summary>
 		private static ulong Mask(XmlElement method) {
 			ulong mask;
-			if (!ulong.TryParse(DirectoryText(method, "permissionMask"), NumberStyles.None, CultureInfo.InvariantCulture, out mask)) {
+			if (!ulong.TryParse(Text(method, "permissionMask"), NumberStyles.None, CultureInfo.InvariantCulture, out mask)) {
 				throw SoapFault.Client("Server was unable to read request. ---> There is an error in XML document. ---> Input string was not in a correct format.");
 			}
 			return mask;
 		}
 
-		private static string DirectoryText(XmlElement method, string name) {
-			XmlElement parameter = Elements(method).FirstOrDefault(e => e.LocalName == name && e.NamespaceURI == method.NamespaceURI);
-			return parameter == null ? "" : parameter.InnerText;
-		}
-
-		private static string DirectoryRequired(XmlElement method, string name) {
-			string text = DirectoryText(method, name);
-			return text.Length > 0 ? text : throw SoapFault.Server("Parameter " + name + " is missing or invalid.", "0x82000000");
-		}
 
 		private static string UserXml(SpUser user) {
 			return "<User ID=\"" + user.Id + "\" Sid=\"S-1-5-21-2127521184-1604012920-1887927527-" + (1000 + user.Id) + "\" Name=\"" + Escape(user.Name) + "\" LoginName=\"" + Escape(user.LoginName)

@@ -124,12 +124,12 @@ namespace SharePointStandIn {
 
 		//serving
 		private void RegisterDocuments() {
-			SoapOperation listItems = services["lists.asmx"].Operations["GetListItems"];
-			Soap("lists.asmx", Ns, "GetListItems", (method, siteUrl) => {
+			SoapOperation listItems = services["_vti_bin/lists.asmx"].Actions[Ns + "GetListItems"].Value;
+			Soap("_vti_bin/lists.asmx", Ns, "GetListItems", (method, siteUrl) => {
 				SpLibrary library = FindLibrary(Text(method, "listName"));
 				return library == null ? listItems(method, siteUrl) : LibraryItems(method, library, siteUrl);
 			});
-			Soap("versions.asmx", Ns, "GetVersions", (method, siteUrl) => GetVersions(Required(method, "fileName"), siteUrl));
+			Soap("_vti_bin/versions.asmx", Ns, "GetVersions", (method, siteUrl) => GetVersions(Required(method, "fileName"), siteUrl));
 			plainHandlers.Add((request, body, path) => {
 				if (request.HttpMethod == "POST" && path.EndsWith("/_vti_bin/_vti_aut/author.dll", StringComparison.OrdinalIgnoreCase)) {
 					return new Reply { ContentType = "application/x-vermeer-rpc", Body = Encoding.UTF8.GetBytes(Rpc(body)) };

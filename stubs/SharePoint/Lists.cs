@@ -143,18 +143,18 @@ namespace SharePointStandIn {
 
 		//SOAP
 		private void RegisterLists() {
-			Soap("lists.asmx", Ns, "GetListItems", (method, siteUrl) => GetListItems(method, ListOf(method)));
-			Soap("lists.asmx", Ns, "UpdateListItems", (method, siteUrl) => UpdateListItems(method, ListOf(method)));
-			Soap("lists.asmx", Ns, "GetAttachmentCollection", (method, siteUrl) => {
+			Soap("_vti_bin/lists.asmx", Ns, "GetListItems", (method, siteUrl) => GetListItems(method, ListOf(method)));
+			Soap("_vti_bin/lists.asmx", Ns, "UpdateListItems", (method, siteUrl) => UpdateListItems(method, ListOf(method)));
+			Soap("_vti_bin/lists.asmx", Ns, "GetAttachmentCollection", (method, siteUrl) => {
 				SpList list = ListOf(method);
 				SpItem item = ItemOf(method, list);
 				return "<Attachments>" + string.Concat(item.Attachments.Select(a => "<Attachment>" + Escape(AttachmentUrl(siteUrl, list, item, a.Key)) + "</Attachment>")) + "</Attachments>";
 			});
-			Soap("lists.asmx", Ns, "AddAttachment", (method, siteUrl) => {
+			Soap("_vti_bin/lists.asmx", Ns, "AddAttachment", (method, siteUrl) => {
 				SpList list = ListOf(method);
 				return Escape(Attach(list, ItemOf(method, list), Required(method, "fileName"), Base64(Required(method, "attachment")), siteUrl));
 			});
-			Soap("lists.asmx", Ns, "DeleteAttachment", (method, siteUrl) => {
+			Soap("_vti_bin/lists.asmx", Ns, "DeleteAttachment", (method, siteUrl) => {
 				SpList list = ListOf(method);
 				DeleteAttachment(list, ItemOf(method, list), Required(method, "url"));
 				return null;
@@ -406,8 +406,13 @@ namespace SharePointStandIn {
 			return children.Count == 1 ? children[0] : throw BadQuery();
 		}
 
+		/// <summary>A parameter of the operation, in the operation's own namespace, or null.</summary>
+		private static XmlElement Parameter(XmlElement method, string name) {
+			return Elements(method).FirstOrDefault(e => e.LocalName == name && e.NamespaceURI == method.NamespaceURI);
+		}
+
 		private static string Text(XmlElement method, string name) {
-			XmlElement parameter = Elements(method).FirstOrDefault(e => e.LocalName == name && e.NamespaceURI == Ns);
+			XmlElement parameter = Parameter(method, name);
 			return parameter == null ? "" : parameter.InnerText;
 		}
 
@@ -418,7 +423,7 @@ namespace SharePointStandIn {
 
 		/// <summary>The wrapper element (Query, ViewFields, ...) inside a parameter; a parameter holding another element is refused.</summary>
 		private static XmlElement Inner(XmlElement method, string name, string wrapper) {
-			XmlElement parameter = Elements(method).FirstOrDefault(e => e.LocalName == name && e.NamespaceURI == Ns);
+			XmlElement parameter = Parameter(method, name);
 			XmlElement inner = parameter == null ? null : Elements(parameter).FirstOrDefault();
 			return inner == null || inner.LocalName == wrapper ? inner : throw BadQuery();
 		}
@@ -487,7 +492,7 @@ namespace SharePointStandIn {
 			return string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
 		}
 
-		private static string Escape(string text) {
+		internal static string Escape(string text) {
 			return text.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;").Replace("\r", "&#13;").Replace("\n", "&#10;").Replace("\t", "&#9;");
 		}
 	}

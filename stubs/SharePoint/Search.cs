@@ -22,32 +22,17 @@ namespace SharePointStandIn {
 		private static readonly Regex KeywordToken = new Regex("([-+]?)(?:(\\w+):)?(\"[^\"]*\"|\\S+)");
 
 		private void RegisterSearch() {
-			SoapService status = new SoapService { Ns = StatusNs };
-			status.Operations["Status"] = (method, siteUrl) => "ONLINE";
-			Dictionary<string, SoapService> query = new Dictionary<string, SoapService>(StringComparer.OrdinalIgnoreCase) {
-				{ "search.asmx", new SoapService { Ns = "http://microsoft.com/webservices/OfficeServer/QueryService" } },
-				{ "spsearch.asmx", new SoapService { Ns = "http://microsoft.com/webservices/SharePoint/QueryService" } }
-			};
-			foreach (SoapService service in query.Values) {
-				service.Operations["QueryEx"] = (method, siteUrl) => QueryEx(method, service.Ns, siteUrl);
+			foreach (string[] service in new[] { new[] { "_vti_bin/search.asmx", "http://microsoft.com/webservices/OfficeServer/QueryService" },
+				new[] { "_vti_bin/spsearch.asmx", "http://microsoft.com/webservices/SharePoint/QueryService" } }) {
+				Soap(service[0], service[1], "QueryEx", (method, siteUrl) => QueryEx(method, siteUrl));
+				// the endpoint also serves Status, in urn:Microsoft.Search
+				Soap(service[0], StatusNs, "Status", (method, siteUrl) => "ONLINE");
 			}
-			// One endpoint serves operations of two namespaces (QueryEx in the query service's, Status in urn:Microsoft.Search).
-			plainHandlers.Add((request, body, path) => {
-				int bin = path.LastIndexOf("/_vti_bin/", StringComparison.OrdinalIgnoreCase);
-				SoapService service;
-				if (request.HttpMethod != "POST" || bin < 0 || !query.TryGetValue(path.Substring(bin + 10), out service)) {
-					return null;
-				}
-				string action = (request.Headers["SOAPAction"] ?? "").Trim().Trim('"');
-				int code;
-				string xml = HandleSoap(body, action, request.Url.GetLeftPart(UriPartial.Authority) + path.Substring(0, bin + 1), action.StartsWith(StatusNs + "/") ? status : service, out code);
-				return new Reply { Status = code, ContentType = "text/xml; charset=utf-8", Body = new UTF8Encoding(false).GetBytes(xml) };
-			});
 		}
 
-		private string QueryEx(XmlElement method, string ns, string siteUrl) {
+		private string QueryEx(XmlElement method, string siteUrl) {
 			DateTime started = DateTime.UtcNow;
-			XmlElement parameter = Elements(method).FirstOrDefault(e => e.LocalName == "queryXml" && e.NamespaceURI == ns);
+			XmlElement parameter = Parameter(method, "queryXml");
 			XmlDocument packet = new XmlDocument();
 			try {
 				packet.LoadXml(parameter == null ? "" : parameter.InnerText);

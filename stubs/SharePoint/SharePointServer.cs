@@ -30,10 +30,9 @@ namespace SharePointStandIn {
 		public List<string> Cookies = new List<string>();
 	}
 
-	/// <summary>A web service: the XML namespace of its operations and their handlers.</summary>
+	/// <summary>A web service: its operations' namespaces and handlers, by SOAP action (the namespace, ending in "/", and the operation's name).</summary>
 	internal sealed class SoapService {
-		public string Ns;
-		public Dictionary<string, SoapOperation> Operations = new Dictionary<string, SoapOperation>();
+		public Dictionary<string, KeyValuePair<string, SoapOperation>> Actions = new Dictionary<string, KeyValuePair<string, SoapOperation>>();
 	}
 
 	/// <summary>A SOAP 1.1 fault (HTTP 500), or the error of one entry of a batch.</summary>
@@ -138,13 +137,17 @@ namespace SharePointStandIn {
 		/// <summary>The names of the SOAP operations received, in order.</summary>
 		public IList<string> Operations { get { lock (sync) return operations.ToList(); } }
 
-		/// <summary>Registers an operation of the web service at _vti_bin/SERVICE (e.g. "lists.asmx") in namespace ns.</summary>
+		/// <summary>Registers an operation, in namespace ns, of the web service at a path under the site (e.g. "_vti_bin/lists.asmx").</summary>
 		private void Soap(string service, string ns, string op, SoapOperation handler) {
 			SoapService found;
 			if (!services.TryGetValue(service, out found)) {
-				services[service] = found = new SoapService { Ns = ns };
+				services[service] = found = new SoapService();
 			}
-			found.Operations[op] = handler;
+			found.Actions[Action(ns, op)] = new KeyValuePair<string, SoapOperation>(ns, handler);
+		}
+
+		private static string Action(string ns, string op) {
+			return (ns.EndsWith("/") ? ns : ns + "/") + op;
 		}
 
 		//serving
@@ -177,9 +180,9 @@ namespace SharePointStandIn {
 				}
 				string path = request.Url.AbsolutePath;
 				string site = request.Url.GetLeftPart(UriPartial.Authority);
-				int bin = path.LastIndexOf("/_vti_bin/", StringComparison.OrdinalIgnoreCase);
+				int bin = path.LastIndexOf("/_vti_", StringComparison.OrdinalIgnoreCase);
 				SoapService service;
-				if (request.HttpMethod == "POST" && bin >= 0 && services.TryGetValue(path.Substring(bin + 10), out service)) {
+				if (request.HttpMethod == "POST" && bin >= 0 && services.TryGetValue(path.Substring(bin + 1), out service)) {
 					int status;
 					string xml = HandleSoap(body, request.Headers["SOAPAction"], site + path.Substring(0, bin + 1), service, out status);
 					Send(context, status, "text/xml; charset=utf-8", new UTF8Encoding(false).GetBytes(xml), null);
@@ -247,13 +250,14 @@ namespace SharePointStandIn {
 				} catch (XmlException e) {
 					throw SoapFault.Client("Server was unable to read request. ---> There is an error in XML document (" + e.LineNumber + ", " + e.LinePosition + "). ---> " + e.Message);
 				}
-				string op;
-				XmlElement method = Method(doc, soapAction, service, out op);
+				SoapOperation handler;
+				XmlElement method = Method(doc, soapAction, service, out handler);
+				string op = method.LocalName;
 				lock (sync) {
 					operations.Add(op);
-					string result = service.Operations[op](method, siteUrl);
+					string result = handler(method, siteUrl);
 					string inner = result == null ? "" : "<" + op + "Result>" + result + "</" + op + "Result>";
-					return EnvelopeStart + "<" + op + "Response xmlns=\"" + service.Ns + "\">" + inner + "</" + op + "Response></soap:Body></soap:Envelope>";
+					return EnvelopeStart + "<" + op + "Response xmlns=\"" + method.NamespaceURI + "\">" + inner + "</" + op + "Response></soap:Body></soap:Envelope>";
 				}
 			} catch (SoapFault fault) {
 				status = 500;
@@ -263,8 +267,8 @@ namespace SharePointStandIn {
 			}
 		}
 
-		/// <summary>The operation element, named by the SOAPAction header or, without one, by the body.</summary>
-		private static XmlElement Method(XmlDocument doc, string soapAction, SoapService service, out string op) {
+		/// <summary>The operation element and its handler, named by the SOAPAction header or, without one, by the body.</summary>
+		private static XmlElement Method(XmlDocument doc, string soapAction, SoapService service, out SoapOperation handler) {
 			XmlElement envelope = doc.DocumentElement;
 			if (envelope.LocalName != "Envelope" || envelope.NamespaceURI != EnvelopeNs) {
 				throw new SoapFault("soap:VersionMismatch", "Possible SOAP version mismatch: Envelope namespace " + envelope.NamespaceURI + " was unexpected. Expecting " + EnvelopeNs + ".", "Possible SOAP version mismatch.", null);
@@ -272,16 +276,13 @@ namespace SharePointStandIn {
 			XmlElement body = Elements(envelope).FirstOrDefault(e => e.LocalName == "Body" && e.NamespaceURI == EnvelopeNs);
 			XmlElement method = body == null ? null : Elements(body).FirstOrDefault();
 			string action = (soapAction ?? "").Trim().Trim('"');
-			string prefix = service.Ns.EndsWith("/") ? service.Ns : service.Ns + "/";
-			if (action.Length > 0) {
-				op = action.StartsWith(prefix) ? action.Substring(prefix.Length) : null;
-			} else {
-				op = method == null || method.NamespaceURI != service.Ns ? null : method.LocalName;
-			}
-			if (op == null || !service.Operations.ContainsKey(op)) {
+			string key = action.Length > 0 ? action : method == null ? "" : Action(method.NamespaceURI, method.LocalName);
+			KeyValuePair<string, SoapOperation> registered;
+			if (!service.Actions.TryGetValue(key, out registered) || action.Length == 0 && method.NamespaceURI != registered.Key) {
 				throw SoapFault.Client("Server did not recognize the value of HTTP Header SOAPAction: " + action + ".");
 			}
-			if (method == null || method.LocalName != op || method.NamespaceURI != service.Ns) {
+			handler = registered.Value;
+			if (method == null || method.NamespaceURI != registered.Key || Action(registered.Key, method.LocalName) != key) {
 				string found = method == null ? "(no element)" : "<" + method.LocalName + " xmlns='" + method.NamespaceURI + "'>";
 				throw SoapFault.Client("Server was unable to read request. ---> There is an error in XML document. ---> " + found + " was not expected.");
 			}

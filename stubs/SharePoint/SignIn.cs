@@ -86,9 +86,9 @@ namespace SharePointStandIn {
 					string token = "t=" + Convert.ToBase64String(Guid.NewGuid().ToByteArray()) + "&p=";
 					lock (issued) issued.Add(token);
 					xml = EnvelopeStart + "<wst:RequestSecurityTokenResponse xmlns:wst=\"" + Trust + "\" xmlns:wsp=\"http://schemas.xmlsoap.org/ws/2004/09/policy\">"
-						+ "<wst:TokenType>urn:passport:compact</wst:TokenType><wsp:AppliesTo><wsa:EndpointReference><wsa:Address>" + SecurityElement(address.InnerText)
+						+ "<wst:TokenType>urn:passport:compact</wst:TokenType><wsp:AppliesTo><wsa:EndpointReference><wsa:Address>" + SharePointServer.Escape(address.InnerText)
 						+ "</wsa:Address></wsa:EndpointReference></wsp:AppliesTo><wst:RequestedSecurityToken><wsse:BinarySecurityToken Id=\"Compact0\">"
-						+ SecurityElement(token) + "</wsse:BinarySecurityToken></wst:RequestedSecurityToken></wst:RequestSecurityTokenResponse></S:Body></S:Envelope>";
+						+ SharePointServer.Escape(token) + "</wsse:BinarySecurityToken></wst:RequestedSecurityToken></wst:RequestSecurityTokenResponse></S:Body></S:Envelope>";
 				}
 			} catch (XmlException e) {
 				status = 500;
@@ -104,11 +104,7 @@ namespace SharePointStandIn {
 
 		private static string Fault(string code, string subcode, string reason) {
 			return EnvelopeStart + "<S:Fault><S:Code><S:Value>" + code + "</S:Value><S:Subcode><S:Value xmlns:wst=\"" + Trust + "\">" + subcode
-				+ "</S:Value></S:Subcode></S:Code><S:Reason><S:Text xml:lang=\"en-US\">" + SecurityElement(reason) + "</S:Text></S:Reason></S:Fault></S:Body></S:Envelope>";
-		}
-
-		private static string SecurityElement(string text) {
-			return System.Security.SecurityElement.Escape(text);
+				+ "</S:Value></S:Subcode></S:Code><S:Reason><S:Text xml:lang=\"en-US\">" + SharePointServer.Escape(reason) + "</S:Text></S:Reason></S:Fault></S:Body></S:Envelope>";
 		}
 	}
 
@@ -127,7 +123,7 @@ namespace SharePointStandIn {
 				&& request.QueryString["wa"] == "wsignin1.0") {
 				string token = Encoding.UTF8.GetString(body).Trim();
 				if (!SignIn.Issued(token)) {
-					return new Reply { Status = 403, ContentType = "text/html", Body = Encoding.ASCII.GetBytes("<html><body>403 FORBIDDEN</body></html>") };
+					return Forbidden();
 				}
 				Reply reply = new Reply { Status = 302, ContentType = "text/html", Body = new byte[0] };
 				reply.Headers["Location"] = request.Url.GetLeftPart(UriPartial.Authority) + request.Url.AbsolutePath.Substring(0, request.Url.AbsolutePath.Length - "_forms/default.aspx".Length);
@@ -140,7 +136,11 @@ namespace SharePointStandIn {
 			Cookie cookie = request.Cookies["FedAuth"];
 			bool known;
 			lock (sync) known = cookie != null && sessions.Contains(cookie.Value) && request.Cookies["rtFa"] != null;
-			return known ? null : new Reply { Status = 403, ContentType = "text/html", Body = Encoding.ASCII.GetBytes("<html><body>403 FORBIDDEN</body></html>") };
+			return known ? null : Forbidden();
+		}
+
+		private static Reply Forbidden() {
+			return new Reply { Status = 403, ContentType = "text/html", Body = Encoding.ASCII.GetBytes("<html><body>403 FORBIDDEN</body></html>") };
 		}
 	}
 }

@@ -110,21 +110,21 @@ namespace SharePointStandIn {
 		//SOAP
 		private void RegisterSite() {
 			SeedSite();
-			Soap("lists.asmx", Ns, "GetListCollection", (method, siteUrl) =>
+			Soap("_vti_bin/lists.asmx", Ns, "GetListCollection", (method, siteUrl) =>
 				"<Lists xmlns=\"" + Ns + "\">" + string.Concat(lists.Select(l => ListSchema(l, siteUrl, "List", false))) + "</Lists>");
-			Soap("lists.asmx", Ns, "GetList", (method, siteUrl) => ListSchema(ListOf(method), siteUrl, "List", true));
-			Soap("lists.asmx", Ns, "AddList", (method, siteUrl) => {
+			Soap("_vti_bin/lists.asmx", Ns, "GetList", (method, siteUrl) => ListSchema(ListOf(method), siteUrl, "List", true));
+			Soap("_vti_bin/lists.asmx", Ns, "AddList", (method, siteUrl) => {
 				int template;
 				if (!int.TryParse(Required(method, "templateID"), NumberStyles.Integer, CultureInfo.InvariantCulture, out template)) {
 					throw BadQuery();
 				}
 				return ListSchema(NewList(Required(method, "listName"), template, Text(method, "description")), siteUrl, "List", true);
 			});
-			Soap("lists.asmx", Ns, "DeleteList", (method, siteUrl) => {
+			Soap("_vti_bin/lists.asmx", Ns, "DeleteList", (method, siteUrl) => {
 				lists.Remove(ListOf(method));
 				return null;
 			});
-			Soap("lists.asmx", Ns, "UpdateList", (method, siteUrl) => {
+			Soap("_vti_bin/lists.asmx", Ns, "UpdateList", (method, siteUrl) => {
 				SpList list = ListOf(method);
 				XmlElement properties = Inner(method, "listProperties", "List");
 				if (properties != null) {
@@ -133,15 +133,15 @@ namespace SharePointStandIn {
 				string results = FieldChanges(method, list, list.Fields);
 				return "<Results xmlns=\"" + Ns + "\">" + results + ListSchema(list, siteUrl, "ListProperties", false) + "</Results>";
 			});
-			Soap("lists.asmx", Ns, "GetListContentTypes", (method, siteUrl) => {
+			Soap("_vti_bin/lists.asmx", Ns, "GetListContentTypes", (method, siteUrl) => {
 				SpList list = ListOf(method);
 				return "<ContentTypes xmlns=\"" + Ns + "\">" + string.Concat(ListTypes(list).Select(c => ContentTypeXml(list, c, ListRootUrl(list, siteUrl), false))) + "</ContentTypes>";
 			});
-			Soap("lists.asmx", Ns, "GetListContentType", (method, siteUrl) => {
+			Soap("_vti_bin/lists.asmx", Ns, "GetListContentType", (method, siteUrl) => {
 				SpList list = ListOf(method);
 				return ContentTypeXml(list, ContentTypeOf(ListTypes(list), method), ListRootUrl(list, siteUrl), true);
 			});
-			Soap("lists.asmx", Ns, "ApplyContentTypeToList", (method, siteUrl) => {
+			Soap("_vti_bin/lists.asmx", Ns, "ApplyContentTypeToList", (method, siteUrl) => {
 				SpList list = ListOf(method);
 				SpContentType parent = ContentTypeOf(contentTypes, method);
 				if (ListTypes(list).Any(c => c.Id.Length == parent.Id.Length + 34 && c.Id.StartsWith(parent.Id, StringComparison.OrdinalIgnoreCase))) {
@@ -150,34 +150,34 @@ namespace SharePointStandIn {
 				list.ContentTypes.Add(Derive(parent, parent.Name, parent.Fields.Select(f => ListField(list, f))));
 				return "<Success />";
 			});
-			Soap("lists.asmx", Ns, "UpdateContentType", (method, siteUrl) => {
+			Soap("_vti_bin/lists.asmx", Ns, "UpdateContentType", (method, siteUrl) => {
 				SpList list = ListOf(method);
 				return ChangeContentType(method, ContentTypeOf(ListTypes(list), method), f => {
 					SpField found = FindField(list.Fields, f) ?? FindField(siteColumns, f);
 					return found == null ? null : ListField(list, found);
 				});
 			});
-			Soap("lists.asmx", Ns, "DeleteContentType", (method, siteUrl) => {
+			Soap("_vti_bin/lists.asmx", Ns, "DeleteContentType", (method, siteUrl) => {
 				SpList list = ListOf(method);
 				ListTypes(list).Remove(ContentTypeOf(ListTypes(list), method));
 				return "<Success />";
 			});
 
-			Soap("webs.asmx", Ns, "GetWebCollection", (method, siteUrl) => {
+			Soap("_vti_bin/webs.asmx", Ns, "GetWebCollection", (method, siteUrl) => {
 				Uri site = new Uri(siteUrl);
 				string path = site.AbsolutePath.Trim('/'), root = site.GetLeftPart(UriPartial.Authority) + "/";
 				return "<Webs xmlns=\"" + Ns + "\">" + string.Concat(webs.Where(w => w.Key.LastIndexOf('/') < 0 ? path.Length == 0 : w.Key.Substring(0, w.Key.LastIndexOf('/')) == path)
 					.Select(w => "<Web Title=\"" + Escape(w.Value) + "\" Url=\"" + Escape(root + w.Key) + "\" />")) + "</Webs>";
 			});
-			Soap("webs.asmx", Ns, "GetListTemplates", (method, siteUrl) => "<ListTemplates xmlns=\"" + Ns + "\">" + string.Concat(SiteTemplates.Select(t => "<ListTemplate Name=\""
+			Soap("_vti_bin/webs.asmx", Ns, "GetListTemplates", (method, siteUrl) => "<ListTemplates xmlns=\"" + Ns + "\">" + string.Concat(SiteTemplates.Select(t => "<ListTemplate Name=\""
 				+ t.Name + "\" DisplayName=\"" + Escape(t.DisplayName) + "\" Type=\"" + t.Type + "\" BaseType=\"" + t.BaseType + "\" Unique=\"FALSE\" Hidden=\"FALSE\" Description=\""
 				+ Escape(t.Description) + "\" />")) + "</ListTemplates>");
-			Soap("webs.asmx", Ns, "GetColumns", (method, siteUrl) => "<Fields xmlns=\"" + Ns + "\">" + string.Concat(siteColumns.Select(f => FieldSchema(null, f))) + "</Fields>");
-			Soap("webs.asmx", Ns, "UpdateColumns", (method, siteUrl) => "<Results xmlns=\"" + Ns + "\">" + FieldChanges(method, null, siteColumns) + "</Results>");
-			Soap("webs.asmx", Ns, "GetContentTypes", (method, siteUrl) =>
+			Soap("_vti_bin/webs.asmx", Ns, "GetColumns", (method, siteUrl) => "<Fields xmlns=\"" + Ns + "\">" + string.Concat(siteColumns.Select(f => FieldSchema(null, f))) + "</Fields>");
+			Soap("_vti_bin/webs.asmx", Ns, "UpdateColumns", (method, siteUrl) => "<Results xmlns=\"" + Ns + "\">" + FieldChanges(method, null, siteColumns) + "</Results>");
+			Soap("_vti_bin/webs.asmx", Ns, "GetContentTypes", (method, siteUrl) =>
 				"<ContentTypes xmlns=\"" + Ns + "\">" + string.Concat(contentTypes.Select(c => ContentTypeXml(null, c, siteUrl, false))) + "</ContentTypes>");
-			Soap("webs.asmx", Ns, "GetContentType", (method, siteUrl) => ContentTypeXml(null, ContentTypeOf(contentTypes, method), siteUrl, true));
-			Soap("webs.asmx", Ns, "CreateContentType", (method, siteUrl) => {
+			Soap("_vti_bin/webs.asmx", Ns, "GetContentType", (method, siteUrl) => ContentTypeXml(null, ContentTypeOf(contentTypes, method), siteUrl, true));
+			Soap("_vti_bin/webs.asmx", Ns, "CreateContentType", (method, siteUrl) => {
 				SpContentType parent = contentTypes.FirstOrDefault(c => Same(c.Id, Required(method, "parentType"))) ?? throw SoapFault.Server(NoContentType, "0x80070057");
 				string name = Required(method, "displayName");
 				if (contentTypes.Any(c => Same(c.Name, name))) {
@@ -193,8 +193,8 @@ namespace SharePointStandIn {
 				contentTypes.Add(created);
 				return created.Id;
 			});
-			Soap("webs.asmx", Ns, "UpdateContentType", (method, siteUrl) => ChangeContentType(method, ContentTypeOf(contentTypes, method), f => FindField(siteColumns, f)));
-			Soap("webs.asmx", Ns, "DeleteContentType", (method, siteUrl) => {
+			Soap("_vti_bin/webs.asmx", Ns, "UpdateContentType", (method, siteUrl) => ChangeContentType(method, ContentTypeOf(contentTypes, method), f => FindField(siteColumns, f)));
+			Soap("_vti_bin/webs.asmx", Ns, "DeleteContentType", (method, siteUrl) => {
 				SpContentType found = ContentTypeOf(contentTypes, method);
 				if (contentTypes.Concat(lists.SelectMany(l => ListTypes(l))).Any(c => c != found && c.Id.StartsWith(found.Id, StringComparison.OrdinalIgnoreCase))) {
 					throw SoapFault.Server("Content type is still in use.", "0x81020071");

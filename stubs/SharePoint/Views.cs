@@ -50,10 +50,10 @@ namespace SharePointStandIn {
 
 		//SOAP
 		private void RegisterViews() {
-			Soap("views.asmx", Ns, "GetViewCollection", (method, siteUrl) =>
+			Soap("_vti_bin/views.asmx", Ns, "GetViewCollection", (method, siteUrl) =>
 				"<Views>" + string.Concat(ViewsOf(ListOf(method)).Select(v => "<View" + ViewAttributes(siteUrl, v) + " />")) + "</Views>");
-			Soap("views.asmx", Ns, "GetView", (method, siteUrl) => ViewXml(siteUrl, ViewOf(method)));
-			Soap("views.asmx", Ns, "AddView", (method, siteUrl) => {
+			Soap("_vti_bin/views.asmx", Ns, "GetView", (method, siteUrl) => ViewXml(siteUrl, ViewOf(method)));
+			Soap("_vti_bin/views.asmx", Ns, "AddView", (method, siteUrl) => {
 				SpList list = ListOf(method);
 				string type = Text(method, "type").Trim();
 				if (!new[] { "HTML", "Grid", "Calendar" }.Any(t => Same(t, type))) {
@@ -64,7 +64,7 @@ namespace SharePointStandIn {
 				AddToList(list, view, Same(Text(method, "makeViewDefault"), "true"));
 				return ViewXml(siteUrl, view);
 			});
-			Soap("views.asmx", Ns, "UpdateView", (method, siteUrl) => {
+			Soap("_vti_bin/views.asmx", Ns, "UpdateView", (method, siteUrl) => {
 				SpView view = ViewOf(method);
 				SpList list = ListOf(method);
 				XmlElement properties = Inner(method, "viewProperties", "View");
@@ -79,7 +79,7 @@ namespace SharePointStandIn {
 				ChangeView(method, list, view);
 				return ViewXml(siteUrl, view);
 			});
-			Soap("views.asmx", Ns, "DeleteView", (method, siteUrl) => {
+			Soap("_vti_bin/views.asmx", Ns, "DeleteView", (method, siteUrl) => {
 				SpView view = ViewOf(method);
 				if (view.Default) {
 					throw SoapFault.Server("The default view of a list cannot be deleted.", "0x80004005");

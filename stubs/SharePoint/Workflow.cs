@@ -60,7 +60,7 @@ namespace SharePointStandIn {
 
 		//SOAP
 		private void RegisterWorkflow() {
-			Soap("workflow.asmx", WorkflowNs, "GetTemplatesForItem", (method, siteUrl) => {
+			Soap("_vti_bin/workflow.asmx", WorkflowNs, "GetTemplatesForItem", (method, siteUrl) => {
 				SpItem item;
 				SpList list = WorkflowItem(method, siteUrl, out item);
 				StringBuilder xml = new StringBuilder("<TemplateData><WorkflowTemplates>");
@@ -72,17 +72,17 @@ namespace SharePointStandIn {
 				}
 				return xml.Append("</WorkflowTemplates></TemplateData>").ToString();
 			});
-			Soap("workflow.asmx", WorkflowNs, "StartWorkflow", (method, siteUrl) => {
+			Soap("_vti_bin/workflow.asmx", WorkflowNs, "StartWorkflow", (method, siteUrl) => {
 				SpItem item;
 				SpList list = WorkflowItem(method, siteUrl, out item);
-				Guid id = Parsed<Guid>(WorkflowText(method, "templateId"), Guid.TryParse);
+				Guid id = Parsed<Guid>(Text(method, "templateId").Trim(), Guid.TryParse);
 				SpWorkflowTemplate template = workflowTemplates.FirstOrDefault(t => t.List == list && t.Id == id) ?? throw WorkflowFault(NoWorkflowItem);
 				if (workflows.Any(w => w.Item == item && w.Template == template && w.Running)) {
 					throw WorkflowFault("Exception from HRESULT: 0x8102009B");
 				}
 				SpWorkflow workflow = new SpWorkflow { Template = template, Item = item };
 				workflows.Add(workflow);
-				XmlElement parameters = WorkflowParameter(method, "workflowParameters");
+				XmlElement parameters = Parameter(method, "workflowParameters");
 				XmlElement fields = parameters == null ? null : Elements(parameters).FirstOrDefault(e => e.LocalName == "myFields" && e.NamespaceURI == MyNs);
 				foreach (XmlElement person in MyChildren(MyChildren(fields, "Reviewers").FirstOrDefault(), "Person")) {
 					string account = MyText(person, "AccountId");
@@ -102,7 +102,7 @@ namespace SharePointStandIn {
 				workflow.Running = tasks.Any(t => t.Workflow == workflow);
 				return null;
 			});
-			Soap("workflow.asmx", WorkflowNs, "GetToDosForItem", (method, siteUrl) => {
+			Soap("_vti_bin/workflow.asmx", WorkflowNs, "GetToDosForItem", (method, siteUrl) => {
 				SpItem item;
 				WorkflowItem(method, siteUrl, out item);
 				List<SpTask> todos = tasks.Where(t => t.Workflow.Item == item && t.Values["Status"] != "Completed" && Same(Account(t.Values["AssignedTo"]), user)).ToList();
@@ -113,13 +113,13 @@ namespace SharePointStandIn {
 				}
 				return xml.Append("</rs:data></xml></ToDoData>").ToString();
 			});
-			Soap("workflow.asmx", WorkflowNs, "AlterToDo", (method, siteUrl) => {
+			Soap("_vti_bin/workflow.asmx", WorkflowNs, "AlterToDo", (method, siteUrl) => {
 				SpItem item;
 				WorkflowItem(method, siteUrl, out item);
-				int id = Parsed<int>(WorkflowText(method, "todoId"), int.TryParse);
-				Guid listId = Parsed<Guid>(WorkflowText(method, "todoListId"), Guid.TryParse);
+				int id = Parsed<int>(Text(method, "todoId").Trim(), int.TryParse);
+				Guid listId = Parsed<Guid>(Text(method, "todoListId").Trim(), Guid.TryParse);
 				SpTask task = tasks.FirstOrDefault(t => t.Id == id && t.Workflow.Template.TaskListId == listId && t.Workflow.Item == item) ?? throw WorkflowFault(NoWorkflowItem);
-				XmlElement data = WorkflowParameter(method, "taskData");
+				XmlElement data = Parameter(method, "taskData");
 				XmlElement row = data == null ? null : data.GetElementsByTagName("row", "#RowsetSchema").OfType<XmlElement>().FirstOrDefault();
 				if (row == null) {
 					throw WorkflowFault(NoWorkflowItem);
@@ -140,7 +140,7 @@ namespace SharePointStandIn {
 
 		/// <summary>The list item at the URL in the item parameter (SITE/Lists/LIST/ID_.000, as ows_FileRef names it), and its list.</summary>
 		private SpList WorkflowItem(XmlElement method, string siteUrl, out SpItem item) {
-			string url = WorkflowText(method, "item");
+			string url = Text(method, "item").Trim();
 			Match m = url.StartsWith(siteUrl, StringComparison.OrdinalIgnoreCase) ? ItemPath.Match(Uri.UnescapeDataString(url.Substring(siteUrl.Length))) : Match.Empty;
 			SpList list = m.Success ? FindList(m.Groups[1].Value) : null;
 			item = list == null ? null : list.Item(m.Groups[2].Value);
@@ -157,15 +157,6 @@ namespace SharePointStandIn {
 		private static T Parsed<T>(string text, TryParse<T> parse) {
 			T value;
 			return parse(text, out value) ? value : throw SoapFault.Client("Server was unable to read request. ---> There is an error in XML document. ---> Input string was not in a correct format.");
-		}
-
-		private static XmlElement WorkflowParameter(XmlElement method, string name) {
-			return Elements(method).FirstOrDefault(e => e.LocalName == name && e.NamespaceURI == WorkflowNs);
-		}
-
-		private static string WorkflowText(XmlElement method, string name) {
-			XmlElement parameter = WorkflowParameter(method, name);
-			return parameter == null ? "" : parameter.InnerText.Trim();
 		}
 
 		private static IEnumerable<XmlElement> MyChildren(XmlElement parent, string name) {
