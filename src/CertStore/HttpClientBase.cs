@@ -226,7 +226,7 @@ namespace CertStore
       byte[] raw = certificate.GetRawCertData();
       SslServerCert = new CertificateData(raw);
       bool[] accept = { errors == SslPolicyErrors.None
-        || (SslAcceptServerCert != null && Convert.ToBase64String(SslAcceptServerCert.Io()) == Convert.ToBase64String(raw)) };
+        || (SslAcceptServerCert != null && CertUtil.P(SslAcceptServerCert.Io(), raw)) };
       FireSSLServerAuthentication(CertUtil.FT(Convert.ToBase64String(raw)), certificate.Subject, certificate.Issuer,
         errors == SslPolicyErrors.None ? "OK" : errors.ToString(), accept);
       return accept[0];
