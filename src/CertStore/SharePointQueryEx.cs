@@ -616,7 +616,7 @@ namespace CertStore
 			// queries, and version 0.
 			resubmitFlags = 1 /* 1<<0 */;
 			resultProvider = 0;
-			count = 0;
+			count = 10;
 			startAt = 1;
 			queryTextType = 0;
 			sharePointVersion = 0;

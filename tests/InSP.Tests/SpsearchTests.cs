@@ -68,6 +68,16 @@ namespace InSP.Tests {
 		}
 
 		[Fact]
+		public void ResetKeepsTheDefaultRangeCount() {
+			engine.ExecuteQuery("launch");
+			string[] before = Enumerable.Range(0, spsearch.ResultCount).Select(i => engine.GetPropertyValue(i, "Title")).ToArray();
+			engine.Reset();
+			Assert.Equal(10, spsearch.RangeCount);
+			engine.ExecuteQuery("launch");
+			Assert.Equal(before, Enumerable.Range(0, spsearch.ResultCount).Select(i => engine.GetPropertyValue(i, "Title")));
+		}
+
+		[Fact]
 		public void PropertiesChooseTheColumnsAndTheOrder() {
 			spsearch.Properties.Add(new SPProperty { Name = "Owner", SortBy = TSortBies.sbAscending });
 			spsearch.Properties.Add(new SPProperty { Name = "Budget", SortBy = TSortBies.sbDescending });
