@@ -2,7 +2,7 @@ using System;
 
 namespace CertStore
 {
-	/// <summary>One configuration request: "Name" reads a setting, "Name=Value" sets it.</summary>
+	/// <summary>One configuration request: "Name" (or "Name[i]") reads a setting, "Name=Value" sets it.</summary>
 	internal class IRequestOptions
 	{
 		private string name;
@@ -17,6 +17,12 @@ namespace CertStore
 			isGet = eq < 0;
 			name = (isGet ? nameAndValue : nameAndValue.Substring(0, eq)).Trim();
 			value = isGet ? "" : nameAndValue.Substring(eq + 1);
+			// "Name[i]" reads entry i of an indexed setting: Y() gives the index.
+			int bracket = name.IndexOf('[');
+			if (isGet && bracket > 0 && name.EndsWith("]")) {
+				value = name.Substring(bracket + 1, name.Length - bracket - 2);
+				name = name.Substring(0, bracket);
+			}
 		}
 
 		// name matches

@@ -63,6 +63,7 @@ namespace SharePointStandIn {
 				SpList list = new SpList { Title = title };
 				AddField(list, "ID:Counter", true);
 				AddField(list, "Title", false);
+				list.Field("Title").Attributes["Required"] = "TRUE";
 				foreach (string field in fields) {
 					AddField(list, field, false);
 				}

@@ -144,6 +144,23 @@ namespace InSP.Tests {
 		}
 
 		[Fact]
+		public void RequiredAndHiddenColumnsReadTheirOwnFlags() {
+			spsite.Columns.Add(new SPColumn { RawXML = "<Field Name=\"Secret\" Type=\"Text\" Hidden=\"TRUE\" />" });
+			engine.UpdateList("Tasks");
+			engine.GetList("Tasks");
+			List<SPColumn> list = spsite.Columns.ToList();
+			int title = list.FindIndex(c => c.Name == "Title"), secret = list.FindIndex(c => c.Name == "Secret");
+			Assert.True(columns.Single(c => c.Name == "Title").IsRequired);
+			Assert.False(columns.Single(c => c.Name == "Secret").IsRequired);
+			Assert.True(spsite.Columns[title].Required);
+			Assert.False(spsite.Columns[title].Hidden);
+			Assert.True(spsite.Columns[secret].Hidden);
+			Assert.False(spsite.Columns[secret].Required);
+			Assert.Equal("False", Config("ColumnHidden[" + title + "]"));
+			Assert.Equal("True", Config("ColumnHidden[" + secret + "]"));
+		}
+
+		[Fact]
 		public void ListColumnsAreAddedUpdatedAndDeletedThroughColumns() {
 			engine.GetList("Tasks");
 			spsite.Columns.Add(new SPColumn("Estimate", "Estimate (days)", "Number"));
