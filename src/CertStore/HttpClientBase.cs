@@ -42,7 +42,7 @@ namespace CertStore
     public string uz = ""; // AttachedFile
     public SplistStream k; // upload stream
     public SplistStream e; // download stream
-    public bool ob; // close the upload stream after use
+    public bool ob = true; // close the upload stream after use
     public string nj = ""; // domain for the platform client
     public bool useUtf8; // request text in UTF-8
     public RequestEncoder km;

@@ -73,6 +73,10 @@ namespace InSP.Tests {
 			engine.SetUploadStream(new MemoryStream(Bytes("from a stream")));
 			engine.PutDocument("b.txt");
 			Assert.Equal(Bytes("from a stream"), server.GetDocument(Library, "b.txt"));
+
+			docs.LocalFile = LocalFile("c.txt", "after the stream");
+			engine.PutDocument("c.txt");
+			Assert.Equal(Bytes("after the stream"), server.GetDocument(Library, "c.txt"));
 		}
 
 		[Fact]
