@@ -77,9 +77,10 @@ namespace CertStore
       }
       encoded = der;
       certificate = new X509Certificate2(der);
-      subject = certificate.Subject;
-      issuer = certificate.Issuer;
-      thumbprint = certificate.Thumbprint;
+      // formed as the stores form them, so a subject read here finds the certificate in a store
+      subject = CertificateStoreBase.GetSubjectName(this);
+      issuer = CertificateStoreBase.GetIssuerName(this);
+      thumbprint = PbeEngine.P("SHA1", der);
     }
 
     // encoded

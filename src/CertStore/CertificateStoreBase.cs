@@ -391,7 +391,7 @@ namespace CertStore
 			return result;
 		}
 		
-		protected internal string GetIssuerName(CertificateData certificate) {
+		protected internal static string GetIssuerName(CertificateData certificate) {
 			ObjectList rdns = certificate.V.V.aer.V.aca;
 			string name = kb;
 			for (int i = 0; i < rdns.d(); i++) {
@@ -496,7 +496,7 @@ namespace CertStore
 			
 		}
 		
-		protected internal string GetSubjectName(CertificateData certificate) {
+		protected internal static string GetSubjectName(CertificateData certificate) {
 			ObjectList rdns = certificate.V.V.F.V.aca;
 			string name = kb;
 			for (int i = 0; i < rdns.d(); i++) {

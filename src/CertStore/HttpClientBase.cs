@@ -227,7 +227,7 @@ namespace CertStore
       SslServerCert = new CertificateData(raw);
       bool[] accept = { errors == SslPolicyErrors.None
         || (SslAcceptServerCert != null && CertUtil.P(SslAcceptServerCert.Io(), raw)) };
-      FireSSLServerAuthentication(CertUtil.FT(Convert.ToBase64String(raw)), certificate.Subject, certificate.Issuer,
+      FireSSLServerAuthentication(CertUtil.FT(Convert.ToBase64String(raw)), SslServerCert.CN(), SslServerCert.CI(),
         errors == SslPolicyErrors.None ? "OK" : errors.ToString(), accept);
       return accept[0];
     }

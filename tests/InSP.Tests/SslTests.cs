@@ -14,7 +14,8 @@ namespace InSP.Tests {
 	// HTTPS jobs of the components against the stand-in's TLS front, and certificates loaded from stores.
 	// Certs/ holds files made with openssl, ssh-keygen and keytool: server.pfx (CN=127.0.0.1, password "server");
 	// client.pfx (CN=InSP Test Client, password "test"); client.pem (its certificate and RSA key), client.enc.pem (the same, the key encrypted with "pem"); client.pub.pem
-	// and client.ssh.pub (its public key); certs.p7b (both certificates); client.jks (client.pfx, password "testtest").
+	// and client.ssh.pub (its public key); certs.p7b (both certificates); client.jks (client.pfx, password "testtest");
+	// keeper.p7b (CN=Marlow Keeper, O=Tidewater Labs, C=GB, issued by CN=Tidewater Root, O=Tidewater Labs, C=GB).
 	// Run alone: the handshakes and key work are heavy, and the store test writes the user's and machine's stores.
 	[CollectionDefinition("ssl", DisableParallelization = true)]
 	public class SslCollection {
@@ -164,6 +165,18 @@ namespace InSP.Tests {
 			Certificate p7b = new Certificate(CertStoreTypes.cstP7BFile, Cert("certs.p7b"), "", "127.0.0.1");
 			Assert.Equal("CN=127.0.0.1", p7b.Subject);
 			Assert.Equal(serverCert.RawData, p7b.EncodedB);
+		}
+
+		[Fact]
+		public void CertificateFromBytesReadsAsFromAStore() {
+			Certificate stored = new Certificate(CertStoreTypes.cstP7BFile, Cert("keeper.p7b"), "", "*");
+			Certificate bytes = new Certificate(stored.EncodedB);
+			Assert.Equal("CN=Marlow Keeper, O=Tidewater Labs, C=GB", stored.Subject);
+			Assert.Equal(stored.Subject, bytes.Subject);
+			Assert.Equal("CN=Tidewater Root, O=Tidewater Labs, C=GB", bytes.Unwrap().CI());
+			Assert.Equal(stored.Unwrap().CI(), bytes.Unwrap().CI());
+			Assert.Equal(stored.Unwrap().Cm(), bytes.Unwrap().Cm());
+			Assert.Equal(stored.EncodedB, new Certificate(CertStoreTypes.cstP7BFile, Cert("keeper.p7b"), "", bytes.Subject).EncodedB);
 		}
 
 		[Fact]
