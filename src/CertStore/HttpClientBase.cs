@@ -395,7 +395,7 @@ namespace CertStore
     public virtual void Abort()
     {
       interrupted = true;
-      K(new CertException(301, "Interrupted."));
+      ReportError(new CertException(301, "Interrupted."));
       Close(301, "Interrupted.", true);
     }
 

@@ -902,7 +902,7 @@ namespace CertStore
                 catch (CertException e)
                 {
                   BodyMode = 0;
-                  K(e);
+                  ReportError(e);
                   Nl(e);
                 }
               }
@@ -1416,7 +1416,7 @@ namespace CertStore
         }
         catch (CertException e)
         {
-          K(e);
+          ReportError(e);
         }
       }
       else if (name.StartsWith("www-authenticate"))
@@ -1507,7 +1507,7 @@ namespace CertStore
             {
             }
           }
-          K(e2);
+          ReportError(e2);
         }
       }
       else if (name.StartsWith("transfer-encoding"))
@@ -1618,7 +1618,7 @@ namespace CertStore
                     }
                     catch (CertException e)
                     {
-                      K(e);
+                      ReportError(e);
                       Nl(e);
                     }
                   }
@@ -1697,7 +1697,7 @@ namespace CertStore
                 catch (CertException)
                 {
                 }
-                K(e);
+                ReportError(e);
               }
             }
           }
@@ -1854,7 +1854,7 @@ namespace CertStore
                 catch (CertException e)
                 {
                   BodyMode = 0;
-                  K(e);
+                  ReportError(e);
                   Nl(e);
                 }
               }
@@ -2051,7 +2051,7 @@ namespace CertStore
             RaiseRedirectCheck(redirectLocation, proceed);
             if (proceed[0])
             {
-              K((CertException)null);
+              ReportError((CertException)null);
               ApplyUrl(redirectLocation, true); // connect to new url
             }
             return proceed[0];
@@ -2059,8 +2059,8 @@ namespace CertStore
           else
           {
             // Once the redirect budget is spent, the 3xx error is replaced with error 310.
-            K((CertException)null);
-            K((CertException)new CertException(310, ("There were too many redirects.")));
+            ReportError((CertException)null);
+            ReportError((CertException)new CertException(310, ("There were too many redirects.")));
           }
         }
 
@@ -2096,7 +2096,7 @@ namespace CertStore
               // Digest is retried once; a second 401 means the credentials were refused.
               if (authAttempts == 0) // try again with same credentials
               {
-                K((CertException)null);
+                ReportError((CertException)null);
               }
             }
             break;
@@ -2111,7 +2111,7 @@ namespace CertStore
                 // token came back, which means they were refused.
                 if (!(ProxySettings.V.Length != 0 && ntlmChallenge.Length == 0))
                 {
-                  K((CertException)null);
+                  ReportError((CertException)null);
                 }
                 HeaderEntry connection = xm.d(Headers, "Proxy-Connection");
                 // A proxy that says it will close the connection forces a reconnect before the
@@ -2122,7 +2122,7 @@ namespace CertStore
               {
                 if (!(authorization.Length != 0 && ntlmChallenge.Length == 0))
                 {
-                  K((CertException)null);
+                  ReportError((CertException)null);
                   closeConnection[0] = false;
                 }
               }
@@ -2210,12 +2210,12 @@ namespace CertStore
             if (!(currentAction == 4 || wwwAuthenticate.Length == 0 || authorization.Length > 0))
             {
               string message = "Server requires authentication but valid authorization credentials could not be found.";
-              K(new CertException(160, message));
+              ReportError(new CertException(160, message));
             }
             else if (!(currentAction == 4 || proxyAuthenticate.Length == 0 || ProxySettings.V.Length > 0))
             {
               string message = "Server requires proxy authentication but valid proxy authorization credentials could not be found.";
-              K(new CertException(160, message));
+              ReportError(new CertException(160, message));
             }
             else
             {
@@ -2244,7 +2244,7 @@ namespace CertStore
           }
           catch (CertException e)
           {
-            K(new CertException(e));
+            ReportError(new CertException(e));
           }
 
           // With keep-alive off the connection is closed by default; ShouldRetryAuth may clear

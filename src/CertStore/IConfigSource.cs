@@ -61,8 +61,8 @@ namespace CertStore
 			kq = syncRoot;
 		}
 
-		// The first pending error wins; K(null) clears it.
-		public void K(CertException e)
+		// The first pending error wins; ReportError(null) clears it.
+		public void ReportError(CertException e)
 		{
 			if (e == null || kn == null)
 				kn = e;

@@ -718,7 +718,7 @@ namespace CertStore {
                     if (base.GetReturnedContentType().IndexOf("xml") > -1) {
                         this.GetChunkedEncoding();
                     }
-                    this.K(ex);
+                    this.ReportError(ex);
                 }
             } finally {
                 lock (kq) {

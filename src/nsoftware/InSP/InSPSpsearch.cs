@@ -317,7 +317,7 @@ namespace nsoftware.InSP {
 				// A handler exception goes back to the engine with code -1. It is not raised again
 				// as OnError, which avoids looping through the same handler.
 				CertStore.CertException objIPException = new CertStore.CertException(objException, -1, "External application error: " + objException.Message);
-				obj.K(objIPException);
+				obj.ReportError(objIPException);
 			}
 		}
 	}
@@ -354,7 +354,7 @@ namespace nsoftware.InSP {
 					errorArgs._Description = objIPException.GetErrorMessage();
 					myOnErrorHandler(this, errorArgs);
 				}
-				obj.K(objIPException);
+				obj.ReportError(objIPException);
 			}
 			// This runs after the catch too, so the verdict reflects any change the handler made
 			// before it threw.
@@ -389,7 +389,7 @@ namespace nsoftware.InSP {
 					errorArgs._Description = objIPException.GetErrorMessage();
 					myOnErrorHandler(this, errorArgs);
 				}
-				obj.K(objIPException);
+				obj.ReportError(objIPException);
 			}
 		}
 	}

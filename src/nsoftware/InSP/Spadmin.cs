@@ -253,7 +253,7 @@ namespace nsoftware.InSP {
           CertException ex = new CertStore.CertException(_ex, -1, "External application error: " + _ex.Message);
           
       
-          obj.K(ex);
+          obj.ReportError(ex);
         }
       }
     }
@@ -295,7 +295,7 @@ namespace nsoftware.InSP {
             OnError(this, e1);
           }
       
-          obj.K(ex);
+          obj.ReportError(ex);
         }
       }
     }
@@ -336,7 +336,7 @@ namespace nsoftware.InSP {
             OnError(this, e1);
           }
       
-          obj.K(ex);
+          obj.ReportError(ex);
         }
       }
     }
@@ -378,7 +378,7 @@ namespace nsoftware.InSP {
             OnError(this, e1);
           }
       
-          obj.K(ex);
+          obj.ReportError(ex);
         }
         // The handler's decision is copied back into the caller's one-element array even when the
         // handler threw, so a handler that fails before changing Accept leaves the value the
@@ -418,7 +418,7 @@ namespace nsoftware.InSP {
             OnError(this, e1);
           }
       
-          obj.K(ex);
+          obj.ReportError(ex);
         }
       }
     }
@@ -461,7 +461,7 @@ namespace nsoftware.InSP {
             OnError(this, e1);
           }
       
-          obj.K(ex);
+          obj.ReportError(ex);
         }
       }
     }

@@ -882,7 +882,7 @@ namespace nsoftware.InSP {
 					f_._Description = e.GetErrorMessage();
 					errorHandler(this, f_);
 				}
-				this.obj.K(e);
+				this.obj.ReportError(e);
 				}
 			
 		}
@@ -915,7 +915,7 @@ namespace nsoftware.InSP {
 					f_._Description = e.GetErrorMessage();
 					errorHandler(this, f_);
 				}
-				this.obj.K(e);
+				this.obj.ReportError(e);
 				}
 			
 		}
@@ -954,7 +954,7 @@ namespace nsoftware.InSP {
 					f_._Description = e.GetErrorMessage();
 					errorHandler(this, f_);
 				}
-				this.obj.K(e);
+				this.obj.ReportError(e);
 				}
 			
 		}
@@ -986,7 +986,7 @@ namespace nsoftware.InSP {
 					f_._Description = e.GetErrorMessage();
 					errorHandler(this, f_);
 				}
-				this.obj.K(e);
+				this.obj.ReportError(e);
 				}
 			
 		}
@@ -1015,7 +1015,7 @@ namespace nsoftware.InSP {
 				// Unlike the other Fire methods, a failure inside the OnError handler is not fed
 				// back to OnError. That would recurse, so it goes straight to ReportError.
 				CertStore.CertException e = new CertStore.CertException(ex, -1, "External application error: " + ex.Message);
-				this.obj.K(e);
+				this.obj.ReportError(e);
 				}
 			
 		}
@@ -1051,7 +1051,7 @@ namespace nsoftware.InSP {
 					f_._Description = e.GetErrorMessage();
 					errorHandler(this, f_);
 				}
-				this.obj.K(e);
+				this.obj.ReportError(e);
 				}
 			// This runs after the catch, so the verdict is copied back even when the handler
 			// threw. In that case it is whatever Accept held at the moment of the throw.
@@ -1085,7 +1085,7 @@ namespace nsoftware.InSP {
 					f_._Description = e.GetErrorMessage();
 					errorHandler(this, f_);
 				}
-				this.obj.K(e);
+				this.obj.ReportError(e);
 				}
 			
 		}
@@ -1117,7 +1117,7 @@ namespace nsoftware.InSP {
 					f_._Description = e.GetErrorMessage();
 					errorHandler(this, f_);
 				}
-				this.obj.K(e);
+				this.obj.ReportError(e);
 				}
 			
 		}
@@ -1154,7 +1154,7 @@ namespace nsoftware.InSP {
 					f_._Description = e.GetErrorMessage();
 					errorHandler(this, f_);
 				}
-				this.obj.K(e);
+				this.obj.ReportError(e);
 				}
 			
 		}
@@ -1191,7 +1191,7 @@ namespace nsoftware.InSP {
 					f_._Description = e.GetErrorMessage();
 					errorHandler(this, f_);
 				}
-				this.obj.K(e);
+				this.obj.ReportError(e);
 				}
 			
 		}

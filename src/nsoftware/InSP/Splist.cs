@@ -241,7 +241,7 @@ static readonly object licenseManagerLock = new object();
 					errorEvent._Description = trap.GetErrorMessage();
 					OnError(this, errorEvent);
 				}
-				obj.K(trap);
+				obj.ReportError(trap);
 			}
 			}
 			}
@@ -267,7 +267,7 @@ static readonly object licenseManagerLock = new object();
 				// No OnError is raised here, since the failing handler is OnError itself and
 				// raising it again could recurse.
 				CertException trap = new CertException(ex, -1, "External application error: " + ex.Message);
-				obj.K(trap);
+				obj.ReportError(trap);
 			}
 			}
 			}
@@ -299,7 +299,7 @@ static readonly object licenseManagerLock = new object();
 					errorEvent._Description = trap.GetErrorMessage();
 					OnError(this, errorEvent);
 				}
-				obj.K(trap);
+				obj.ReportError(trap);
 			}
 			}
 			}
@@ -333,7 +333,7 @@ static readonly object licenseManagerLock = new object();
 					errorEvent._Description = trap.GetErrorMessage();
 					OnError(this, errorEvent);
 				}
-				obj.K(trap);
+				obj.ReportError(trap);
 			}
 				// The handler may flip Accept, so its value is copied back into the caller's
 				// one-element array; this runs even when the handler threw, keeping whatever
@@ -366,7 +366,7 @@ static readonly object licenseManagerLock = new object();
 					errorEvent._Description = trap.GetErrorMessage();
 					OnError(this, errorEvent);
 				}
-				obj.K(trap);
+				obj.ReportError(trap);
 			}
 			}
 			}

@@ -410,7 +410,7 @@ namespace nsoftware.InSP {
 						e1._Description = (string)exception.GetErrorMessage();
 						onError(this, e1);
 					}
-					obj.K(exception);
+					obj.ReportError(exception);
 					return;
 				}
 				
@@ -454,7 +454,7 @@ namespace nsoftware.InSP {
 						e1._Description = (string)exception.GetErrorMessage();
 						onError(this, e1);
 					}
-					obj.K(exception);
+					obj.ReportError(exception);
 					return;
 				}
 				
@@ -498,7 +498,7 @@ namespace nsoftware.InSP {
 						e1._Description = (string)exception.GetErrorMessage();
 						onError(this, e1);
 					}
-					obj.K(exception);
+					obj.ReportError(exception);
 					return;
 				}
 				
@@ -535,7 +535,7 @@ namespace nsoftware.InSP {
 					CertException exception = new CertException(_ex, -1, "External application error: " + _ex.Message);
 					// Code -1 marks the error as coming from the application's handler rather than
 					// from the connection.
-					obj.K(exception);
+					obj.ReportError(exception);
 					return;
 				}
 				
@@ -583,7 +583,7 @@ namespace nsoftware.InSP {
 						e1._Description = (string)exception.GetErrorMessage();
 						onError(this, e1);
 					}
-					obj.K(exception);
+					obj.ReportError(exception);
 					return;
 				}
 				
@@ -627,7 +627,7 @@ namespace nsoftware.InSP {
 						e1._Description = (string)exception.GetErrorMessage();
 						onError(this, e1);
 					}
-					obj.K(exception);
+					obj.ReportError(exception);
 				}
 				// Handing the result back through the array is the only way the caller learns
 				// whether the server certificate was accepted.
@@ -668,7 +668,7 @@ namespace nsoftware.InSP {
 						e1._Description = (string)exception.GetErrorMessage();
 						onError(this, e1);
 					}
-					obj.K(exception);
+					obj.ReportError(exception);
 					return;
 				}
 				
@@ -709,7 +709,7 @@ namespace nsoftware.InSP {
 						e1._Description = (string)exception.GetErrorMessage();
 						onError(this, e1);
 					}
-					obj.K(exception);
+					obj.ReportError(exception);
 					return;
 				}
 				
@@ -752,7 +752,7 @@ namespace nsoftware.InSP {
 						e1._Description = (string)exception.GetErrorMessage();
 						onError(this, e1);
 					}
-					obj.K(exception);
+					obj.ReportError(exception);
 					return;
 				}
 				

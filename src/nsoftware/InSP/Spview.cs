@@ -295,7 +295,7 @@ namespace nsoftware.InSP {
         // A handler exception never escapes to the caller. It is wrapped with code -1 and the
         // prefix "External application error: " and handed to obj.K.
         CertException fireErrorException = new CertException(fireError, -1, "External application error: " + fireError.Message);
-        obj.K(fireErrorException);
+        obj.ReportError(fireErrorException);
       }      
     }
   }
@@ -342,7 +342,7 @@ namespace nsoftware.InSP {
           errorArgs._Description = fireExc.GetErrorMessage();
           OnError(this, errorArgs);
         }
-        obj.K(fireExc);
+        obj.ReportError(fireExc);
       }      
       // The handler's choice is copied back into the caller's one-element array, so the result
       // reaches the caller even when the handler ran on the UI thread through InvokeThrough. If
@@ -386,7 +386,7 @@ namespace nsoftware.InSP {
           errorArgs._Description = fireExc.GetErrorMessage();
           OnError(this, errorArgs);
         }
-        obj.K(fireExc);
+        obj.ReportError(fireExc);
       }      
     }
   }
@@ -430,7 +430,7 @@ namespace nsoftware.InSP {
           errorArgs._Description = fireExc.GetErrorMessage();
           OnError(this, errorArgs);
         }
-        obj.K(fireExc);
+        obj.ReportError(fireExc);
       }      
     }
   }

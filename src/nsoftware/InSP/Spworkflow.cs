@@ -126,7 +126,7 @@ LicenseManager.CurrentContext.UsageMode == LicenseUsageMode.Runtime) {
 		}
 
 		/// <summary>Information about the component. Click to visit the product web page.</summary>
-		[DefaultValue("SharePoint Integrator V4 - www.nsoftware.com")]
+		[DefaultValue("SharePoint Integrator V4 - www.vendor.example")]
 		[Editor(typeof(AboutSpworkflowTypeEditor), typeof(System.Drawing.Design.UITypeEditor))]
 		[Description("Information about the component. Click to visit the product web page.")]
 		[ParenthesizePropertyName(true)]
@@ -159,7 +159,7 @@ LicenseManager.CurrentContext.UsageMode == LicenseUsageMode.Runtime) {
 				errorEvent._Description = trap.GetErrorMessage();
 				OnError(this, errorEvent);
 			}
-			obj.K(trap);
+			obj.ReportError(trap);
 		}
 
 		/// <summary>Internal.</summary>
