@@ -359,9 +359,8 @@ namespace CertStore
 			body.NW(((queryTextType == 0) ? "STRING" : "MSSQLFT"));
             
             body.NW("'>");
-            // The query text is inserted as it stands, with no escaping, so it must already be
-            // valid inside the XML packet.
-            body.NW(queryText);
+            // The query text is escaped for the XML packet.
+            body.IP(queryText);
             body.NW("</QueryText>");
             body.NW("</Context>");
 
@@ -530,7 +529,7 @@ namespace CertStore
             body.NW("</QueryPacket>");
 
 			// Build the Request
-			this.EscapeXml(body);
+			body.NZ(System.Security.SecurityElement.Escape(body.NH()));
 
 			this.SetFieldRaw("queryXml",body.NH());
 

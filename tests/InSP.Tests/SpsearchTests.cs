@@ -99,6 +99,8 @@ namespace InSP.Tests {
 
 			engine.ExecuteQuery("SELECT Title FROM SCOPE() WHERE FREETEXT(Title, 'gamma plan') OR Owner LIKE 'C%'");
 			Assert.Equal(2, spsearch.ResultCount);
+			engine.ExecuteQuery("SELECT Title FROM SCOPE() WHERE Budget < 150 AND Owner <> 'Cy & Co'");
+			Assert.Equal(2, spsearch.ResultCount);
 
 			CertException e = Assert.Throws<CertException>(() => engine.ExecuteQuery("SELECT Title FROM SCOPE() WHERE"));
 			Assert.Equal(909, e.GetErrorCode());
