@@ -157,7 +157,7 @@ namespace CertStore {
 			} else {
 				if (subFolder.NJ() > 0) {
 					queryOptions2.NW("<Folder>");
-					queryOptions2.NW(subFolder.NH());
+					queryOptions2.IP(subFolder.NH());
 					queryOptions2.NW("</Folder>");
 				} // if
 				if (expandRecurrence) {
@@ -280,7 +280,7 @@ namespace CertStore {
 			Request.NZ("<Batch OnError=\"Continue\"");
 			if (subFolder.NJ() > 0) {
 				Request.NW(" RootFolder=\"");
-				Request.NW(subFolder.NH());
+				Request.IP(subFolder.NH());
 				Request.NW("\"");
 			}
 			Request.NW(">");
@@ -306,7 +306,7 @@ namespace CertStore {
 					Request.NW("<Field Name=\"");
 					Request.NW(itemName2.NH());
 					Request.NW("\">");
-					Request.NW(thisEntry.GetCurrentValue());
+					Request.IP(thisEntry.GetCurrentValue());
 					Request.NW("</Field>");	
 				} else {
 					Request.NW(thisEntry.GetCurrentExtra());
@@ -660,10 +660,10 @@ namespace CertStore {
 			this.title.NZ(_listItem_title);
 		}
 		public void SetCreated(string _listItem_value) {
-			this.owner.NZ(_listItem_value);
+			this.created.NZ(_listItem_value);
 		}
 		public void SetOwner(string _listItem_value) {
-			this.created.NZ(_listItem_value);
+			this.owner.NZ(_listItem_value);
 		}
 		public void SetSize(long _listItem_size) {
 			size = _listItem_size;

@@ -476,7 +476,7 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 			// The Hidden flag is true only when the text compares equal to "True". Any other text,
 			// including an empty string, gives false.
 			role.SetIsFolder(this.Q("True", base.GetValue("Hidden")) == 0);
-			role.SetOwner(base.GetValue("Type"));
+			role.SetCreated(base.GetValue("Type"));
 			// A BasePermissions value of "FullMask" is stored as -1. Any other value is parsed as
 			// the permission names SharePoint sends (or a number) by ParsePermissions.
 			role.SetSize(((IConfigSource) this).Q("FullMask", base.GetValue("BasePermissions")) == 0 ? -1 : ParsePermissions(base.GetValue("BasePermissions")));
@@ -694,7 +694,7 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 			role.SetTitle(base.GetValue("Name"));
 			role.SetItemId(base.GetValue("Description"));
 			role.SetIsFolder(this.Q("True", base.GetValue("Hidden")) == 0);
-			role.SetOwner(base.GetValue("Type"));
+			role.SetCreated(base.GetValue("Type"));
 			role.SetSize(((IConfigSource) this).Q("FullMask", base.GetValue("BasePermissions")) == 0 ? -1 : ParsePermissions(base.GetValue("BasePermissions")));
 			this.RaiseRoleEvent(role.GetItemId(), role.IsFolder(), role.GetUrl(), role.GetTitle(), role.GetSize(), role.GetCreated());
 		}

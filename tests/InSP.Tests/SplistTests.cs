@@ -99,8 +99,10 @@ namespace InSP.Tests {
 
 			splist.Items.Clear();
 			splist.Items.Add(Item("ID", "2", "Title", "deux"));
+			splist.Items.Add(Item("ID", "3", "Title", "R&D <draft>"));
 			engine.UpdateItem();
 			Assert.Equal("deux", server.GetItem("Tasks", 2)["Title"]);
+			Assert.Equal("R&D <draft>", server.GetItem("Tasks", 3)["Title"]);
 
 			splist.Items.Clear();
 			splist.Items.Add(Item("ID", "1"));

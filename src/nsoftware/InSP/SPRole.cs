@@ -68,8 +68,7 @@ namespace nsoftware.InSP{
     ///</summary>
     [DefaultValue("")]
     public string RoleType {
-      // ListItemRecord's created and owner setters are crossed; the engine stores Type with
-      // SetOwner, which fills what GetCreated reads.
+      // The engine stores Type with SetCreated.
       get { return obj.GetCreated(); }
     }
 
@@ -78,9 +77,9 @@ namespace nsoftware.InSP{
     ///</summary>
     [DefaultValue("")]
     public string NewName {
-      // Read by the engine through GetOwner, which SetCreated fills.
+      // Read by the engine through GetOwner.
       get { return obj.GetOwner(); }
-      set { obj.SetCreated(value); }
+      set { obj.SetOwner(value); }
     }
   }
 }
