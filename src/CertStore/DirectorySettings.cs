@@ -221,13 +221,13 @@ internal sealed class DirectorySettings : ICloneable
 	public void SetVisible(bool value)
 	{
 		valid = true;
-		debug = value;
+		visible = value;
 	}
 
 	public void SetDebug(bool value)
 	{
 		valid = true;
-		visible = value;
+		debug = value;
 	}
 
 	public void SetTimeout(int value)

@@ -225,7 +225,7 @@ namespace nsoftware.InSP {
             }
             set {
                 try {
-                    obj.SetDebug(value);
+                    obj.SetVisible(value);
                 } catch(CertException e) {
                     throw new InSPException(e);
                 }
