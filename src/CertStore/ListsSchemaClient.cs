@@ -579,7 +579,7 @@ namespace CertStore {
       xpath.NW("/Property");
       int baseLength = xpath.NJ();
       int index;
-      for (index = 1; index < count; index++) {
+      for (index = 1; index <= count; index++) {
         xpath.IQ(baseLength);
         xpath.NW("[");
         xpath.NJ(index);
@@ -590,7 +590,7 @@ namespace CertStore {
           break;
         }
       }
-      if (index < count) {
+      if (index <= count) {
         xpath.IQ(baseLength);
         xpath.NW("[");
         xpath.NJ(index);

@@ -15,6 +15,8 @@ namespace SharePointStandIn {
 		public bool ReadOnly;
 		public Guid Id = Guid.NewGuid();
 		public Dictionary<string, string> Attributes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+		/// <summary>The schema's child elements (such as Customization), kept as sent.</summary>
+		public string Inner = "";
 	}
 
 	internal sealed class SpItem {

@@ -312,7 +312,7 @@ namespace SharePointStandIn {
 			foreach (KeyValuePair<string, string> attribute in field.Attributes.Where(a => !FixedAttributes.Contains(a.Key))) {
 				xml.Append(" " + attribute.Key + "=\"" + Escape(attribute.Value) + "\"");
 			}
-			return xml.Append(" />").ToString();
+			return xml.Append(field.Inner.Length > 0 ? ">" + field.Inner + "</Field>" : " />").ToString();
 		}
 
 		/// <summary>The field's column in the list's table, given on first use and kept.</summary>
@@ -437,6 +437,7 @@ namespace SharePointStandIn {
 			foreach (XmlAttribute attribute in spec.Attributes.Cast<XmlAttribute>().Where(a => !FixedAttributes.Contains(a.Name) && a.Prefix.Length == 0 && a.Name != "xmlns")) {
 				field.Attributes[attribute.Name] = attribute.Value;
 			}
+			field.Inner = spec.HasChildNodes ? spec.InnerXml : field.Inner;
 			return field;
 		}
 

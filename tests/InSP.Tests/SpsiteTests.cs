@@ -145,7 +145,9 @@ namespace InSP.Tests {
 
 		[Fact]
 		public void RequiredAndHiddenColumnsReadTheirOwnFlags() {
-			spsite.Columns.Add(new SPColumn { RawXML = "<Field Name=\"Secret\" Type=\"Text\" Hidden=\"TRUE\" />" });
+			spsite.Columns.Add(new SPColumn { RawXML = "<Field Name=\"Secret\" Type=\"Text\" Hidden=\"TRUE\"><Customization><ArrayOfProperty>"
+				+ "<Property><Name>SspId</Name><Value>s-1</Value></Property><Property><Name>TermSetId</Name><Value>t-2</Value></Property>"
+				+ "</ArrayOfProperty></Customization></Field>" });
 			engine.UpdateList("Tasks");
 			engine.GetList("Tasks");
 			List<SPColumn> list = spsite.Columns.ToList();
@@ -158,6 +160,8 @@ namespace InSP.Tests {
 			Assert.False(spsite.Columns[secret].Required);
 			Assert.Equal("False", Config("ColumnHidden[" + title + "]"));
 			Assert.Equal("True", Config("ColumnHidden[" + secret + "]"));
+			Assert.Equal("s-1", Config("ListFields.SspId[" + secret + "]"));
+			Assert.Equal("t-2", Config("ListFields.TermSetId[" + secret + "]"));
 		}
 
 		[Fact]
