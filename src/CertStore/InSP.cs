@@ -126,6 +126,9 @@ namespace CertStore {
       // never send file content.
       if (this.localFile.NJ() > 0 && k == null && this.pendingUpload)
         ((HttpClientBase) this).NS(this.GetRemoteFilename());
+      // The flag is cleared after every post, so each attached upload needs a new PutDocument
+      // call.
+      this.pendingUpload = false;
       this.SetUploadData(body.NW());
       // If the alternate endpoint is set it is used as is. Otherwise the request goes to
       // _vti_bin/_vti_aut/author.dll under the base URL.
@@ -141,16 +144,12 @@ namespace CertStore {
         this.PerformAction(2);
       }
       result.IV(this.GetTransferredData());
-      // The flag is cleared after every post, so each attached upload needs a new PutDocument
-      // call.
-      this.pendingUpload = false;
     }
 
     public void PutDocument(string remoteName) {
       TextBuilder name = new TextBuilder();
       name.NZ(remoteName);
       this.CheckLibrary();
-      this.ValidateFilenames(this.GetRemoteFilename(), remoteName);
       // When no remote name is given, the name comes from the remote-file setting. Any leading
       // directory is cut off at whichever backslash or slash is found at the higher position.
       if (name.NJ() == 0) {
@@ -162,6 +161,7 @@ namespace CertStore {
         else if (slash != -1)
           name.IN(slash + 1);
       }
+      this.ValidateFilenames(this.GetRemoteFilename(), name.NH());
       // This must be set before PostRequest, because that is the only thing that makes the post
       // carry the file data.
       this.pendingUpload = true;

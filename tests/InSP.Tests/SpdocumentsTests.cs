@@ -77,6 +77,16 @@ namespace InSP.Tests {
 			docs.LocalFile = LocalFile("c.txt", "after the stream");
 			engine.PutDocument("c.txt");
 			Assert.Equal(Bytes("after the stream"), server.GetDocument(Library, "c.txt"));
+
+			docs.LocalFile = LocalFile("d.txt", "named after the file");
+			engine.PutDocument("");
+			Assert.Equal(Bytes("named after the file"), server.GetDocument(Library, "d.txt"));
+
+			docs.Password = "wrong";
+			Assert.ThrowsAny<Exception>(() => engine.PutDocument("e.txt"));
+			docs.Password = "secret";
+			engine.CreateFolder("Later");
+			Assert.DoesNotContain("named after the file", server.LastRequest);
 		}
 
 		[Fact]
