@@ -294,7 +294,7 @@ namespace CertStore
 				target.NW(" ");
 				target.NW(name);
 				target.NW("='");
-				target.NW(value);
+				target.IP(value);
 				target.NW("'");
 			}
 		}

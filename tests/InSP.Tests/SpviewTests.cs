@@ -110,6 +110,10 @@ namespace InSP.Tests {
 			Assert.Equal("Most Urgent", spview.ViewName);
 			Assert.True(spview.ViewIsDefault);
 			Assert.Equal("20", ((IConfigSource)engine).Config("RowLimit"));
+
+			spview.ViewName = "Ann's & Bob's";
+			engine.PrepareUpdateView();
+			Assert.Equal("Ann's & Bob's", ServerView(byPriority)["DisplayName"]);
 		}
 
 		[Fact]
