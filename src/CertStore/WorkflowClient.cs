@@ -58,7 +58,7 @@ public string GetAssociationData() { return associationData.NH(); }
 public void SetServiceUrl(string value)  { serviceUrl.NZ(value); }
 
 public void SelectTodo(int index) {
- if(0 != todoCount || 0 != selectedTodo) {
+ if(0 != todoCount || 0 != index) {
   if(index >= todoCount) {
    throw new CertException(912, "The index is out of range.");
   } else {
@@ -492,6 +492,7 @@ private void TakeParameter(string prefix, TextBuilder value) {
   if(name.II(prefix)) {
    value.NZ(pair.GetValue());
    pendingParameters.W(k);
+   break;
   }
  }
 }
