@@ -403,7 +403,7 @@ private void AppendPersons(string prefix, string name, TextBuilder output) {
  int count = CountParameters(key.NH());
  if(count <= 0)
   return;
- key.NZ(name);
+ key.NZ(prefix + name);
  key.NW("Person");
  output.NW("<my:");
  output.NW(name);
@@ -588,6 +588,7 @@ private void ParseSignatureSpots(SoapReader reader, string path, string prefix) 
    name.IN(3);
    string attribute = name.NH();
    name.NZ(prefix);
+   name.NW("SignatureSpot");
    name.NW(attribute);
    AddIndexedParameter(name.NH(), reader.NZ(at), (spotCount > 1), sp + 1);
   }
@@ -603,12 +604,14 @@ private void ParseAttachments(SoapReader reader, string path, string prefix) {
  TextBuilder name = new TextBuilder();
  for(int k = 0; k < count; k++) {
   itemPath.NZ(path);
-  itemPath.NW("[");
+  itemPath.NW("/[");
   itemPath.NJ(k + 1);
   itemPath.NW("]");
+  itemPath.NW("/my:AttachedFile");
   reader.SetXPath(itemPath.NH());
   name.NZ(prefix);
   name.NW("EawfAttachment");
+  name.NW("AttachedFile");
   AddIndexedParameter(name.NH(), reader.GetXText(), (count > 1), k + 1);
  }
 }

@@ -19,6 +19,10 @@ namespace InSP.Tests {
 			+ "<my:Person><my:DisplayName>Alice</my:DisplayName><my:AccountId>alice</my:AccountId></my:Person></my:Reviewers>"
 			+ "<my:Description>Comments?</my:Description><my:Title>Feedback on the lease</my:Title></my:myFields>";
 		const string Disposition = "<Data><Retention>5</Retention></Data>";
+		const string Spots = "<my:SignatureSpots><my:SignatureSpot my:SignatureSpotID=\"{5B2A6C1E-0D3F-4E8A-9C71-2F4B8D6E0A13}\" my:SuggestedSigner=\"Alice\"><my:Assignee>"
+			+ "<my:Person><my:DisplayName>Alice</my:DisplayName><my:AccountId>alice</my:AccountId></my:Person></my:Assignee></my:SignatureSpot></my:SignatureSpots>";
+		const string Attachments = "<my:EawfAttachments><my:EawfAttachment><my:AttachedFile>Lease.docx</my:AttachedFile></my:EawfAttachment>"
+			+ "<my:EawfAttachment><my:AttachedFile>Terms.pdf</my:AttachedFile></my:EawfAttachment></my:EawfAttachments>";
 
 		readonly SharePointServer server = new SharePointServer(SharePointServer.FreePort(), "alice", "secret");
 		readonly Spworkflow workflow = new Spworkflow();
@@ -100,6 +104,16 @@ namespace InSP.Tests {
 			CertException e = Assert.Throws<CertException>(() => engine.StartWorkflow());
 			Assert.Contains("0x8102009B", e.GetErrorMessage());
 			Assert.Contains("already a running workflow instance", e.GetErrorMessage());
+		}
+
+		[Fact]
+		public void StartWorkflowSendsTheTemplatesSignatureSpotsAndAttachments() {
+			server.AddWorkflowTemplate("Legal Contracts", "Collect Signatures", "Gathers signatures.", Fields + Spots + Attachments + "</my:myFields>");
+			engine.ListTemplates();
+			workflow.TemplateIndex = 3;
+			engine.StartWorkflow();
+			Assert.Contains(Spots, server.LastRequest);
+			Assert.Contains(Attachments, server.LastRequest);
 		}
 
 		[Fact]
