@@ -87,7 +87,14 @@ namespace CertStore {
     }
 
     public object Clone() {
-      return MemberwiseClone();
+      ColumnDetails copy = (ColumnDetails)MemberwiseClone();
+      copy.columnName = columnName.Copy();
+      copy.columnType = columnType.Copy();
+      copy.displayName = displayName.Copy();
+      copy.group = group.Copy();
+      copy.description = description.Copy();
+      copy.title = title.Copy();
+      return copy;
     }
 
     public void Dispose() {

@@ -77,7 +77,14 @@ namespace CertStore {
     }
 
     public object Clone() {
-      return MemberwiseClone();
+      ColumnInfo copy = (ColumnInfo)MemberwiseClone();
+      copy.columnName = columnName.Copy();
+      copy.columnType = columnType.Copy();
+      copy.displayName = displayName.Copy();
+      copy.group = group.Copy();
+      copy.description = description.Copy();
+      copy.title = title.Copy();
+      return copy;
     }
 
   }

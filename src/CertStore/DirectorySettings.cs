@@ -245,12 +245,20 @@ internal sealed class DirectorySettings : ICloneable
 	}
 
 	/// <summary>
-	/// The copy is shallow. The clone shares the same TextBuilder instances, so changing a string
-	/// setting on one copy also changes it on the other.
+	/// The copy has TextBuilder instances of its own, so changing a string setting on one copy
+	/// leaves the other as it is.
 	/// </summary>
 	public object Clone()
 	{
-		return MemberwiseClone();
+		DirectorySettings copy = (DirectorySettings)MemberwiseClone();
+		copy.description = description.Copy();
+		copy.tableName = tableName.Copy();
+		copy.database = database.Copy();
+		copy.server = server.Copy();
+		copy.comment = comment.Copy();
+		copy.customValue = customValue.Copy();
+		copy.extra = extra.Copy();
+		return copy;
 	}
 }
 }

@@ -844,10 +844,14 @@ namespace CertStore {
     }
 
     /// <summary>
-    /// Shallow copy: both tables share the same key, value and extra lists.
+    /// The copy has key, value and extra lists of its own.
     /// </summary>
     public object Clone() {
-      return this.MemberwiseClone();
+      KeyedRowTable copy = (KeyedRowTable)this.MemberwiseClone();
+      copy.keys = this.keys.Copy();
+      copy.values = this.values.Copy();
+      copy.extras = this.extras.Copy();
+      return copy;
     }
 
     public void Dispose() {

@@ -67,7 +67,13 @@ namespace CertStore {
     }
 
     public object Clone() {
-      return MemberwiseClone();
+      ListInfo copy = (ListInfo)MemberwiseClone();
+      copy.title = title.Copy();
+      copy.description = description.Copy();
+      copy.created = created.Copy();
+      copy.modified = modified.Copy();
+      copy.defaultViewUrl = defaultViewUrl.Copy();
+      return copy;
     }
 
     public void Dispose() {

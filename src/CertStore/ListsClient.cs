@@ -577,7 +577,10 @@ namespace CertStore {
 			this.value.NZ(_itemEntry_value);
 		}
 		public object Clone() {
-			return MemberwiseClone();
+			ParameterPair copy = (ParameterPair)MemberwiseClone();
+			copy.name = name.Copy();
+			copy.value = value.Copy();
+			return copy;
 		}
 	
 		//fields
@@ -608,7 +611,9 @@ namespace CertStore {
 			index = _lists_methodID;
 		}
 		public object Clone() {
-			return MemberwiseClone();
+			CountedValue copy = (CountedValue)MemberwiseClone();
+			copy.label = label.Copy();
+			return copy;
 		}
 	
 		//fields

@@ -8,6 +8,14 @@ namespace CertStore
 	{
 		private List<string> items = new List<string>();
 
+		// a new list holding the same strings
+		public StringList Copy()
+		{
+			StringList copy = new StringList();
+			copy.items.AddRange(items);
+			return copy;
+		}
+
 		// count
 		public int NH()
 		{

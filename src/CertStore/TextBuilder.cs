@@ -42,6 +42,14 @@ namespace CertStore
 			raw = other.raw;
 		}
 
+		// a new builder holding the same text, for the deep copies of Clone
+		public TextBuilder Copy()
+		{
+			TextBuilder copy = new TextBuilder();
+			copy.Ir(this);
+			return copy;
+		}
+
 		// parse the text as an integer
 		public int NZ()
 		{

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using CertStore;
 using nsoftware.InSP;
@@ -79,6 +80,11 @@ namespace InSP.Tests {
 			Assert.False(users[1].IsSiteAdmin);
 			Assert.Equal(3, spadmin.Users.Count);
 			Assert.Equal(server.GetUser("carol")["ID"], spadmin.Users[2].Id);
+			SPUserList copy = (SPUserList)spadmin.Users.Clone();
+			copy[1].Name = "Robert";
+			Assert.NotEqual("Robert", spadmin.Users[1].Name);
+			Assert.True(copy.Remove(copy[1]));
+			Assert.Equal(new[] { "alice", "carol" }, copy.Select(u => u.LoginName));
 			users.Clear();
 			spadmin.SiteLevel = SpadminSiteLevels.slSite;
 			engine.GetUserCollection();

@@ -223,6 +223,10 @@ namespace InSP.Tests {
 			Assert.Equal(2, docs.Versions.Count);
 			Assert.Equal(versions[1].URL, docs.Versions[1].URL);
 			Assert.Equal(5, docs.Versions[0].Size);
+			SPVersionList copy = (SPVersionList)docs.Versions.Clone();
+			copy[1].Comments = "edited";
+			Assert.Equal("first", docs.Versions[1].Comments);
+			Assert.Equal(1, copy.IndexOf(copy[1]));
 
 			MemoryStream stream = new MemoryStream();
 			engine.SetPostStream(stream);

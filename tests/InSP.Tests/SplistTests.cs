@@ -103,6 +103,11 @@ namespace InSP.Tests {
 			engine.UpdateItem();
 			Assert.Equal("deux", server.GetItem("Tasks", 2)["Title"]);
 			Assert.Equal("R&D <draft>", server.GetItem("Tasks", 3)["Title"]);
+			SPItemList copy = (SPItemList)splist.Items.Clone();
+			string value = splist.Items[0].FieldValue;
+			copy[0].FieldValue = "zwei";
+			Assert.Equal(value, splist.Items[0].FieldValue);
+			Assert.True(copy.Remove(copy[0]));
 
 			splist.Items.Clear();
 			splist.Items.Add(Item("ID", "1"));

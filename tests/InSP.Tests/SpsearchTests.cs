@@ -84,6 +84,10 @@ namespace InSP.Tests {
 			spsearch.Properties.Add(new SPProperty { Name = "Title" });
 			engine.ExecuteQuery("launch");
 			Assert.Equal(new[] { "Owner", "Budget", "Title" }, spsearch.ResultProperties.Select(p => p.Name));
+			SPPropertyList copy = (SPPropertyList)spsearch.Properties.Clone();
+			copy[0].Name = "Author";
+			Assert.Equal("Owner", spsearch.Properties[0].Name);
+			Assert.Equal(0, copy.IndexOf(copy[0]));
 			Assert.Equal(new[] { "Alpha launch plan", "Launch retrospective", "Beta launch review" },
 				Enumerable.Range(0, 3).Select(i => engine.GetPropertyValue(i, "Title")));
 		}

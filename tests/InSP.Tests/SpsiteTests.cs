@@ -162,6 +162,10 @@ namespace InSP.Tests {
 			Assert.Equal("True", Config("ColumnHidden[" + secret + "]"));
 			Assert.Equal("s-1", Config("ListFields.SspId[" + secret + "]"));
 			Assert.Equal("t-2", Config("ListFields.TermSetId[" + secret + "]"));
+			SPColumnList copy = (SPColumnList)spsite.Columns.Clone();
+			copy[title].DisplayName = "Heading";
+			Assert.Equal("Title", spsite.Columns[title].DisplayName);
+			Assert.Equal(title, copy.IndexOf(copy[title]));
 		}
 
 		[Fact]

@@ -190,7 +190,7 @@ namespace nsoftware.InSP{
     public object Clone() {
       CertStore.ObjectList arraylist = new CertStore.ObjectList();
       for (int i = 0; i < Count; i++) {
-        arraylist.Add(this[i].Clone());
+        arraylist.Add(UnwrapHelper(this[i].Clone()));
       }
       return new CertificateList(arraylist, readOnly);
     }

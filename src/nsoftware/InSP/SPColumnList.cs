@@ -169,7 +169,7 @@ namespace nsoftware.InSP {
 			// is not shared, so changes to the clone never reach the original.
 			IList copy = new ObjectList();
 			for (int i = 0; i < Count; ++i) {
-				copy.Add(this[i].Clone());
+				copy.Add(UnwrapHelper(this[i].Clone()));
 			}
 			return new SPColumnList(copy, readOnly); 
 		}
