@@ -101,7 +101,7 @@ namespace CertStore {
             if (this.Prefix.Length > 0) {
                 builder.P(this.Prefix + ":");
             }
-            char quote = this.Value.IndexOf("\"") > 0 ? '\'' : '"';
+            char quote = this.Value.IndexOf("\"") >= 0 ? '\'' : '"';
             builder.P(string.Concat(this.LocalName, "=", quote, this.Value, quote));
             return builder.Y();
         }
