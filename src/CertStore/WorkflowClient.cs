@@ -389,7 +389,7 @@ private void AppendSignatureSpots(string prefix, TextBuilder output) {
   AppendAttribute(key.NH(), "SignatureSpotID", index, output);
   AppendAttribute(key.NH(), "SuggestedSigner", index, output);
   output.NW(">");
-  AppendPersons(key.NH(), "Assignee", output);
+  AppendPersons(key.NH() + (index >= 0 ? "" + (index + 1) : ""), "Assignee", output);
   output.NW("</my:SignatureSpot>");
  }
  output.NW("</my:SignatureSpots>");
@@ -593,7 +593,7 @@ private void ParseSignatureSpots(SoapReader reader, string path, string prefix) 
    AddIndexedParameter(name.NH(), reader.NZ(at), (spotCount > 1), sp + 1);
   }
   spotPath.NW("/my:Assignee");
-  ParsePersons(reader, spotPath.NH(), "SignatureSpotsSignatureSpotAssignee");
+  ParsePersons(reader, spotPath.NH(), "SignatureSpotsSignatureSpot" + (spotCount > 1 ? "" + (sp + 1) : "") + "Assignee");
  }
 }
 

@@ -20,7 +20,9 @@ namespace InSP.Tests {
 			+ "<my:Description>Comments?</my:Description><my:Title>Feedback on the lease</my:Title></my:myFields>";
 		const string Disposition = "<Data><Retention>5</Retention></Data>";
 		const string Spots = "<my:SignatureSpots><my:SignatureSpot my:SignatureSpotID=\"{5B2A6C1E-0D3F-4E8A-9C71-2F4B8D6E0A13}\" my:SuggestedSigner=\"Alice\"><my:Assignee>"
-			+ "<my:Person><my:DisplayName>Alice</my:DisplayName><my:AccountId>alice</my:AccountId></my:Person></my:Assignee></my:SignatureSpot></my:SignatureSpots>";
+			+ "<my:Person><my:DisplayName>Alice</my:DisplayName><my:AccountId>alice</my:AccountId></my:Person></my:Assignee></my:SignatureSpot>"
+			+ "<my:SignatureSpot my:SignatureSpotID=\"{8C3D1F2A-6B4E-4A9D-B0E5-7F1C2D3E4A5B}\" my:SuggestedSigner=\"Bob\"><my:Assignee>"
+			+ "<my:Person><my:DisplayName>Bob</my:DisplayName><my:AccountId>bob</my:AccountId></my:Person></my:Assignee></my:SignatureSpot></my:SignatureSpots>";
 		const string Attachments = "<my:EawfAttachments><my:EawfAttachment><my:AttachedFile>Lease.docx</my:AttachedFile></my:EawfAttachment>"
 			+ "<my:EawfAttachment><my:AttachedFile>Terms.pdf</my:AttachedFile></my:EawfAttachment></my:EawfAttachments>";
 
