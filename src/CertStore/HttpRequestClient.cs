@@ -1325,9 +1325,8 @@ namespace CertStore
             break;
         }
       }
-      // With no ending comma the value runs to the end of the header minus one character, which
-      // drops a closing quote.
-      if (end == -1) end = header.Length - 1;
+      // With no ending comma the value runs to the end of the header, less a closing quote.
+      if (end == -1) end = header.Length - (header[header.Length - 1] == '"' ? 1 : 0);
 
       return CertUtil.m(header, start, end);
     }

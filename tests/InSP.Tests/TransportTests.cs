@@ -106,7 +106,7 @@ namespace InSP.Tests
         if (r.Head.StartsWith("GET /basic"))
           return auth == "Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("user:pa ss")) ? Reply("200 OK", "", "basic ok") : Reply("401 Unauthorized", "WWW-Authenticate: Basic realm=\"r\"\r\n", "");
         if (auth == null)
-          return Reply("401 Unauthorized", "WWW-Authenticate: Digest realm=\"r@h\", qop=\"auth,auth-int\", nonce=\"n0nce\", opaque=\"0p\"\r\n", "");
+          return Reply("401 Unauthorized", "WWW-Authenticate: Digest realm=\"r@h\", qop=\"auth,auth-int\", nonce=\"n0nce\", opaque=\"0p\", algorithm=MD5\r\n", "");
         string ha1 = Md5("user:r@h:pa ss"), ha2 = Md5("GET:/digest");
         string expected = Md5(ha1 + ":n0nce:" + Param(auth, "nc") + ":" + Param(auth, "cnonce") + ":auth:" + ha2);
         return Param(auth, "response") == expected && Param(auth, "opaque") == "0p" && Param(auth, "uri") == "/digest"
