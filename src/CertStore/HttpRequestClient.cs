@@ -1580,7 +1580,7 @@ namespace CertStore
             int status = Int32.Parse(ParseStatusCode(statusLine));
 
             // doc has no content
-            if ((transferEncoding == 1 && remainingLength == 0) || status == 204 || status == 101)
+            if ((transferEncoding == 1 && remainingLength == 0) || status == 204 || status == 304 || status == 101)
             {
               ResponseState = 3;
               ResetReceiver(true, 0);
@@ -1862,6 +1862,9 @@ namespace CertStore
             else
             {
               bytesTransferred += data.Length;
+              // a redirect's chunk is counted down too, so its framing is followed to the end
+              if (transferEncoding == 3)
+                remainingLength -= data.Length;
             }
 
             // After body bytes are taken, the receiver is re-armed: at the end of a chunk it goes

@@ -129,6 +129,27 @@ namespace InSP.Tests
       }
     }
 
+    [Fact]
+    public void KeptAliveConnectionEndsEachAnswerAtItsFraming()
+    {
+      using (Server server = new Server(r => r.Head.StartsWith("GET /old")
+        ? Encoding.ASCII.GetBytes("HTTP/1.1 302 Found\r\nLocation: /new\r\nTransfer-Encoding: chunked\r\n\r\n5\r\nmoved\r\n0\r\n\r\n")
+        : r.Head.StartsWith("GET /cached") ? Encoding.ASCII.GetBytes("HTTP/1.1 304 Not Modified\r\n\r\n") : Reply("200 OK", "", "here")))
+      {
+        HttpRequestClient http = new HttpRequestClient(null, new object());
+        http.SetKeepAlive(true);
+        http.SetFollowRedirects(1);
+        http.Get(server.Url + "/old");
+        Assert.Equal("here", Text(http.GetTransferredData()));
+
+        CertException e = Assert.Throws<CertException>(() => http.Get(server.Url + "/cached"));
+        Assert.Equal("HTTP protocol error. 304 Not Modified.", e.GetErrorMessage());
+        http.Get(server.Url + "/new");
+        Assert.Equal("here", Text(http.GetTransferredData()));
+        Assert.Equal(0, server.Requests[3].Connection);
+      }
+    }
+
     [Theory]
     [InlineData(4, "NTLM")]
     [InlineData(5, "Negotiate")]
