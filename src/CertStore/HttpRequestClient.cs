@@ -554,11 +554,12 @@ namespace CertStore
 
     /// <summary>
     /// With PostDataAfterNegotiate set, the body is held until the handshake is done: digest after
-    /// the first retry, NTLM/Negotiate once a challenge token has come back.
+    /// the first retry, NTLM/Negotiate once a challenge token has come back. The platform client
+    /// runs the handshake itself, so it is given the body at once.
     /// </summary>
     private bool ShouldSendBody()
     {
-      if (!postDataAfterNegotiate)
+      if (!postDataAfterNegotiate || usePlatformClient)
         return true;
 
       switch (vc)
@@ -621,6 +622,9 @@ namespace CertStore
       request.SendChunked = chunkedEncoding;
       request.KeepAlive = keepAlive;
       request.PreAuthenticate = !authenticateAfterHeader;
+      // a gzip or deflate body is inflated by the platform, as the socket path inflates it
+      if (allowCompression)
+        request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
 
       if (contentType != null && contentType.Length > 0)
         request.ContentType = contentType;

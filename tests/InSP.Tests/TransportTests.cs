@@ -237,7 +237,11 @@ namespace InSP.Tests
     [Fact]
     public void PlatformClientGetsTheSameAnswer()
     {
-      using (Server server = new Server(r => Reply("200 OK", "Content-Type: text/plain\r\n", "hello")))
+      MemoryStream gzip = new MemoryStream();
+      using (GZipStream z = new GZipStream(gzip, CompressionMode.Compress))
+        z.Write(Encoding.ASCII.GetBytes("hello"), 0, 5);
+      using (Server server = new Server(r => r.Head.StartsWith("GET /gzip") ? Reply("200 OK", "Content-Encoding: gzip\r\n", gzip.ToArray())
+        : Reply("200 OK", "Content-Type: text/plain\r\n", "hello")))
       {
         Events events = new Events();
         HttpRequestClient http = new HttpRequestClient(events, new object());
@@ -248,6 +252,14 @@ namespace InSP.Tests
         Assert.Contains("Status 200 OK", events.Log);
         Assert.Contains("Transfer 1 5 100", events.Log);
         Assert.Contains("Header Content-Type: text/plain", events.Log);
+
+        http.Get(server.Url + "/gzip");
+        Assert.Equal("hello", Text(http.GetTransferredData()));
+
+        http.SetAuthScheme(4); // NTLM, which the platform client runs itself
+        http.SetUploadData(Encoding.ASCII.GetBytes("x=1"));
+        http.Post(server.Url + "/p");
+        Assert.Equal("x=1", server.Requests[2].Body);
       }
     }
 
