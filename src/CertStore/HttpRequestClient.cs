@@ -1241,8 +1241,8 @@ namespace CertStore
       }
 
       // A requested range needs a 206 answer; a 200 would deliver the whole entity, and this is
-      // treated as an error.
-      if (range.Length > 0 && !code.Equals("206"))
+      // treated as an error. A redirect or challenge goes on to error 151 below, to be followed.
+      if (range.Length > 0 && code.StartsWith("2") && !code.Equals("206"))
       {
         string message = "Range operation is not supported by server. Set range to empty to retrieve the entire page.";
         throw new CertException(155, message);
