@@ -738,8 +738,12 @@ namespace CertStore
 		}
 		
 		private void AddIssuerChain(string subject, string issuer, ObjectList chain) {
-			// The chain stops at a self-issued certificate or when the issuer is not found; a
-			// cycle that is not self-issued would recurse without end.
+			// The chain stops at a self-issued certificate, when the issuer is not found, or when
+			// the issuer is already in the chain, as with two cross-issued certificates.
+			for (int i = 0; i < chain.d(); i++) {
+				if (issuer.Equals(GetSubjectName((CertificateData) chain.o(i))))
+					return;
+			}
 			if (!subject.Equals(issuer)) {
 				for (int i = 0; i < Entries.d(); i++) {
 					CertificateEntry entry = (CertificateEntry) Entries.o(i);

@@ -15,7 +15,8 @@ namespace InSP.Tests {
 	// Certs/ holds files made with openssl, ssh-keygen and keytool: server.pfx (CN=127.0.0.1, password "server");
 	// client.pfx (CN=InSP Test Client, password "test"); client.pem (its certificate and RSA key), client.enc.pem (the same, the key encrypted with "pem"); client.pub.pem
 	// and client.ssh.pub (its public key); certs.p7b (both certificates); client.jks (client.pfx, password "testtest");
-	// keeper.p7b (CN=Marlow Keeper, O=Tidewater Labs, C=GB, issued by CN=Tidewater Root, O=Tidewater Labs, C=GB).
+	// keeper.p7b (CN=Marlow Keeper, O=Tidewater Labs, C=GB, issued by CN=Tidewater Root, O=Tidewater Labs, C=GB);
+	// cross.p7b (CN=Cross A issued by CN=Cross B, and CN=Cross B issued by CN=Cross A).
 	// Run alone: the handshakes and key work are heavy, and the store test writes the user's and machine's stores.
 	[CollectionDefinition("ssl", DisableParallelization = true)]
 	public class SslCollection {
@@ -177,6 +178,15 @@ namespace InSP.Tests {
 			Assert.Equal(stored.Unwrap().CI(), bytes.Unwrap().CI());
 			Assert.Equal(stored.Unwrap().Cm(), bytes.Unwrap().Cm());
 			Assert.Equal(stored.EncodedB, new Certificate(CertStoreTypes.cstP7BFile, Cert("keeper.p7b"), "", bytes.Subject).EncodedB);
+		}
+
+		[Fact]
+		public void ChainOfCrossIssuedCertificatesEndsWhereItWouldRepeat() {
+			CertStoreReader reader = new CertStoreReader(null, null);
+			reader.SetStoreType((int)CertStoreTypes.cstP7BFile);
+			reader.SetData(Encoding.UTF8.GetBytes(Cert("cross.p7b")));
+			CertificateData[] chain = reader.CreateStore().GetCertificateChain("");
+			Assert.Equal(new[] { "CN=Cross B", "CN=Cross A" }, Array.ConvertAll(chain, c => c.CN()));
 		}
 
 		[Fact]
