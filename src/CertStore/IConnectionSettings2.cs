@@ -335,30 +335,35 @@ namespace CertStore
         {
             base.ResetRequest();
             isReady = false;
-            SetFollowRedirects(1);
-            ApplyUsername(GetUsername());
-            ApplyPassword(GetPassword());
-            SetTransferredDataLimit(0L);
-
-            if (extraHeaders != null)
+            try
             {
-                SetExtraHeaders(extraHeaders);
-            }
+                SetFollowRedirects(1);
+                ApplyUsername(GetUsername());
+                ApplyPassword(GetPassword());
+                SetTransferredDataLimit(0L);
 
-            if (postData != null)
-            {
-                SetUploadData(CertUtil.FG(postData));
-                ApplyServerUrl(url);
-                PerformAction(2);
-            }
-            else
-            {
-                Get(url);
-                ApplyServerUrl(url);
-                PerformAction(1);
-            }
+                if (extraHeaders != null)
+                {
+                    SetExtraHeaders(extraHeaders);
+                }
 
-            isReady = true;
+                if (postData != null)
+                {
+                    SetUploadData(CertUtil.FG(postData));
+                    ApplyServerUrl(url);
+                    PerformAction(2);
+                }
+                else
+                {
+                    Get(url);
+                    ApplyServerUrl(url);
+                    PerformAction(1);
+                }
+            }
+            finally
+            {
+                isReady = true;
+            }
             return CertUtil.Fx(base.GetTransferredData());
         }
 
@@ -368,10 +373,12 @@ namespace CertStore
             try
             {
                 FileSource file = new FileSource(fileName);
-                FileUploadSource f = new FileUploadSource(file);
-                byte[] b = new byte[(int)file.GetSize()];
-                f.Read(b, 0, (int)file.GetSize());
-                fileContent.IV(b);
+                using (FileUploadSource f = new FileUploadSource(file))
+                {
+                    byte[] b = new byte[(int)file.GetSize()];
+                    f.Read(b, 0, (int)file.GetSize());
+                    fileContent.IV(b);
+                }
             }
             catch (System.IO.FileNotFoundException)
             {
