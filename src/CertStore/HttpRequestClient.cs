@@ -554,11 +554,12 @@ namespace CertStore
 
     /// <summary>
     /// With PostDataAfterNegotiate set, the body is held until the handshake is done: digest after
-    /// the first retry, NTLM/Negotiate once a challenge token has come back.
+    /// the first retry, NTLM/Negotiate once a challenge token has come back. The platform client
+    /// runs the handshake itself, so it is given the body at once.
     /// </summary>
     private bool ShouldSendBody()
     {
-      if (!postDataAfterNegotiate)
+      if (!postDataAfterNegotiate || usePlatformClient)
         return true;
 
       switch (vc)
@@ -621,6 +622,9 @@ namespace CertStore
       request.SendChunked = chunkedEncoding;
       request.KeepAlive = keepAlive;
       request.PreAuthenticate = !authenticateAfterHeader;
+      // a gzip or deflate body is inflated by the platform, as the socket path inflates it
+      if (allowCompression)
+        request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
 
       if (contentType != null && contentType.Length > 0)
         request.ContentType = contentType;
@@ -1237,8 +1241,8 @@ namespace CertStore
       }
 
       // A requested range needs a 206 answer; a 200 would deliver the whole entity, and this is
-      // treated as an error.
-      if (range.Length > 0 && !code.Equals("206"))
+      // treated as an error. A redirect or challenge goes on to error 151 below, to be followed.
+      if (range.Length > 0 && code.StartsWith("2") && !code.Equals("206"))
       {
         string message = "Range operation is not supported by server. Set range to empty to retrieve the entire page.";
         throw new CertException(155, message);
@@ -1325,9 +1329,8 @@ namespace CertStore
             break;
         }
       }
-      // With no ending comma the value runs to the end of the header minus one character, which
-      // drops a closing quote.
-      if (end == -1) end = header.Length - 1;
+      // With no ending comma the value runs to the end of the header, less a closing quote.
+      if (end == -1) end = header.Length - (header[header.Length - 1] == '"' ? 1 : 0);
 
       return CertUtil.m(header, start, end);
     }
@@ -1581,7 +1584,7 @@ namespace CertStore
             int status = Int32.Parse(ParseStatusCode(statusLine));
 
             // doc has no content
-            if ((transferEncoding == 1 && remainingLength == 0) || status == 204 || status == 101)
+            if ((transferEncoding == 1 && remainingLength == 0) || status == 204 || status == 304 || status == 101)
             {
               ResponseState = 3;
               ResetReceiver(true, 0);
@@ -1863,6 +1866,9 @@ namespace CertStore
             else
             {
               bytesTransferred += data.Length;
+              // a redirect's chunk is counted down too, so its framing is followed to the end
+              if (transferEncoding == 3)
+                remainingLength -= data.Length;
             }
 
             // After body bytes are taken, the receiver is re-armed: at the end of a chunk it goes

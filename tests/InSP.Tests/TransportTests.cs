@@ -106,7 +106,7 @@ namespace InSP.Tests
         if (r.Head.StartsWith("GET /basic"))
           return auth == "Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("user:pa ss")) ? Reply("200 OK", "", "basic ok") : Reply("401 Unauthorized", "WWW-Authenticate: Basic realm=\"r\"\r\n", "");
         if (auth == null)
-          return Reply("401 Unauthorized", "WWW-Authenticate: Digest realm=\"r@h\", qop=\"auth,auth-int\", nonce=\"n0nce\", opaque=\"0p\"\r\n", "");
+          return Reply("401 Unauthorized", "WWW-Authenticate: Digest realm=\"r@h\", qop=\"auth,auth-int\", nonce=\"n0nce\", opaque=\"0p\", algorithm=MD5\r\n", "");
         string ha1 = Md5("user:r@h:pa ss"), ha2 = Md5("GET:/digest");
         string expected = Md5(ha1 + ":n0nce:" + Param(auth, "nc") + ":" + Param(auth, "cnonce") + ":auth:" + ha2);
         return Param(auth, "response") == expected && Param(auth, "opaque") == "0p" && Param(auth, "uri") == "/digest"
@@ -126,6 +126,27 @@ namespace InSP.Tests
         http.Get(server.Url + "/digest");
         Assert.Equal("digest ok", Text(http.GetTransferredData()));
         Assert.Equal("00000001", Param(server.Requests[server.Requests.Count - 1].Header("Authorization"), "nc"));
+      }
+    }
+
+    [Fact]
+    public void KeptAliveConnectionEndsEachAnswerAtItsFraming()
+    {
+      using (Server server = new Server(r => r.Head.StartsWith("GET /old")
+        ? Encoding.ASCII.GetBytes("HTTP/1.1 302 Found\r\nLocation: /new\r\nTransfer-Encoding: chunked\r\n\r\n5\r\nmoved\r\n0\r\n\r\n")
+        : r.Head.StartsWith("GET /cached") ? Encoding.ASCII.GetBytes("HTTP/1.1 304 Not Modified\r\n\r\n") : Reply("200 OK", "", "here")))
+      {
+        HttpRequestClient http = new HttpRequestClient(null, new object());
+        http.SetKeepAlive(true);
+        http.SetFollowRedirects(1);
+        http.Get(server.Url + "/old");
+        Assert.Equal("here", Text(http.GetTransferredData()));
+
+        CertException e = Assert.Throws<CertException>(() => http.Get(server.Url + "/cached"));
+        Assert.Equal("HTTP protocol error. 304 Not Modified.", e.GetErrorMessage());
+        http.Get(server.Url + "/new");
+        Assert.Equal("here", Text(http.GetTransferredData()));
+        Assert.Equal(0, server.Requests[3].Connection);
       }
     }
 
@@ -216,7 +237,11 @@ namespace InSP.Tests
     [Fact]
     public void PlatformClientGetsTheSameAnswer()
     {
-      using (Server server = new Server(r => Reply("200 OK", "Content-Type: text/plain\r\n", "hello")))
+      MemoryStream gzip = new MemoryStream();
+      using (GZipStream z = new GZipStream(gzip, CompressionMode.Compress))
+        z.Write(Encoding.ASCII.GetBytes("hello"), 0, 5);
+      using (Server server = new Server(r => r.Head.StartsWith("GET /gzip") ? Reply("200 OK", "Content-Encoding: gzip\r\n", gzip.ToArray())
+        : Reply("200 OK", "Content-Type: text/plain\r\n", "hello")))
       {
         Events events = new Events();
         HttpRequestClient http = new HttpRequestClient(events, new object());
@@ -227,6 +252,14 @@ namespace InSP.Tests
         Assert.Contains("Status 200 OK", events.Log);
         Assert.Contains("Transfer 1 5 100", events.Log);
         Assert.Contains("Header Content-Type: text/plain", events.Log);
+
+        http.Get(server.Url + "/gzip");
+        Assert.Equal("hello", Text(http.GetTransferredData()));
+
+        http.SetAuthScheme(4); // NTLM, which the platform client runs itself
+        http.SetUploadData(Encoding.ASCII.GetBytes("x=1"));
+        http.Post(server.Url + "/p");
+        Assert.Equal("x=1", server.Requests[2].Body);
       }
     }
 
