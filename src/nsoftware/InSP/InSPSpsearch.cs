@@ -272,7 +272,7 @@ namespace nsoftware.InSP {
     /// </summary>
     [Browsable(true)]
     [Description("If set to a valid Control, all event calls are synchronized through it.")]
-    [DefaultValue((string)null)]
+    [DefaultValue(null)]
     public Control InvokeThrough {
       get { return invoker; }
       set { invoker = value; }
@@ -287,7 +287,7 @@ namespace nsoftware.InSP {
         return obj.GetSyncRoot(); 
       }
       set {
-        obj.SetSyncRoot((object) value); 
+        obj.SetSyncRoot(value); 
       }
     }
 	
@@ -571,7 +571,7 @@ namespace nsoftware.InSP {
         try {
           // The engine's integer value is cast straight to the enum, so an undefined number passes
           // through unchecked.
-          return (SpsearchAuthSchemes)((CertStore.HttpRequestClient)obj).GetAuthScheme();
+          return (SpsearchAuthSchemes)obj.GetAuthScheme();
         } catch (CertStore.CertException e) {
           throw new InSPSpsearchException(e);
         }
@@ -650,7 +650,7 @@ namespace nsoftware.InSP {
     public string Password {
       get {
         try {
-          return ((CertStore.IConnectionSettings2)obj).GetPassword();
+          return obj.GetPassword();
         } catch (CertStore.CertException e) {
           throw new InSPSpsearchException(e);
         }
@@ -850,7 +850,7 @@ namespace nsoftware.InSP {
     public string URL {
       get {
         try {
-          return ((CertStore.IConnectionSettings2)obj).GetServerUrl();
+          return obj.GetServerUrl();
         } catch (CertStore.CertException e) {
           throw new InSPSpsearchException(e);
         }
@@ -871,7 +871,7 @@ namespace nsoftware.InSP {
     public string User {
       get {
         try {
-          return ((CertStore.IConnectionSettings2)obj).GetUsername();
+          return obj.GetUsername();
         } catch (CertStore.CertException e) {
           throw new InSPSpsearchException(e);
         }

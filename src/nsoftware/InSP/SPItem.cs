@@ -130,8 +130,8 @@ namespace nsoftware.InSP{
     /// </summary>
     public void Dispose() {
       // Disposable tables are disposed. obj is nulled afterwards, so further use fails.
-      if(obj != null && obj is IDisposable) 
-        ((IDisposable) obj).Dispose();
+      if(obj != null && obj is IDisposable)
+                obj.Dispose();
       obj = null;
     }
 
@@ -147,14 +147,14 @@ namespace nsoftware.InSP{
     public string[] GetDescriptiveProps() {
       // An engine without descriptions yields an empty array.
       if (obj is CertStore.IPropertyDescriber)
-        return ((CertStore.IPropertyDescriber)obj).GetDescriptiveProps();
+        return obj.GetDescriptiveProps();
       return new string[0];
     }
 
     [EditorBrowsable(EditorBrowsableState.Never)]
     public bool GetShouldSerialize() {
       if (obj is CertStore.IPropertyDescriber)
-        return ((CertStore.IPropertyDescriber)obj).GetShouldSerialize();
+        return obj.GetShouldSerialize();
       return false;
     }
 

@@ -135,7 +135,7 @@ namespace nsoftware.InSP {
         public object Clone() {
             ObjectList coll = new ObjectList();
             for (int i = 0; i < Count; i++) {
-                coll.Add(UnwrapHelper(((SPItem)this[i]).Clone()));
+                coll.Add(UnwrapHelper(this[i].Clone()));
             }
 
             return new SPItemList(coll, readOnly);

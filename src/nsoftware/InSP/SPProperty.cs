@@ -191,7 +191,7 @@ namespace nsoftware.InSP {
         public object Clone() {
             ObjectList coll = new ObjectList();
             for (int i = 0; i < Count; i++) {
-                coll.Add(UnwrapHelper(((SPProperty)this[i]).Clone()));
+                coll.Add(UnwrapHelper(this[i].Clone()));
             }
 
             return new SPPropertyList(coll, readOnly);

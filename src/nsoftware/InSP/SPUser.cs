@@ -166,8 +166,8 @@ namespace nsoftware.InSP{
     public void Dispose() {
       // Objects that are not IDisposable are just released. Calling Dispose again is harmless, but
       // any property access after Dispose fails because obj is null.
-      if(obj != null && obj is IDisposable) 
-        ((IDisposable) obj).Dispose();
+      if(obj != null && obj is IDisposable)
+                obj.Dispose();
       obj = null;
     }
 
@@ -183,7 +183,7 @@ namespace nsoftware.InSP{
     public string[] GetDescriptiveProps() {
       // Engines that do not describe their properties yield an empty array, never null.
       if (obj is CertStore.IPropertyDescriber)
-        return ((CertStore.IPropertyDescriber)obj).GetDescriptiveProps();
+        return obj.GetDescriptiveProps();
       return new string[0];
     }
 
@@ -191,7 +191,7 @@ namespace nsoftware.InSP{
     public bool GetShouldSerialize() {
       // The default is false when the engine object gives no answer.
       if (obj is CertStore.IPropertyDescriber)
-        return ((CertStore.IPropertyDescriber)obj).GetShouldSerialize();
+        return obj.GetShouldSerialize();
       return false;
     }
 

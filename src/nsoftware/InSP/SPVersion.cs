@@ -148,8 +148,8 @@ namespace nsoftware.InSP{
     public void Dispose() {
       // Only disposable engine objects are disposed. obj is nulled either way, so later property
       // access fails.
-      if(obj != null && obj is IDisposable) 
-        ((IDisposable) obj).Dispose();
+      if(obj != null && obj is IDisposable)
+                obj.Dispose();
       obj = null;
     }
 
@@ -165,7 +165,7 @@ namespace nsoftware.InSP{
     public string[] GetDescriptiveProps() {
       // This returns an empty array rather than null when the engine gives no description.
       if (obj is CertStore.IPropertyDescriber)
-        return ((CertStore.IPropertyDescriber)obj).GetDescriptiveProps();
+        return obj.GetDescriptiveProps();
       return new string[0];
     }
 
@@ -173,7 +173,7 @@ namespace nsoftware.InSP{
     public bool GetShouldSerialize() {
       // The value is false unless the engine object reports otherwise.
       if (obj is CertStore.IPropertyDescriber)
-        return ((CertStore.IPropertyDescriber)obj).GetShouldSerialize();
+        return obj.GetShouldSerialize();
       return false;
     }
 

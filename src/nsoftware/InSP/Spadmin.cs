@@ -16,7 +16,7 @@ namespace nsoftware.InSP {
     /// license-context branch in the constructor is not taken.
     /// </summary>
     private static object GetHttpContextBase() {
-      return (object) null;
+      return null;
     }
 
     /// <summary>
@@ -59,7 +59,7 @@ namespace nsoftware.InSP {
         obj.SetPassword("");
         obj.SetScope(0);
         obj.SetTimeout(60);
-        ((CertStore.IConnectionSettings2) obj).SetServerUrl("");
+                obj.SetServerUrl("");
         obj.SetUsername("");
       } catch (CertStore.CertException) {}
 
@@ -727,7 +727,7 @@ namespace nsoftware.InSP {
         try {
           // The stored integer is cast straight to the enum, so a value with no named member comes
           // back unnamed rather than causing an error.
-          return (SpadminAuthSchemes) ((CertStore.HttpRequestClient) obj).GetAuthScheme();
+          return (SpadminAuthSchemes)obj.GetAuthScheme();
         }
         catch (CertException ex) {
           throw new InSPSpadminException(ex);
@@ -773,7 +773,7 @@ namespace nsoftware.InSP {
     public string Password {
       get {
         try {
-          return ((CertStore.IConnectionSettings2) obj).GetPassword();
+          return obj.GetPassword();
         }
         catch (CertException ex) {
           throw new InSPSpadminException(ex);
@@ -851,7 +851,7 @@ namespace nsoftware.InSP {
     public string URL {
       get {
         try {
-          return ((CertStore.IConnectionSettings2) obj).GetServerUrl();
+          return obj.GetServerUrl();
         }
         catch (CertException ex) {
           throw new InSPSpadminException(ex);
@@ -859,7 +859,7 @@ namespace nsoftware.InSP {
       }
       set {
         try {
-          ((CertStore.IConnectionSettings2) obj).SetServerUrl(value);
+                    obj.SetServerUrl(value);
         }
         catch (CertException ex) {
           throw new InSPSpadminException(ex);
@@ -877,7 +877,7 @@ namespace nsoftware.InSP {
     public string User {
       get {
         try {
-          return ((CertStore.IConnectionSettings2) obj).GetUsername();
+          return obj.GetUsername();
         }
         catch (CertException ex) {
           throw new InSPSpadminException(ex);
@@ -1002,7 +1002,7 @@ namespace nsoftware.InSP {
         try {
           // Any other configuration string is passed to the manager unchanged, and its
           // CertException is rethrown as InSPSpadminException.
-          return ((CertStore.IConfigSource) obj).Config(configurationString);
+          return obj.Config(configurationString);
         }
         catch (CertException ex) {
           throw new InSPSpadminException(ex);
@@ -1237,7 +1237,7 @@ namespace nsoftware.InSP {
         rtk_pass = true;
       }
       try {
-        ((CertStore.IConnectionSettings2) obj).InitializeEndpoints();
+                obj.InitializeEndpoints();
       }
       catch (CertException ex) {
         throw new InSPSpadminException(ex);

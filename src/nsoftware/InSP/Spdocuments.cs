@@ -84,10 +84,10 @@ namespace nsoftware.InSP {
 				obj.SetAuthScheme(4);
 				obj.SetLibrary("");
 				obj.SetRemoteFilename("");
-				((CertStore.IConnectionSettings2) obj).SetPassword("");
+                obj.SetPassword("");
 				obj.SetTimeout(60);
-				((CertStore.IConnectionSettings2) obj).SetServerUrl("");
-				((CertStore.IConnectionSettings2) obj).SetUsername("");
+                obj.SetServerUrl("");
+                obj.SetUsername("");
 			}
 			catch (CertStore.CertException) {}
 			// rtk_pass records that licensing has already succeeded. The public methods check it
@@ -429,7 +429,7 @@ namespace nsoftware.InSP {
 		[Description("The authentication scheme to be used while authenticating with the server.")]
 		public SpdocumentsAuthSchemes AuthScheme { 
 			get {
-				try { return (SpdocumentsAuthSchemes) ((CertStore.HttpRequestClient) obj).GetAuthScheme(); }
+				try { return (SpdocumentsAuthSchemes)obj.GetAuthScheme(); }
 				catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
 			}
 			set {
@@ -508,11 +508,11 @@ namespace nsoftware.InSP {
 		[Browsable(true)]
 		public string Password { 
 			get {
-				try { return ((CertStore.IConnectionSettings2) obj).GetPassword(); }
+				try { return obj.GetPassword(); }
 				catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
 			}
 			set {
-				try { ((CertStore.IConnectionSettings2) obj).SetPassword(value); }
+				try { obj.SetPassword(value); }
 				catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
 			}
 		}
@@ -546,11 +546,11 @@ namespace nsoftware.InSP {
 		[Browsable(true)]
 		public string URL { 
 			get {
-				try { return ((CertStore.IConnectionSettings2) obj).GetServerUrl(); }
+				try { return obj.GetServerUrl(); }
 				catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
 			}
 			set {
-				try { ((CertStore.IConnectionSettings2) obj).SetServerUrl(value); }
+				try { obj.SetServerUrl(value); }
 				catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
 			}
 		}
@@ -565,11 +565,11 @@ namespace nsoftware.InSP {
 		[DefaultValue("")]
 		public string User { 
 			get {
-				try { return ((CertStore.IConnectionSettings2) obj).GetUsername(); }
+				try { return obj.GetUsername(); }
 				catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
 			}
 			set {
-				try { ((CertStore.IConnectionSettings2) obj).SetUsername(value); }
+				try { obj.SetUsername(value); }
 				catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
 			}
 		}
@@ -640,7 +640,7 @@ namespace nsoftware.InSP {
 			if (configurationString == "NodeID") { return CertStore.ComponentInfo.GetNodeId(); }
 			// Every other setting is handed to the client as-is. Its CertException is rewrapped
 			// like all other errors of this component.
-			try { return ((CertStore.IConfigSource) obj).Config(configurationString); }
+			try { return obj.Config(configurationString); }
 			catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
 		}
 
@@ -812,7 +812,7 @@ namespace nsoftware.InSP {
 		{
 			if (!rtk_pass) { CertStore.LicenseHelper.ValidateRuntimeKey(10, typeof(nsoftware.InSP.Spdocuments), rtk); rtk_pass = true;
 		}
-			try { return ((CertStore.IConnectionSettings2) obj).RunOperation(URL, requestData, otherHeaders); }
+			try { return obj.RunOperation(URL, requestData, otherHeaders); }
 			catch(CertStore.CertException ex) { throw new nsoftware.InSP.InSPSpdocumentsException(ex); }
 		}
 

@@ -62,11 +62,11 @@ private static object GetHttpContext() {
 				obj.SetNextPage("");
 				obj.SetListName("");
 				obj.SetRawRequest("");
-				((IConnectionSettings2)obj).SetPassword("");
+                obj.SetPassword("");
 				obj.SetQuery("");
 				obj.SetTimeout(60);
-				((IConnectionSettings2)obj).SetServerUrl("");
-				((IConnectionSettings2)obj).SetUsername("");
+                obj.SetServerUrl("");
+                obj.SetUsername("");
 			} catch (CertException) {}
 
 			// When this check passes, no runtime key or license validation is done and every
@@ -500,7 +500,7 @@ static readonly object licenseManagerLock = new object();
 		public SplistAuthSchemes AuthScheme {
 			get {
 				try {
-					return (SplistAuthSchemes) ((HttpRequestClient)obj).GetAuthScheme();
+					return (SplistAuthSchemes)obj.GetAuthScheme();
 				} catch (CertException ex) {
 					throw new InSPSplistException(ex);
 				}
@@ -581,12 +581,12 @@ static readonly object licenseManagerLock = new object();
 		public string Password {
 			get {
 				try {
-					return ((IConnectionSettings2)obj).GetPassword();
+					return obj.GetPassword();
 				} catch (CertException ex) {
 					throw new InSPSplistException(ex);
 				}
 			}
-		set { try { ((IConnectionSettings2)obj).SetPassword(value); } catch (CertException ex) { throw new InSPSplistException(ex); } }
+		set { try { obj.SetPassword(value); } catch (CertException ex) { throw new InSPSplistException(ex); } }
 		}
 
 		/// <summary>The query to be used while listing the list items.</summary>
@@ -630,12 +630,12 @@ static readonly object licenseManagerLock = new object();
 		public string URL {
 			get {
 				try {
-					return ((IConnectionSettings2)obj).GetServerUrl();
+					return obj.GetServerUrl();
 				} catch (CertException ex) {
 					throw new InSPSplistException(ex);
 				}
 			}
-		set { try { ((IConnectionSettings2)obj).SetServerUrl(value); } catch (CertException ex) { throw new InSPSplistException(ex); } }
+		set { try { obj.SetServerUrl(value); } catch (CertException ex) { throw new InSPSplistException(ex); } }
 		}
 
 		/// <summary>The user account to use for authentication.</summary>
@@ -646,12 +646,12 @@ static readonly object licenseManagerLock = new object();
 		public string User {
 			get {
 				try {
-					return ((IConnectionSettings2)obj).GetUsername();
+					return obj.GetUsername();
 				} catch (CertException ex) {
 					throw new InSPSplistException(ex);
 				}
 			}
-		set { try { ((IConnectionSettings2)obj).SetUsername(value); } catch (CertException ex) { throw new InSPSplistException(ex); } }
+		set { try { obj.SetUsername(value); } catch (CertException ex) { throw new InSPSplistException(ex); } }
 		}
 
 		/// <summary>Adds an attachment to an item.</summary>
@@ -683,7 +683,7 @@ static readonly object licenseManagerLock = new object();
 			// NodeID is answered locally and never reaches the underlying client.
 			if (configurationString == "NodeID") return ComponentInfo.GetNodeId();
 			try {
-				return ((IConfigSource)obj).Config(configurationString);
+				return obj.Config(configurationString);
 			} catch (CertException e) {
 				throw new InSPSplistException(e);
 			}

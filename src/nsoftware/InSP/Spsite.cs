@@ -54,9 +54,9 @@ namespace nsoftware.InSP {
 		/// </summary>
 		private static object GetHttpContext() { try { return GetHttpContextBase(); } catch { return null; } }
         
-        public Spsite() : this((System.ComponentModel.IContainer)null, null) {  }
+        public Spsite() : this(null, null) {  }
 
-        public Spsite(String rtk) : this((System.ComponentModel.IContainer)null, rtk) { }
+        public Spsite(String rtk) : this(null, rtk) { }
 
         public Spsite(System.ComponentModel.IContainer container) : this (container, null) { }
 
@@ -81,10 +81,10 @@ namespace nsoftware.InSP {
                 // Password, URL and User, or the designer will serialize values it considers
                 // changed.
                 obj.SetAuthScheme((Int32)SpsiteAuthSchemes.authNtlm);
-                ((IConnectionSettings2)obj).SetPassword("");
+                obj.SetPassword("");
                 obj.SetTimeout(60);
-                ((IConnectionSettings2)obj).SetServerUrl("");
-                ((IConnectionSettings2)obj).SetUsername("");
+                obj.SetServerUrl("");
+                obj.SetUsername("");
             } catch (CertException) { }
 
             
@@ -373,11 +373,11 @@ namespace nsoftware.InSP {
 				SpsiteColumnEventArgs e = new SpsiteColumnEventArgs();
 				e.Charset = obj.GetCharset();
 				
-				e._ColumnType = (String)(columnType);
-				e._Name = (String)(name);
-				e._DisplayName = (String)(displayName);
-				e._IsRequired = (Boolean)(isRequired);
-				e._ColumnName = (String)(columnName);
+				e._ColumnType = columnType;
+				e._Name = name;
+				e._DisplayName = displayName;
+				e._IsRequired = isRequired;
+				e._ColumnName = columnName;
 				
 				try {
 					// Marshalled path. The shared lock is held for the whole call, so events from
@@ -406,8 +406,8 @@ namespace nsoftware.InSP {
 					CertException exception = new CertException(_ex, -1, "External application error: " + _ex.Message);
 					if (onError != null) {
 						SpsiteErrorEventArgs e1 = new SpsiteErrorEventArgs();
-						e1._ErrorCode = (int)exception.GetErrorCode();
-						e1._Description = (string)exception.GetErrorMessage();
+						e1._ErrorCode = exception.GetErrorCode();
+						e1._Description = exception.GetErrorMessage();
 						onError(this, e1);
 					}
 					obj.ReportError(exception);
@@ -425,11 +425,11 @@ namespace nsoftware.InSP {
 				SpsiteContentTypeEventArgs e = new SpsiteContentTypeEventArgs();
 				e.Charset = obj.GetCharset();
 				
-				e._Id = (String)(id);
-				e._Name = (String)(name);
-				e._Group = (String)(group);
-				e._Description = (String)(description);
-				e._Version = (String)(version);
+				e._Id = id;
+				e._Name = name;
+				e._Group = group;
+				e._Description = description;
+				e._Version = version;
 				
 				try {
 					if (invoker != null && invoker.InvokeRequired) {
@@ -450,8 +450,8 @@ namespace nsoftware.InSP {
 					CertException exception = new CertException(_ex, -1, "External application error: " + _ex.Message);
 					if (onError != null) {
 						SpsiteErrorEventArgs e1 = new SpsiteErrorEventArgs();
-						e1._ErrorCode = (int)exception.GetErrorCode();
-						e1._Description = (string)exception.GetErrorMessage();
+						e1._ErrorCode = exception.GetErrorCode();
+						e1._Description = exception.GetErrorMessage();
 						onError(this, e1);
 					}
 					obj.ReportError(exception);
@@ -469,11 +469,11 @@ namespace nsoftware.InSP {
 				SpsiteDocumentLibraryEventArgs e = new SpsiteDocumentLibraryEventArgs();
 				e.Charset = obj.GetCharset();
 				
-				e._Title = (String)(title);
-				e._Description = (String)(description);
-				e._Created = (String)(created);
-				e._Modified = (String)(modified);
-				e._ItemCount = (Int32)(itemCount);
+				e._Title = title;
+				e._Description = description;
+				e._Created = created;
+				e._Modified = modified;
+				e._ItemCount = itemCount;
 				
 				try {
 					if (invoker != null && invoker.InvokeRequired) {
@@ -494,8 +494,8 @@ namespace nsoftware.InSP {
 					CertException exception = new CertException(_ex, -1, "External application error: " + _ex.Message);
 					if (onError != null) {
 						SpsiteErrorEventArgs e1 = new SpsiteErrorEventArgs();
-						e1._ErrorCode = (int)exception.GetErrorCode();
-						e1._Description = (string)exception.GetErrorMessage();
+						e1._ErrorCode = exception.GetErrorCode();
+						e1._Description = exception.GetErrorMessage();
 						onError(this, e1);
 					}
 					obj.ReportError(exception);
@@ -513,8 +513,8 @@ namespace nsoftware.InSP {
 				SpsiteErrorEventArgs e = new SpsiteErrorEventArgs();
 				e.Charset = obj.GetCharset();
 				
-				e._ErrorCode = (Int32)(errorCode);
-				e._Description = (String)(description);
+				e._ErrorCode = errorCode;
+				e._Description = description;
 				
 				try {
 					if (invoker != null && invoker.InvokeRequired) {
@@ -550,15 +550,15 @@ namespace nsoftware.InSP {
 				SpsiteListEventArgs e = new SpsiteListEventArgs();
 				e.Charset = obj.GetCharset();
 				
-				e._Id = (String)(id);
-				e._ListType = (Int32)(listType);
-				e._ListBaseType = (Int32)(listBaseType);
-				e._Title = (String)(title);
-				e._Description = (String)(description);
-				e._Created = (String)(created);
-				e._Modified = (String)(modified);
-				e._ItemCount = (Int32)(itemCount);
-				e._ViewURL = (String)(viewURL);
+				e._Id = id;
+				e._ListType = listType;
+				e._ListBaseType = listBaseType;
+				e._Title = title;
+				e._Description = description;
+				e._Created = created;
+				e._Modified = modified;
+				e._ItemCount = itemCount;
+				e._ViewURL = viewURL;
 				
 				try {
 					if (invoker != null && invoker.InvokeRequired) {
@@ -579,8 +579,8 @@ namespace nsoftware.InSP {
 					CertException exception = new CertException(_ex, -1, "External application error: " + _ex.Message);
 					if (onError != null) {
 						SpsiteErrorEventArgs e1 = new SpsiteErrorEventArgs();
-						e1._ErrorCode = (int)exception.GetErrorCode();
-						e1._Description = (string)exception.GetErrorMessage();
+						e1._ErrorCode = exception.GetErrorCode();
+						e1._Description = exception.GetErrorMessage();
 						onError(this, e1);
 					}
 					obj.ReportError(exception);
@@ -598,10 +598,10 @@ namespace nsoftware.InSP {
 				SpsiteSSLServerAuthenticationEventArgs e = new SpsiteSSLServerAuthenticationEventArgs();
 				e.Charset = obj.GetCharset();
 				
-				e._CertEncodedB = (Byte[])(certEncoded);
-				e._CertSubject = (String)(certSubject);
-				e._CertIssuer = (String)(certIssuer);
-				e._Status = (String)(status);
+				e._CertEncodedB = certEncoded;
+				e._CertSubject = certSubject;
+				e._CertIssuer = certIssuer;
+				e._Status = status;
 				e._Accept = accept[0];
 				
 				try {
@@ -623,8 +623,8 @@ namespace nsoftware.InSP {
 					CertException exception = new CertException(_ex, -1, "External application error: " + _ex.Message);
 					if (onError != null) {
 						SpsiteErrorEventArgs e1 = new SpsiteErrorEventArgs();
-						e1._ErrorCode = (int)exception.GetErrorCode();
-						e1._Description = (string)exception.GetErrorMessage();
+						e1._ErrorCode = exception.GetErrorCode();
+						e1._Description = exception.GetErrorMessage();
 						onError(this, e1);
 					}
 					obj.ReportError(exception);
@@ -643,7 +643,7 @@ namespace nsoftware.InSP {
 				SpsiteSSLStatusEventArgs e = new SpsiteSSLStatusEventArgs();
 				e.Charset = obj.GetCharset();
 				
-				e._Message = (String)(message);
+				e._Message = message;
 				
 				try {
 					if (invoker != null && invoker.InvokeRequired) {
@@ -664,8 +664,8 @@ namespace nsoftware.InSP {
 					CertException exception = new CertException(_ex, -1, "External application error: " + _ex.Message);
 					if (onError != null) {
 						SpsiteErrorEventArgs e1 = new SpsiteErrorEventArgs();
-						e1._ErrorCode = (int)exception.GetErrorCode();
-						e1._Description = (string)exception.GetErrorMessage();
+						e1._ErrorCode = exception.GetErrorCode();
+						e1._Description = exception.GetErrorMessage();
 						onError(this, e1);
 					}
 					obj.ReportError(exception);
@@ -683,8 +683,8 @@ namespace nsoftware.InSP {
 				SpsiteSubSiteEventArgs e = new SpsiteSubSiteEventArgs();
 				e.Charset = obj.GetCharset();
 				
-				e._Title = (String)(title);
-				e._URL = (String)(URL);
+				e._Title = title;
+				e._URL = URL;
 				
 				try {
 					if (invoker != null && invoker.InvokeRequired) {
@@ -705,8 +705,8 @@ namespace nsoftware.InSP {
 					CertException exception = new CertException(_ex, -1, "External application error: " + _ex.Message);
 					if (onError != null) {
 						SpsiteErrorEventArgs e1 = new SpsiteErrorEventArgs();
-						e1._ErrorCode = (int)exception.GetErrorCode();
-						e1._Description = (string)exception.GetErrorMessage();
+						e1._ErrorCode = exception.GetErrorCode();
+						e1._Description = exception.GetErrorMessage();
 						onError(this, e1);
 					}
 					obj.ReportError(exception);
@@ -724,10 +724,10 @@ namespace nsoftware.InSP {
 				SpsiteTemplateEventArgs e = new SpsiteTemplateEventArgs();
 				e.Charset = obj.GetCharset();
 				
-				e._Name = (String)(name);
-				e._DisplayName = (String)(displayName);
-				e._TemplateId = (String)(templateId);
-				e._Description = (String)(description);
+				e._Name = name;
+				e._DisplayName = displayName;
+				e._TemplateId = templateId;
+				e._Description = description;
 				
 				try {
 					if (invoker != null && invoker.InvokeRequired) {
@@ -748,8 +748,8 @@ namespace nsoftware.InSP {
 					CertException exception = new CertException(_ex, -1, "External application error: " + _ex.Message);
 					if (onError != null) {
 						SpsiteErrorEventArgs e1 = new SpsiteErrorEventArgs();
-						e1._ErrorCode = (int)exception.GetErrorCode();
-						e1._Description = (string)exception.GetErrorMessage();
+						e1._ErrorCode = exception.GetErrorCode();
+						e1._Description = exception.GetErrorMessage();
 						onError(this, e1);
 					}
 					obj.ReportError(exception);
@@ -807,7 +807,7 @@ namespace nsoftware.InSP {
             try {
 			// Null is passed on as null. Otherwise the wrapped settings object is unwrapped and
 			// handed to the client.
-			obj.SetFirewall((value != null) ? (FirewallSettings)value.Unwrap() : null);
+			obj.SetFirewall((value != null) ? value.Unwrap() : null);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -838,7 +838,7 @@ namespace nsoftware.InSP {
           }
           set {
             try {
-			obj.SetProxySettings((value != null) ? (ProxySettings)value.Unwrap() : null);
+			obj.SetProxySettings((value != null) ? value.Unwrap() : null);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -870,7 +870,7 @@ namespace nsoftware.InSP {
             try {
 			// Null is passed on to the client. The shown code does not reveal whether the client
 			// then stops the unconditional accept.
-			obj.SetSslAcceptServerCert((value != null) ? (CertificateData)value.Unwrap() : null);
+			obj.SetSslAcceptServerCert((value != null) ? value.Unwrap() : null);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -900,7 +900,7 @@ namespace nsoftware.InSP {
           }
           set {
             try {
-			obj.SetSslCert((value != null) ? (CertificateData)value.Unwrap() : null);
+			obj.SetSslCert((value != null) ? value.Unwrap() : null);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -937,7 +937,7 @@ namespace nsoftware.InSP {
           public SpsiteAuthSchemes AuthScheme {
           get {
             try {
-			return (SpsiteAuthSchemes)((HttpRequestClient)obj).GetAuthScheme();
+			return (SpsiteAuthSchemes)obj.GetAuthScheme();
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -976,14 +976,14 @@ namespace nsoftware.InSP {
           public string Password {
           get {
             try {
-			return ((IConnectionSettings2)obj).GetPassword();
+			return obj.GetPassword();
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
           }
           set {
             try {
-			((IConnectionSettings2)obj).SetPassword((string)value);
+                    obj.SetPassword(value);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -1004,7 +1004,7 @@ namespace nsoftware.InSP {
 			}
 			set {
 				try {
-					obj.SetTimeout((int)value);
+					obj.SetTimeout(value);
 				} catch(CertException _ex) {
 					throw new InSPSpsiteException(_ex);
 				}
@@ -1019,14 +1019,14 @@ namespace nsoftware.InSP {
           public string URL {
           get {
             try {
-			return ((IConnectionSettings2)obj).GetServerUrl();
+			return obj.GetServerUrl();
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
           }
           set {
             try {
-			((IConnectionSettings2)obj).SetServerUrl((string)value);
+                    obj.SetServerUrl(value);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -1040,14 +1040,14 @@ namespace nsoftware.InSP {
           public string User {
           get {
             try {
-			return ((IConnectionSettings2)obj).GetUsername();
+			return obj.GetUsername();
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
           }
           set {
             try {
-			((IConnectionSettings2)obj).SetUsername((string)value);
+                    obj.SetUsername(value);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -1067,7 +1067,7 @@ namespace nsoftware.InSP {
             }
             try {
 			// Returns the value the client produces for the new content type.
-			return obj.CreateContentType((string)contentType, (string)parentContentTypeId);
+			return obj.CreateContentType(contentType, parentContentTypeId);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -1080,7 +1080,7 @@ namespace nsoftware.InSP {
                 rtk_pass = true;
             }
             try {
-			obj.ApplyContentTypeToList((string)contentTypeId, (string)listName);
+			obj.ApplyContentTypeToList(contentTypeId, listName);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -1093,7 +1093,7 @@ namespace nsoftware.InSP {
                 rtk_pass = true;
             }
             try {
-			obj.AddList((string)documentLibrary, (int)listType);
+			obj.AddList(documentLibrary, listType);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -1106,7 +1106,7 @@ namespace nsoftware.InSP {
                 rtk_pass = true;
             }
             try {
-			obj.AddListWithDescription((string)list, (string)description, (int)listType);
+			obj.AddListWithDescription(list, description, listType);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -1121,10 +1121,10 @@ namespace nsoftware.InSP {
             // "NodeID" is answered locally and never reaches the client. Every other setting goes
             // to the client's configuration parser.
             if (configurationString == "NodeID") {
-			return (String)ComponentInfo.GetNodeId();
+			return ComponentInfo.GetNodeId();
             }
             try {
-			return ((IConfigSource)obj).Config((string)configurationString);
+			return obj.Config(configurationString);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -1137,7 +1137,7 @@ namespace nsoftware.InSP {
                 rtk_pass = true;
             }
             try {
-			obj.DeleteContentType((string)contentTypeId);
+			obj.DeleteContentType(contentTypeId);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -1150,7 +1150,7 @@ namespace nsoftware.InSP {
                 rtk_pass = true;
             }
             try {
-			obj.DeleteContentTypeFromList((string)contentTypeId, (string)listName);
+			obj.DeleteContentTypeFromList(contentTypeId, listName);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -1163,7 +1163,7 @@ namespace nsoftware.InSP {
                 rtk_pass = true;
             }
             try {
-			obj.DeleteList((string)list);
+			obj.DeleteList(list);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -1180,7 +1180,7 @@ namespace nsoftware.InSP {
                 rtk_pass = true;
             }
             try {
-			obj.GetContentType((string)contentTypeId);
+			obj.GetContentType(contentTypeId);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -1193,7 +1193,7 @@ namespace nsoftware.InSP {
                 rtk_pass = true;
             }
             try {
-			obj.GetList((string)list);
+			obj.GetList(list);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -1206,7 +1206,7 @@ namespace nsoftware.InSP {
                 rtk_pass = true;
             }
             try {
-			obj.GetListContentType((string)listName, (string)contentTypeId);
+			obj.GetListContentType(listName, contentTypeId);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -1236,7 +1236,7 @@ namespace nsoftware.InSP {
                 rtk_pass = true;
             }
             try {
-			return obj.ExtractResponse((string)xpath);
+			return obj.ExtractResponse(xpath);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -1304,7 +1304,7 @@ namespace nsoftware.InSP {
                 rtk_pass = true;
             }
             try {
-			obj.GetListContentTypes((string)listName);
+			obj.GetListContentTypes(listName);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -1360,7 +1360,7 @@ namespace nsoftware.InSP {
                 rtk_pass = true;
             }
             try {
-			((IConnectionSettings2)obj).InitializeEndpoints();
+                obj.InitializeEndpoints();
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -1377,7 +1377,7 @@ namespace nsoftware.InSP {
                 rtk_pass = true;
             }
             try {
-			return obj.RunOperation((string)URL, (string)requestData, (string)otherHeaders);
+			return obj.RunOperation(URL, requestData, otherHeaders);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -1403,7 +1403,7 @@ namespace nsoftware.InSP {
                 rtk_pass = true;
             }
             try {
-			obj.UpdateContentType((string)contentTypeId);
+			obj.UpdateContentType(contentTypeId);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -1420,7 +1420,7 @@ namespace nsoftware.InSP {
                 rtk_pass = true;
             }
             try {
-			obj.UpdateListProperty((string)list, (string)propertyName, (string)propertyValue);
+			obj.UpdateListProperty(list, propertyName, propertyValue);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -1437,7 +1437,7 @@ namespace nsoftware.InSP {
                 rtk_pass = true;
             }
             try {
-			obj.UpdateList((string)list);
+			obj.UpdateList(list);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}
@@ -1450,7 +1450,7 @@ namespace nsoftware.InSP {
                 rtk_pass = true;
             }
             try {
-			obj.UpdateContentTypeInList((string)listName, (string)contentTypeId, (bool)addToView);
+			obj.UpdateContentTypeInList(listName, contentTypeId, addToView);
         } catch(CertException _ex) {
 				throw new InSPSpsiteException(_ex);
 			}

@@ -78,10 +78,10 @@ namespace nsoftware.InSP {
       // Password, Timeout (60), URL and User, so that designer serialization and Reset stay
       // consistent.
       this.obj.SetAuthScheme(4);
-      ((IConnectionSettings2)this.obj).SetPassword("");
+                obj.SetPassword("");
       this.obj.SetTimeout(60);
-      ((IConnectionSettings2)this.obj).SetServerUrl("");
-      ((IConnectionSettings2)this.obj).SetUsername("");
+                obj.SetServerUrl("");
+                obj.SetUsername("");
     } catch (CertException) {}
     // License checks are tried in order: the configuration source, then an explicit runtime key,
     // then a runtime license context, then normal LicenseManager validation. The first one that
@@ -550,7 +550,7 @@ namespace nsoftware.InSP {
   public SpviewAuthSchemes AuthScheme {
     get { 
       try {
-        return (SpviewAuthSchemes) ((HttpRequestClient)obj).GetAuthScheme();
+        return (SpviewAuthSchemes)obj.GetAuthScheme();
       }
       catch (CertException e) { throw new InSPSpviewException(e); }
     }
@@ -640,13 +640,13 @@ namespace nsoftware.InSP {
   public string Password {
     get { 
       try {
-        return ((IConnectionSettings2)obj).GetPassword();
+        return obj.GetPassword();
       }
       catch (CertException e) { throw new InSPSpviewException(e); }
     }
     set { 
       try {
-        ((IConnectionSettings2)obj).SetPassword(value);
+                    obj.SetPassword(value);
       }
       catch (CertException e) { throw new InSPSpviewException(e); }
     }
@@ -686,13 +686,13 @@ namespace nsoftware.InSP {
   public string URL {
     get { 
       try {
-        return ((IConnectionSettings2)obj).GetServerUrl();
+        return obj.GetServerUrl();
       }
       catch (CertException e) { throw new InSPSpviewException(e); }
     }
     set { 
       try {
-        ((IConnectionSettings2)obj).SetServerUrl(value);
+                    obj.SetServerUrl(value);
       }
       catch (CertException e) { throw new InSPSpviewException(e); }
     }
@@ -709,13 +709,13 @@ namespace nsoftware.InSP {
   public string User {
     get { 
       try {
-        return ((IConnectionSettings2)obj).GetUsername();
+        return obj.GetUsername();
       }
       catch (CertException e) { throw new InSPSpviewException(e); }
     }
     set { 
       try {
-        ((IConnectionSettings2)obj).SetUsername(value);
+                    obj.SetUsername(value);
       }
       catch (CertException e) { throw new InSPSpviewException(e); }
     }
@@ -925,7 +925,7 @@ namespace nsoftware.InSP {
     try {
       // Every other configuration string is passed to obj. A CertException there is rethrown like
       // the other members.
-      return ((IConfigSource)obj).Config(configurationString);
+      return obj.Config(configurationString);
     }
     catch (CertException e) { throw new InSPSpviewException(e); }
   }

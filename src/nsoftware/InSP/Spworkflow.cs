@@ -48,10 +48,10 @@ namespace nsoftware.InSP {
 				obj.SetAuthScheme((int) SpworkflowAuthSchemes.authNtlm);
 				obj.SetAssociationData("");
 				obj.SetServiceUrl("");
-				((IConnectionSettings2)obj).SetPassword("");
+                obj.SetPassword("");
 				obj.SetTimeout(60);
-				((IConnectionSettings2)obj).SetServerUrl("");
-				((IConnectionSettings2)obj).SetUsername("");
+                obj.SetServerUrl("");
+                obj.SetUsername("");
 			} catch (CertException) {}
 
 			if (IConfigSource.IsLicenseVerified()) {
@@ -342,7 +342,7 @@ LicenseManager.CurrentContext.UsageMode == LicenseUsageMode.Runtime) {
 		public SpworkflowAuthSchemes AuthScheme {
 			get {
 				try {
-					return (SpworkflowAuthSchemes) ((HttpRequestClient)obj).GetAuthScheme();
+					return (SpworkflowAuthSchemes)obj.GetAuthScheme();
 				} catch (CertException ex) {
 					throw new InSPSpworkflowException(ex);
 				}
@@ -374,12 +374,12 @@ LicenseManager.CurrentContext.UsageMode == LicenseUsageMode.Runtime) {
 		public string Password {
 			get {
 				try {
-					return ((IConnectionSettings2)obj).GetPassword();
+					return obj.GetPassword();
 				} catch (CertException ex) {
 					throw new InSPSpworkflowException(ex);
 				}
 			}
-		set { try { ((IConnectionSettings2)obj).SetPassword(value); } catch (CertException ex) { throw new InSPSpworkflowException(ex); } }
+		set { try { obj.SetPassword(value); } catch (CertException ex) { throw new InSPSpworkflowException(ex); } }
 		}
 
 		/// <summary>The parameters of the selected workflow template, sent by StartWorkflow.</summary>
@@ -555,12 +555,12 @@ LicenseManager.CurrentContext.UsageMode == LicenseUsageMode.Runtime) {
 		public string URL {
 			get {
 				try {
-					return ((IConnectionSettings2)obj).GetServerUrl();
+					return obj.GetServerUrl();
 				} catch (CertException ex) {
 					throw new InSPSpworkflowException(ex);
 				}
 			}
-		set { try { ((IConnectionSettings2)obj).SetServerUrl(value); } catch (CertException ex) { throw new InSPSpworkflowException(ex); } }
+		set { try { obj.SetServerUrl(value); } catch (CertException ex) { throw new InSPSpworkflowException(ex); } }
 		}
 
 		/// <summary>The user account to use for authentication.</summary>
@@ -571,12 +571,12 @@ LicenseManager.CurrentContext.UsageMode == LicenseUsageMode.Runtime) {
 		public string User {
 			get {
 				try {
-					return ((IConnectionSettings2)obj).GetUsername();
+					return obj.GetUsername();
 				} catch (CertException ex) {
 					throw new InSPSpworkflowException(ex);
 				}
 			}
-		set { try { ((IConnectionSettings2)obj).SetUsername(value); } catch (CertException ex) { throw new InSPSpworkflowException(ex); } }
+		set { try { obj.SetUsername(value); } catch (CertException ex) { throw new InSPSpworkflowException(ex); } }
 		}
 
 		/// <summary>The workflow parameters as XML, sent by StartWorkflow when Parameters is empty.</summary>
@@ -609,7 +609,7 @@ LicenseManager.CurrentContext.UsageMode == LicenseUsageMode.Runtime) {
 			if (!rtk_pass) { LicenseHelper.ValidateRuntimeKey(15, typeof(Spworkflow), rtk); rtk_pass = true; }
 			if (configurationString == "NodeID") return ComponentInfo.GetNodeId();
 			try {
-				return ((IConfigSource)obj).Config(configurationString);
+				return obj.Config(configurationString);
 			} catch (CertException e) {
 				throw new InSPSpworkflowException(e);
 			}
