@@ -539,7 +539,7 @@ namespace CertStore
             request.P("Transfer-Encoding: chunked" + IConfigSource.kd);
           else
           {
-            long length = (long)(uploadData.Length + base.NJ());
+            long length = uploadData.Length + base.NJ();
             request.P("Content-Length: " + length + IConfigSource.kd);
           }
         }
@@ -728,7 +728,7 @@ namespace CertStore
 
         try
         {
-          Stream source = (Stream)k;
+          Stream source = k;
           bool closeSource = ob;
           string sourceName = "UploadStream";
           if (source == null && uz != null && uz.Length > 0)
@@ -1172,7 +1172,7 @@ namespace CertStore
           {
             string code = ParseStatusCode(statusLine);
             string text = ParseStatusText(statusLine);
-            RaiseStatusLine(GetHttpVersion(), (int)System.Convert.ToInt32(code, 10), text);
+            RaiseStatusLine(GetHttpVersion(), System.Convert.ToInt32(code, 10), text);
           }
           catch (System.FormatException)
           {
@@ -1736,7 +1736,7 @@ namespace CertStore
               // packet belong to the body; the rest is left uncounted.
               if (transferEncoding == 3 || transferEncoding == 1)
               {
-                count = (int)Math.Min((long)count, remainingLength);
+                count = (int)Math.Min(count, remainingLength);
                 remainingLength -= count;
               }
 
@@ -2040,7 +2040,7 @@ namespace CertStore
               // scheme check fails.
               ParseUrl(redirectLocation, scheme, host, path, user, pass, port, true);
 
-              follow = CertUtil.W(urlScheme, (string)scheme[0]);
+              follow = CertUtil.W(urlScheme, scheme[0]);
             }
             break;
           default:
@@ -2057,7 +2057,7 @@ namespace CertStore
             RaiseRedirectCheck(redirectLocation, proceed);
             if (proceed[0])
             {
-              ReportError((CertException)null);
+              ReportError(null);
               ApplyUrl(redirectLocation, true); // connect to new url
             }
             return proceed[0];
@@ -2065,8 +2065,8 @@ namespace CertStore
           else
           {
             // Once the redirect budget is spent, the 3xx error is replaced with error 310.
-            ReportError((CertException)null);
-            ReportError((CertException)new CertException(310, ("There were too many redirects.")));
+            ReportError(null);
+            ReportError(new CertException(310, ("There were too many redirects.")));
           }
         }
 
@@ -2102,7 +2102,7 @@ namespace CertStore
               // Digest is retried once; a second 401 means the credentials were refused.
               if (authAttempts == 0) // try again with same credentials
               {
-                ReportError((CertException)null);
+                ReportError(null);
               }
             }
             break;
@@ -2117,7 +2117,7 @@ namespace CertStore
                 // token came back, which means they were refused.
                 if (!(ProxySettings.V.Length != 0 && ntlmChallenge.Length == 0))
                 {
-                  ReportError((CertException)null);
+                  ReportError(null);
                 }
                 HeaderEntry connection = xm.d(Headers, "Proxy-Connection");
                 // A proxy that says it will close the connection forces a reconnect before the
@@ -2128,7 +2128,7 @@ namespace CertStore
               {
                 if (!(authorization.Length != 0 && ntlmChallenge.Length == 0))
                 {
-                  ReportError((CertException)null);
+                  ReportError(null);
                   closeConnection[0] = false;
                 }
               }
@@ -2400,8 +2400,8 @@ namespace CertStore
         ParseUrl(url, scheme, host, path, user, pass, port, isRedirect);
 
         urlPath = path[0];
-        if (!(CertUtil.W(urlScheme, (string)scheme[0])
-          && CertUtil.W(urlHost, (string)host[0])
+        if (!(CertUtil.W(urlScheme, scheme[0])
+          && CertUtil.W(urlHost, host[0])
           && urlPort == port[0]))
         {
           G(false, false);
@@ -3462,7 +3462,7 @@ namespace CertStore
       {
         // A cookie that matches one already stored replaces it in place; new cookies past
         // MaxHTTPCookies are dropped but still raised.
-        cookies.T(cookie, (int)(index));
+        cookies.T(cookie, index);
       }
       else if (!(maxCookies != -1 && cookies.d() >= maxCookies))
       {

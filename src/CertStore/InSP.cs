@@ -57,7 +57,7 @@ namespace CertStore {
         // "Café" becomes "Caf". Every request path is built from this ASCII-only form, not from
         // the stored library name.
         if (c <= 128)
-          result = string.Concat((object) result, (object) c);
+          result = string.Concat(result, c);
       }
       return result;
     }
@@ -125,7 +125,7 @@ namespace CertStore {
       // The file is only attached when the upload flag was set by PutDocument, so other commands
       // never send file content.
       if (this.localFile.NJ() > 0 && k == null && this.pendingUpload)
-        ((HttpClientBase) this).NS(this.GetRemoteFilename());
+        this.NS(this.GetRemoteFilename());
       // The flag is cleared after every post, so each attached upload needs a new PutDocument
       // call.
       this.pendingUpload = false;
@@ -185,7 +185,7 @@ namespace CertStore {
       this.CheckLibrary();
       // A folder name that does not pass this check is rejected with 903 before any request is
       // sent.
-      if (((IConfigSource) this).NJ(folder) <= 0)
+      if (this.NJ(folder) <= 0)
         throw new CertException(903, "The folder name you provided was invalid.");
       this.request.Nl();
       this.request.NW("method=create+url-directories%3a5%2e0%2e2%2e6738&urldirs=[[url=");
@@ -269,7 +269,7 @@ namespace CertStore {
       base.ApplyUsername(base.GetUsername());
       base.ApplyPassword(base.GetPassword());
       if (this.e == null)
-        ((HttpClientBase) this).Nl(this.GetRemoteFilename());
+        this.Nl(this.GetRemoteFilename());
       // Without a version URL the library path of the current document is used. With one, that
       // exact version is fetched.
       if (this.versionUrl.NJ() == 0) {
@@ -463,7 +463,7 @@ namespace CertStore {
       basePath.NW("/listitems/rs:data");
       this.SetXPath(basePath.NH());
       // A zero item count skips the metadata read and goes straight to the 909 error.
-      if (((IConfigSource) this).Q(base.GetValue("ItemCount"), "0") != 0) {
+      if (this.Q(base.GetValue("ItemCount"), "0") != 0) {
         basePath.NW("/z:row");
         this.SetXPath(basePath.NH());
         metaInfo.NZ(base.GetValue("ows_MetaInfo"));
@@ -521,7 +521,7 @@ namespace CertStore {
         version.SetTitle(base.GetValue("comments"));
         version.SetCreated(base.GetValue("created"));
         version.SetItemCount(this.ParseInt(base.GetValue("size")));
-        this.versions.Add((object) version);
+        this.versions.Add(version);
         this.RaiseVersion(version.GetTitle(), version.GetDescription(), version.GetCreated(), version.GetItemCount(), version.GetModified(), version.GetDefaultViewUrl());
       }
       this.Y();

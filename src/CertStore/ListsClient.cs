@@ -218,7 +218,7 @@ namespace CertStore {
 			KeyedRowTable listItem = (KeyedRowTable)items.o(idx);
 			for (int i = 0; i < listItem.GetRowCount(); i++) {
 				listItem.SetPosition(i);
-				if (((IConfigSource)this).Q(listItem.GetCurrentKey(), name) == 0) {
+				if (this.Q(listItem.GetCurrentKey(), name) == 0) {
 					return listItem.GetCurrentValue();
 				} //if
 			} //for
@@ -253,7 +253,7 @@ namespace CertStore {
 			base.ApplyPassword(base.GetPassword());
 			tmp = base.e != null;
 			if (!tmp) {
-				((HttpClientBase) this).Nl(GetRawRequest());
+				this.Nl(GetRawRequest());
 			}
 	
 			base.ApplyServerUrl(remoteFile);
@@ -298,7 +298,7 @@ namespace CertStore {
 			KeyedRowTable thisEntry = (KeyedRowTable)items.o(methodCount);
 			for (int fieldCount = 0; fieldCount < thisEntry.GetRowCount(); fieldCount++) {
 				thisEntry.SetPosition(fieldCount);
-				if (((IConfigSource)this).NJ(thisEntry.GetCurrentExtra()) == 0) {
+				if (this.NJ(thisEntry.GetCurrentExtra()) == 0) {
 					TextBuilder itemName = new TextBuilder();
 					TextBuilder itemName2 = new TextBuilder();
 					itemName.NZ(thisEntry.GetCurrentKey());
@@ -379,7 +379,7 @@ namespace CertStore {
 					if (spec.IT("ows_")) {
 						spec.IN(4);
 					}
-					if (((IConfigSource)this).Q(spec.NH(), result.NH()) == 0) {
+					if (this.Q(spec.NH(), result.NH()) == 0) {
 						return true;
 					} //if
 				} // while

@@ -531,7 +531,7 @@ namespace CertStore {
             xml.NW(column.GetServer());
             xml.NW("\" ");
             xml.NW(column.IsCached() ? "ReadOnly=\"TRUE\" " : "");
-            if (((IConfigSource)this).NJ(column.GetTableName()) > 0) {
+            if (this.NJ(column.GetTableName()) > 0) {
               xml.NW("Type=\"");
               xml.NW(column.GetTableName());
               xml.NW("\" ");
@@ -546,7 +546,7 @@ namespace CertStore {
             if (column.IsSecure()) {
               xml.NW("PrimaryKey=\"TRUE\" ");
             }
-            if (((IConfigSource)this).NJ(column.GetDatabase()) > 0) {
+            if (this.NJ(column.GetDatabase()) > 0) {
               xml.NW("DisplayName=\"");
               xml.NW(column.GetDatabase());
               xml.NW("\" ");
@@ -586,7 +586,7 @@ namespace CertStore {
         xpath.NW("]");
         xpath.NW("/Name");
         reader.SetXPath(xpath.NH());
-        if (((IConfigSource)this).Q(reader.GetXText(), propertyName) == 0) {
+        if (this.Q(reader.GetXText(), propertyName) == 0) {
           break;
         }
       }

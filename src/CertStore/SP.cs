@@ -222,7 +222,7 @@ namespace CertStore {
         public ObjectList GetChildren() {
             ObjectList children = new ObjectList(childCount);
             for (NavigatorNode child = this.firstChild; child != null; child = child.next) {
-                children.Add((object)child);
+                children.Add(child);
             }
             return children;
         }
@@ -525,7 +525,7 @@ namespace CertStore {
         }
 
         public void SetXmlValue(string name, string value) {
-            parameters.Add((object)new SoapParameter(name, value));
+            parameters.Add(new SoapParameter(name, value));
         }
 
         public void SetSoapAction(string action) {
@@ -566,7 +566,7 @@ namespace CertStore {
         }
 
         public void AddParameterEntry(SoapParameter parameter) {
-            parameters.Add((object)parameter);
+            parameters.Add(parameter);
         }
 
         public string GetSoapResponse() {
@@ -860,7 +860,7 @@ namespace CertStore {
                     attributes.P(attribute.GetLocalName()).P("=\"").P(attribute.GetValue()).P("\"");
                     first = false;
                 }
-                parameters.Add((object)new SoapParameter(reader.IT(), reader.GetXText(), attributes.Y()));
+                parameters.Add(new SoapParameter(reader.IT(), reader.GetXText(), attributes.Y()));
             }
         }
 

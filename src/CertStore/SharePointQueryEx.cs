@@ -222,7 +222,7 @@ namespace CertStore
                 pair = (ParameterPair) currentProperties.o(n);
                 // The first property whose name compares equal wins, so a repeated property name
                 // in a row returns only its first value.
-                if( ((IConfigSource)this).Q(pair.GetName(),name) == 0)
+                if(this.Q(pair.GetName(),name) == 0)
                     return pair.GetValue();
             }
 
@@ -284,7 +284,7 @@ namespace CertStore
 			base.ResetState();
 
 			// Set the invoke data   
-            ((IConfigSource)this).Config("MethodNamespacePrefix=");
+            this.Config("MethodNamespacePrefix=");
 			// The method name, credentials and namespaces must be set before the service reference
 			// is chosen and the call is made.
 			this.SetMethodName("Status");
@@ -326,13 +326,13 @@ namespace CertStore
 
 			// User and URL are checked before anything is sent, so an empty value fails with 909
 			// instead of a server round trip.
-			if(((IConfigSource)this).NJ(base.GetUsername()) == 0) throw new CertException(909,"The User provided is invalid.");
-			if(((IConfigSource)this).NJ(base.GetServerUrl()) == 0) throw new CertException(909,"The URL provided is invalid.");
+			if(this.NJ(base.GetUsername()) == 0) throw new CertException(909,"The User provided is invalid.");
+			if(this.NJ(base.GetServerUrl()) == 0) throw new CertException(909,"The URL provided is invalid.");
 
 			base.ResetState();
 
 			// Set the invoke info.
-            ((IConfigSource)this).Config("MethodNamespacePrefix=");
+            this.Config("MethodNamespacePrefix=");
 			this.SetMethodName("QueryEx");
 			this.ApplyPassword(base.GetPassword());
 			this.ApplyUsername(base.GetUsername()); 

@@ -479,7 +479,7 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 			role.SetCreated(base.GetValue("Type"));
 			// A BasePermissions value of "FullMask" is stored as -1. Any other value is parsed as
 			// the permission names SharePoint sends (or a number) by ParsePermissions.
-			role.SetSize(((IConfigSource) this).Q("FullMask", base.GetValue("BasePermissions")) == 0 ? -1 : ParsePermissions(base.GetValue("BasePermissions")));
+			role.SetSize(this.Q("FullMask", base.GetValue("BasePermissions")) == 0 ? -1 : ParsePermissions(base.GetValue("BasePermissions")));
 			this.RaiseRoleEvent(role.GetItemId(), role.IsFolder(), role.GetUrl(), role.GetTitle(), role.GetSize(), role.GetCreated());
 		}
 		this.Y();
@@ -543,7 +543,7 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 			base.ResetState();
 			this.BuildSoapEnvelope("UpdateGroupInfo", "directory/", responsePath);
 			this.SetField("oldGroupName", group.GetDocumentPath());
-			this.SetField("groupName", ((IConfigSource) this).NJ(group.GetReferer()) == 0 ? group.GetDocumentPath() : group.GetReferer());
+			this.SetField("groupName", this.NJ(group.GetReferer()) == 0 ? group.GetDocumentPath() : group.GetReferer());
 			this.SetField("ownerIdentifier", group.GetAuthCookie());
 			this.SetField("ownerType", group.GetStatusCode() == 0 ? "User" : "Group");
 			this.SetField("description", group.GetServerUrl());
@@ -575,7 +575,7 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 			this.SetField("oldRoleName", role.GetTitle());
 			// The role is renamed only when the owner field holds a non-empty new name. Otherwise
 			// the title is sent as both old and new name.
-			this.SetField("roleName", ((IConfigSource) this).NJ(role.GetOwner()) == 0 ? role.GetTitle() : role.GetOwner());
+			this.SetField("roleName", this.NJ(role.GetOwner()) == 0 ? role.GetTitle() : role.GetOwner());
 			this.SetField("description", role.GetItemId());
 			TextBuilder mask = new TextBuilder();
 			mask.NS(role.GetSize());
@@ -695,7 +695,7 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 			role.SetItemId(base.GetValue("Description"));
 			role.SetIsFolder(this.Q("True", base.GetValue("Hidden")) == 0);
 			role.SetCreated(base.GetValue("Type"));
-			role.SetSize(((IConfigSource) this).Q("FullMask", base.GetValue("BasePermissions")) == 0 ? -1 : ParsePermissions(base.GetValue("BasePermissions")));
+			role.SetSize(this.Q("FullMask", base.GetValue("BasePermissions")) == 0 ? -1 : ParsePermissions(base.GetValue("BasePermissions")));
 			this.RaiseRoleEvent(role.GetItemId(), role.IsFolder(), role.GetUrl(), role.GetTitle(), role.GetSize(), role.GetCreated());
 		}
 		this.Y();

@@ -290,7 +290,7 @@ namespace CertStore
 		private void AppendAttribute(string name, string value, TextBuilder target)
 		{
 			// Empty values are left out, so an unset URL or display name adds no attribute at all.
-			if ( ((IConfigSource)this).NJ(value) > 0 ) {
+			if (this.NJ(value) > 0 ) {
 				target.NW(" ");
 				target.NW(name);
 				target.NW("='");

@@ -241,9 +241,9 @@ public void AlterTodo() {
  taskData.NW("<z:row ");
  for(int k = 0; k < todos.d(); k++) {
   ParameterPair pair = (ParameterPair)todos.o(k);
-  if(0 == ((IConfigSource)this).Q(pair.GetName(), "ows_ID")) {
+  if(0 == this.Q(pair.GetName(), "ows_ID")) {
    todoId = pair.GetValue();
-  } else if(0 == ((IConfigSource)this).Q(pair.GetName(), "ows_TaskListId")) {
+  } else if(0 == this.Q(pair.GetName(), "ows_TaskListId")) {
    todoListId = pair.GetValue();
   }
   taskData.NW(" ");
@@ -258,9 +258,9 @@ public void AlterTodo() {
  taskData.NW("</rs:data>");
  taskData.NW("</xml>");
  taskData.NW("</ToDoData>");
- if(0 == ((IConfigSource)this).NJ(todoId))
+ if(0 == this.NJ(todoId))
   throw new CertException(909, "Task id must be specified.");
- if(0 == ((IConfigSource)this).NJ(todoListId))
+ if(0 == this.NJ(todoListId))
   throw new CertException(909, "Todo list id must be specified.");
  base.ResetState();
  base.BuildSoapEnvelope("AlterToDo", "workflow/", path);
@@ -442,7 +442,7 @@ private void AppendElement(string prefix, string name, int index, string attribu
  TakeParameter(key.NH(), value);
  output.NW("<my:");
  output.NW(name);
- if(0 < ((IConfigSource)this).NJ(attributes)) {
+ if(0 < this.NJ(attributes)) {
   output.NW(" ");
   output.NW(attributes);
  }
@@ -499,7 +499,7 @@ private void TakeParameter(string prefix, TextBuilder value) {
 
 private void ParseAssociationData(SoapReader reader) {
  TextBuilder path = new TextBuilder();
- if(0 != ((IConfigSource)this).Q(reader.IT(), "my:myFields")) {
+ if(0 != this.Q(reader.IT(), "my:myFields")) {
   KeepRawAssociationData(reader);
   return;
  }
@@ -510,23 +510,23 @@ private void ParseAssociationData(SoapReader reader) {
   path.NW("]");
   reader.SetXPath(path.NH());
   string element = reader.IT();
-  if(0 == ((IConfigSource)this).Q(element, "my:Reviewers")) {
+  if(0 == this.Q(element, "my:Reviewers")) {
    ParsePersons(reader, path.NH(), "Reviewers");
    continue;
   }
-  if(0 == ((IConfigSource)this).Q(element, "my:CC")) {
+  if(0 == this.Q(element, "my:CC")) {
    ParsePersons(reader, path.NH(), "CC");
    continue;
   }
-  if(0 == ((IConfigSource)this).Q(element, "my:DueDate") || 0 == ((IConfigSource)this).Q(element, "my:DueDateDays") || 0 == ((IConfigSource)this).Q(element, "my:TaskDescription") || 0 == ((IConfigSource)this).Q(element, "my:TranslatorsList") || 0 == ((IConfigSource)this).Q(element, "my:Description") || 0 == ((IConfigSource)this).Q(element, "my:Title") || 0 == ((IConfigSource)this).Q(element, "my:ManuallyInitiated") || 0 == ((IConfigSource)this).Q(element, "my:StopOnBaseDocChange") || 0 == ((IConfigSource)this).Q(element, "my:DefaultTaskType") || 0 == ((IConfigSource)this).Q(element, "my:CreateTasksInSerial") || 0 == ((IConfigSource)this).Q(element, "my:AllowChangeRequests") || 0 == ((IConfigSource)this).Q(element, "my:AllowDelegation") || 0 == ((IConfigSource)this).Q(element, "my:StopOnAnyReject") || 0 == ((IConfigSource)this).Q(element, "my:WantedTasks") || 0 == ((IConfigSource)this).Q(element, "my:SetMetadataOnSuccess") || 0 == ((IConfigSource)this).Q(element, "my:MetadataSuccessField") || 0 == ((IConfigSource)this).Q(element, "my:MetadataSuccessValue") || 0 == ((IConfigSource)this).Q(element, "my:ApproveWhenComplete") || 0 == ((IConfigSource)this).Q(element, "my:TimePerTaskVal") || 0 == ((IConfigSource)this).Q(element, "my:TimePerTaskType") || 0 == ((IConfigSource)this).Q(element, "my:Voting") || 0 == ((IConfigSource)this).Q(element, "my:MetadataTriggerField") || 0 == ((IConfigSource)this).Q(element, "my:MetadataTriggerValue") || 0 == ((IConfigSource)this).Q(element, "my:InitLock") || 0 == ((IConfigSource)this).Q(element, "my:MetadataStop") || 0 == ((IConfigSource)this).Q(element, "my:ItemChangeStop") || 0 == ((IConfigSource)this).Q(element, "my:GroupTasks") || 0 == ((IConfigSource)this).Q(element, "my:IsSerial") || 0 == ((IConfigSource)this).Q(element, "my:fieldALS") || 0 == ((IConfigSource)this).Q(element, "my:InitiatedBy") || 0 == ((IConfigSource)this).Q(element, "my:DefaultTaskType") || 0 == ((IConfigSource)this).Q(element, "my:MySignatureURL") || 0 == ((IConfigSource)this).Q(element, "my:LastSignatureID") || 0 == ((IConfigSource)this).Q(element, "my:CurrentSignatureID") || 0 == ((IConfigSource)this).Q(element, "my:AllowArbitraryApproval") || 0 == ((IConfigSource)this).Q(element, "my:RejectedImageURL") || 0 == ((IConfigSource)this).Q(element, "my:CanSubmit")) {
+  if(0 == this.Q(element, "my:DueDate") || 0 == this.Q(element, "my:DueDateDays") || 0 == this.Q(element, "my:TaskDescription") || 0 == this.Q(element, "my:TranslatorsList") || 0 == this.Q(element, "my:Description") || 0 == this.Q(element, "my:Title") || 0 == this.Q(element, "my:ManuallyInitiated") || 0 == this.Q(element, "my:StopOnBaseDocChange") || 0 == this.Q(element, "my:DefaultTaskType") || 0 == this.Q(element, "my:CreateTasksInSerial") || 0 == this.Q(element, "my:AllowChangeRequests") || 0 == this.Q(element, "my:AllowDelegation") || 0 == this.Q(element, "my:StopOnAnyReject") || 0 == this.Q(element, "my:WantedTasks") || 0 == this.Q(element, "my:SetMetadataOnSuccess") || 0 == this.Q(element, "my:MetadataSuccessField") || 0 == this.Q(element, "my:MetadataSuccessValue") || 0 == this.Q(element, "my:ApproveWhenComplete") || 0 == this.Q(element, "my:TimePerTaskVal") || 0 == this.Q(element, "my:TimePerTaskType") || 0 == this.Q(element, "my:Voting") || 0 == this.Q(element, "my:MetadataTriggerField") || 0 == this.Q(element, "my:MetadataTriggerValue") || 0 == this.Q(element, "my:InitLock") || 0 == this.Q(element, "my:MetadataStop") || 0 == this.Q(element, "my:ItemChangeStop") || 0 == this.Q(element, "my:GroupTasks") || 0 == this.Q(element, "my:IsSerial") || 0 == this.Q(element, "my:fieldALS") || 0 == this.Q(element, "my:InitiatedBy") || 0 == this.Q(element, "my:DefaultTaskType") || 0 == this.Q(element, "my:MySignatureURL") || 0 == this.Q(element, "my:LastSignatureID") || 0 == this.Q(element, "my:CurrentSignatureID") || 0 == this.Q(element, "my:AllowArbitraryApproval") || 0 == this.Q(element, "my:RejectedImageURL") || 0 == this.Q(element, "my:CanSubmit")) {
    ParseField(reader);
    continue;
   }
-  if(0 == ((IConfigSource)this).Q(element, "my:SignatureSpots")) {
+  if(0 == this.Q(element, "my:SignatureSpots")) {
    ParseSignatureSpots(reader, path.NH(), "SignatureSpots");
    continue;
   }
-  if(0 == ((IConfigSource)this).Q(element, "my:EawfAttachments")) {
+  if(0 == this.Q(element, "my:EawfAttachments")) {
    ParseAttachments(reader, path.NH(), "EawfAttachments");
    continue;
   }
