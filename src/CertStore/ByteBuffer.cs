@@ -9,18 +9,18 @@ namespace CertStore
 	{
 		private MemoryStream data = new MemoryStream();
 
-		public void N(byte[] b, int off, int count)
+		public void Append(byte[] b, int off, int count)
 		{
 			data.Write(b, off, count);
 		}
 
-		public ByteBuffer K(byte[] b)
+		public ByteBuffer Append(byte[] b)
 		{
 			data.Write(b, 0, b.Length);
 			return this;
 		}
 
-		public byte[] e()
+		public byte[] GetBytes()
 		{
 			return data.ToArray();
 		}
@@ -31,13 +31,13 @@ namespace CertStore
 		}
 
 		// contents as text, one byte a character
-		public string g()
+		public string GetText()
 		{
 			return Encoding.GetEncoding(28591).GetString(data.ToArray());
 		}
 
 		// clear
-		public void k()
+		public void Clear()
 		{
 			data.SetLength(0);
 		}

@@ -17,13 +17,13 @@ namespace CertStore
 			this.code = code;
 		}
 
-		public CertException(Exception inner) : base(P(inner), inner)
+		public CertException(Exception inner) : base(MessageOf(inner), inner)
 		{
 			CertException c = inner as CertException;
 			code = c != null ? c.code : -1;
 		}
 
-		public static string P(Exception e)
+		public static string MessageOf(Exception e)
 		{
 			return e == null ? "" : e.Message;
 		}

@@ -29,7 +29,7 @@ namespace CertStore {
 		internal void SetData(byte[] b) { SetDataRange(b, 0, b.Length); }
 
 		// certstore
-		internal void SetDataRange(byte[] stb, int i, int n) { storeData =  CertStore.CertUtil.F(stb, i, n); }
+		internal void SetDataRange(byte[] stb, int i, int n) { storeData =  CertStore.CertUtil.SubArray(stb, i, n); }
 		internal byte[] GetData() { return storeData; }
 		
 		// certstorepath
@@ -64,7 +64,7 @@ namespace CertStore {
 		/// <summary>
 		/// A null container name is treated as empty before conversion.
 		/// </summary>
-		internal void SetKeyContainer(string s) { if (s == null) s = ""; keyContainer =  CertStore.CertUtil.E(8, s); }
+		internal void SetKeyContainer(string s) { if (s == null) s = ""; keyContainer =  CertStore.CertUtil.EncodeString(8, s); }
 		
 		// certsignaturealgorithm
 		internal void SetSignatureAlgorithm(string s) { signatureAlgorithm =  (s != null) ? s : ""; }
@@ -74,46 +74,46 @@ namespace CertStore {
 		protected internal override String GetConfig(CertStore.IRequestOptions setting) {
 			// Each known setting returns its current value when m() is false and stores the new
 			// value otherwise; unknown names go to the base class.
-			if (!setting.P("CertValidityTime")) {
-				if (!setting.m()) return CertStore.IConfigSource.kb + GetValidityDays();
-				SetValidityDays(setting.Y());
+			if (!setting.Matches("CertValidityTime")) {
+				if (!setting.IsGet()) return CertStore.IConfigSource.Empty + GetValidityDays();
+				SetValidityDays(setting.GetInt());
 			}
-			else if (!setting.P("CertKeyLength")) {
-				if (!setting.m()) return CertStore.IConfigSource.kb + GetKeyLength();
-				SetKeyLength(setting.Y());
+			else if (!setting.Matches("CertKeyLength")) {
+				if (!setting.IsGet()) return CertStore.IConfigSource.Empty + GetKeyLength();
+				SetKeyLength(setting.GetInt());
 			}
-			else if (!setting.P("CSP")) {
-				if (!setting.m()) return GetCryptoProvider();
-				SetCryptoProvider(setting.u());
+			else if (!setting.Matches("CSP")) {
+				if (!setting.IsGet()) return GetCryptoProvider();
+				SetCryptoProvider(setting.GetValue());
 			}
-			else if (!setting.P("CertKeyType")) {
-				if (!setting.m()) return "" + GetKeyType();
-				SetKeyType(setting.Y());
+			else if (!setting.Matches("CertKeyType")) {
+				if (!setting.IsGet()) return "" + GetKeyType();
+				SetKeyType(setting.GetInt());
 			}
-			else if (!setting.P("CertFriendlyName")) {
+			else if (!setting.Matches("CertFriendlyName")) {
 				// The friendly name is read-only here, and with no certificate it falls through
-				// and returns kb.
-				if (!setting.m() && certificate != null) return certificate.IS();
+				// and returns Empty.
+				if (!setting.IsGet() && certificate != null) return certificate.IS();
 			}
-			else if (!setting.P("CertificateOutputFormat")) {
-				if (!setting.m()) return CertStore.CertUtil.FV(outputFormat, "|");
+			else if (!setting.Matches("CertificateOutputFormat")) {
+				if (!setting.IsGet()) return CertStore.CertUtil.Join(outputFormat, "|");
 				// The format is stored as a list split on "|", and read back joined with "|".
-				outputFormat = CertStore.CertUtil.G(setting.u(), "|", true);
+				outputFormat = CertStore.CertUtil.Split(setting.GetValue(), "|", true);
 			}
-			else if (!setting.P("CertComment")) {
-				if (!setting.m()) return certComment;
-				certComment = setting.u();
+			else if (!setting.Matches("CertComment")) {
+				if (!setting.IsGet()) return certComment;
+				certComment = setting.GetValue();
 			}
-			else if (!setting.P("ImportCertAction")) {
-				if (!setting.m()) return "" + importCertAction;
-				importCertAction = setting.Y();
+			else if (!setting.Matches("ImportCertAction")) {
+				if (!setting.IsGet()) return "" + importCertAction;
+				importCertAction = setting.GetInt();
 			}
-			else if (!setting.P("CertSignatureAlgorithm")) {
-				if (!setting.m()) return GetSignatureAlgorithm();
-				SetSignatureAlgorithm(setting.u());
+			else if (!setting.Matches("CertSignatureAlgorithm")) {
+				if (!setting.IsGet()) return GetSignatureAlgorithm();
+				SetSignatureAlgorithm(setting.GetValue());
 			}
 			else return base.GetConfig(setting);
-			return CertStore.IConfigSource.kb;
+			return CertStore.IConfigSource.Empty;
 		}
 		internal void Reset() { Initialize(); }
 		/// <summary>
@@ -122,28 +122,28 @@ namespace CertStore {
 		/// gets a new name.
 		/// </summary>
 		private void Initialize() {
-			statusText =  CertStore.IConfigSource.kb;
+			statusText =  CertStore.IConfigSource.Empty;
 			publicExponent =  65537;
 			keyType =  1;
 			SetCertificate(null);
 			storeType =  0;
-			storeData =  CertStore.CertUtil.FT("MY");
-			storeName =  CertStore.IConfigSource.kb;
-			storeProvider =  CertStore.IConfigSource.kb;
-			certIssuer =  CertStore.IConfigSource.kb;
+			storeData =  CertStore.CertUtil.GetLatin1Bytes("MY");
+			storeName =  CertStore.IConfigSource.Empty;
+			storeProvider =  CertStore.IConfigSource.Empty;
+			certIssuer =  CertStore.IConfigSource.Empty;
 			SetKeyContainer("" + System.DateTime.Now.Ticks);
 		}
 
 		// store discovery and central method
 		internal String EnumerateStores() {
 			output =  new StringWriter();
-			// With kj set, stores are listed through CryptoAPI. Otherwise the subkeys under
+			// With UseCryptoApi set, stores are listed through CryptoAPI. Otherwise the subkeys under
 			// SystemCertificates in the registry are read instead.
-			if (CertStore.IConfigSource.kj) {
+			if (CertStore.IConfigSource.UseCryptoApi) {
 				// 0x00010000 picks the current-user store location and 0x00020000 in the machine
 				// variant picks the local machine.
 				if (nsoftware.Sys.Internal.Public.WinSSL.CertEnumSystemStore(0x00010000, System.IntPtr.Zero, System.IntPtr.Zero, storeEnumCallback) == false) {
-					Y();
+					ThrowPendingError();
 					throw(new CertStore.CertException(279, String.Format("Error enumerating certificate stores: {0}", nsoftware.Sys.Internal.Public.NSSystem.FormatLastError())));
 				}
 			}
@@ -152,9 +152,9 @@ namespace CertStore {
 		}
 		internal String EnumerateMachineStores() {
 			output =  new StringWriter();
-			if (CertStore.IConfigSource.kj) {
+			if (CertStore.IConfigSource.UseCryptoApi) {
 				if (nsoftware.Sys.Internal.Public.WinSSL.CertEnumSystemStore(0x00020000, System.IntPtr.Zero, System.IntPtr.Zero, storeEnumCallback) == false) {
-					Y();
+					ThrowPendingError();
 					throw(new CertStore.CertException(279, String.Format("Error enumerating certificate stores: {0}", nsoftware.Sys.Internal.Public.NSSystem.FormatLastError())));
 				}
 			}
@@ -168,7 +168,7 @@ namespace CertStore {
 			if (rk == null) return;
 			String[] s =  rk.GetSubKeyNames();
 			for (int i = 0;i < s.Length;i++) {
-				String def =  CertStore.CertUtil.FF(s[i]);
+				String def =  CertStore.CertUtil.ToStoreName(s[i]);
 				WriteStoreName(def);
 			}
 		}
@@ -190,7 +190,7 @@ namespace CertStore {
 			CertStore.ISessionClient store;
 			// Store types 0 and 1 are read as files, 2 and 3 as PKCS#12, 11 and 12 as PKCS#7, and other types from 6 by the
 			// base reader. Types 4 and 5 are rejected with error 271.
-			if (CertStore.IConfigSource.kj) store =  new CertStore.ApiStoreReader();
+			if (CertStore.IConfigSource.UseCryptoApi) store =  new CertStore.ApiStoreReader();
 			else if (storeType == 0 || storeType == 1) store =  new CertStore.FileStoreReader();
 			else if (storeType == 11 || storeType == 12) store =  new CertStore.Pkcs7CertificateStore();
 			else if (storeType >= 6) store =  new CertStore.CertificateStoreBase();
@@ -210,7 +210,7 @@ namespace CertStore {
 			// The status flags are worked out once for the whole chain, and the same flags are
 			// then written on every line of the chain.
 			CertStore.CertificateData[] caCert =  certificate.IK();
-			if (CertStore.IConfigSource.kj) {
+			if (CertStore.IConfigSource.UseCryptoApi) {
 				IntPtr hChainContext =  System.IntPtr.Zero;
 				System.IntPtr cc =  certificate.CH();
 				// Without a native certificate context, both flags stay 0.
@@ -238,9 +238,9 @@ namespace CertStore {
 				// set.
 				CertStore.CertificateData caCert2 =  caCert[caCert.Length - 1];
 				CertStore.FileStoreReader ss =  new CertStore.FileStoreReader();
-				ss.Open(0, CertStore.CertUtil.FT("Root"), String.Empty);
+				ss.Open(0, CertStore.CertUtil.GetLatin1Bytes("Root"), String.Empty);
 				try {
-					if (String.IsNullOrEmpty(ss.FindCertificateByKey(caCert2.CN(),CertStore.IConfigSource.jz).IZ()) && String.IsNullOrEmpty(ss.FindCertificateByKey(caCert2.CI(),CertStore.IConfigSource.jz).IZ())) e |= 0x20;
+					if (String.IsNullOrEmpty(ss.FindCertificateByKey(caCert2.CN(),CertStore.IConfigSource.EmptyBytes).IZ()) && String.IsNullOrEmpty(ss.FindCertificateByKey(caCert2.CI(),CertStore.IConfigSource.EmptyBytes).IZ())) e |= 0x20;
 				}
 				finally {
 					ss.Close();
@@ -253,11 +253,11 @@ namespace CertStore {
 		}
 
 		/// <summary>
-		/// Returning false stops enumeration, which happens once kn is set.
+		/// Returning false stops enumeration, which happens once pendingError is set.
 		/// </summary>
 		private bool OnStoreEnumerated(IntPtr hCertStore, uint dwMsgAndCertEncodingType, IntPtr pvSystemStoreLocationPara, IntPtr pwszStoreName, IntPtr pStoreInfo) {
 			WriteStoreName(System.Runtime.InteropServices.Marshal.PtrToStringUni(hCertStore));
-			return (kn == null);
+			return (pendingError == null);
 		}
 
 		// locator callbacks
@@ -297,11 +297,11 @@ namespace CertStore {
 		private String certIssuer =  "";
 		private String keyContainer =  "";
 		private String signatureAlgorithm =  "";
-		private String storeName =  CertStore.IConfigSource.kb;
+		private String storeName =  CertStore.IConfigSource.Empty;
 		private String storeProvider =  "";
 		private String statusText =  "";
 		private String cryptoProvider =  "Microsoft Base Cryptographic Provider v1.0";
-		private byte[] storeData =  CertStore.CertUtil.FT("MY");
+		private byte[] storeData =  CertStore.CertUtil.GetLatin1Bytes("MY");
 		private String[] outputFormat =  new string[]{""};
 		private StringWriter output =  null;
 		private CertStore.IRequestSender sender =  null;

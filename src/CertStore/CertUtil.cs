@@ -10,34 +10,34 @@ namespace CertStore
     private static readonly Encoding Latin1 = Encoding.GetEncoding(28591);
 
     // substring [start, end)
-    public static string m(string s, int start, int end)
+    public static string SubstringRange(string s, int start, int end)
     {
       return s.Substring(start, end - start);
     }
 
     // substring from start
-    public static string H(string s, int start)
+    public static string SubstringFrom(string s, int start)
     {
       return s.Substring(start);
     }
 
     // equal, ignoring case
-    public static bool W(string a, string b)
+    public static bool EqualsIgnoreCase(string a, string b)
     {
       return string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
     }
 
-    public static string P(string s)
+    public static string EmptyIfNull(string s)
     {
       return s == null ? "" : s;
     }
 
-    public static bool FP(string s)
+    public static bool IsNullOrEmpty(string s)
     {
       return string.IsNullOrEmpty(s);
     }
 
-    public static string[] G(string s, string separator, bool trim)
+    public static string[] Split(string s, string separator, bool trim)
     {
       string[] parts = s.Split(new string[] { separator }, StringSplitOptions.None);
       if (trim)
@@ -47,42 +47,42 @@ namespace CertStore
     }
 
     // 1: base64 of the text, one byte a character
-    public static string G(int kind, string s)
+    public static string EncodeBase64(int kind, string s)
     {
       if (kind != 1)
         throw new ArgumentException("Unknown encoding " + kind + ".");
-      return Convert.ToBase64String(FT(s));
+      return Convert.ToBase64String(GetLatin1Bytes(s));
     }
 
     // text and bytes, one byte a character
-    public static byte[] FT(string s)
+    public static byte[] GetLatin1Bytes(string s)
     {
       return Latin1.GetBytes(s);
     }
 
-    public static string FI(byte[] b)
+    public static string GetLatin1String(byte[] b)
     {
       return Latin1.GetString(b);
     }
 
     // a received line
-    public static string FC(byte[] b)
+    public static string DecodeLine(byte[] b)
     {
       return Latin1.GetString(b);
     }
 
     // UTF-8
-    public static byte[] FG(string s)
+    public static byte[] GetUtf8Bytes(string s)
     {
       return Encoding.UTF8.GetBytes(s);
     }
 
-    public static string Fx(byte[] b)
+    public static string GetUtf8String(byte[] b)
     {
       return Encoding.UTF8.GetString(b);
     }
 
-    public static byte[] F(byte[] b, int offset, int count)
+    public static byte[] SubArray(byte[] b, int offset, int count)
     {
       byte[] part = new byte[count];
       Buffer.BlockCopy(b, offset, part, 0, count);
@@ -90,13 +90,13 @@ namespace CertStore
     }
 
     // a copy; empty for null
-    public static byte[] B(byte[] b)
+    public static byte[] CopyOrEmpty(byte[] b)
     {
       return b == null ? new byte[0] : (byte[])b.Clone();
     }
 
     // 6: MD5; 8: lowercase hex text
-    public static byte[] a(int kind, byte[] b)
+    public static byte[] Encode(int kind, byte[] b)
     {
       switch (kind)
       {
@@ -107,13 +107,13 @@ namespace CertStore
           StringBuilder hex = new StringBuilder(b.Length * 2);
           foreach (byte x in b)
             hex.Append(x.ToString("x2"));
-          return FT(hex.ToString());
+          return GetLatin1Bytes(hex.ToString());
       }
       throw new CertException(160, "Unsupported hash algorithm.");
     }
 
     // value as width bytes, most significant first
-    public static byte[] r(int value, int width)
+    public static byte[] ToBigEndian(int value, int width)
     {
       byte[] b = new byte[width];
       for (int i = width - 1; i >= 0; i--, value >>= 8)
@@ -122,60 +122,60 @@ namespace CertStore
     }
 
     // hex, as a chunk size
-    public static string Fa(int n)
+    public static string ToHex(int n)
     {
       return n.ToString("x");
     }
 
-    public static char K(RequestBuilder b, int index)
+    public static char CharAt(RequestBuilder b, int index)
     {
-      return b.Y()[index];
+      return b.GetText()[index];
     }
 
     // the certificate stores' helpers
 
     // parse an integer
-    public static int W(string s)
+    public static int ParseInt(string s)
     {
       return int.Parse(s);
     }
 
     // decode with the named encoding
-    public static string J(byte[] b, string encoding)
+    public static string GetString(byte[] b, string encoding)
     {
       return (encoding == "UTF-16BE" ? Encoding.BigEndianUnicode : Encoding.GetEncoding(encoding)).GetString(b);
     }
 
     // 8: hex text of the string's bytes
-    public static string E(int kind, string s)
+    public static string EncodeString(int kind, string s)
     {
-      return FI(a(kind, FT(s)));
+      return GetLatin1String(Encode(kind, GetLatin1Bytes(s)));
     }
 
     // 8: bytes of hex text
-    public static byte[] T(int kind, byte[] hex)
+    public static byte[] Decode(int kind, byte[] hex)
     {
       if (kind != 8)
         throw new ArgumentException("Unknown encoding " + kind + ".");
       byte[] b = new byte[hex.Length / 2];
       for (int i = 0; i < b.Length; i++)
-        b[i] = Convert.ToByte(FI(F(hex, 2 * i, 2)), 16);
+        b[i] = Convert.ToByte(GetLatin1String(SubArray(hex, 2 * i, 2)), 16);
       return b;
     }
 
-    public static string FV(string[] parts, string separator)
+    public static string Join(string[] parts, string separator)
     {
       return string.Join(separator, parts);
     }
 
     // a store name, from its registry key name
-    public static string FF(string s)
+    public static string ToStoreName(string s)
     {
       return s;
     }
 
     // the bytes are the same (none is never the same)
-    public static bool P(byte[] x, byte[] y)
+    public static bool BytesEqual(byte[] x, byte[] y)
     {
       if (x == null || y == null || x.Length != y.Length)
         return false;
@@ -186,9 +186,9 @@ namespace CertStore
     }
 
     // PEM armour
-    public static byte[] d(byte[] der, string label)
+    public static byte[] ToPem(byte[] der, string label)
     {
-      return FT("-----BEGIN " + label + "-----\r\n" + Convert.ToBase64String(der, Base64FormattingOptions.InsertLineBreaks) + "\r\n-----END " + label + "-----\r\n");
+      return GetLatin1Bytes("-----BEGIN " + label + "-----\r\n" + Convert.ToBase64String(der, Base64FormattingOptions.InsertLineBreaks) + "\r\n-----END " + label + "-----\r\n");
     }
   }
 }

@@ -15,9 +15,9 @@ namespace CertStore
     public static string F = "DSA";
 
     public X509Tree V;
-    private byte[] encoded = IConfigSource.jz;
+    private byte[] encoded = IConfigSource.EmptyBytes;
     private X509Certificate2 certificate;
-    private string subject = IConfigSource.kb, issuer = IConfigSource.kb, thumbprint = IConfigSource.kb, friendlyName = IConfigSource.kb;
+    private string subject = IConfigSource.Empty, issuer = IConfigSource.Empty, thumbprint = IConfigSource.Empty, friendlyName = IConfigSource.Empty;
     private KeyVerifier privateKey;
 
     public CertificateData()

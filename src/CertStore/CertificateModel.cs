@@ -55,7 +55,7 @@ namespace CertStore {
 		public ParamsTree aeb;
 		public AlgIdTree(ASN1 a) {
 			V = new StringHolder(ASN1Convert.ToOid(a[0]));
-			aeb = new ParamsTree(a.Count > 1 ? a[1].GetBytes() : IConfigSource.jz);
+			aeb = new ParamsTree(a.Count > 1 ? a[1].GetBytes() : IConfigSource.EmptyBytes);
 		}
 	}
 
@@ -163,7 +163,7 @@ namespace CertStore {
 		private byte[] bits;
 		public PublicKeyTree(ASN1 info) {
 			V = new AlgIdTree(info[0]);
-			bits = CertUtil.F(info[1].Value, 1, info[1].Value.Length - 1);
+			bits = CertUtil.SubArray(info[1].Value, 1, info[1].Value.Length - 1);
 			aeo = Asn1Element.Key(V.V.V, bits);
 		}
 		public byte[] IQ() { return bits; }
@@ -177,8 +177,8 @@ namespace CertStore {
 			for (int i = 0; i < extensions.Count; i++)
 				items.Add(new rY(extensions[i]));
 		}
-		public int Id() { return items.d(); }
-		public object NZ(int i) { return items.o(i); }
+		public int Id() { return items.GetCount(); }
+		public object NZ(int i) { return items.GetItem(i); }
 	}
 
 	// Extension: OID V, critical flag afz, value aga
@@ -198,7 +198,7 @@ namespace CertStore {
 
 	internal class Flag {
 		internal bool present;
-		public byte[] abv = IConfigSource.jz;
+		public byte[] abv = IConfigSource.EmptyBytes;
 		public bool Id() { return present; }
 	}
 
@@ -255,7 +255,7 @@ namespace CertStore {
 
 	internal class CertificateSet {
 		internal ObjectList items = new ObjectList();
-		public int Id() { return items.d(); }
-		public object NZ(int i) { return items.o(i); }
+		public int Id() { return items.GetCount(); }
+		public object NZ(int i) { return items.GetItem(i); }
 	}
 }

@@ -12,15 +12,15 @@ namespace CertStore
     {
 		protected internal CertificateKey Key = null;
 		
-		protected internal string Provider = kb;
-		protected internal string Password = kb;
+		protected internal string Provider = Empty;
+		protected internal string Password = Empty;
 		protected internal ObjectList Entries = new ObjectList();
-		protected internal string Subject = kb;
+		protected internal string Subject = Empty;
 		protected internal int Format = 0;
-		protected internal byte[] Thumbprint = jz;
-		protected internal byte[] Identity = jz;
+		protected internal byte[] Thumbprint = EmptyBytes;
+		protected internal byte[] Identity = EmptyBytes;
 
-		protected internal byte[] PublicKeyData = jz;
+		protected internal byte[] PublicKeyData = EmptyBytes;
 
 		protected internal CertificateStoreBase() : base(new object())
         {}
@@ -40,10 +40,10 @@ namespace CertStore
 		private void LoadStore(int storeType, byte[] storeData){
 			// Store types 6, 8 and 13 carry one more layer of encoding, which is undone here
 			// before the text is split into PEM blocks.
-			string text = CertUtil.FI(storeData);
+			string text = CertUtil.GetLatin1String(storeData);
 			if (storeType == 6 || storeType == 8 || storeType == 13) {
 				storeData = PbeEngine.IT(text);
-				text = CertUtil.FI(storeData);
+				text = CertUtil.GetLatin1String(storeData);
 			}
 			StoreReader reader = PbeEngine.adc.P(text);
 			if (reader.r()) {
@@ -79,18 +79,18 @@ namespace CertStore
 					
 					// Certificate blocks are kept as entries named by subject; every key block
 					// replaces Key, so only the last key in the text remains.
-					if (blockType != null && CertUtil.W(blockType, "CERTIFICATE"))
+					if (blockType != null && CertUtil.EqualsIgnoreCase(blockType, "CERTIFICATE"))
 					{
 						CertificateEntry entry = new CertificateEntry();
-						entry.Certificate = ParseCertificate(PbeEngine.IG(CertUtil.FT(body)));
+						entry.Certificate = ParseCertificate(PbeEngine.IG(CertUtil.GetLatin1Bytes(body)));
 						entry.Alias = GetSubjectName(entry.Certificate);
 						Entries.Add(entry);
 					}
-					else if (CertUtil.W(keyKind, "PUBLIC"))
+					else if (CertUtil.EqualsIgnoreCase(keyKind, "PUBLIC"))
 					{
 						// Only a public key block sets PublicKeyData, and once it is set,
 						// SearchEntries reports this key and not any certificate.
-						PublicKeyData = CertUtil.FT(rawData);
+						PublicKeyData = CertUtil.GetLatin1Bytes(rawData);
 						Key = LoadKey(body, Password, headers, keyKind, label, Provider);
 					}
 					else
@@ -115,7 +115,7 @@ namespace CertStore
 				reader = PbeEngine.adf.P(text);
 				if (reader.r()){
 					text = reader.P(2);
-					storeData = CertUtil.FT(text);
+					storeData = CertUtil.GetLatin1Bytes(text);
 				}
 					
 				PublicKeyData = storeData;
@@ -137,7 +137,7 @@ namespace CertStore
 		}
 		
 		private static CertificateKey LoadKey(string keyText, string password, string headers, string keyKind, string label, string provider) {
-			return DecodeKey(CertUtil.FT(keyText), password, headers, keyKind, label, provider);	
+			return DecodeKey(CertUtil.GetLatin1Bytes(keyText), password, headers, keyKind, label, provider);	
 		}
 		
 		/// <summary>
@@ -147,7 +147,7 @@ namespace CertStore
 		private static CertificateKey DecodeKey(byte[] keyData, string password, string headers, string keyKind, string label, string provider) {
 			byte[] iv = null;
 			string cipher = null;
-			bool isPrivate = (keyKind != null) && CertUtil.W(keyKind, "PRIVATE");
+			bool isPrivate = (keyKind != null) && CertUtil.EqualsIgnoreCase(keyKind, "PRIVATE");
 			CertificateKey key = null;
 			
 			// If encrypted, get the cipher and iv from the DEK-Info header
@@ -160,13 +160,13 @@ namespace CertStore
 						string headerValue = headerReader.P(2);
 						if (headerValue != null && headerValue.Length > 0) {
 							headerValue = headerValue.Trim();
-							if (CertUtil.W(headerName, "DEK-Info"))
+							if (CertUtil.EqualsIgnoreCase(headerName, "DEK-Info"))
 							{
 								// DEK-Info has the form "cipher,hex IV"; the IV is cut to 8 bytes,
 								// and a value with no comma fails on parts[1].
-								string[] parts = CertUtil.G(headerValue, ",", true);
+								string[] parts = CertUtil.Split(headerValue, ",", true);
 								cipher = parts[0];
-								iv = CertUtil.T(8, CertUtil.FT(parts[1]));
+								iv = CertUtil.Decode(8, CertUtil.GetLatin1Bytes(parts[1]));
 							}
 						}
 					}
@@ -175,7 +175,7 @@ namespace CertStore
 			}
 			
 			keyData = PbeEngine.IG(keyData);
-			if (CertUtil.W(label, "SSH2 ENCRYPTED PRIVATE"))
+			if (CertUtil.EqualsIgnoreCase(label, "SSH2 ENCRYPTED PRIVATE"))
 			{
 				// An SSH2 encrypted private key must begin with a fixed magic number; after it
 				// come the length, the key type, the cipher name and the encrypted body.
@@ -202,7 +202,7 @@ namespace CertStore
 					key = new GG(keyData, provider);
 				}
 			}
-			else if (CertUtil.W(label, "SSH2 PUBLIC"))
+			else if (CertUtil.EqualsIgnoreCase(label, "SSH2 PUBLIC"))
 			{
 				IE blobReader = new IE(keyData);
 				string algorithm = "";
@@ -213,10 +213,10 @@ namespace CertStore
 					throw new CertException(ex, 271, message);
 				}
 				
-				if (CertUtil.W(algorithm, "ssh-rsa"))
+				if (CertUtil.EqualsIgnoreCase(algorithm, "ssh-rsa"))
 				{
 					key = new GC(blobReader, provider);
-				}else if (CertUtil.W(algorithm, "ssh-dss"))
+				}else if (CertUtil.EqualsIgnoreCase(algorithm, "ssh-dss"))
 				{
 					key = new Ga(blobReader, provider);
 				}else {
@@ -230,19 +230,19 @@ namespace CertStore
 				// The cipher and IV from DEK-Info are used only here; they stay null for
 				// unencrypted PEM keys.
 				keyData = PbeEngine.a(keyData, password, cipher, iv, false);
-				if (CertUtil.W(label, "RSA PRIVATE"))
+				if (CertUtil.EqualsIgnoreCase(label, "RSA PRIVATE"))
 				{
 					key = new GF(keyData, provider);
-				}else if (CertUtil.W(label, "DSA PRIVATE"))
+				}else if (CertUtil.EqualsIgnoreCase(label, "DSA PRIVATE"))
 				{
 					key = new GT(keyData, provider);
 				}
 
 			}else {
-				if (CertUtil.W(label, "RSA PUBLIC"))
+				if (CertUtil.EqualsIgnoreCase(label, "RSA PUBLIC"))
 				{
 					key = new GN(keyData, provider);
-				}else if (CertUtil.W(label, "DSA PUBLIC"))
+				}else if (CertUtil.EqualsIgnoreCase(label, "DSA PUBLIC"))
 				{
 					key = new GE(keyData, provider);
 				}
@@ -272,8 +272,8 @@ namespace CertStore
 		protected internal virtual CertificateBag SearchEntries(string issuer, string serialNumber, string subject, byte[] keyData) {
 			CertificateEntry found = null;
 			int index = 0;
-			for (; index < Entries.d(); index++) {
-				CertificateEntry entry = (CertificateEntry) Entries.o(index);
+			for (; index < Entries.GetCount(); index++) {
+				CertificateEntry entry = (CertificateEntry) Entries.GetItem(index);
 				if (issuer.Length > 0 && serialNumber.Length > 0) {
 					string entryIssuer = GetIssuerName(entry.Certificate);
 					string entrySerial = GetSerialNumber(entry.Certificate);
@@ -286,14 +286,14 @@ namespace CertStore
 						found = entry;
 						break;
 					}
-					if (CertUtil.W(entrySubject, subject)) {
+					if (CertUtil.EqualsIgnoreCase(entrySubject, subject)) {
 						found = entry;
 						break;
 					}
 					if (found == null && entrySubject.ToLower().IndexOf(subject.ToLower()) > - 1) {
 						found = entry;
 					}
-					if (CertUtil.P(keyData, GetRawPublicKey(entry.Certificate))) {
+					if (CertUtil.BytesEqual(keyData, GetRawPublicKey(entry.Certificate))) {
 						found = entry;
 					}
 				}
@@ -309,8 +309,8 @@ namespace CertStore
 					bag.SetOwner(CertificateData.F);
 				}
 				//set the fingerprints
-				byte[] keyBytes = jz;
-				StoreReader reader = PbeEngine.adc.P(CertUtil.FC(PublicKeyData));
+				byte[] keyBytes = EmptyBytes;
+				StoreReader reader = PbeEngine.adc.P(CertUtil.DecodeLine(PublicKeyData));
 				if (!reader.r()) {
 					keyBytes =  PbeEngine.IG(PublicKeyData);
 				}else {
@@ -357,7 +357,7 @@ namespace CertStore
 		}
 		
 		protected internal byte[] GetRawPublicKey(CertificateData certificate) {
-			return CertUtil.B(certificate.IQ());
+			return CertUtil.CopyOrEmpty(certificate.IQ());
 		}
 		
 		protected internal string GetNotBefore(CertificateData certificate) {
@@ -370,7 +370,7 @@ namespace CertStore
 			// A 13-character time has a two-digit year: values under 50 get the prefix "20", e.g.
 			// "491231235959Z" becomes 2049, while "990101000000Z" stays two-digit.
 			if (value.Length == 13) {
-				int year = CertUtil.W(CertUtil.m(value, 0, 2));
+				int year = CertUtil.ParseInt(CertUtil.SubstringRange(value, 0, 2));
 				if (year < 50)
 					value = "20" + value;
 			}
@@ -393,20 +393,20 @@ namespace CertStore
 		
 		protected internal static string GetIssuerName(CertificateData certificate) {
 			ObjectList rdns = certificate.V.V.aer.V.aca;
-			string name = kb;
-			for (int i = 0; i < rdns.d(); i++) {
-				RdnSet rdn = (RdnSet) rdns.o(i);
+			string name = Empty;
+			for (int i = 0; i < rdns.GetCount(); i++) {
+				RdnSet rdn = (RdnSet) rdns.GetItem(i);
 				ObjectList values = rdn.aca;
-				for (int j = 0; j < values.d(); j++) {
-					AttributeTypeAndValue attribute = (AttributeTypeAndValue) values.o(j);
+				for (int j = 0; j < values.GetCount(); j++) {
+					AttributeTypeAndValue attribute = (AttributeTypeAndValue) values.GetItem(j);
 					string type = attribute.TypeId.V;
-					string value = kb;
+					string value = Empty;
 					// Tag 30 is BMPString, so it is read as UTF-16BE; all other string types are
-					// read by FI.
+					// read by GetLatin1String.
 					if (attribute.Value.V == 30) {
-						value = CertUtil.J(attribute.Value.abv, "UTF-16BE");
+						value = CertUtil.GetString(attribute.Value.abv, "UTF-16BE");
 					}else {
-						value = CertUtil.FI(attribute.Value.abv);
+						value = CertUtil.GetLatin1String(attribute.Value.abv);
 					}
 					// Values that contain a comma are quoted so the ", " separator between parts
 					// stays unambiguous.
@@ -414,7 +414,7 @@ namespace CertStore
 					if (PbeEngine.NS(type) != null) {
 						type = PbeEngine.NS(type);
 					}
-					name = name + ((name.Length > 0) ? ", " : kb) + type + "=" + value;
+					name = name + ((name.Length > 0) ? ", " : Empty) + type + "=" + value;
 				}
 			}
 			return name;
@@ -426,13 +426,13 @@ namespace CertStore
 			string algorithm = certificate.V.V.aet.V.V.V;
 			if (algorithm.Equals(ObjectIdentifiers.RsaEncryptionOid))
 			{
-				keyBytes = CertUtil.d(keyBytes, "RSA PUBLIC KEY");
+				keyBytes = CertUtil.ToPem(keyBytes, "RSA PUBLIC KEY");
 			}else if (algorithm.Equals(ObjectIdentifiers.DsaKeyOid))
 			{
-				keyBytes = CertUtil.d(keyBytes, "DSA PUBLIC KEY");
+				keyBytes = CertUtil.ToPem(keyBytes, "DSA PUBLIC KEY");
 			}
 			
-			return CertUtil.FI(keyBytes);
+			return CertUtil.GetLatin1String(keyBytes);
 
 		}
 		
@@ -498,24 +498,24 @@ namespace CertStore
 		
 		protected internal static string GetSubjectName(CertificateData certificate) {
 			ObjectList rdns = certificate.V.V.F.V.aca;
-			string name = kb;
-			for (int i = 0; i < rdns.d(); i++) {
-				RdnSet rdn = (RdnSet) rdns.o(i);
+			string name = Empty;
+			for (int i = 0; i < rdns.GetCount(); i++) {
+				RdnSet rdn = (RdnSet) rdns.GetItem(i);
 				ObjectList values = rdn.aca;
-				for (int j = 0; j < values.d(); j++) {
-					AttributeTypeAndValue attribute = (AttributeTypeAndValue) values.o(j);
+				for (int j = 0; j < values.GetCount(); j++) {
+					AttributeTypeAndValue attribute = (AttributeTypeAndValue) values.GetItem(j);
 					string type = attribute.TypeId.V;
-					string value = kb;
+					string value = Empty;
 					if (attribute.Value.V == 30) {
-						value = CertUtil.J(attribute.Value.abv, "UTF-16BE");
+						value = CertUtil.GetString(attribute.Value.abv, "UTF-16BE");
 					}else {
-						value = CertUtil.FI(attribute.Value.abv);
+						value = CertUtil.GetLatin1String(attribute.Value.abv);
 					}
 					if (value.IndexOf(",") >= 0) {value = '\"' + value + '\"';}
 					if (PbeEngine.NS(type) != null) {
 						type = PbeEngine.NS(type);
 					}
-					name = name + ((name.Length > 0) ? ", " : kb) + type + "=" + value;
+					name = name + ((name.Length > 0) ? ", " : Empty) + type + "=" + value;
 				}
 			}
 			
@@ -552,8 +552,8 @@ namespace CertStore
 				return Key.IQ();
 			}else {
 				found = null;
-				for (int index = 0; index < Entries.d(); index++) {
-					CertificateEntry entry = (CertificateEntry) Entries.o(index);
+				for (int index = 0; index < Entries.GetCount(); index++) {
+					CertificateEntry entry = (CertificateEntry) Entries.GetItem(index);
 					if (subject.Equals("*")) {
 						found = entry;
 					}else if (GetSubjectName(entry.Certificate).Equals(subject)) {
@@ -561,7 +561,7 @@ namespace CertStore
 					}else if (found == null && GetSubjectName(entry.Certificate).IndexOf(subject) > - 1) {
 						found = entry;
 					}
-					if (CertUtil.P(keyData, GetRawPublicKey(entry.Certificate))) {
+					if (CertUtil.BytesEqual(keyData, GetRawPublicKey(entry.Certificate))) {
 						found = entry;
 					}
 				}
@@ -614,8 +614,8 @@ namespace CertStore
 		public virtual string ExportPublicKey(string subject, byte[] keyData) {
 			CertificateEntry found = null;
 			int index = 0;
-			for (; index < Entries.d(); index++) {
-				CertificateEntry entry = (CertificateEntry) Entries.o(index);
+			for (; index < Entries.GetCount(); index++) {
+				CertificateEntry entry = (CertificateEntry) Entries.GetItem(index);
 				if (subject.Equals("*")) {
 					found = entry;
 				}else if (GetSubjectName(entry.Certificate).Equals(subject)) {
@@ -623,14 +623,14 @@ namespace CertStore
 				}else if (found == null && GetSubjectName(entry.Certificate).IndexOf(subject) > - 1) {
 					found = entry;
 				}
-				if (CertUtil.P(keyData, GetRawPublicKey(entry.Certificate))) {
+				if (CertUtil.BytesEqual(keyData, GetRawPublicKey(entry.Certificate))) {
 					found = entry;
 				}
 			}
 			
-			byte[] encoded = jz;
+			byte[] encoded = EmptyBytes;
 			KeySigner publicKey = null;
-			string algorithm = kb;
+			string algorithm = Empty;
 
 			// A matched certificate wins over a loaded key; with neither, the result comes from
 			// encoding an empty array.
@@ -652,12 +652,12 @@ namespace CertStore
 				encoded = publicKey.NH();
 			}
 			if (algorithm.Equals(CertificateData.acp)) {
-				encoded = CertUtil.d(encoded, "RSA PUBLIC KEY");
+				encoded = CertUtil.ToPem(encoded, "RSA PUBLIC KEY");
 			}else if (algorithm.Equals(CertificateData.F)) {
-				encoded = CertUtil.d(encoded, "DSA PUBLIC KEY");
+				encoded = CertUtil.ToPem(encoded, "DSA PUBLIC KEY");
 			}
 			
-			return CertUtil.FI(encoded);
+			return CertUtil.GetLatin1String(encoded);
 		}
 
 		public virtual string ExportPrivateKey(string subject, string password) {
@@ -667,7 +667,7 @@ namespace CertStore
 					return null;
 				else {
 					privateKey = Key.Id();
-					byte[] encoded = jz;
+					byte[] encoded = EmptyBytes;
 					if (privateKey != null) {
 						encoded = privateKey.NH();
 					}
@@ -675,14 +675,14 @@ namespace CertStore
 					// leaves the raw bytes.
 					switch (this.GetPrivateKeyType()) {
 						case 1: 
-							encoded = CertUtil.d(encoded, "RSA PRIVATE KEY");
+							encoded = CertUtil.ToPem(encoded, "RSA PRIVATE KEY");
 							break;
 						case 2: 
-							encoded = CertUtil.d(encoded, "DSA PRIVATE KEY");
+							encoded = CertUtil.ToPem(encoded, "DSA PRIVATE KEY");
 							break;
 					}
 
-					return CertUtil.FI(encoded);
+					return CertUtil.GetLatin1String(encoded);
 				}
 			}catch (Exception) {
 				return null;
@@ -700,7 +700,7 @@ namespace CertStore
 		}
 
 		public virtual string GetStoreName(string subject) {
-			return kb;
+			return Empty;
 		}
 
 		/// <summary>
@@ -708,7 +708,7 @@ namespace CertStore
 		/// </summary>
 		public virtual int GetPrivateKeyType() {
 			if (Key == null) {
-				if (Entries.d() > 0) {
+				if (Entries.GetCount() > 0) {
 					return -1;
 				}else {
 					return 0;
@@ -719,19 +719,19 @@ namespace CertStore
 		public virtual CertificateData[] GetCertificateChain(string alias) {
 			ObjectList chain = new ObjectList();
 			CertificateData certificate = null;
-			for (int i = 0; i < Entries.d(); i++) {
-				CertificateEntry entry = (CertificateEntry) Entries.o(i);
+			for (int i = 0; i < Entries.GetCount(); i++) {
+				CertificateEntry entry = (CertificateEntry) Entries.GetItem(i);
 				if (entry.Alias.Equals(alias)) {
 					certificate = entry.Certificate;
 				}
 			}
 			// An alias that is not found falls back to the first entry, so any non-empty store
 			// returns a chain.
-			if (certificate == null && Entries.d() > 0) {
-				certificate = ((CertificateEntry) Entries.o(0)).Certificate;
+			if (certificate == null && Entries.GetCount() > 0) {
+				certificate = ((CertificateEntry) Entries.GetItem(0)).Certificate;
 			}
 			if (certificate != null) {
-				chain.Add(new CertificateData(CertUtil.d(GetRawPublicKey(certificate), "CERTIFICATE")));
+				chain.Add(new CertificateData(CertUtil.ToPem(GetRawPublicKey(certificate), "CERTIFICATE")));
 				AddIssuerChain(GetSubjectName(certificate), GetIssuerName(certificate), chain);
 			}
 			return (CertificateData[]) chain.ToArray(typeof(CertificateData));
@@ -740,16 +740,16 @@ namespace CertStore
 		private void AddIssuerChain(string subject, string issuer, ObjectList chain) {
 			// The chain stops at a self-issued certificate, when the issuer is not found, or when
 			// the issuer is already in the chain, as with two cross-issued certificates.
-			for (int i = 0; i < chain.d(); i++) {
-				if (issuer.Equals(GetSubjectName((CertificateData) chain.o(i))))
+			for (int i = 0; i < chain.GetCount(); i++) {
+				if (issuer.Equals(GetSubjectName((CertificateData) chain.GetItem(i))))
 					return;
 			}
 			if (!subject.Equals(issuer)) {
-				for (int i = 0; i < Entries.d(); i++) {
-					CertificateEntry entry = (CertificateEntry) Entries.o(i);
+				for (int i = 0; i < Entries.GetCount(); i++) {
+					CertificateEntry entry = (CertificateEntry) Entries.GetItem(i);
 					string entrySubject = GetSubjectName(entry.Certificate);
 					if (issuer.Equals(entrySubject)) {
-						chain.Add(new CertificateData(CertUtil.d(GetRawPublicKey(entry.Certificate), "CERTIFICATE")));
+						chain.Add(new CertificateData(CertUtil.ToPem(GetRawPublicKey(entry.Certificate), "CERTIFICATE")));
 						AddIssuerChain(GetSubjectName(entry.Certificate), GetIssuerName(entry.Certificate), chain);
 						break;
 					}
@@ -758,9 +758,9 @@ namespace CertStore
 		}
 
 		public virtual void ExportTo(CertStoreReader reader) {
-			for (int i = 0; i < Entries.d(); i++) {
-				CertificateData certificate = ((CertificateEntry) Entries.o(i)).Certificate;
-				reader.WriteCertificateInfo(CertUtil.d(GetRawPublicKey(certificate), "CERTIFICATE"), GetSubjectName(certificate), GetIssuerName(certificate), GetSerialNumber(certificate), false);
+			for (int i = 0; i < Entries.GetCount(); i++) {
+				CertificateData certificate = ((CertificateEntry) Entries.GetItem(i)).Certificate;
+				reader.WriteCertificateInfo(CertUtil.ToPem(GetRawPublicKey(certificate), "CERTIFICATE"), GetSubjectName(certificate), GetIssuerName(certificate), GetSerialNumber(certificate), false);
 			}
 		}
 
@@ -799,8 +799,8 @@ namespace CertStore
     }
     
     internal sealed class CertificateEntry {
-        internal string Alias = IConfigSource.kb;
-        internal string Tag = IConfigSource.kb;
+        internal string Alias = IConfigSource.Empty;
+        internal string Tag = IConfigSource.Empty;
         internal CertificateData Certificate = null;
         public CertificateEntry() {
             }

@@ -25,8 +25,8 @@ namespace CertStore
     // the private key of the certificate the last search found
     public override KeyVerifier GetPrivateKey(string subject, string password)
     {
-      for (int i = 0; i < Entries.d(); i++)
-        if (certificates[i].HasPrivateKey && GetSubjectName(((CertificateEntry)Entries.o(i)).Certificate) == Subject)
+      for (int i = 0; i < Entries.GetCount(); i++)
+        if (certificates[i].HasPrivateKey && GetSubjectName(((CertificateEntry)Entries.GetItem(i)).Certificate) == Subject)
           return new StoredKey(certificates[i].PrivateKey).Id();
       return null;
     }
@@ -41,7 +41,7 @@ namespace CertStore
       try
       {
         if (storeType == 2)
-          found.Import(CertUtil.FI(storeData), password, X509KeyStorageFlags.Exportable);
+          found.Import(CertUtil.GetLatin1String(storeData), password, X509KeyStorageFlags.Exportable);
         else
           found.Import(storeData, password, X509KeyStorageFlags.Exportable);
       }
@@ -58,7 +58,7 @@ namespace CertStore
   {
     public override void Open(int storeType, byte[] storeData, string password)
     {
-      X509Store store = new X509Store(CertUtil.FI(storeData), storeType == 1 ? StoreLocation.LocalMachine : StoreLocation.CurrentUser);
+      X509Store store = new X509Store(CertUtil.GetLatin1String(storeData), storeType == 1 ? StoreLocation.LocalMachine : StoreLocation.CurrentUser);
       try
       {
         store.Open(OpenFlags.ReadOnly | OpenFlags.OpenExistingOnly);

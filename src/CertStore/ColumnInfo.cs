@@ -21,27 +21,27 @@ namespace CertStore {
     }
 
     public string GetColumnName() {
-      return this.columnName.NH();
+      return this.columnName.GetText();
     }
 
     public string GetColumnType() {
-      return this.columnType.NH();
+      return this.columnType.GetText();
     }
 
     public string GetDisplayName() {
-      return this.displayName.NH();
+      return this.displayName.GetText();
     }
 
     public string GetGroup() {
-      return this.group.NH();
+      return this.group.GetText();
     }
 
     public string GetDescription() {
-      return this.description.NH();
+      return this.description.GetText();
     }
 
     public string GetTitle() {
-      return this.title.NH();
+      return this.title.GetText();
     }
 
     public int GetPosition() {
@@ -49,27 +49,27 @@ namespace CertStore {
     }
 
     public void SetColumnName(string value) {
-      this.columnName.NZ(value);
+      this.columnName.SetText(value);
     }
 
     public void SetColumnType(string value) {
-      this.columnType.NZ(value);
+      this.columnType.SetText(value);
     }
 
     public void SetDisplayName(string value) {
-      this.displayName.NZ(value);
+      this.displayName.SetText(value);
     }
 
     public void SetGroup(string value) {
-      this.group.NZ(value);
+      this.group.SetText(value);
     }
 
     public void SetDescription(string value) {
-      this.description.NZ(value);
+      this.description.SetText(value);
     }
 
     public void SetTitle(string value) {
-      this.title.NZ(value);
+      this.title.SetText(value);
     }
 
     public void SetPosition(int value) {

@@ -43,8 +43,8 @@ internal sealed class DirectorySettings : ICloneable
 	public DirectorySettings(string server, string database)
 	{
 		valid = true;
-		this.server.NZ(server);
-		this.database.NZ(database);
+		this.server.SetText(server);
+		this.database.SetText(database);
 		enabled = false;
 		mode = 0;
 		secure = false;
@@ -57,9 +57,9 @@ internal sealed class DirectorySettings : ICloneable
 	public DirectorySettings(string server, string database, string tableName)
 	{
 		valid = true;
-		this.server.NZ(server);
-		this.database.NZ(database);
-		this.tableName.NZ(tableName);
+		this.server.SetText(server);
+		this.database.SetText(database);
+		this.tableName.SetText(tableName);
 		enabled = false;
 		mode = 0;
 		secure = false;
@@ -72,8 +72,8 @@ internal sealed class DirectorySettings : ICloneable
 	public DirectorySettings(string server, string database, bool secure)
 	{
 		valid = true;
-		this.server.NZ(server);
-		this.database.NZ(database);
+		this.server.SetText(server);
+		this.database.SetText(database);
 		this.secure = secure;
 		enabled = false;
 		mode = 0;
@@ -86,9 +86,9 @@ internal sealed class DirectorySettings : ICloneable
 	public DirectorySettings(string server, string database, string tableName, bool secure)
 	{
 		valid = true;
-		this.server.NZ(server);
-		this.database.NZ(database);
-		this.tableName.NZ(tableName);
+		this.server.SetText(server);
+		this.database.SetText(database);
+		this.tableName.SetText(tableName);
 		this.secure = secure;
 		enabled = false;
 		mode = 0;
@@ -105,17 +105,17 @@ internal sealed class DirectorySettings : ICloneable
 	
 	public string GetDescription()
 	{
-		return this.description.NH();
+		return this.description.GetText();
 	}
 
 	public string GetTableName()
 	{
-		return this.tableName.NH();
+		return this.tableName.GetText();
 	}
 
 	public string GetDatabase()
 	{
-		return this.database.NH();
+		return this.database.GetText();
 	}
 
 	public bool IsEnabled()
@@ -130,7 +130,7 @@ internal sealed class DirectorySettings : ICloneable
 
 	public string GetServer()
 	{
-		return this.server.NH();
+		return this.server.GetText();
 	}
 
 	public bool IsSecure()
@@ -140,7 +140,7 @@ internal sealed class DirectorySettings : ICloneable
 
 	public string GetCustomValue()
 	{
-		return this.customValue.NH();
+		return this.customValue.GetText();
 	}
 
 	public bool IsCached()
@@ -166,19 +166,19 @@ internal sealed class DirectorySettings : ICloneable
 	public void SetDescription(string value)
 	{
 		valid = true;
-		this.description.NZ(value);
+		this.description.SetText(value);
 	}
 
 	public void SetTableName(string value)
 	{
 		valid = true;
-		this.tableName.NZ(value);
+		this.tableName.SetText(value);
 	}
 
 	public void SetDatabase(string value)
 	{
 		valid = true;
-		this.database.NZ(value);
+		this.database.SetText(value);
 	}
 
 	public void SetEnabled(bool value)
@@ -196,7 +196,7 @@ internal sealed class DirectorySettings : ICloneable
 	public void SetServer(string value)
 	{
 		valid = true;
-		this.server.NZ(value);
+		this.server.SetText(value);
 	}
 
 	public void SetSecure(bool value)
@@ -209,7 +209,7 @@ internal sealed class DirectorySettings : ICloneable
 	{
 		// Valid is true only when the value is empty. GetStringLength throws on null.
 		valid = this.GetStringLength(value) == 0;
-		this.customValue.NZ(value);
+		this.customValue.SetText(value);
 	}
 
 	public void SetCached(bool value)

@@ -66,7 +66,7 @@ namespace CertStore
     private bool interrupted;
     private bool acceptData;
     private bool lineMode = true;
-    private byte[] eol = kg;
+    private byte[] eol = CrlfBytes;
     private byte[] inBuf = new byte[0];
     private int inStart, inCount;
     private Stream localFile;
@@ -80,21 +80,21 @@ namespace CertStore
     public static string IV(string headers)
     {
       StringBuilder text = new StringBuilder();
-      foreach (string line in (headers == null ? kb : headers).Replace("\r\n", "\n").Split('\n'))
+      foreach (string line in (headers == null ? Empty : headers).Replace("\r\n", "\n").Split('\n'))
         if (line.Trim().Length > 0)
-          text.Append(line).Append(kd);
+          text.Append(line).Append(Crlf);
       return text.ToString();
     }
 
-    public void FW(string host) { remoteHost = host == null ? kb : host; }
+    public void FW(string host) { remoteHost = host == null ? Empty : host; }
     public void Fl(int port) { vf = port; }
     public void FC(bool ipv6) { preferIPv6 = ipv6; }
     public void Fa(int mode) { sslMode = mode; }
     public int Fd() { return sslMode; }
     // service principal name for Negotiate: none is set, so HTTP/host is used
-    public string Fa() { return kb; }
+    public string Fa() { return Empty; }
     public string FJ() { return localHost; }
-    public void Fo(string host) { localHost = host == null ? kb : host; }
+    public void Fo(string host) { localHost = host == null ? Empty : host; }
     public void Na(int size) { inSize = size; }
     public void Nr(int size) { outSize = size; }
     public long NE() { return inSize; }
@@ -122,7 +122,7 @@ namespace CertStore
     public void Fx(bool line) { lineMode = line; }
     public void NV(byte[] eol) { this.eol = eol; }
     // back to CRLF lines, as a response starts
-    public void Fx() { lineMode = true; eol = kg; ni.Fd(0); }
+    public void Fx() { lineMode = true; eol = CrlfBytes; ni.Fd(0); }
 
     public bool NI()
     {
@@ -155,11 +155,11 @@ namespace CertStore
       {
         socket = Open(firewall ? no.W() : remoteHost, firewall ? (no.J() != 0 ? no.J() : (type == 2 || type == 3 ? 1080 : 80)) : vf);
         stream = new NetworkStream(socket, true);
-        RaiseRedirect("Remote host connection complete", 0, "OK", kb);
+        RaiseRedirect("Remote host connection complete", 0, "OK", Empty);
         if (firewall)
         {
           ThroughFirewall(type, remoteHost.Trim('[', ']'), vf);
-          RaiseRedirect("Firewall connection complete", 0, "OK", kb);
+          RaiseRedirect("Firewall connection complete", 0, "OK", Empty);
         }
         if (sslMode == 1)
         {
@@ -171,7 +171,7 @@ namespace CertStore
           ssl.AuthenticateAsClient(remoteHost.Trim('[', ']'), certificates, SslProtocols.Tls12 | SslProtocols.Tls11 | SslProtocols.Tls, false);
           stream = ssl;
           FireSSLStatus("TLS negotiation complete: " + ssl.SslProtocol + ", " + ssl.CipherAlgorithm + ".");
-          RaiseRedirect("SSL handshake complete", 0, "OK", kb);
+          RaiseRedirect("SSL handshake complete", 0, "OK", Empty);
         }
       }
       catch (Exception ex) when (ex is CertException || ex is IOException || ex is SocketException || ex is AuthenticationException || ex is ObjectDisposedException)
@@ -226,8 +226,8 @@ namespace CertStore
       byte[] raw = certificate.GetRawCertData();
       SslServerCert = new CertificateData(raw);
       bool[] accept = { errors == SslPolicyErrors.None
-        || (SslAcceptServerCert != null && CertUtil.P(SslAcceptServerCert.Io(), raw)) };
-      FireSSLServerAuthentication(CertUtil.FT(Convert.ToBase64String(raw)), SslServerCert.CN(), SslServerCert.CI(),
+        || (SslAcceptServerCert != null && CertUtil.BytesEqual(SslAcceptServerCert.Io(), raw)) };
+      FireSSLServerAuthentication(CertUtil.GetLatin1Bytes(Convert.ToBase64String(raw)), SslServerCert.CN(), SslServerCert.CI(),
         errors == SslPolicyErrors.None ? "OK" : errors.ToString(), accept);
       return accept[0];
     }
@@ -242,7 +242,7 @@ namespace CertStore
         IPAddress ip = Array.Find(Dns.GetHostAddresses(host), a => a.AddressFamily == AddressFamily.InterNetwork);
         if (ip == null)
           throw new CertException(118, "Firewall error: SOCKS4 needs an IPv4 address for " + host + ".");
-        Send(new byte[] { 4, 1 }, portBytes, ip.GetAddressBytes(), CertUtil.FT(user), new byte[1]);
+        Send(new byte[] { 4, 1 }, portBytes, ip.GetAddressBytes(), CertUtil.GetLatin1Bytes(user), new byte[1]);
         if (Receive(8)[1] != 90)
           throw new CertException(118, "Firewall error: the SOCKS4 server refused the connection.");
         return;
@@ -253,14 +253,14 @@ namespace CertStore
         byte method = Receive(2)[1];
         if (method == 2)
         {
-          byte[] name = CertUtil.FT(user), secret = CertUtil.FT(password);
+          byte[] name = CertUtil.GetLatin1Bytes(user), secret = CertUtil.GetLatin1Bytes(password);
           Send(new byte[] { 1, (byte)name.Length }, name, new byte[] { (byte)secret.Length }, secret);
           if (Receive(2)[1] != 0)
             throw new CertException(118, "Firewall error: the SOCKS5 server refused the user name and password.");
         }
         else if (method != 0)
           throw new CertException(118, "Firewall error: no SOCKS5 authentication method was accepted.");
-        byte[] target = CertUtil.FT(host);
+        byte[] target = CertUtil.GetLatin1Bytes(host);
         Send(new byte[] { 5, 1, 0, 3, (byte)target.Length }, target, portBytes);
         byte[] reply = Receive(4);
         if (reply[1] != 0)
@@ -269,20 +269,20 @@ namespace CertStore
         return;
       }
       string scheme = type == 4 ? "NTLM" : type == 5 ? "Negotiate" : "Basic";
-      string token = type == 4 || type == 5 ? G(scheme, user, password, host, kb) : user.Length > 0 ? CertUtil.G(1, user + C + password) : kb;
+      string token = type == 4 || type == 5 ? G(scheme, user, password, host, Empty) : user.Length > 0 ? CertUtil.EncodeBase64(1, user + Colon + password) : Empty;
       for (int round = 0; ; round++)
       {
         string target = host + ":" + port;
-        Send(CertUtil.FT("CONNECT " + target + " HTTP/1.1" + kd + "Host: " + target + kd
-          + (token.Length > 0 ? "Proxy-Authorization: " + scheme + " " + token + kd : kb) + kd));
-        string status = FH(), challenge = kb;
+        Send(CertUtil.GetLatin1Bytes("CONNECT " + target + " HTTP/1.1" + Crlf + "Host: " + target + Crlf
+          + (token.Length > 0 ? "Proxy-Authorization: " + scheme + " " + token + Crlf : Empty) + Crlf));
+        string status = FH(), challenge = Empty;
         long length = 0;
         for (string line = FH(); line.Length > 0; line = FH())
         {
           string name = xm.NB(line), value = xm.NK(line);
-          if (CertUtil.W(name, "Content-Length"))
+          if (CertUtil.EqualsIgnoreCase(name, "Content-Length"))
             long.TryParse(value, out length);
-          else if (CertUtil.W(name, "Proxy-Authenticate") && value.StartsWith(scheme + " ", StringComparison.OrdinalIgnoreCase))
+          else if (CertUtil.EqualsIgnoreCase(name, "Proxy-Authenticate") && value.StartsWith(scheme + " ", StringComparison.OrdinalIgnoreCase))
             challenge = value.Substring(scheme.Length + 1).Trim();
         }
         Receive((int)length);
@@ -313,7 +313,7 @@ namespace CertStore
     // NTLM token (Type 1 without a challenge, Type 3 answering one); Negotiate carries the same
     public string G(string scheme, string user, string password, string host, string challenge)
     {
-      string domain = kb;
+      string domain = Empty;
       int slash = user.IndexOf('\\');
       if (slash >= 0)
       {
@@ -425,14 +425,14 @@ namespace CertStore
       if (flag == 2)
       {
         vd += count;
-        ProcessData(0, CertUtil.F(buffer, offset, count));
+        ProcessData(0, CertUtil.SubArray(buffer, offset, count));
       }
     }
 
     // a body slice the platform client has sent itself
     public void r(int direction, long total, byte[] buffer, int offset, int count)
     {
-      ProcessData(direction, CertUtil.F(buffer, offset, count));
+      ProcessData(direction, CertUtil.SubArray(buffer, offset, count));
     }
 
     // The body is framed in chunks by the caller, so chunked mode changes nothing here.
@@ -484,7 +484,7 @@ namespace CertStore
 
     private byte[] Take(int count, int skip)
     {
-      byte[] data = CertUtil.F(inBuf, inStart, count);
+      byte[] data = CertUtil.SubArray(inBuf, inStart, count);
       inStart += count + skip;
       inCount -= count + skip;
       return data;
@@ -512,10 +512,10 @@ namespace CertStore
     public string FH()
     {
       int end;
-      while ((end = Find(kg)) < 0 && ReadMore())
+      while ((end = Find(CrlfBytes)) < 0 && ReadMore())
       {
       }
-      pe = CertUtil.FC(end < 0 ? Take(inCount, 0) : Take(end, kg.Length));
+      pe = CertUtil.DecodeLine(end < 0 ? Take(inCount, 0) : Take(end, CrlfBytes.Length));
       if (end < 0)
         Close(0, "Connection closed by the server.", true);
       return pe;
@@ -545,8 +545,8 @@ namespace CertStore
     // upload sources and download targets
     public void NZ(Stream source) { k = Wrap(source); }
     public void NJ(Stream target) { e = Wrap(target); }
-    public void NS(string path) { uz = path == null ? kb : path; }
-    public void Nl(string path) { N = path == null ? kb : path; }
+    public void NS(string path) { uz = path == null ? Empty : path; }
+    public void Nl(string path) { N = path == null ? Empty : path; }
     public string No() { return N; }
     public bool Nl() { return N.Length > 0 || e != null; }
 
@@ -673,7 +673,7 @@ namespace CertStore
     private HttpClientBase owner;
 
     public RequestEncoder(HttpClientBase owner) { this.owner = owner; }
-    public byte[] K(string text) { return owner.useUtf8 ? CertUtil.FG(text) : CertUtil.FT(text); }
+    public byte[] K(string text) { return owner.useUtf8 ? CertUtil.GetUtf8Bytes(text) : CertUtil.GetLatin1Bytes(text); }
   }
 
   internal class HeaderParser
@@ -684,10 +684,10 @@ namespace CertStore
       {
         if (line.Length == 0)
           continue;
-        if (NB(line).Length == 0 && headers.d() > 0)
-          ((HeaderEntry)headers.Q()).W(NK(line));
+        if (NB(line).Length == 0 && headers.GetCount() > 0)
+          ((HeaderEntry)headers.GetLast()).W(NK(line));
         else
-          headers.Y(new HeaderEntry(NB(line), NK(line)));
+          headers.Append(new HeaderEntry(NB(line), NK(line)));
       }
     }
 
@@ -695,7 +695,7 @@ namespace CertStore
     public string NB(string line)
     {
       int colon = line.IndexOf(':');
-      return colon < 0 || line[0] == ' ' || line[0] == '\t' ? IConfigSource.kb : line.Substring(0, colon).Trim();
+      return colon < 0 || line[0] == ' ' || line[0] == '\t' ? IConfigSource.Empty : line.Substring(0, colon).Trim();
     }
 
     public string NK(string line)
@@ -706,7 +706,7 @@ namespace CertStore
     public HeaderEntry d(ObjectList headers, string name)
     {
       foreach (HeaderEntry header in headers)
-        if (CertUtil.W(header.H(), name))
+        if (CertUtil.EqualsIgnoreCase(header.H(), name))
           return header;
       return null;
     }

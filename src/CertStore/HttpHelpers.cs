@@ -10,8 +10,8 @@ namespace CertStore
   internal class UrlEncoder : IConfigSource
   {
     private bool[] keep = new bool[256];
-    private byte[] input = jz;
-    private byte[] output = jz;
+    private byte[] input = EmptyBytes;
+    private byte[] output = EmptyBytes;
 
     public UrlEncoder(object owner, object syncRoot) : base(syncRoot)
     {
@@ -41,7 +41,7 @@ namespace CertStore
       StringBuilder text = new StringBuilder();
       foreach (byte b in input)
         text.Append(keep[b] ? ((char)b).ToString() : "%" + b.ToString("X2"));
-      output = CertUtil.FT(text.ToString());
+      output = CertUtil.GetLatin1Bytes(text.ToString());
     }
 
     public byte[] NH()
@@ -99,7 +99,7 @@ namespace CertStore
     public override bool Equals(object other)
     {
       Cookie cookie = other as Cookie;
-      return cookie != null && cookie.name == name && CertUtil.W(cookie.domain, domain) && cookie.path == path;
+      return cookie != null && cookie.name == name && CertUtil.EqualsIgnoreCase(cookie.domain, domain) && cookie.path == path;
     }
 
     public override int GetHashCode()
@@ -262,8 +262,8 @@ namespace CertStore
     private PathExpression tokens = new PathExpression("");
 
     public void Q(string text, string separators) { tokens = new PathExpression(text, separators); }
-    public bool Nl() { return tokens.P(); }
-    public string NJ() { return tokens.Y(); }
+    public bool Nl() { return tokens.HasMoreTokens(); }
+    public string NJ() { return tokens.NextToken(); }
   }
 
   internal class LibraryInfo

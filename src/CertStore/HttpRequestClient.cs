@@ -59,10 +59,10 @@ namespace CertStore
     private bool usePlatformClient = false; // use platform http client
     private bool aborted = false; // abort
     private int authAttempts = 0; // redirect attempt counter
-    private string wwwAuthenticate = IConfigSource.kb; // auth scheme in WWW-authenticate response header
-    private string proxyAuthenticate = IConfigSource.kb; // auth scheme in Proxy-Authenticate response header
+    private string wwwAuthenticate = IConfigSource.Empty; // auth scheme in WWW-authenticate response header
+    private string proxyAuthenticate = IConfigSource.Empty; // auth scheme in Proxy-Authenticate response header
     private string ntlmScheme = "NTLM"; // auth scheme in NTLM/NEGOTIATE response header
-    private string ntlmChallenge = IConfigSource.kb; // challenge in NTLM/NEGOTIATE response header
+    private string ntlmChallenge = IConfigSource.Empty; // challenge in NTLM/NEGOTIATE response header
     private bool authenticateAfterHeader = true; // wait for an authorization challenge before authorizing
     private bool postDataAfterNegotiate = true; // send postdata with CONNECTION_REQUEST methods
     private bool dontClearCookies = false; // keep existing cookies when connecting to a new URL
@@ -78,7 +78,7 @@ namespace CertStore
     private int urlPort = 80; // url reply port
     private int defaultPort = 80; // the default url port
     protected internal string DefaultScheme = "http";
-    private byte[] uploadData = IConfigSource.jz; // user data
+    private byte[] uploadData = IConfigSource.EmptyBytes; // user data
     private string range = ""; // Range,(e.g. bytes=0-1,12-32)
     private string contentType = ""; // user content type
     private string returnedContentType = ""; // remote content type
@@ -91,7 +91,7 @@ namespace CertStore
     protected internal byte[] SentHeaders = null; // bytes sent
     protected internal ByteBuffer TransferLog = null; // keep transfer
     private ObjectList cookies = new ObjectList();
-    private string cookieHeader = IConfigSource.kb;	
+    private string cookieHeader = IConfigSource.Empty;	
     private ByteBuffer responseHeaders = new ByteBuffer(); // returned headers
     private ByteBuffer responseBody = new ByteBuffer(); // returned doc
     protected internal ProxySettings ProxySettings = new ProxySettings();
@@ -103,7 +103,7 @@ namespace CertStore
     private GzipDecompressor decompressor = null;
     private int compressionMethod = -1;
     private ContentBuffer decompressedBuffer = null;
-    private byte[] inflateBuffer = IConfigSource.jz;
+    private byte[] inflateBuffer = IConfigSource.EmptyBytes;
     private bool gzipHeaderRead = false;
     private bool absoluteUri = false;
     private int maxRedirectAttempts = 20; // 20 may seems high but many actual browsers uses this value
@@ -207,9 +207,9 @@ namespace CertStore
 
     public int IndexOfCookie(Cookie cookie)
     {
-      for (int i = 0; i < cookies.d(); i++)
+      for (int i = 0; i < cookies.GetCount(); i++)
       {
-        if (cookie.Equals(cookies.o(i)))
+        if (cookie.Equals(cookies.GetItem(i)))
           return i;
       }
       return -1;
@@ -217,16 +217,16 @@ namespace CertStore
 
     public void RemoveExpiredCookies()
     {
-      if (!dontClearCookies && cookies.d() > 0)
+      if (!dontClearCookies && cookies.GetCount() > 0)
       {
 
         ObjectList kept = new ObjectList();
 
-        for (int i = 0; i < cookies.d(); i++)
+        for (int i = 0; i < cookies.GetCount(); i++)
         {
-          Cookie cookie = ((Cookie)cookies.o(i));
+          Cookie cookie = ((Cookie)cookies.GetItem(i));
           if (cookie.NZ())
-            kept.Y(cookie);
+            kept.Append(cookie);
         }
 
         cookies = kept;
@@ -237,14 +237,14 @@ namespace CertStore
     {
       NZ(stream);
       // input was specified successfully; clear any previous specification of the attached file
-      if (stream != null) uz = IConfigSource.kb;
+      if (stream != null) uz = IConfigSource.Empty;
     }
 
     public void SetPostStream(Stream stream)
     {
       NJ(stream);
       // input was specified successfully; clear any previous specification of the local file
-      if (stream != null) base.N = IConfigSource.kb;
+      if (stream != null) base.N = IConfigSource.Empty;
     }
 
     /// <summary>
@@ -282,26 +282,26 @@ namespace CertStore
     private string GetProxyHost(string scheme)
     {
       if (!ProxySettings.NZ(ph))
-        return IConfigSource.kb;
+        return IConfigSource.Empty;
 
       PathExpression entries = new PathExpression(ProxySettings.IV(ph), ";");
-      while (entries.P())
+      while (entries.HasMoreTokens())
       {
-        string entry = entries.Y();
+        string entry = entries.NextToken();
         int equals = entry.IndexOf("=");
         int colon = entry.IndexOf(":");
 
         if (equals < 0 && colon > -1 && !scheme.Equals("socks"))
         {
-          return CertUtil.m(entry, 0, colon);
+          return CertUtil.SubstringRange(entry, 0, colon);
         }
         else if (colon > -1 && entry.StartsWith(scheme + "="))
         {
-          return CertUtil.m(entry, equals + 1, colon);
+          return CertUtil.SubstringRange(entry, equals + 1, colon);
         }
       }
 
-      return IConfigSource.kb;
+      return IConfigSource.Empty;
     }
 
     private int GetProxyPort(string scheme)
@@ -311,15 +311,15 @@ namespace CertStore
 
       PathExpression entries = new PathExpression(ProxySettings.IV(ph), ";");
       int port = 0;
-      while (entries.P())
+      while (entries.HasMoreTokens())
       {
-        string entry = entries.Y();
+        string entry = entries.NextToken();
         int equals = entry.IndexOf("=");
         int colon = entry.IndexOf(":");
 
         if (colon > -1 && ((equals < 0 && !scheme.Equals("socks")) || (entry.StartsWith(scheme + "=")))) // search for a port specification that corresponds to the scheme
         {
-          return int.Parse(CertUtil.H(entry, colon + 1));
+          return int.Parse(CertUtil.SubstringFrom(entry, colon + 1));
         }
       }
 
@@ -355,9 +355,9 @@ namespace CertStore
         throw new CertException(152, "No server specified in URL.");
 
       // first ensure urlscheme is valid
-      if (!CertUtil.W(urlScheme, HttpScheme))
+      if (!CertUtil.EqualsIgnoreCase(urlScheme, HttpScheme))
       {
-        if (!CertUtil.W(urlScheme, HttpsScheme))
+        if (!CertUtil.EqualsIgnoreCase(urlScheme, HttpsScheme))
         {
           throw new CertException(153, "Specified URLScheme (" + urlScheme + ") is invalid.");
         }
@@ -373,7 +373,7 @@ namespace CertStore
 
       // A proxy is connected to directly unless its mode for this scheme is 3, in which case the
       // target is reached through a tunnel.
-      if (ProxySettings.NW().Length > 0 && ProxySettings.NY(CertUtil.W(urlScheme, HttpsScheme)) != 3)
+      if (ProxySettings.NW().Length > 0 && ProxySettings.NY(CertUtil.EqualsIgnoreCase(urlScheme, HttpsScheme)) != 3)
       {
         FW(ProxySettings.NW());
         Fl(ProxySettings.NH());
@@ -384,16 +384,16 @@ namespace CertStore
         Fl(urlPort);
       }
 
-      if (CertUtil.W(urlScheme, HttpScheme))
+      if (CertUtil.EqualsIgnoreCase(urlScheme, HttpScheme))
         Fa(3);
-      else if (pg && CertUtil.W(urlScheme, HttpsScheme))
+      else if (pg && CertUtil.EqualsIgnoreCase(urlScheme, HttpsScheme))
         Fa(1);
       else
         throw new CertException(153, "Specified URLScheme is invalid.");
 
       if (ProxySettings.NW().Length > 0) // firewall was set to tunnel
       {
-        int mode = ProxySettings.NY(CertUtil.W(urlScheme, HttpsScheme));
+        int mode = ProxySettings.NY(CertUtil.EqualsIgnoreCase(urlScheme, HttpsScheme));
         switch (mode)
         {
           case 1:
@@ -452,75 +452,75 @@ namespace CertStore
 
         // Request Line
         // uri scheme/host/request
-        request.P(method + " ");
+        request.Append(method + " ");
         if (ProxySettings.NW().Length > 0)
         {
-          request.P(urlScheme + "://" + urlHost);
+          request.Append(urlScheme + "://" + urlHost);
           if (!defaultPortUsed)
-            request.P(":" + urlPort);
+            request.Append(":" + urlPort);
         }
         if (absoluteUri)
         {
-          request.P(requestedUrl);
+          request.Append(requestedUrl);
         }
         else
         {
-          request.P(urlPath);
+          request.Append(urlPath);
         }
         // protocol version
-        request.P(" HTTP/" + httpVersion + IConfigSource.kd);
+        request.Append(" HTTP/" + httpVersion + IConfigSource.Crlf);
       }
 
       // Host is left out when the extra headers begin with their own Host line, so it is not sent
       // twice.
-      string prefix = extraHeaders.Length > 4 ? CertUtil.m(extraHeaders, 0, 5) : "";
-      if (!CertUtil.W(prefix, "host:") && !absoluteUri)
+      string prefix = extraHeaders.Length > 4 ? CertUtil.SubstringRange(extraHeaders, 0, 5) : "";
+      if (!CertUtil.EqualsIgnoreCase(prefix, "host:") && !absoluteUri)
       {
-        request.P("Host: " + urlHost);
+        request.Append("Host: " + urlHost);
         if (!defaultPortUsed)
-          request.P(":" + urlPort);
-        request.P(IConfigSource.kd);
+          request.Append(":" + urlPort);
+        request.Append(IConfigSource.Crlf);
       }
 
       if (authorization.Length > 0)
-        request.P("Authorization: " + authorization + IConfigSource.kd);
+        request.Append("Authorization: " + authorization + IConfigSource.Crlf);
 
       if (ProxySettings.NK().Length > 0)
-        request.P("Proxy-Authorization: " + ProxySettings.NK() + IConfigSource.kd);
+        request.Append("Proxy-Authorization: " + ProxySettings.NK() + IConfigSource.Crlf);
       if (accept.Length > 0)
-        request.P("Accept: " + accept + IConfigSource.kd);
+        request.Append("Accept: " + accept + IConfigSource.Crlf);
       if (allowCompression && acceptEncoding.Length > 0)
-        request.P("Accept-Encoding: " + acceptEncoding + IConfigSource.kd);
+        request.Append("Accept-Encoding: " + acceptEncoding + IConfigSource.Crlf);
       if (fromAddress.Length > 0)
-        request.P("From: " + fromAddress + IConfigSource.kd);
+        request.Append("From: " + fromAddress + IConfigSource.Crlf);
       if (userAgent.Length > 0)
-        request.P("User-Agent: " + userAgent + IConfigSource.kd);
+        request.Append("User-Agent: " + userAgent + IConfigSource.Crlf);
       if (ifModifiedSince.Length > 0)
-        request.P("If-Modified-Since: " + ifModifiedSince + IConfigSource.kd);
+        request.Append("If-Modified-Since: " + ifModifiedSince + IConfigSource.Crlf);
       if (referer.Length > 0)
-        request.P("Referer: " + referer + IConfigSource.kd);
+        request.Append("Referer: " + referer + IConfigSource.Crlf);
       if (pragma.Length > 0)
-        request.P("Pragma: " + pragma + IConfigSource.kd);
+        request.Append("Pragma: " + pragma + IConfigSource.Crlf);
       if (httpVersion.Equals(HttpRequestClient.Http11Version))
       { // if http 1.1
         if (range.Length > 0) // Enable content-range
-          request.P("Range: bytes=" + range + IConfigSource.kd);
+          request.Append("Range: bytes=" + range + IConfigSource.Crlf);
         // Connection: close is sent only on HTTP/1.1, where keep-alive is the default.
         if (!keepAlive && !holdConnection && ProxySettings.NW().Length == 0)
-          request.P("Connection: close" + IConfigSource.kd);
+          request.Append("Connection: close" + IConfigSource.Crlf);
       }
       // A set Cookie string is used once and then cleared; otherwise the stored cookies are sent.
       if (cookieHeader.Length > 0)
       {
-        request.P("Cookie: ").P(cookieHeader).P(IConfigSource.kd);
-        cookieHeader = IConfigSource.kb;
+        request.Append("Cookie: ").Append(cookieHeader).Append(IConfigSource.Crlf);
+        cookieHeader = IConfigSource.Empty;
       }
-      else if (cookies.d() > 0)
+      else if (cookies.GetCount() > 0)
       {
-        request.P("Cookie: ").P(GetCookie(0).ToString());
-        for (int i = 1, j = cookies.d(); i < j; i++)
-          request.P("; ").P(GetCookie(i).ToString());
-        request.P(IConfigSource.kd);
+        request.Append("Cookie: ").Append(GetCookie(0).ToString());
+        for (int i = 1, j = cookies.GetCount(); i < j; i++)
+          request.Append("; ").Append(GetCookie(i).ToString());
+        request.Append(IConfigSource.Crlf);
       }
 
       AppendExtraHeaders(request);
@@ -530,26 +530,26 @@ namespace CertStore
         // While an NTLM/Negotiate or digest handshake is still going on, the body is held back and
         // Content-Length 0 is sent.
         if (!ShouldSendBody())
-          request.P("Content-Length: 0" + IConfigSource.kd);
+          request.Append("Content-Length: 0" + IConfigSource.Crlf);
         else
         {
           if (contentType.Length > 0) // entity type
-            request.P("Content-Type: " + contentType + IConfigSource.kd);
+            request.Append("Content-Type: " + contentType + IConfigSource.Crlf);
           if (chunkedEncoding) // chunked outbound
-            request.P("Transfer-Encoding: chunked" + IConfigSource.kd);
+            request.Append("Transfer-Encoding: chunked" + IConfigSource.Crlf);
           else
           {
             long length = uploadData.Length + base.NJ();
-            request.P("Content-Length: " + length + IConfigSource.kd);
+            request.Append("Content-Length: " + length + IConfigSource.Crlf);
           }
         }
       }
 
       if (extraHeaders.Length > 0)
-        request.P(extraHeaders);
+        request.Append(extraHeaders);
 
-      request.P(IConfigSource.kd); // empty line between header and data
-      return request.Y();
+      request.Append(IConfigSource.Crlf); // empty line between header and data
+      return request.GetText();
     }
 
     /// <summary>
@@ -723,7 +723,7 @@ namespace CertStore
         }
         catch (System.Net.WebException e3)
         {
-          throw new CertException(e3, 151, "Cannot get HTTP request stream: " + CertException.P(e3));
+          throw new CertException(e3, 151, "Cannot get HTTP request stream: " + CertException.MessageOf(e3));
         }
 
         try
@@ -741,7 +741,7 @@ namespace CertStore
             }
             catch (IOException e1)
             {
-              throw new CertException(e1, 151, "Cannot open AttachedFile: " + CertException.P(e1));
+              throw new CertException(e1, 151, "Cannot open AttachedFile: " + CertException.MessageOf(e1));
             }
           }
 
@@ -774,7 +774,7 @@ namespace CertStore
             }
             catch (IOException e2)
             {
-              throw new CertException(e2, 151, "Cannot upload data: " + CertException.P(e2));
+              throw new CertException(e2, 151, "Cannot upload data: " + CertException.MessageOf(e2));
             }
           }
 
@@ -796,7 +796,7 @@ namespace CertStore
             }
             catch (System.IO.IOException e2)
             {
-              throw new CertException(e2, 151, "Cannot upload " + sourceName + ": " + CertException.P(e2));
+              throw new CertException(e2, 151, "Cannot upload " + sourceName + ": " + CertException.MessageOf(e2));
             }
             finally
             {
@@ -831,12 +831,12 @@ namespace CertStore
         }
         else
         {
-          throw new CertException(e3, 151, "Cannot retrieve HTTP response: " + CertException.P(e3));
+          throw new CertException(e3, 151, "Cannot retrieve HTTP response: " + CertException.MessageOf(e3));
         }
       }
       catch (Exception e)
       {
-        throw new CertException(e, 151, "Cannot retrieve HTTP response: " + CertException.P(e));
+        throw new CertException(e, 151, "Cannot retrieve HTTP response: " + CertException.MessageOf(e));
       }
 
       try
@@ -861,7 +861,7 @@ namespace CertStore
           try
           {
             base.NS();
-            responseBody.k();
+            responseBody.Clear();
 
             if (base.Nl())
             {
@@ -892,16 +892,16 @@ namespace CertStore
                 }
                 if (count > 0)
                 {
-                  responseBody.N(buffer, 0, count);
+                  responseBody.Append(buffer, 0, count);
                 }
-                RaiseTransfer(1, bytesTransferred, CertUtil.F(buffer, 0, count));
+                RaiseTransfer(1, bytesTransferred, CertUtil.SubArray(buffer, 0, count));
               }
               else if (BodyMode == 2)
               {
                 try
                 {
-                  x(buffer, 0, count, IConfigSource.jz);
-                  RaiseTransfer(1, bytesTransferred, IConfigSource.jz);
+                  x(buffer, 0, count, IConfigSource.EmptyBytes);
+                  RaiseTransfer(1, bytesTransferred, IConfigSource.EmptyBytes);
                 }
                 catch (CertException e)
                 {
@@ -915,7 +915,7 @@ namespace CertStore
           }
           catch (Exception e3)
           {
-            throw new CertException(e3, 151, "HTTP protocol error. Cannot read reply: " + CertException.P(e3));
+            throw new CertException(e3, 151, "HTTP protocol error. Cannot read reply: " + CertException.MessageOf(e3));
           }
           finally
           {
@@ -945,7 +945,7 @@ namespace CertStore
       if (aborted)
       {
         request.Abort();
-        Y();
+        ThrowPendingError();
       }
     }
 
@@ -959,7 +959,7 @@ namespace CertStore
       proxyAuthenticate = "";
       Headers.Clear();
 
-      responseHeaders.k();
+      responseHeaders.Clear();
 
       // On a kept-alive connection the target is not worked out again; the open socket is reused.
       if (!NI())
@@ -1031,7 +1031,7 @@ namespace CertStore
                 }
                 catch (IOException e1)
                 {
-                  throw new CertException(e1, 151, "Cannot open AttachedFile: " + CertException.P(e1));
+                  throw new CertException(e1, 151, "Cannot open AttachedFile: " + CertException.MessageOf(e1));
                 }
               }
 
@@ -1039,7 +1039,7 @@ namespace CertStore
               if (chunkedEncoding)
               {
                 // send extra chunk to signify end of OutboundBuffer
-                base.Q("0" + IConfigSource.kd + IConfigSource.kd, 1);
+                base.Q("0" + IConfigSource.Crlf + IConfigSource.Crlf, 1);
               }
 
               if (redirectLocation.Length == 0)
@@ -1085,18 +1085,18 @@ namespace CertStore
           if (chunkedEncoding)
           {
             // Each chunk is its hex size line, then the data, then CRLF.
-            base.Q(CertUtil.Fa(count) + IConfigSource.kd, 1);
+            base.Q(CertUtil.ToHex(count) + IConfigSource.Crlf, 1);
           }
           I(buffer, 0, count, 2);
           if (chunkedEncoding)
           {
-            r(IConfigSource.kg, 1);
+            r(IConfigSource.CrlfBytes, 1);
           }
         }
       }
       catch (Exception e)
       {
-        string message = "Cannot upload " + description + ": " + CertException.P(e);
+        string message = "Cannot upload " + description + ": " + CertException.MessageOf(e);
         throw new CertException(e, 151, message);
       }
       finally
@@ -1121,8 +1121,8 @@ namespace CertStore
       try
       {
         PathExpression tokens = new PathExpression(line);
-        tokens.Y(); // http version
-        return tokens.Y(); // response number
+        tokens.NextToken(); // http version
+        return tokens.NextToken(); // response number
       }
       catch (Exception)
       {
@@ -1141,15 +1141,15 @@ namespace CertStore
       try
       {
         PathExpression tokens = new PathExpression(line);
-        tokens.Y(); // http version
-        string code = tokens.Y(); // response number
+        tokens.NextToken(); // http version
+        string code = tokens.NextToken(); // response number
         // The reason phrase is everything after the code and one space, so "HTTP/1.1 404 Not
         // Found" gives "Not Found"; any parse failure yields an empty string.
-        return CertUtil.H(line, line.IndexOf(code) + code.Length + 1);
+        return CertUtil.SubstringFrom(line, line.IndexOf(code) + code.Length + 1);
       }
       catch (Exception)
       {
-        return IConfigSource.kb;
+        return IConfigSource.Empty;
       }
     }
 
@@ -1183,7 +1183,7 @@ namespace CertStore
           // The status line is replaced with the receive buffer's raw line, the same text shown in
           // the parse error above.
           statusLine = pe;
-          responseHeaders.k();
+          responseHeaders.Clear();
           Headers.Clear();
 
           ResponseState = 1;
@@ -1203,7 +1203,7 @@ namespace CertStore
 
         // A send error is rethrown only when no status line came back; if the server did answer,
         // its status is reported instead.
-        if (error != null && CertUtil.FP(statusLine))
+        if (error != null && CertUtil.IsNullOrEmpty(statusLine))
         {
           throw new CertException(error);
         }
@@ -1261,7 +1261,7 @@ namespace CertStore
         if (code.Equals("303") || (code.Equals("302") && getOn302Redirect))
         {
           currentAction = 1;
-          uploadData = IConfigSource.jz;
+          uploadData = IConfigSource.EmptyBytes;
           if (ob && k != null)
           {
             try
@@ -1275,7 +1275,7 @@ namespace CertStore
           k = null;
         }
 
-        string message = ("HTTP protocol error. ") + CertUtil.H(statusLine, statusLine.IndexOf(' ') + 1) + ".";
+        string message = ("HTTP protocol error. ") + CertUtil.SubstringFrom(statusLine, statusLine.IndexOf(' ') + 1) + ".";
         throw new CertException(151, message);
       }
     }
@@ -1310,7 +1310,7 @@ namespace CertStore
       int quotes = 0;
 
       start = header.IndexOf(name + "=");
-      if (start == -1) return IConfigSource.kb;
+      if (start == -1) return IConfigSource.Empty;
 
       start += name.Length + 1;
       // The quotes counter starts at 1 for a quoted value and drops at each quote, so commas
@@ -1332,7 +1332,7 @@ namespace CertStore
       // With no ending comma the value runs to the end of the header, less a closing quote.
       if (end == -1) end = header.Length - (header[header.Length - 1] == '"' ? 1 : 0);
 
-      return CertUtil.m(header, start, end);
+      return CertUtil.SubstringRange(header, start, end);
     }
 
     private void ParseAuthChallenge(string challenge)
@@ -1347,16 +1347,16 @@ namespace CertStore
       if (lower.StartsWith("ntlm") || lower.StartsWith("negotiate"))
       {
         PathExpression tokens = new PathExpression(challenge);
-        ntlmScheme = tokens.Y(); // auth method
+        ntlmScheme = tokens.NextToken(); // auth method
         // A bare "NTLM" or "Negotiate" with no token starts the handshake; the token only comes
         // with the next challenge.
-        if (tokens.P())
+        if (tokens.HasMoreTokens())
         {
-          ntlmChallenge = tokens.Y();
+          ntlmChallenge = tokens.NextToken();
         }
         else
         {
-          ntlmChallenge = IConfigSource.kb;
+          ntlmChallenge = IConfigSource.Empty;
         }
       }
       else
@@ -1373,7 +1373,7 @@ namespace CertStore
         // neither, qop is left out.
         if (digestQop.Length > 0)
         {
-          string[] options = CertUtil.G(digestQop, ",", true);
+          string[] options = CertUtil.Split(digestQop, ",", true);
           digestQop = "";
           for (int i = 0; i < options.Length; i++)
           {
@@ -1524,7 +1524,7 @@ namespace CertStore
         {
           end = value.Length;
         }
-        returnedContentType = CertUtil.m(value, 0, end);
+        returnedContentType = CertUtil.SubstringRange(value, 0, end);
       }
       else if (name.StartsWith("set-cookie"))
       {
@@ -1554,9 +1554,9 @@ namespace CertStore
 
             // Each header line is stored with CRLF appended, so GetResponseText returns the header
             // block as received.
-            responseHeaders.K(data).K(IConfigSource.kg);
+            responseHeaders.Append(data).Append(IConfigSource.CrlfBytes);
 
-            string line = CertUtil.FC(data);
+            string line = CertUtil.DecodeLine(data);
             string name = xm.NB(line);
             string value = xm.NK(line);
             ProcessHeader(name, value);
@@ -1666,13 +1666,13 @@ namespace CertStore
 
               try
               {
-                string sizeLine = CertUtil.FC(data).Trim();
+                string sizeLine = CertUtil.DecodeLine(data).Trim();
                 // Chunk extensions after ';' are dropped, so "1a;name=v" is read as hex 1a, i.e.
                 // 26 bytes.
                 int separator = sizeLine.IndexOf(";");
                 if (separator > 0)
                 {
-                  sizeLine = CertUtil.m(sizeLine, 0, separator);
+                  sizeLine = CertUtil.SubstringRange(sizeLine, 0, separator);
                 }
                 remainingLength = ParseNumber(sizeLine, 16);
 
@@ -1710,9 +1710,9 @@ namespace CertStore
 
             if (data.Length > 0)
             {
-              responseHeaders.K(data).K(IConfigSource.kg);
+              responseHeaders.Append(data).Append(IConfigSource.CrlfBytes);
 
-              string line = CertUtil.FC(data);
+              string line = CertUtil.DecodeLine(data);
               string name = xm.NB(line);
               string value = xm.NK(line);
               if (redirectLocation.Length == 0)
@@ -1843,7 +1843,7 @@ namespace CertStore
 
                 if (count > 0)
                 {
-                  responseBody.N(data, 0, count);
+                  responseBody.Append(data, 0, count);
                 }
                 RaiseTransfer(1, bytesTransferred, data);
               }
@@ -1851,8 +1851,8 @@ namespace CertStore
               {
                 try
                 {
-                  x(data, 0, count, IConfigSource.jz);
-                  RaiseTransfer(1, bytesTransferred, IConfigSource.jz);
+                  x(data, 0, count, IConfigSource.EmptyBytes);
+                  RaiseTransfer(1, bytesTransferred, IConfigSource.EmptyBytes);
                 }
                 catch (CertException e)
                 {
@@ -1921,7 +1921,7 @@ namespace CertStore
       bool wasEnabled = NC();
       FZ(false);
       Fx(lineMode);
-      NV(lineMode ? IConfigSource.kg : IConfigSource.jz);
+      NV(lineMode ? IConfigSource.CrlfBytes : IConfigSource.EmptyBytes);
       ni.Fd((int)length);
       FZ(wasEnabled);
     }
@@ -1950,7 +1950,7 @@ namespace CertStore
       urlScheme = DefaultScheme;
 
       // reset data params
-      uploadData = IConfigSource.jz;
+      uploadData = IConfigSource.EmptyBytes;
 
       string empty;
       requestMethod = empty = "";
@@ -1978,7 +1978,7 @@ namespace CertStore
       proxyAuthenticate = wwwAuthenticate = ntlmChallenge = "";
       authAttempts = 0;
       ProxySettings.V = "";
-      authorization = password = userName = IConfigSource.kb;
+      authorization = password = userName = IConfigSource.Empty;
       cookies.Clear(); // cookies
       Headers.Clear(); // headers
       ResetCompression();
@@ -1990,7 +1990,7 @@ namespace CertStore
       decompressor = null;
       compressionMethod = -1;
       decompressedBuffer = null;
-      inflateBuffer = IConfigSource.jz;
+      inflateBuffer = IConfigSource.EmptyBytes;
       gzipHeaderRead = false;
     }
 
@@ -2003,7 +2003,7 @@ namespace CertStore
       BodyMode = 0;
       if (TransferLog != null)
       {
-        TransferLog.k();
+        TransferLog.Clear();
       }
     }
 
@@ -2040,7 +2040,7 @@ namespace CertStore
               // scheme check fails.
               ParseUrl(redirectLocation, scheme, host, path, user, pass, port, true);
 
-              follow = CertUtil.W(urlScheme, scheme[0]);
+              follow = CertUtil.EqualsIgnoreCase(urlScheme, scheme[0]);
             }
             break;
           default:
@@ -2122,7 +2122,7 @@ namespace CertStore
                 HeaderEntry connection = xm.d(Headers, "Proxy-Connection");
                 // A proxy that says it will close the connection forces a reconnect before the
                 // next handshake step.
-                closeConnection[0] = (connection != null && CertUtil.W(connection.W(), "close"));
+                closeConnection[0] = (connection != null && CertUtil.EqualsIgnoreCase(connection.W(), "close"));
               }
               else
               {
@@ -2142,7 +2142,7 @@ namespace CertStore
 
       }
 
-      return (kn == null);
+      return (pendingError == null);
     }
 
     public void ExecuteAction(int action)
@@ -2200,8 +2200,8 @@ namespace CertStore
           returnedContentType = ""; // remote content-type
           ResponseState = 0;
 
-          responseHeaders.k(); // returned headers
-          responseBody.k(); // returned doc
+          responseHeaders.Clear(); // returned headers
+          responseBody.Clear(); // returned doc
 
           try
           {
@@ -2259,9 +2259,9 @@ namespace CertStore
           bool retry = false; // following a redirect or an authorization response
           bool authRetry = false;
 
-          if (kn != null)
+          if (pendingError != null)
           {
-            switch (kn.GetErrorCode())
+            switch (pendingError.GetErrorCode())
             {
               case 151: // client http errors
               case 32000:
@@ -2313,9 +2313,9 @@ namespace CertStore
         currentAction = 0;
 
         Fx();
-        redirectLocation = IConfigSource.kb;
-        wwwAuthenticate = IConfigSource.kb;
-        proxyAuthenticate = IConfigSource.kb;
+        redirectLocation = IConfigSource.Empty;
+        wwwAuthenticate = IConfigSource.Empty;
+        proxyAuthenticate = IConfigSource.Empty;
 
         ResetCompression();
 
@@ -2323,7 +2323,7 @@ namespace CertStore
       }
 
       // A stored error, if any, comes out only after the state was reset in the finally.
-      Y();
+      ThrowPendingError();
     }
 
     // simple assignment of the url
@@ -2366,7 +2366,7 @@ namespace CertStore
         { // server's location, possibly relative to the current url
           // A Location equal to the URL just asked for would loop, so the connection is dropped
           // and error 151 thrown unless identical redirects are allowed.
-          if (!allowIdenticalRedirect && CertUtil.W(url, requestedUrl))
+          if (!allowIdenticalRedirect && CertUtil.EqualsIgnoreCase(url, requestedUrl))
           { // prevent redirect to self
             G(false, false);
             string message = "Attempting to redirect to identical URL.  Aborting connection.";
@@ -2400,8 +2400,8 @@ namespace CertStore
         ParseUrl(url, scheme, host, path, user, pass, port, isRedirect);
 
         urlPath = path[0];
-        if (!(CertUtil.W(urlScheme, scheme[0])
-          && CertUtil.W(urlHost, host[0])
+        if (!(CertUtil.EqualsIgnoreCase(urlScheme, scheme[0])
+          && CertUtil.EqualsIgnoreCase(urlHost, host[0])
           && urlPort == port[0]))
         {
           G(false, false);
@@ -2440,7 +2440,7 @@ namespace CertStore
         {
           // Cookies are filtered only when a user-set URL goes to another host or port.
           if (!(urlPort == oldPort
-            && CertUtil.W(urlHost, oldHost)))
+            && CertUtil.EqualsIgnoreCase(urlHost, oldHost)))
           {
             RemoveExpiredCookies(); // clear cookies if needed
           }
@@ -2467,34 +2467,34 @@ namespace CertStore
       if (index > -1)
       {
         int end = url.IndexOf("]", index);
-        literalHost = CertUtil.m(url, index, end + 1);
-        url = CertUtil.m(url, 0, index) + CertUtil.H(url, end + 1);
+        literalHost = CertUtil.SubstringRange(url, index, end + 1);
+        url = CertUtil.SubstringRange(url, 0, index) + CertUtil.SubstringFrom(url, end + 1);
       }
 
       index = url.IndexOf("?");
       if (index > -1)
       {
-        query = CertUtil.H(url, index + 1);
-        url = CertUtil.m(url, 0, index);
+        query = CertUtil.SubstringFrom(url, index + 1);
+        url = CertUtil.SubstringRange(url, 0, index);
       }
 
       index = url.IndexOf("://");
       if (index > -1)
       { // scheme is specified
-        string givenScheme = scheme[0] = CertUtil.m(url, 0, index);
+        string givenScheme = scheme[0] = CertUtil.SubstringRange(url, 0, index);
 
         // An explicit http or https scheme resets the port to 80 or 443; an explicit port later
         // overrides this.
-        if (CertUtil.W(givenScheme, HttpScheme))
+        if (CertUtil.EqualsIgnoreCase(givenScheme, HttpScheme))
         {
           port[0] = 80;
         }
-        else if (CertUtil.W(givenScheme, HttpsScheme))
+        else if (CertUtil.EqualsIgnoreCase(givenScheme, HttpsScheme))
         {
           port[0] = 443;
         }
 
-        url = CertUtil.H(url, index + 3);
+        url = CertUtil.SubstringFrom(url, index + 3);
         path[0] = "";
 
       }
@@ -2512,7 +2512,7 @@ namespace CertStore
           if (url[0] == '.' && url[1] == '/')
           {
             // trim file name of ./doc.html to doc.html
-            url = CertUtil.H(url, 2);
+            url = CertUtil.SubstringFrom(url, 2);
           }
 
           // Relative paths replace the last path segment: current "/a/b.html" with "c.html" gives
@@ -2537,8 +2537,8 @@ namespace CertStore
         index = url.IndexOf("/");
         if (index > -1)
         {
-          path[0] = CertUtil.H(url, index);
-          url = CertUtil.m(url, 0, index);
+          path[0] = CertUtil.SubstringFrom(url, index);
+          url = CertUtil.SubstringRange(url, 0, index);
         }
 
         index = url.IndexOf(":");
@@ -2553,22 +2553,22 @@ namespace CertStore
         }
         if (index > -1)
         {
-          port[0] = Int32.Parse(CertUtil.H(url, index + 1));
-          url = CertUtil.m(url, 0, index);
+          port[0] = Int32.Parse(CertUtil.SubstringFrom(url, index + 1));
+          url = CertUtil.SubstringRange(url, 0, index);
         }
         host[0] = url;
 
         index = url.IndexOf("@");
         if (index > -1)
         {
-          host[0] = CertUtil.H(url, index + 1);
-          url = CertUtil.m(url, 0, index);
+          host[0] = CertUtil.SubstringFrom(url, index + 1);
+          url = CertUtil.SubstringRange(url, 0, index);
 
           index = url.IndexOf(":");
           if (index > -1)
           {
-            pass[0] = CertUtil.H(url, index + 1);
-            url = CertUtil.m(url, 0, index);
+            pass[0] = CertUtil.SubstringFrom(url, index + 1);
+            url = CertUtil.SubstringRange(url, 0, index);
           }
 
           user[0] = url;
@@ -2615,9 +2615,9 @@ namespace CertStore
       // In a path '/' stays literal and '=' is encoded; in a query it is the other way round.
       urlEncoder.Q('/', !isQuery);
       urlEncoder.Q('=', isQuery);
-      urlEncoder.NB(CertUtil.FT(value));
+      urlEncoder.NB(CertUtil.GetLatin1Bytes(value));
       urlEncoder.NK(); // perform the encoding
-      return CertUtil.FI(urlEncoder.NH());
+      return CertUtil.GetLatin1String(urlEncoder.NH());
     }
 
 
@@ -2643,12 +2643,12 @@ namespace CertStore
 
     public void SetUploadData(byte[] value)
     {
-      uploadData = CertUtil.B(value);
+      uploadData = CertUtil.CopyOrEmpty(value);
     }
 
     public void SetContentType(string value)
     {
-      contentType = value != null ? value : IConfigSource.kb;
+      contentType = value != null ? value : IConfigSource.Empty;
     }
 
     public string GetReturnedContentType()
@@ -2674,7 +2674,7 @@ namespace CertStore
       if (TransferLog == null)
         return "";
       else
-        return CertUtil.FI(TransferLog.e());
+        return CertUtil.GetLatin1String(TransferLog.GetBytes());
     }
 
     public bool GetAllowCompression()
@@ -2713,20 +2713,20 @@ namespace CertStore
       {
         case 0:
           // basic firewall authorization
-          ProxySettings.V = IConfigSource.kb;
+          ProxySettings.V = IConfigSource.Empty;
           if (ProxySettings.NJ().Length > 0 || ProxySettings.No().Length > 0)
-            ProxySettings.V = "Basic " + CertUtil.G(1, ProxySettings.NJ() + IConfigSource.C + ProxySettings.No());
+            ProxySettings.V = "Basic " + CertUtil.EncodeBase64(1, ProxySettings.NJ() + IConfigSource.Colon + ProxySettings.No());
           break;
 
         case 1:
           // digest firewall authorization
-          ProxySettings.V = IConfigSource.kb;
+          ProxySettings.V = IConfigSource.Empty;
           if ((ProxySettings.NJ().Length > 0 || ProxySettings.No().Length > 0) && digestNonce.Length > 0)
             ProxySettings.V = BuildDigestHeader(ProxySettings.NJ(), ProxySettings.No(), proxyAuthenticate);
           break;
 
         case 4:
-          ProxySettings.V = IConfigSource.kb;
+          ProxySettings.V = IConfigSource.Empty;
           // NTLM with authenticate-after-header waits for the first challenge before sending a
           // token.
           if (!(proxyAuthenticateAfterHeader && proxyAuthenticate.Length == 0)) // if we're suppossedly authorizing after seeing a challenge
@@ -2745,26 +2745,26 @@ namespace CertStore
       {
         case 0:
           // basic authorization
-          authorization = IConfigSource.kb;
+          authorization = IConfigSource.Empty;
           if (userName.Length > 0 || password.Length > 0)
-            authorization = "Basic " + CertUtil.G(1, userName + IConfigSource.C + password);
+            authorization = "Basic " + CertUtil.EncodeBase64(1, userName + IConfigSource.Colon + password);
           break;
 
         case 1:
           // digest authorization
-          authorization = IConfigSource.kb;
+          authorization = IConfigSource.Empty;
           if ((userName.Length > 0 || password.Length > 0) && wwwAuthenticate.Length > 0 && digestNonce.Length > 0)
             authorization = BuildDigestHeader(userName, password, wwwAuthenticate);
           break;
 
         case 4: // NTLM
-          authorization = IConfigSource.kb;
+          authorization = IConfigSource.Empty;
           if (!(authenticateAfterHeader && wwwAuthenticate.Length == 0)) // if we're suppossedly authorizing after seeing a challenge
             authorization = ntlmScheme + " " + G(ntlmScheme, userName, password, urlHost, ntlmChallenge);
           break;
 
         case 5: // NEGOTIATE
-          authorization = IConfigSource.kb;
+          authorization = IConfigSource.Empty;
           if (!(authenticateAfterHeader && wwwAuthenticate.Length == 0))
           {
             string spn = Fa();
@@ -2784,36 +2784,36 @@ namespace CertStore
     {
       if (challenge.Length == 0)
       {
-        return IConfigSource.kb;
+        return IConfigSource.Empty;
       }
 
       RequestBuilder header = new RequestBuilder("Digest username=\"" + user + "\"");
 
-      header.P(", realm=\"" + digestRealm + "\"");
+      header.Append(", realm=\"" + digestRealm + "\"");
       if (digestQop.Length > 0)
       {
-        header.P(", qop=\"" + digestQop + "\"");
+        header.Append(", qop=\"" + digestQop + "\"");
       }
-      header.P(", algorithm=\"" + digestAlgorithm + "\"");
-      header.P(", uri=\"" + GetRequestPath() + "\"");
-      header.P(", nonce=\"" + digestNonce + "\"");
+      header.Append(", algorithm=\"" + digestAlgorithm + "\"");
+      header.Append(", uri=\"" + GetRequestPath() + "\"");
+      header.Append(", nonce=\"" + digestNonce + "\"");
       // nc is the count as 4 big-endian bytes in hex, e.g. 1 gives "00000001".
-      byte[] count = CertUtil.a(8, CertUtil.r(++nonceCount, 4));
-      header.P(", nc=" + CertUtil.FI(count));
+      byte[] count = CertUtil.Encode(8, CertUtil.ToBigEndian(++nonceCount, 4));
+      header.Append(", nc=" + CertUtil.GetLatin1String(count));
 
       string cnonce = clientNonce;
       if (cnonce.StartsWith("*"))
       {
-        cnonce = CertUtil.H(cnonce, 1); // trim magic leading char
+        cnonce = CertUtil.SubstringFrom(cnonce, 1); // trim magic leading char
       }
-      header.P(", cnonce=\"" + cnonce + "\"");
-      header.P(", response=\"" + ComputeDigestResponse(user, pass, cnonce) + "\"");
+      header.Append(", cnonce=\"" + cnonce + "\"");
+      header.Append(", response=\"" + ComputeDigestResponse(user, pass, cnonce) + "\"");
       if (digestOpaque.Length > 0)
       {
-        header.P(", opaque=\"" + digestOpaque + "\"");
+        header.Append(", opaque=\"" + digestOpaque + "\"");
       }
 
-      return header.Y();
+      return header.GetText();
     }
 
     // generates digest authorization hash
@@ -2821,29 +2821,29 @@ namespace CertStore
     private string ComputeDigestResponse(string user, string pass, string cnonce)
     {
       int method = -1;
-      string a1 = IConfigSource.kb;
+      string a1 = IConfigSource.Empty;
       if (digestAlgorithm.StartsWith("MD5"))
       {
         method = 6; // method 'MD5'
-        a1 = user + IConfigSource.C + digestRealm + IConfigSource.C + pass;
+        a1 = user + IConfigSource.Colon + digestRealm + IConfigSource.Colon + pass;
         if (digestAlgorithm.Equals("MD5-sess"))
         {
-          a1 = HashHex(method, a1) + IConfigSource.C + digestNonce + IConfigSource.C + cnonce;
+          a1 = HashHex(method, a1) + IConfigSource.Colon + digestNonce + IConfigSource.Colon + cnonce;
         }
       }
-      string a2 = requestMethod + IConfigSource.C + GetRequestPath();
+      string a2 = requestMethod + IConfigSource.Colon + GetRequestPath();
 
-      if (CertUtil.W(digestQop, "auth-int"))
+      if (CertUtil.EqualsIgnoreCase(digestQop, "auth-int"))
       {
-        a2 = a2 + IConfigSource.C + HashHex(method, CertUtil.FI(GetUploadData()));
+        a2 = a2 + IConfigSource.Colon + HashHex(method, CertUtil.GetLatin1String(GetUploadData()));
       }
 
-      string response = digestNonce + IConfigSource.C;
+      string response = digestNonce + IConfigSource.Colon;
       if (digestQop.Length > 0)
       {
-        string nc = CertUtil.FI(CertUtil.a(8, CertUtil.r(nonceCount, 4)));
+        string nc = CertUtil.GetLatin1String(CertUtil.Encode(8, CertUtil.ToBigEndian(nonceCount, 4)));
 
-        response = response + nc + IConfigSource.C + cnonce + IConfigSource.C + digestQop + IConfigSource.C;
+        response = response + nc + IConfigSource.Colon + cnonce + IConfigSource.Colon + digestQop + IConfigSource.Colon;
       }
       response = response + HashHex(method, a2);
 
@@ -2853,30 +2853,30 @@ namespace CertStore
 
     private static string HashHex(int method, string value)
     {
-      byte[] bytes = CertUtil.FT(value);
-      bytes = CertUtil.a(method, bytes);
-      bytes = CertUtil.a(8, bytes);
-      return CertUtil.FI(bytes);
+      byte[] bytes = CertUtil.GetLatin1Bytes(value);
+      bytes = CertUtil.Encode(method, bytes);
+      bytes = CertUtil.Encode(8, bytes);
+      return CertUtil.GetLatin1String(bytes);
     }
 
     private static string HashPair(int method, string first, string second)
     {
-      return (HashHex(method, first + IConfigSource.C + second));
+      return (HashHex(method, first + IConfigSource.Colon + second));
     }
 
     public void SetUserName(string value)
     {
-      userName = CertUtil.P(value);
+      userName = CertUtil.EmptyIfNull(value);
     }
 
     public void SetPassword(string value)
     {
-      password = CertUtil.P(value);
+      password = CertUtil.EmptyIfNull(value);
     }
 
     public void SetAuthorization(string value)
     {
-      authorization = CertUtil.P(value);
+      authorization = CertUtil.EmptyIfNull(value);
       // A given Authorization header is sent as it stands, so the scheme is moved to 2, where
       // BuildAuthorization leaves it alone.
       if (vc != 2 && vc != 6)
@@ -2906,7 +2906,7 @@ namespace CertStore
 
     public void SetUserAgent(string value)
     {
-      userAgent = value != null ? value : IConfigSource.kb;
+      userAgent = value != null ? value : IConfigSource.Empty;
     }
 
     public string GetIfModifiedSince()
@@ -2916,7 +2916,7 @@ namespace CertStore
 
     public void SetIfModifiedSince(string value)
     {
-      ifModifiedSince = value != null ? value : IConfigSource.kb;
+      ifModifiedSince = value != null ? value : IConfigSource.Empty;
     }
 
     public void SetExtraHeaders(string value)
@@ -2946,7 +2946,7 @@ namespace CertStore
 
     public void SetHttpVersion(string value)
     {
-      httpVersion = value != null ? value : IConfigSource.kb;
+      httpVersion = value != null ? value : IConfigSource.Empty;
     }
 
     public int GetFollowRedirects()
@@ -2966,37 +2966,37 @@ namespace CertStore
 
     public int GetCookieCount()
     {
-      return cookies.d();
+      return cookies.GetCount();
     }
 
     public Cookie GetCookie(int index)
     {
       ValidateCookieIndex(index);
-      return (Cookie)cookies.o(index);
+      return (Cookie)cookies.GetItem(index);
     }
 
     internal void ValidateCookieIndex(int index)
     {
-      if (!(index >= 0 && index < cookies.d()))
+      if (!(index >= 0 && index < cookies.GetCount()))
       {
         throw new CertException(156, "Invalid cookie index.");
       }
 
-      if (cookies.o(index) == null)
+      if (cookies.GetItem(index) == null)
       {
-        cookies.T(new Cookie(), index);
+        cookies.SetItem(new Cookie(), index);
       }
 
     }
 
     public byte[] GetTransferredData()
     {
-      return responseBody.e();
+      return responseBody.GetBytes();
     }
 
     public string GetResponseText()
     {
-      return responseHeaders.g();
+      return responseHeaders.GetText();
     }
 
     /// <summary>
@@ -3005,341 +3005,341 @@ namespace CertStore
     /// <param name="option">The configuration setting to read or write.</param>
     protected internal override string GetConfig(IRequestOptions option)
     {
-      if (option.P("UsePlatformHTTPClient"))
+      if (option.Matches("UsePlatformHTTPClient"))
       {
-        if (option.m())
+        if (option.IsGet())
           return (GetUsePlatformClient() ? "-1" : "0");
         else
         {
-          SetUsePlatformClient(option.P());
+          SetUsePlatformClient(option.GetBool());
         }
       }
-      else if (option.P("HttpVersion"))
+      else if (option.Matches("HttpVersion"))
       {
-        if (option.m())
+        if (option.IsGet())
           return GetHttpVersion();
         else
         {
-          SetHttpVersion(option.u());
+          SetHttpVersion(option.GetValue());
         }
       }
-      else if (option.P("UseChunkedEncoding"))
+      else if (option.Matches("UseChunkedEncoding"))
       {
-        if (option.m())
+        if (option.IsGet())
           return (GetChunkedEncoding() ? "-1" : "0");
         else
         {
-          SetChunkedEncoding(option.P());
+          SetChunkedEncoding(option.GetBool());
         }
       }
-      else if (option.P("IgnoreInvalidChunkHeaders"))
+      else if (option.Matches("IgnoreInvalidChunkHeaders"))
       {
         // do nothing
       }
-      else if (option.P("AllowHTTPCompression"))
+      else if (option.Matches("AllowHTTPCompression"))
       {
-        if (option.m())
+        if (option.IsGet())
           return (GetAllowCompression() ? "-1" : "0");
         else
         {
-          SetAllowCompression(option.P());
+          SetAllowCompression(option.GetBool());
         }
       }
-      else if (option.P("UserAgent"))
+      else if (option.Matches("UserAgent"))
       {
-        if (option.m())
+        if (option.IsGet())
           return (GetUserAgent());
         else
         {
-          SetUserAgent(option.u());
+          SetUserAgent(option.GetValue());
         }
       }
-      else if (option.P("Authorization"))
+      else if (option.Matches("Authorization"))
       {
-        if (option.m())
+        if (option.IsGet())
           return (GetAuthorization());
         else
         {
-          SetAuthorization(option.u());
+          SetAuthorization(option.GetValue());
         }
       }
-      else if (option.P("TransferredDataLimit") || option.P("MaxTransferredData"))
+      else if (option.Matches("TransferredDataLimit") || option.Matches("MaxTransferredData"))
       {
-        if (option.m())
+        if (option.IsGet())
           return "" + transferLimit;
         else
         {
-          transferLimit = option.B();
+          transferLimit = option.GetLong();
         }
       }
-      else if (option.P("TransferredData") && option.m())
+      else if (option.Matches("TransferredData") && option.IsGet())
       {
-        return CertUtil.FI(GetTransferredData());
+        return CertUtil.GetLatin1String(GetTransferredData());
       }
-      else if (option.P("TransferredRequest"))
+      else if (option.Matches("TransferredRequest"))
       {
-        if (option.m())
+        if (option.IsGet())
           return ("" + GetTransferLog());
         else
         {
-          SetTransferLogEnabled(CertUtil.W(option.u(), "On"));
+          SetTransferLogEnabled(CertUtil.EqualsIgnoreCase(option.GetValue(), "On"));
         }
       }
-      else if (option.P("SentHeaders") && option.m())
+      else if (option.Matches("SentHeaders") && option.IsGet())
       {
-        return CertUtil.FI(SentHeaders);
+        return CertUtil.GetLatin1String(SentHeaders);
       }
-      else if (option.P("ReturnedContentType") && option.m())
+      else if (option.Matches("ReturnedContentType") && option.IsGet())
       {
         return GetReturnedContentType();
       }
 
-      else if (option.P("KeepAlive"))
+      else if (option.Matches("KeepAlive"))
       {
-        if (option.m())
+        if (option.IsGet())
           return "" + GetKeepAlive();
         else
         {
-          SetKeepAlive(option.P());
+          SetKeepAlive(option.GetBool());
         }
       }
-      else if (option.P("ProxyAuthScheme"))
+      else if (option.Matches("ProxyAuthScheme"))
       {
-        if (option.m())
+        if (option.IsGet())
           return "" + ProxySettings.NB();
         else
         {
-          ProxySettings.NB(option.Y());
+          ProxySettings.NB(option.GetInt());
         }
       }
-      else if (option.P("ProxyAuthorization"))
+      else if (option.Matches("ProxyAuthorization"))
       {
-        if (option.m())
+        if (option.IsGet())
           return (ProxySettings.NK());
         else
         {
-          ProxySettings.NK(option.u());
+          ProxySettings.NK(option.GetValue());
         }
       }
-      else if (option.P("ProxyPassword"))
+      else if (option.Matches("ProxyPassword"))
       {
-        if (option.m())
+        if (option.IsGet())
           return (ProxySettings.No());
         else
         {
-          ProxySettings.No(option.u());
+          ProxySettings.No(option.GetValue());
         }
       }
-      else if (option.P("ProxyUser"))
+      else if (option.Matches("ProxyUser"))
       {
-        if (option.m())
+        if (option.IsGet())
           return (ProxySettings.NJ());
         else
         {
-          ProxySettings.NJ(option.u());
+          ProxySettings.NJ(option.GetValue());
         }
       }
-      else if (option.P("ProxyServer"))
+      else if (option.Matches("ProxyServer"))
       {
-        if (option.m())
+        if (option.IsGet())
           return (ProxySettings.NW());
         else
         {
-          ProxySettings.NW(option.u());
+          ProxySettings.NW(option.GetValue());
         }
       }
-      else if (option.P("ProxyPort"))
+      else if (option.Matches("ProxyPort"))
       {
-        if (option.m())
+        if (option.IsGet())
           return "" + ProxySettings.NH();
         else
         {
-          ProxySettings.NH(option.Y());
+          ProxySettings.NH(option.GetInt());
         }
       }
-      else if (option.P("ProxySSL") && pg)
+      else if (option.Matches("ProxySSL") && pg)
       {
-        if (option.m())
+        if (option.IsGet())
           return "" + ProxySettings.Nl();
         else
         {
-          ProxySettings.Nl(option.Y());
+          ProxySettings.Nl(option.GetInt());
         }
       }
-      else if (option.P("IfModifiedSince"))
+      else if (option.Matches("IfModifiedSince"))
       {
-        if (option.m())
+        if (option.IsGet())
           return GetIfModifiedSince();
         else
         {
-          SetIfModifiedSince(option.u());
+          SetIfModifiedSince(option.GetValue());
         }
       }
-      else if (option.P("LocalFile"))
+      else if (option.Matches("LocalFile"))
       {
-        if (option.m())
+        if (option.IsGet())
           return base.No();
         else
         {
-          Nl(option.u());
+          Nl(option.GetValue());
         }
       }
-      else if (option.P("MaxHTTPCookies"))
+      else if (option.Matches("MaxHTTPCookies"))
       {
-        if (option.m())
+        if (option.IsGet())
           return "" + maxCookies;
         else
         {
-          maxCookies = option.Y();
+          maxCookies = option.GetInt();
         }
       }
-      else if (option.P("MaxHeaders"))
+      else if (option.Matches("MaxHeaders"))
       {
-        if (option.m())
+        if (option.IsGet())
           return "" + maxHeaders;
         else
         {
-          maxHeaders = option.Y();
+          maxHeaders = option.GetInt();
         }
       }
-      else if (option.P("AcceptEncoding"))
+      else if (option.Matches("AcceptEncoding"))
       {
-        if (option.m())
+        if (option.IsGet())
           return "" + acceptEncoding;
         else
         {
-          acceptEncoding = option.u();
+          acceptEncoding = option.GetValue();
         }
       }
-      else if (option.P("EncodeURL"))
+      else if (option.Matches("EncodeURL"))
       {
-        if (option.m())
+        if (option.IsGet())
           return "" + encodeUrl;
         else
         {
-          encodeUrl = option.P();
+          encodeUrl = option.GetBool();
         }
       }
-      else if (option.P("EncodeQueryString"))
+      else if (option.Matches("EncodeQueryString"))
       {
-        if (option.m())
+        if (option.IsGet())
           return "" + encodeQueryString;
         else
         {
-          encodeQueryString = option.P();
+          encodeQueryString = option.GetBool();
         }
       }
-      else if (option.P("EncodeRedirectLocation"))
+      else if (option.Matches("EncodeRedirectLocation"))
       {
-        if (option.m())
+        if (option.IsGet())
           return "" + encodeRedirectLocation;
         else
         {
-          encodeRedirectLocation = option.P();
+          encodeRedirectLocation = option.GetBool();
         }
       }
-      else if (option.P("GetOn302Redirect"))
+      else if (option.Matches("GetOn302Redirect"))
       {
-        if (option.m())
+        if (option.IsGet())
           return "" + getOn302Redirect;
         else
         {
-          getOn302Redirect = option.P();
+          getOn302Redirect = option.GetBool();
         }
       }
-      else if (option.P("AbsoluteURI"))
+      else if (option.Matches("AbsoluteURI"))
       {
-        if (option.m())
+        if (option.IsGet())
           return "" + absoluteUri;
         else
         {
-          absoluteUri = option.P();
+          absoluteUri = option.GetBool();
         }
       }
-      else if (option.P("AuthenticateAfterHeader"))
+      else if (option.Matches("AuthenticateAfterHeader"))
       {
-        if (option.m())
+        if (option.IsGet())
           return "" + authenticateAfterHeader;
         else
         {
-          authenticateAfterHeader = option.P();
+          authenticateAfterHeader = option.GetBool();
         }
       }
-      else if (option.P("PostDataAfterNegotiate"))
+      else if (option.Matches("PostDataAfterNegotiate"))
       {
-        if (option.m())
+        if (option.IsGet())
           return "" + postDataAfterNegotiate;
         else
         {
-          postDataAfterNegotiate = option.P();
+          postDataAfterNegotiate = option.GetBool();
         }
       }
-      else if (option.P("DontClearCookiesOnUrlChange"))
+      else if (option.Matches("DontClearCookiesOnUrlChange"))
       {
-        if (option.m())
+        if (option.IsGet())
           return "" + dontClearCookies;
         else
         {
-          dontClearCookies = option.P();
+          dontClearCookies = option.GetBool();
         }
       }
-      else if (option.P("FollowRedirects"))
+      else if (option.Matches("FollowRedirects"))
       {
-        if (option.m())
+        if (option.IsGet())
           return "" + GetFollowRedirects();
         else
         {
-          SetFollowRedirects(option.Y());
+          SetFollowRedirects(option.GetInt());
         }
       }
-      else if (option.P("MaxRedirectAttempts"))
+      else if (option.Matches("MaxRedirectAttempts"))
       {
-        if (option.m())
+        if (option.IsGet())
           return "" + maxRedirectAttempts;
         else
         {
-          maxRedirectAttempts = option.Y();
+          maxRedirectAttempts = option.GetInt();
         }
       }
-      else if (option.P("HttpCookies"))
+      else if (option.Matches("HttpCookies"))
       {
-        if (option.m())
+        if (option.IsGet())
           return ("" + cookieHeader);
         else
         {
-          cookieHeader = option.u();
+          cookieHeader = option.GetValue();
         }
       }
-      else if (option.P("BytesTransferred") && option.m())
+      else if (option.Matches("BytesTransferred") && option.IsGet())
       {
         return "" + bytesTransferred;
       }
 
-      else if (option.P("ChunkSize"))
+      else if (option.Matches("ChunkSize"))
       {
-        if (option.m())
+        if (option.IsGet())
           return "" + chunkSize;
         else
         {
-          chunkSize = option.Y();
+          chunkSize = option.GetInt();
         }
       }
-      else if (option.P("AllowIdenticalRedirectURL"))
+      else if (option.Matches("AllowIdenticalRedirectURL"))
       {
-        if (option.m())
+        if (option.IsGet())
           return "" + allowIdenticalRedirect;
         else
         {
-          allowIdenticalRedirect = option.P();
+          allowIdenticalRedirect = option.GetBool();
         }
       }
-      else if (option.P("ProxyAuthenticateAfterHeader"))
+      else if (option.Matches("ProxyAuthenticateAfterHeader"))
       {
-        if (option.m())
+        if (option.IsGet())
           return "" + proxyAuthenticateAfterHeader;
         else
         {
-          proxyAuthenticateAfterHeader = option.P();
+          proxyAuthenticateAfterHeader = option.GetBool();
         }
       }
       else
@@ -3348,7 +3348,7 @@ namespace CertStore
         return base.GetConfig(option);
       }
 
-      return IConfigSource.kb;
+      return IConfigSource.Empty;
     }
 
 
@@ -3403,7 +3403,7 @@ namespace CertStore
       if (TransferLog != null)
       {
         // if transfer capturing is true
-        TransferLog.N(data, 0, data.Length);
+        TransferLog.Append(data, 0, data.Length);
       }
       base.ProcessData(direction, data);
     }
@@ -3428,20 +3428,20 @@ namespace CertStore
     {
       // An empty name means a continuation line, which adds to the last header; headers past
       // MaxHeaders are raised but not kept.
-      if (name.Length == 0 && (maxHeaders == -1 || !(Headers.d() > maxHeaders)))
+      if (name.Length == 0 && (maxHeaders == -1 || !(Headers.GetCount() > maxHeaders)))
       {
-        ((HeaderEntry)Headers.Q()).W(value);
+        ((HeaderEntry)Headers.GetLast()).W(value);
       }
-      else if (maxHeaders == -1 || !(Headers.d() >= maxHeaders))
+      else if (maxHeaders == -1 || !(Headers.GetCount() >= maxHeaders))
       {
-        Headers.Y(new HeaderEntry(name, value));
+        Headers.Append(new HeaderEntry(name, value));
       }
       RaiseHeader(name, value);
     }
 
     public virtual void RaiseHeader(string name, string value)
     {
-      if (events != null && this.kn == null)
+      if (events != null && this.pendingError == null)
       {
         events.OnHeader(name, value);
       }
@@ -3462,18 +3462,18 @@ namespace CertStore
       {
         // A cookie that matches one already stored replaces it in place; new cookies past
         // MaxHTTPCookies are dropped but still raised.
-        cookies.T(cookie, index);
+        cookies.SetItem(cookie, index);
       }
-      else if (!(maxCookies != -1 && cookies.d() >= maxCookies))
+      else if (!(maxCookies != -1 && cookies.GetCount() >= maxCookies))
       {
-        cookies.Y(cookie);
+        cookies.Append(cookie);
       }
       RaiseCookie(cookie.GetName(), cookie.GetValue(), cookie.NW(), cookie.Nl(), cookie.NJ(), cookie.NS());
     }
 
     public virtual void RaiseCookie(string name, string value, string expiration, string domain, string path, bool secure)
     {
-      if (events != null && this.kn == null)
+      if (events != null && this.pendingError == null)
       {
         events.OnSetCookie(name, value, expiration, domain, path, secure);
       }

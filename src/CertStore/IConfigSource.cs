@@ -9,20 +9,20 @@ namespace CertStore
 	/// </summary>
 	internal class IConfigSource : IDisposable
 	{
-		public static string kb = "";
-		public static byte[] jz = new byte[0];
-		public static string kd = "\r\n";
-		public static byte[] kg = new byte[] { 13, 10 };
-		public static string C = ":";
+		public static string Empty = "";
+		public static byte[] EmptyBytes = new byte[0];
+		public static string Crlf = "\r\n";
+		public static byte[] CrlfBytes = new byte[] { 13, 10 };
+		public static string Colon = ":";
 		// Native CryptoAPI is used only where the platform has it.
-		public static bool kj = Environment.OSVersion.Platform == PlatformID.Win32NT && Type.GetType("Mono.Runtime") == null;
+		public static bool UseCryptoApi = Environment.OSVersion.Platform == PlatformID.Win32NT && Type.GetType("Mono.Runtime") == null;
 
-		public object kq;
-		public CertException kn;
+		public object lockObject;
+		public CertException pendingError;
 
 		public IConfigSource(object owner)
 		{
-			kq = owner != null ? owner : new object();
+			lockObject = owner != null ? owner : new object();
 		}
 
 		/// <summary>The licence is never taken as already verified: every component validates its key.</summary>
@@ -33,18 +33,18 @@ namespace CertStore
 
 		public string Config(string configurationString)
 		{
-			lock (kq)
+			lock (lockObject)
 			{
 				string result = GetConfig(new IRequestOptions(configurationString));
-				Y();
-				return result == null ? kb : result;
+				ThrowPendingError();
+				return result == null ? Empty : result;
 			}
 		}
 
 		// settings no class in the chain knows read as empty and are ignored when set
 		protected internal virtual string GetConfig(IRequestOptions option)
 		{
-			return kb;
+			return Empty;
 		}
 
 		public virtual void ReportEvent(int code, string message)
@@ -53,45 +53,45 @@ namespace CertStore
 
 		public object GetSyncRoot()
 		{
-			return kq;
+			return lockObject;
 		}
 
 		public void SetSyncRoot(object syncRoot)
 		{
-			kq = syncRoot;
+			lockObject = syncRoot;
 		}
 
 		// The first pending error wins; ReportError(null) clears it.
 		public void ReportError(CertException e)
 		{
-			if (e == null || kn == null)
-				kn = e;
+			if (e == null || pendingError == null)
+				pendingError = e;
 		}
 
-		public void Y()
+		public void ThrowPendingError()
 		{
-			CertException e = kn;
+			CertException e = pendingError;
 			if (e != null)
 			{
-				kn = null;
+				pendingError = null;
 				throw e;
 			}
 		}
 
-		public int NJ(string s)
+		public int LengthOf(string s)
 		{
 			return s == null ? 0 : s.Length;
 		}
 
-		public int Q(string a, string b)
+		public int CompareIgnoreCase(string a, string b)
 		{
-			return string.Compare(a == null ? kb : a, b == null ? kb : b, StringComparison.OrdinalIgnoreCase);
+			return string.Compare(a == null ? Empty : a, b == null ? Empty : b, StringComparison.OrdinalIgnoreCase);
 		}
 
 		public int ParseInt(string s)
 		{
 			int n;
-			return int.TryParse(s == null ? kb : s.Trim(), out n) ? n : 0;
+			return int.TryParse(s == null ? Empty : s.Trim(), out n) ? n : 0;
 		}
 
 		public void Dispose()

@@ -76,19 +76,19 @@ namespace CertStore
             isReady = true;
             useCookies = false;
 
-            includedFields.NZ("Title,ID,Created");
-            websService.NZ("_vti_bin/Webs.asmx");
-            listsService.NZ("_vti_bin/Lists.asmx");
-            viewsService.NZ("_vti_bin/Views.asmx");
-            userGroupService.NZ("_vti_bin/UserGroup.asmx");
-            adminService.NZ("_vti_adm/Admin.asmx");
-            workflowService.NZ("_vti_bin/Workflow.asmx");
-            sharedSearchService.NZ("_vti_bin/spsearch.asmx");
-            searchService.NZ("_vti_bin/search.asmx");
-            copyService.NZ("_vti_bin/copy.asmx");
-            versionsService.NZ("_vti_bin/versions.asmx");
+            includedFields.SetText("Title,ID,Created");
+            websService.SetText("_vti_bin/Webs.asmx");
+            listsService.SetText("_vti_bin/Lists.asmx");
+            viewsService.SetText("_vti_bin/Views.asmx");
+            userGroupService.SetText("_vti_bin/UserGroup.asmx");
+            adminService.SetText("_vti_adm/Admin.asmx");
+            workflowService.SetText("_vti_bin/Workflow.asmx");
+            sharedSearchService.SetText("_vti_bin/spsearch.asmx");
+            searchService.SetText("_vti_bin/search.asmx");
+            copyService.SetText("_vti_bin/copy.asmx");
+            versionsService.SetText("_vti_bin/versions.asmx");
 
-            cookies.Nl();
+            cookies.Clear();
             ResetState();
         }
 
@@ -99,8 +99,8 @@ namespace CertStore
         {
             ResetSoap();
             SetTransferredDataLimit(0L);
-            ApplyUsername(username.NH());
-            ApplyPassword(password.NH());
+            ApplyUsername(username.GetText());
+            ApplyPassword(password.GetText());
         }
 
         protected internal override void AppendExtraHeaders(RequestBuilder request)
@@ -117,9 +117,9 @@ namespace CertStore
          */
         public override void RaiseRedirectCheck(String location, bool[] retry)
         {
-            if (retry[0] && useCookies && cookies.NJ() > 0)
+            if (retry[0] && useCookies && cookies.Length() > 0)
             {
-                IRequestOptions e = new IRequestOptions("HttpCookies=" + cookies.NH());
+                IRequestOptions e = new IRequestOptions("HttpCookies=" + cookies.GetText());
                 GetConfig(e);
             }
         }
@@ -131,20 +131,20 @@ namespace CertStore
 
         public void SetUsername(String value)
         {
-            username.NZ(value);
+            username.SetText(value);
         }
 
         public void SetPassword(String value)
         {
-            password.NZ(value);
+            password.SetText(value);
         }
 
         public void SetServerUrl(String value)
         {
-            serverUrl.NZ(value);
-            if (!serverUrl.Ix("/"))
+            serverUrl.SetText(value);
+            if (!serverUrl.EndsWith("/"))
             {
-                serverUrl.NW("/");
+                serverUrl.Append("/");
             }
         }
 
@@ -179,17 +179,17 @@ namespace CertStore
 
         public String GetUsername()
         {
-            return username.NH();
+            return username.GetText();
         }
 
         public String GetPassword()
         {
-            return password.NH();
+            return password.GetText();
         }
 
         public String GetServerUrl()
         {
-            return serverUrl.NH();
+            return serverUrl.GetText();
         }
 
         /**
@@ -197,7 +197,7 @@ namespace CertStore
          */
         protected internal void ValidateServer()
         {
-            if (serverUrl.NJ() == 0 && siteUrl.NJ() == 0)
+            if (serverUrl.Length() == 0 && siteUrl.Length() == 0)
             {
                 throw new CertException(905, "Please provide a URL for the SharePoint server.");
             }
@@ -211,41 +211,41 @@ namespace CertStore
         protected internal void CheckSoapErrors(String method, String methodAttribute)
         {
             TextBuilder attribute = new TextBuilder();
-            attribute.NZ(methodAttribute);
+            attribute.SetText(methodAttribute);
             TextBuilder xmlbuf = new TextBuilder();
-            xmlbuf.NZ("/soap:Envelope/soap:Body/");
-            xmlbuf.NW(method);
-            xmlbuf.NW("Response/");
-            xmlbuf.NW(method);
-            xmlbuf.NW("Result/Results/");
+            xmlbuf.SetText("/soap:Envelope/soap:Body/");
+            xmlbuf.Append(method);
+            xmlbuf.Append("Response/");
+            xmlbuf.Append(method);
+            xmlbuf.Append("Result/Results/");
 
-            if (attribute.NJ() != 0)
+            if (attribute.Length() != 0)
             {
-                xmlbuf.NW(methodAttribute);
-                xmlbuf.NW("/");
+                xmlbuf.Append(methodAttribute);
+                xmlbuf.Append("/");
             }
 
-            if (HasXPath(xmlbuf.NH()))
+            if (HasXPath(xmlbuf.GetText()))
             {
                 /* If the "Results" exists and not empty, it could contain status
                  * information and error information
                  */
 
                 TextBuilder xml = new TextBuilder();
-                SetXPath(xmlbuf.NH());
+                SetXPath(xmlbuf.GetText());
                 int n = GetXChildCount();
 
                 for (int i = 1; i <= n; i++)
                 {
-                    xml.NZ(xmlbuf.NH());
-                    xml.NW("[");
-                    xml.NJ(i);
-                    xml.NW("]/ErrorText");
+                    xml.SetText(xmlbuf.GetText());
+                    xml.Append("[");
+                    xml.Append(i);
+                    xml.Append("]/ErrorText");
 
-                    if (HasXPath(xml.NH()))
+                    if (HasXPath(xml.GetText()))
                     {
                         /* A node named "ErrorText" is found, raise error */
-                        SetXPath(xml.NH());
+                        SetXPath(xml.GetText());
                         throw new CertException(909, GetXText());
                     }
                 }
@@ -254,36 +254,36 @@ namespace CertStore
 
         protected internal void EncodeXmlName(TextBuilder xmlBuffer, TextBuilder resultBuffer)
         {
-            resultBuffer.Nl();
-            for (int i = 0; i < xmlBuffer.NJ(); i++)
+            resultBuffer.Clear();
+            for (int i = 0; i < xmlBuffer.Length(); i++)
             {
-                if (xmlBuffer.At(i) == ' ')
+                if (xmlBuffer.CharAt(i) == ' ')
                 {
-                    resultBuffer.NW("_x0020_");
+                    resultBuffer.Append("_x0020_");
                 }
-                else if (xmlBuffer.At(i) == '&')
+                else if (xmlBuffer.CharAt(i) == '&')
                 {
-                    resultBuffer.NW("_x0026_");
+                    resultBuffer.Append("_x0026_");
                 }
-                else if (xmlBuffer.At(i) == '\'')
+                else if (xmlBuffer.CharAt(i) == '\'')
                 {
-                    resultBuffer.NW("_x0027_");
+                    resultBuffer.Append("_x0027_");
                 }
-                else if (xmlBuffer.At(i) == '-')
+                else if (xmlBuffer.CharAt(i) == '-')
                 {
-                    resultBuffer.NW("_x002d_");
+                    resultBuffer.Append("_x002d_");
                 }
-                else if (xmlBuffer.At(i) == '{')
+                else if (xmlBuffer.CharAt(i) == '{')
                 {
-                    resultBuffer.NW("_x007b_");
+                    resultBuffer.Append("_x007b_");
                 }
-                else if (xmlBuffer.At(i) == '}')
+                else if (xmlBuffer.CharAt(i) == '}')
                 {
-                    resultBuffer.NW("_x007d_");
+                    resultBuffer.Append("_x007d_");
                 }
                 else
                 {
-                    resultBuffer.Append(xmlBuffer.At(i));
+                    resultBuffer.Append(xmlBuffer.CharAt(i));
                 }
             }
         }
@@ -309,22 +309,22 @@ namespace CertStore
 
             Config("MethodNamespacePrefix=");
             SetMethodName(method);
-            methodNamespace.NZ("http://schemas.microsoft.com/sharepoint/soap/");
-            methodNamespace.NW(prefix);
+            methodNamespace.SetText("http://schemas.microsoft.com/sharepoint/soap/");
+            methodNamespace.Append(prefix);
 
             ApplyPassword(GetPassword());
             ApplyUsername(GetUsername());
-            actionHeader.NZ("http://schemas.microsoft.com/sharepoint/soap/");
-            actionHeader.NW(prefix);
-            actionHeader.NW(method);
+            actionHeader.SetText("http://schemas.microsoft.com/sharepoint/soap/");
+            actionHeader.Append(prefix);
+            actionHeader.Append(method);
 
-            SetMethodUri(methodNamespace.NH());
-            SetSoapAction(actionHeader.NH());
-            xmlBuffer.NZ("/soap:Envelope/soap:Body/");
-            xmlBuffer.NW(method);
-            xmlBuffer.NW("Response/");
-            xmlBuffer.NW(method);
-            xmlBuffer.NW("Result");
+            SetMethodUri(methodNamespace.GetText());
+            SetSoapAction(actionHeader.GetText());
+            xmlBuffer.SetText("/soap:Envelope/soap:Body/");
+            xmlBuffer.Append(method);
+            xmlBuffer.Append("Response/");
+            xmlBuffer.Append(method);
+            xmlBuffer.Append("Result");
         }
 
         /**
@@ -349,7 +349,7 @@ namespace CertStore
 
                 if (postData != null)
                 {
-                    SetUploadData(CertUtil.FG(postData));
+                    SetUploadData(CertUtil.GetUtf8Bytes(postData));
                     ApplyServerUrl(url);
                     PerformAction(2);
                 }
@@ -364,7 +364,7 @@ namespace CertStore
             {
                 isReady = true;
             }
-            return CertUtil.Fx(base.GetTransferredData());
+            return CertUtil.GetUtf8String(base.GetTransferredData());
         }
 
         /** Reads file and fills in the data (for uploading file to the server)*/
@@ -377,7 +377,7 @@ namespace CertStore
                 {
                     byte[] b = new byte[(int)file.GetSize()];
                     f.Read(b, 0, (int)file.GetSize());
-                    fileContent.IV(b);
+                    fileContent.SetBytes(b);
                 }
             }
             catch (System.IO.FileNotFoundException)
@@ -400,24 +400,24 @@ namespace CertStore
                 /* Checks whether 'SharePoint url' has been set */
                 ValidateServer();
 
-                if (siteUrl.NJ() > 0)
+                if (siteUrl.Length() > 0)
                 {
-                    ApplyServerUrl(siteUrl.NH());
+                    ApplyServerUrl(siteUrl.GetText());
                 }else
                 {
-                    url.NZ(serverUrl.NH());
-                    url.NW(servicePath);
-                    ApplyServerUrl(url.NH());
+                    url.SetText(serverUrl.GetText());
+                    url.Append(servicePath);
+                    ApplyServerUrl(url.GetText());
                 }
 
                 if (useCookies)
                 {
-                     if (cookies.NJ() == 0)
+                     if (cookies.Length() == 0)
                          AcquireCookies();
-                    if (cookies.NJ() == 0)
+                    if (cookies.Length() == 0)
                         throw new CertException(909, "Failed to get security cookies of SPOnline.");
                     /* Get security cookies */
-                    IRequestOptions ecl = new IRequestOptions("HttpCookies=" + cookies.NH());
+                    IRequestOptions ecl = new IRequestOptions("HttpCookies=" + cookies.GetText());
                     GetConfig(ecl);
                 }
 
@@ -427,29 +427,29 @@ namespace CertStore
                 ValidateResponse();
             } catch (CertException e)
             {
-                err.NZ(GetReturnedContentType());
-                if (err.IE("xml") > -1)
+                err.SetText(GetReturnedContentType());
+                if (err.IndexOf("xml") > -1)
                 {
-                    splash.NZ(GetFaultString());
-                    if (NJ(GetFaultCode()) > 0)
+                    splash.SetText(GetFaultString());
+                    if (LengthOf(GetFaultCode()) > 0)
                     {
                         /* add status if available */
-                        splash.NW(" (");
-                        splash.NW(GetFaultCode());
-                        splash.NW(")");
+                        splash.Append(" (");
+                        splash.Append(GetFaultCode());
+                        splash.Append(")");
                     }
-                    else if (splash.II("Guid should contain 32 digits with 4 dashes (xxxxxxxx-xxxx-xxxx-xxxx-xxxxxxxxxxxx)."))
+                    else if (splash.EqualsExact("Guid should contain 32 digits with 4 dashes (xxxxxxxx-xxxx-xxxx-xxxx-xxxxxxxxxxxx)."))
                     {
-                        splash.NW("  Please check the list name.");
+                        splash.Append("  Please check the list name.");
                     }
-                    else if (NJ(splash.NH()) == 0 && NJ(GetFaultActor()) > 0 && NJ(GetFaultDetail()) > 0)
+                    else if (LengthOf(splash.GetText()) == 0 && LengthOf(GetFaultActor()) > 0 && LengthOf(GetFaultDetail()) > 0)
                     {
-                        splash.NZ(GetFaultActor());
-                        splash.NW(" (");
-                        splash.NW(GetFaultDetail());
-                        splash.NW(")");
+                        splash.SetText(GetFaultActor());
+                        splash.Append(" (");
+                        splash.Append(GetFaultDetail());
+                        splash.Append(")");
                     }
-                    throw new CertException(909, splash.NH());
+                    throw new CertException(909, splash.GetText());
                 } else if (base.GetTransferredData().Length > 0 && e.GetErrorCode() == 201)
                 {
                     throw new CertException(910, "The response did not contain valid XML.");
@@ -469,11 +469,11 @@ namespace CertStore
         protected internal bool GetBool(String nodeName)
         {
             String value = GetValue(nodeName);
-            if (Q(value, "") == 0)
+            if (CompareIgnoreCase(value, "") == 0)
                 return false;
-            else if (Q(value, "1") == 0)
+            else if (CompareIgnoreCase(value, "1") == 0)
                 return true;
-            else if (Q(value, "TRUE") == 0)
+            else if (CompareIgnoreCase(value, "TRUE") == 0)
                 return true;
             return false;
         }
@@ -487,75 +487,75 @@ namespace CertStore
         protected internal void EscapeXml(TextBuilder input)
         {
             TextBuilder tempBuffer = new TextBuilder();
-            for (int i = 0; i < input.NJ(); i++)
+            for (int i = 0; i < input.Length(); i++)
             {
-                if (input.At(i) == '&')
+                if (input.CharAt(i) == '&')
                 {//38
-                    if (i < input.NJ() - 4 && input.At(i + 1) == 'a' && input.At(i + 2) == 'm'
-                            && input.At(i + 3) == 'p' && input.At(i + 4) == ';')
+                    if (i < input.Length() - 4 && input.CharAt(i + 1) == 'a' && input.CharAt(i + 2) == 'm'
+                            && input.CharAt(i + 3) == 'p' && input.CharAt(i + 4) == ';')
                     {
-                        tempBuffer.NW("&amp;");
+                        tempBuffer.Append("&amp;");
                         i = i + 4;
                     }
-                    else if (i < input.NJ() - 5 && input.At(i + 1) == 'a' && input.At(i + 2) == 'p'
-                            && input.At(i + 3) == 'o' && input.At(i + 4) == 's' && input.At(i + 5) == ';')
+                    else if (i < input.Length() - 5 && input.CharAt(i + 1) == 'a' && input.CharAt(i + 2) == 'p'
+                            && input.CharAt(i + 3) == 'o' && input.CharAt(i + 4) == 's' && input.CharAt(i + 5) == ';')
                     {
-                        tempBuffer.NW("&apos;");
+                        tempBuffer.Append("&apos;");
                         i = i + 5;
                     }
-                    else if (i < input.NJ() - 5 && input.At(i + 1) == 'q' && input.At(i + 2) == 'u'
-                            && input.At(i + 3) == 'o' && input.At(i + 4) == 't' && input.At(i + 5) == ';')
+                    else if (i < input.Length() - 5 && input.CharAt(i + 1) == 'q' && input.CharAt(i + 2) == 'u'
+                            && input.CharAt(i + 3) == 'o' && input.CharAt(i + 4) == 't' && input.CharAt(i + 5) == ';')
                     {
-                        tempBuffer.NW("&quot;");
+                        tempBuffer.Append("&quot;");
                         i = i + 5;
                     }
-                    else if (i < input.NJ() - 3 && input.At(i + 1) == 'l' && input.At(i + 2) == 't'
-                            && input.At(i + 3) == ';')
+                    else if (i < input.Length() - 3 && input.CharAt(i + 1) == 'l' && input.CharAt(i + 2) == 't'
+                            && input.CharAt(i + 3) == ';')
                     {
-                        tempBuffer.NW("&lt;");
+                        tempBuffer.Append("&lt;");
                         i = i + 3;
                     }
-                    else if (i < input.NJ() - 3 && input.At(i + 1) == 'g' && input.At(i + 2) == 't'
-                            && input.At(i + 3) == ';')
+                    else if (i < input.Length() - 3 && input.CharAt(i + 1) == 'g' && input.CharAt(i + 2) == 't'
+                            && input.CharAt(i + 3) == ';')
                     {
-                        tempBuffer.NW("&gt;");
+                        tempBuffer.Append("&gt;");
                         i = i + 3;
                     }
                     else
                     {
-                        tempBuffer.NW("&amp;");
+                        tempBuffer.Append("&amp;");
                     }
                 }
-                else if (input.At(i) == '\'')
+                else if (input.CharAt(i) == '\'')
                 {//39
-                    tempBuffer.NW("&apos;");
+                    tempBuffer.Append("&apos;");
                 }
-                else if (input.At(i) == '"')
+                else if (input.CharAt(i) == '"')
                 {//34
-                    tempBuffer.NW("&quot;");
+                    tempBuffer.Append("&quot;");
                 }
-                else if (input.At(i) == '<')
+                else if (input.CharAt(i) == '<')
                 {//60
-                    tempBuffer.NW("&lt;");
+                    tempBuffer.Append("&lt;");
                 }
-                else if (input.At(i) == '>')
+                else if (input.CharAt(i) == '>')
                 {//62
-                    tempBuffer.NW("&gt;");
+                    tempBuffer.Append("&gt;");
                 }
                 else
                 {
-                    tempBuffer.Append(input.At(i));
+                    tempBuffer.Append(input.CharAt(i));
                 }
             }
-            input.Ir(tempBuffer);
+            input.CopyFrom(tempBuffer);
         }
 
         protected internal void SetField(String fieldNodeValue, String fieldValue)
         {
             TextBuilder tempFieldValue = new TextBuilder();
-            tempFieldValue.NZ(fieldValue);
+            tempFieldValue.SetText(fieldValue);
             EscapeXml(tempFieldValue);
-            SetXmlValue(fieldNodeValue, tempFieldValue.NH());
+            SetXmlValue(fieldNodeValue, tempFieldValue.GetText());
         }
 
         protected internal void SetFieldRaw(String fieldNodeValue, String fieldValue)
@@ -566,15 +566,15 @@ namespace CertStore
         private void GenerateSoapID(TextBuilder paramName)
         {
             String soap_id = System.Guid.NewGuid().ToString();
-            paramName.NZ(soap_id);
+            paramName.SetText(soap_id);
         }
 
         private void GenerateRequestTimeStampAndExpiredTime(TextBuilder createdTime, TextBuilder expiredTime)
         {
             DateFormatter created = new DateFormatter();
             String dtFormat = "yyyy-MM-dd'T'HH:mm:ss'Z'";
-            createdTime.NZ(created.Format(dtFormat));
-            expiredTime.NZ(created.Format(dtFormat));
+            createdTime.SetText(created.Format(dtFormat));
+            expiredTime.SetText(created.Format(dtFormat));
         }
 
         protected internal void AcquireCookies()
@@ -583,8 +583,8 @@ namespace CertStore
             HttpRequestClient httpClient = new HttpRequestClient(null, new Object());
             /* Request an initial token to push to the target endpoint */
             String stsEndPoint = "https://login.microsoftonline.com/extSTS.srf";
-            if (stsUrl.NJ() > 0)
-                stsEndPoint = stsUrl.NH();
+            if (stsUrl.Length() > 0)
+                stsEndPoint = stsUrl.GetText();
             TextBuilder addr = new TextBuilder();
             TextBuilder sharepointSiteRoot = new TextBuilder();
             TextBuilder strCreatedTime = new TextBuilder();
@@ -592,85 +592,85 @@ namespace CertStore
             TextBuilder guid = new TextBuilder();
             TextBuilder rstMessage = new TextBuilder();
 
-            httpClient.SetUrl(serverUrl.NH());
-            addr.NZ(serverUrl.NH());
+            httpClient.SetUrl(serverUrl.GetText());
+            addr.SetText(serverUrl.GetText());
             int index;
-            if (NJ(httpClient.GetRequestPath()) > 0 && Q(httpClient.GetRequestPath(), "/") != 0)
+            if (LengthOf(httpClient.GetRequestPath()) > 0 && CompareIgnoreCase(httpClient.GetRequestPath(), "/") != 0)
             {
-                index = addr.IE(httpClient.GetRequestPath());
+                index = addr.IndexOf(httpClient.GetRequestPath());
                 if (index != -1)
-                    addr.u(0, index);
+                    addr.KeepRange(0, index);
             }
-            if (!addr.Ix("/"))
+            if (!addr.EndsWith("/"))
                 addr.Append('/');
-            sharepointSiteRoot.NZ(addr.NH());
-            sharepointSiteRoot.NW("_forms/default.aspx?wa=wsignin1.0");
-            httpClient.SetUrl(IConfigSource.kb);
-            cookies.Nl();
+            sharepointSiteRoot.SetText(addr.GetText());
+            sharepointSiteRoot.Append("_forms/default.aspx?wa=wsignin1.0");
+            httpClient.SetUrl(IConfigSource.Empty);
+            cookies.Clear();
 
             GenerateSoapID(guid);
             GenerateRequestTimeStampAndExpiredTime(strCreatedTime, strExpiredTime);
-            rstMessage.NW("\r\n<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\"");
-            rstMessage.NW("\r\n    xmlns:a=\"http://www.w3.org/2005/08/addressing\"");
-            rstMessage.NW("\r\n    xmlns:u=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd\">");
-            rstMessage.NW("\r\n    <s:Header>");
-            rstMessage.NW("\r\n        <a:Action s:mustUnderstand=\"1\">http://schemas.xmlsoap.org/ws/2005/02/trust/RST/Issue");
-            rstMessage.NW("\r\n        </a:Action>");
-            rstMessage.NW("\r\n        <a:MessageID>urn:uuid:PARAM_GUID</a:MessageID>");
-            rstMessage.NW("\r\n        <a:ReplyTo>");
-            rstMessage.NW("\r\n            <a:Address>http://www.w3.org/2005/08/addressing/anonymous</a:Address>");
-            rstMessage.NW("\r\n        </a:ReplyTo>");
-            rstMessage.NW("\r\n        <a:To s:mustUnderstand=\"1\">PARAM_STSENDPOINT</a:To>");
-            rstMessage.NW("\r\n        <o:Security s:mustUnderstand=\"1\"");
-            rstMessage.NW("\r\n            xmlns:o=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd\">");
-            rstMessage.NW("\r\n            <u:Timestamp u:Id=\"_0\">");
-            rstMessage.NW("\r\n                <u:Created>PARAM_CREATEDTIME</u:Created>");
-            rstMessage.NW("\r\n                <u:Expires>PARAM_EXPIREDTIME</u:Expires>");
-            rstMessage.NW("\r\n            </u:Timestamp>");
-            rstMessage.NW("\r\n            <o:UsernameToken u:Id=\"uuid-14bed392-2320-44ae-859d-fa4ec83df57a-1\">");
-            rstMessage.NW("\r\n                <o:Username>PARAM_USERNAME</o:Username>");
-            rstMessage.NW("\r\n                <o:Password Type=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordText\">PARAM_PASSWORD</o:Password>");
-            rstMessage.NW("\r\n            </o:UsernameToken>");
-            rstMessage.NW("\r\n        </o:Security>");
-            rstMessage.NW("\r\n    </s:Header>");
-            rstMessage.NW("\r\n    <s:Body>");
-            rstMessage.NW("\r\n        <t:RequestSecurityToken xmlns:t=\"http://schemas.xmlsoap.org/ws/2005/02/trust\">");
-            rstMessage.NW("\r\n            <wsp:AppliesTo xmlns:wsp=\"http://schemas.xmlsoap.org/ws/2004/09/policy\">");
-            rstMessage.NW("\r\n                <a:EndpointReference>");
-            rstMessage.NW("\r\n                    <a:Address>PARAM_ENDPOINT</a:Address>");
-            rstMessage.NW("\r\n                </a:EndpointReference>");
-            rstMessage.NW("\r\n            </wsp:AppliesTo>");
-            rstMessage.NW("\r\n            <t:RequestType>http://schemas.xmlsoap.org/ws/2005/02/trust/Issue");
-            rstMessage.NW("\r\n            </t:RequestType>");
-            rstMessage.NW("\r\n        </t:RequestSecurityToken>");
-            rstMessage.NW("\r\n    </s:Body>");
-            rstMessage.NW("\r\n</s:Envelope>");
+            rstMessage.Append("\r\n<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\"");
+            rstMessage.Append("\r\n    xmlns:a=\"http://www.w3.org/2005/08/addressing\"");
+            rstMessage.Append("\r\n    xmlns:u=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd\">");
+            rstMessage.Append("\r\n    <s:Header>");
+            rstMessage.Append("\r\n        <a:Action s:mustUnderstand=\"1\">http://schemas.xmlsoap.org/ws/2005/02/trust/RST/Issue");
+            rstMessage.Append("\r\n        </a:Action>");
+            rstMessage.Append("\r\n        <a:MessageID>urn:uuid:PARAM_GUID</a:MessageID>");
+            rstMessage.Append("\r\n        <a:ReplyTo>");
+            rstMessage.Append("\r\n            <a:Address>http://www.w3.org/2005/08/addressing/anonymous</a:Address>");
+            rstMessage.Append("\r\n        </a:ReplyTo>");
+            rstMessage.Append("\r\n        <a:To s:mustUnderstand=\"1\">PARAM_STSENDPOINT</a:To>");
+            rstMessage.Append("\r\n        <o:Security s:mustUnderstand=\"1\"");
+            rstMessage.Append("\r\n            xmlns:o=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd\">");
+            rstMessage.Append("\r\n            <u:Timestamp u:Id=\"_0\">");
+            rstMessage.Append("\r\n                <u:Created>PARAM_CREATEDTIME</u:Created>");
+            rstMessage.Append("\r\n                <u:Expires>PARAM_EXPIREDTIME</u:Expires>");
+            rstMessage.Append("\r\n            </u:Timestamp>");
+            rstMessage.Append("\r\n            <o:UsernameToken u:Id=\"uuid-14bed392-2320-44ae-859d-fa4ec83df57a-1\">");
+            rstMessage.Append("\r\n                <o:Username>PARAM_USERNAME</o:Username>");
+            rstMessage.Append("\r\n                <o:Password Type=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordText\">PARAM_PASSWORD</o:Password>");
+            rstMessage.Append("\r\n            </o:UsernameToken>");
+            rstMessage.Append("\r\n        </o:Security>");
+            rstMessage.Append("\r\n    </s:Header>");
+            rstMessage.Append("\r\n    <s:Body>");
+            rstMessage.Append("\r\n        <t:RequestSecurityToken xmlns:t=\"http://schemas.xmlsoap.org/ws/2005/02/trust\">");
+            rstMessage.Append("\r\n            <wsp:AppliesTo xmlns:wsp=\"http://schemas.xmlsoap.org/ws/2004/09/policy\">");
+            rstMessage.Append("\r\n                <a:EndpointReference>");
+            rstMessage.Append("\r\n                    <a:Address>PARAM_ENDPOINT</a:Address>");
+            rstMessage.Append("\r\n                </a:EndpointReference>");
+            rstMessage.Append("\r\n            </wsp:AppliesTo>");
+            rstMessage.Append("\r\n            <t:RequestType>http://schemas.xmlsoap.org/ws/2005/02/trust/Issue");
+            rstMessage.Append("\r\n            </t:RequestType>");
+            rstMessage.Append("\r\n        </t:RequestSecurityToken>");
+            rstMessage.Append("\r\n    </s:Body>");
+            rstMessage.Append("\r\n</s:Envelope>");
 
             TextBuilder escapedUsername = new TextBuilder();
-            escapedUsername.NZ(GetUsername());
+            escapedUsername.SetText(GetUsername());
             EscapeXml(escapedUsername);
             TextBuilder escapedPassword = new TextBuilder();
-            escapedPassword.NZ(GetPassword());
+            escapedPassword.SetText(GetPassword());
             EscapeXml(escapedPassword);
 
             /* Create security tokens---xml format */
-            rstMessage.Replace("PARAM_GUID", guid.NH());
+            rstMessage.Replace("PARAM_GUID", guid.GetText());
             rstMessage.Replace("PARAM_STSENDPOINT", stsEndPoint);
-            rstMessage.Replace("PARAM_CREATEDTIME", strCreatedTime.NH());
-            rstMessage.Replace("PARAM_EXPIREDTIME", strExpiredTime.NH());
-            rstMessage.Replace("PARAM_USERNAME", escapedUsername.NH());
-            rstMessage.Replace("PARAM_PASSWORD", escapedPassword.NH());
-            rstMessage.Replace("PARAM_ENDPOINT", addr.NH());
+            rstMessage.Replace("PARAM_CREATEDTIME", strCreatedTime.GetText());
+            rstMessage.Replace("PARAM_EXPIREDTIME", strExpiredTime.GetText());
+            rstMessage.Replace("PARAM_USERNAME", escapedUsername.GetText());
+            rstMessage.Replace("PARAM_PASSWORD", escapedPassword.GetText());
+            rstMessage.Replace("PARAM_ENDPOINT", addr.GetText());
 
             /* Request user credential security token: url */
             httpClient.SetAuthScheme(0);
             httpClient.SetContentType("application/soap+xml; charset=utf-8");
             httpClient.useUtf8 = true;
-            httpClient.SetUploadData(CertUtil.FG(rstMessage.NH()));
+            httpClient.SetUploadData(CertUtil.GetUtf8Bytes(rstMessage.GetText()));
             httpClient.SetUrl(stsEndPoint);
             httpClient.PerformAction(2);
             stsReader.SetBuildDom(true);
-            stsReader.LoadXml(CertUtil.Fx(httpClient.GetTransferredData()));
+            stsReader.LoadXml(CertUtil.GetUtf8String(httpClient.GetTransferredData()));
 
             bool checkXpath = stsReader.HasXPath("/S:Envelope/S:Body/wst:RequestSecurityTokenResponse/wst:RequestedSecurityToken/wsse:BinarySecurityToken/");
             if (!checkXpath)
@@ -684,9 +684,9 @@ namespace CertStore
             /* Send the request token to the sign-in page with a POST request
             (application/x-www-form-urlencoded) and read the FedAuth and rtFa
             cookies of the response */
-            httpClient.SetUploadData(CertUtil.FG(requestToken));
+            httpClient.SetUploadData(CertUtil.GetUtf8Bytes(requestToken));
             httpClient.SetContentType("application/x-www-form-urlencoded");
-            httpClient.SetUrl(sharepointSiteRoot.NH());
+            httpClient.SetUrl(sharepointSiteRoot.GetText());
             httpClient.SetFollowRedirects(base.GetFollowRedirects());
             try
             {
@@ -700,13 +700,13 @@ namespace CertStore
             {
                 String cookieName = httpClient.GetCookie(i).GetName();
                 String cookieValue = httpClient.GetCookie(i).GetValue();
-                if (Q(cookieName, "FedAuth") != 0 && Q(cookieName, "rtFa") != 0)
+                if (CompareIgnoreCase(cookieName, "FedAuth") != 0 && CompareIgnoreCase(cookieName, "rtFa") != 0)
                     continue;
-                if (cookies.NJ() > 0)
-                    cookies.NW(";");
-                cookies.NW(cookieName);
-                cookies.NW("=");
-                cookies.NW(cookieValue);
+                if (cookies.Length() > 0)
+                    cookies.Append(";");
+                cookies.Append(cookieName);
+                cookies.Append("=");
+                cookies.Append(cookieValue);
             }
         }
 
@@ -718,22 +718,22 @@ namespace CertStore
             TextBuilder tmpstr = new TextBuilder();
             String result = "";
 
-            tmpS1.NZ(Config("SoapResponse"));
-            if (tmpS1.NJ() > 0)
+            tmpS1.SetText(Config("SoapResponse"));
+            if (tmpS1.Length() > 0)
             {
-                tmpstr.NZ(str_xml);
-                int cnt = tmpstr.IE("@");
+                tmpstr.SetText(str_xml);
+                int cnt = tmpstr.IndexOf("@");
                 if (cnt != -1)
                 {
-                    indexv.NZ(tmpstr.NH());
-                    indexv.IN(cnt + 1);
-                    tmpstr.u(0, cnt);
+                    indexv.SetText(tmpstr.GetText());
+                    indexv.RemoveFirst(cnt + 1);
+                    tmpstr.KeepRange(0, cnt);
                 }
-                SetXPath(tmpstr.NH());
+                SetXPath(tmpstr.GetText());
 
-                if (!indexv.II(""))
+                if (!indexv.EqualsExact(""))
                 {
-                    result = GetValue(indexv.NH());
+                    result = GetValue(indexv.GetText());
                 }
                 else
                 {
@@ -745,81 +745,81 @@ namespace CertStore
 
         protected internal override String GetConfig(IRequestOptions param)
         {
-            if (param.P("SoapResponse"))
+            if (param.Matches("SoapResponse"))
             {
-                if (param.m())
+                if (param.IsGet())
                 {
                     return this.GetSoapResponse();
                 }
             }
-            else if (param.P("SoapRequest"))
+            else if (param.Matches("SoapRequest"))
             {
-                if (param.m())
+                if (param.IsGet())
                 {
                     return this.GetSoapRequest();
                 }
             }
-            else if (param.P("TransferredHeaders"))
+            else if (param.Matches("TransferredHeaders"))
             {
-                if (param.m())
+                if (param.IsGet())
                 {
                     return base.GetResponseText();
                 }
             }
-            else if (param.P("SiteURL"))
+            else if (param.Matches("SiteURL"))
             {
-                if (param.m())
+                if (param.IsGet())
                 {
-                    return siteUrl.NH();
+                    return siteUrl.GetText();
                 }
                 else
                 {
-                    siteUrl.NZ(param.u());
+                    siteUrl.SetText(param.GetValue());
                 }
             }
-            else if (param.P("IncludedFields"))
+            else if (param.Matches("IncludedFields"))
             {
-                if (param.m())
+                if (param.IsGet())
                 {
-                    return includedFields.NH();
+                    return includedFields.GetText();
                 }
                 else
                 {
-                    includedFields.NZ(param.u());
+                    includedFields.SetText(param.GetValue());
                 }
             }
-            else if (param.P("FullRequest") && param.m())
+            else if (param.Matches("FullRequest") && param.IsGet())
             {
                 if (!IsTransferLogEnabled())
                     throw new CertException(909, "You must set TransferredRequest to On first.");
-                return CertUtil.Fx(SentHeaders) + CertUtil.Fx(TransferLog.ToArray());
+                return CertUtil.GetUtf8String(SentHeaders) + CertUtil.GetUtf8String(TransferLog.ToArray());
             }
-            else if (param.P("FullResponse") && param.m())
+            else if (param.Matches("FullResponse") && param.IsGet())
             {
-                return GetResponseStatusLine() + "\r\n" + base.GetResponseText() + "\r\n" + CertUtil.Fx(base.GetTransferredData());
+                return GetResponseStatusLine() + "\r\n" + base.GetResponseText() + "\r\n" + CertUtil.GetUtf8String(base.GetTransferredData());
             }
-            else if (param.P("SPOnlineSecurityCookies") && param.m())
+            else if (param.Matches("SPOnlineSecurityCookies") && param.IsGet())
             {
                 AcquireCookies();
-                return cookies.NH();
+                return cookies.GetText();
             }
-            else if (param.P("SPOnlineAuth"))
+            else if (param.Matches("SPOnlineAuth"))
             {
-                if (param.m())
+                if (param.IsGet())
                     return "" + useCookies;
-                EnableCookies(param.P());
+                EnableCookies(param.GetBool());
             }
-            else if (param.P("SPOnlineSTSURL"))
+            else if (param.Matches("SPOnlineSTSURL"))
             {
-                if (param.m())
-                    return stsUrl.NH();
-                stsUrl.NZ(param.u());
+                if (param.IsGet())
+                    return stsUrl.GetText();
+                stsUrl.SetText(param.GetValue());
             }
             else
             {
                 return base.GetConfig(param);
             }
-            return IConfigSource.kb;
+            return IConfigSource.Empty;
         }
     }
 }

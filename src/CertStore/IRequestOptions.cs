@@ -26,35 +26,35 @@ namespace CertStore
 		}
 
 		// name matches
-		public bool P(string name)
+		public bool Matches(string name)
 		{
 			return string.Equals(this.name, name, StringComparison.OrdinalIgnoreCase);
 		}
 
 		// is a get
-		public bool m()
+		public bool IsGet()
 		{
 			return isGet;
 		}
 
-		public string u()
+		public string GetValue()
 		{
 			return value;
 		}
 
-		public int Y()
+		public int GetInt()
 		{
 			int n;
 			return int.TryParse(value.Trim(), out n) ? n : 0;
 		}
 
-		public long B()
+		public long GetLong()
 		{
 			long n;
 			return long.TryParse(value.Trim(), out n) ? n : 0;
 		}
 
-		public bool P()
+		public bool GetBool()
 		{
 			string v = value.Trim();
 			return v == "1" || string.Equals(v, "true", StringComparison.OrdinalIgnoreCase);

@@ -37,7 +37,7 @@ namespace CertStore {
     }
 
     public string GetRemoteFilename() {
-      return this.localFile.NH();
+      return this.localFile.GetText();
     }
 
     private string GetListName() {
@@ -51,8 +51,8 @@ namespace CertStore {
       string result = "";
       string name = library.IW();
       RequestBuilder cursor = new RequestBuilder(name);
-      for (int index = 0; index < cursor.u(); ++index) {
-        char c = CertUtil.K(cursor, index);
+      for (int index = 0; index < cursor.Length(); ++index) {
+        char c = CertUtil.CharAt(cursor, index);
         // Only characters with a code of 128 or less are kept and all others are dropped, so
         // "Café" becomes "Caf". Every request path is built from this ASCII-only form, not from
         // the stored library name.
@@ -63,21 +63,21 @@ namespace CertStore {
     }
 
     public void SetRemoteFilename(string value) {
-      this.localFile.NZ(value);
+      this.localFile.SetText(value);
     }
 
     public void Reset() {
-      this.localFile.NZ("");
-      this.documentId.NZ("");
+      this.localFile.SetText("");
+      this.documentId.SetText("");
       library.IK("");
-      rawEntry.NZ("");
-      this.subfolder.NZ("");
-      pagingId.NZ("");
-      scope.NZ("");
+      rawEntry.SetText("");
+      this.subfolder.SetText("");
+      pagingId.SetText("");
+      scope.SetText("");
       versions.Clear();
-      response.NZ("");
-      requestBody.NZ("");
-      request.NZ("");
+      response.SetText("");
+      requestBody.SetText("");
+      request.SetText("");
       pendingUpload = false;
       base.InitializeEndpoints();
     }
@@ -88,16 +88,16 @@ namespace CertStore {
     /// </summary>
     private void CheckResponse(string text) {
       TextBuilder buffer = new TextBuilder();
-      buffer.NW(text);
-      int start = buffer.IE("msg=");
+      buffer.Append(text);
+      int start = buffer.IndexOf("msg=");
       // No error is raised unless "msg=" is found past the first character. A response with no
       // "msg=" counts as success.
       if (start <= 0)
         return;
       // The message runs from just after "msg=" to the next newline. In "status\nmsg=Denied\n",
       // "msg=" is at 7, so the text starts at 11 and yields "Denied".
-      buffer.u(start + 4, buffer.Y('\n', start));
-      throw new CertException(909, buffer.NH());
+      buffer.KeepRange(start + 4, buffer.IndexOf('\n', start));
+      throw new CertException(909, buffer.GetText());
     }
 
     /// <summary>
@@ -115,89 +115,89 @@ namespace CertStore {
       // In this mode the security cookies must be present before posting. One refresh is tried,
       // and if the value is still empty the call fails with 909.
       if (base.useCookies) {
-        if (this.cookies.NJ() == 0)
+        if (this.cookies.Length() == 0)
           base.AcquireCookies();
-        if (this.cookies.NJ() == 0)
+        if (this.cookies.Length() == 0)
           throw new CertException(909, "Failed to get security cookies of SPOnline.");
-        IRequestOptions options = new IRequestOptions("HttpCookies=" + this.cookies.NH());
+        IRequestOptions options = new IRequestOptions("HttpCookies=" + this.cookies.GetText());
         this.GetConfig(options);
       }
       // The file is only attached when the upload flag was set by PutDocument, so other commands
       // never send file content.
-      if (this.localFile.NJ() > 0 && k == null && this.pendingUpload)
+      if (this.localFile.Length() > 0 && k == null && this.pendingUpload)
         this.NS(this.GetRemoteFilename());
       // The flag is cleared after every post, so each attached upload needs a new PutDocument
       // call.
       this.pendingUpload = false;
-      this.SetUploadData(body.NW());
+      this.SetUploadData(body.GetBytes());
       // If the alternate endpoint is set it is used as is. Otherwise the request goes to
       // _vti_bin/_vti_aut/author.dll under the base URL.
-      if (siteUrl.NJ() > 0) {
-        base.ApplyServerUrl(siteUrl.NH());
+      if (siteUrl.Length() > 0) {
+        base.ApplyServerUrl(siteUrl.GetText());
         this.PerformAction(2);
       }
       else {
         TextBuilder url = new TextBuilder();
-        url.NZ(serverUrl.NH());
-        url.NW("_vti_bin/_vti_aut/author.dll");
-        base.ApplyServerUrl(url.NH());
+        url.SetText(serverUrl.GetText());
+        url.Append("_vti_bin/_vti_aut/author.dll");
+        base.ApplyServerUrl(url.GetText());
         this.PerformAction(2);
       }
-      result.IV(this.GetTransferredData());
+      result.SetBytes(this.GetTransferredData());
     }
 
     public void PutDocument(string remoteName) {
       TextBuilder name = new TextBuilder();
-      name.NZ(remoteName);
+      name.SetText(remoteName);
       this.CheckLibrary();
       // When no remote name is given, the name comes from the remote-file setting. Any leading
       // directory is cut off at whichever backslash or slash is found at the higher position.
-      if (name.NJ() == 0) {
-        name.NZ(this.GetRemoteFilename());
-        int backslash = name.Ia('\\');
-        int slash = name.Ia('/');
+      if (name.Length() == 0) {
+        name.SetText(this.GetRemoteFilename());
+        int backslash = name.LastIndexOf('\\');
+        int slash = name.LastIndexOf('/');
         if (backslash != -1 && backslash > slash)
-          name.IN(backslash + 1);
+          name.RemoveFirst(backslash + 1);
         else if (slash != -1)
-          name.IN(slash + 1);
+          name.RemoveFirst(slash + 1);
       }
-      this.ValidateFilenames(this.GetRemoteFilename(), name.NH());
+      this.ValidateFilenames(this.GetRemoteFilename(), name.GetText());
       // This must be set before PostRequest, because that is the only thing that makes the post
       // carry the file data.
       this.pendingUpload = true;
-      this.request.NZ("method=put+document%3a5%2e0%2e2%2e6738&service_name=&document=[document_name=");
-      this.request.IB(this.GetAsciiLibraryName());
-      this.request.NW("/");
-      this.request.IB(name.NH());
-      this.request.NW(";meta_info=[");
-      this.request.IB(this.docMetaInfo.NH());
+      this.request.SetText("method=put+document%3a5%2e0%2e2%2e6738&service_name=&document=[document_name=");
+      this.request.AppendUrlEncoded(this.GetAsciiLibraryName());
+      this.request.Append("/");
+      this.request.AppendUrlEncoded(name.GetText());
+      this.request.Append(";meta_info=[");
+      this.request.AppendUrlEncoded(this.docMetaInfo.GetText());
       // Existing documents with this name are overwritten, and the document is not left checked
       // out.
-      this.request.NW("]]&put_option=overwrite&comment=");
-      this.request.IB(this.docComment.NH());
-      this.request.NW("&keep_checked_out=false\n");
-      this.requestBody.NZ(this.request.NH());
+      this.request.Append("]]&put_option=overwrite&comment=");
+      this.request.AppendUrlEncoded(this.docComment.GetText());
+      this.request.Append("&keep_checked_out=false\n");
+      this.requestBody.SetText(this.request.GetText());
       this.PostRequest(this.requestBody, this.response);
-      this.CheckResponse(this.response.NH());
+      this.CheckResponse(this.response.GetText());
     }
 
     public void CreateFolder(string folder) {
       this.CheckLibrary();
       // A folder name that does not pass this check is rejected with 903 before any request is
       // sent.
-      if (this.NJ(folder) <= 0)
+      if (this.LengthOf(folder) <= 0)
         throw new CertException(903, "The folder name you provided was invalid.");
-      this.request.Nl();
-      this.request.NW("method=create+url-directories%3a5%2e0%2e2%2e6738&urldirs=[[url=");
-      this.request.IB(this.GetAsciiLibraryName());
-      this.request.NW("/");
-      this.request.IB(folder);
+      this.request.Clear();
+      this.request.Append("method=create+url-directories%3a5%2e0%2e2%2e6738&urldirs=[[url=");
+      this.request.AppendUrlEncoded(this.GetAsciiLibraryName());
+      this.request.Append("/");
+      this.request.AppendUrlEncoded(folder);
       // New folders are marked browsable and scriptable.
-      this.request.NW(";meta_info=[vti_isbrowsable;BR|true;");
-      this.request.NW("vti_isscriptable;BR|true]]]");
-      this.requestBody.NZ(this.request.NH());
+      this.request.Append(";meta_info=[vti_isbrowsable;BR|true;");
+      this.request.Append("vti_isscriptable;BR|true]]]");
+      this.requestBody.SetText(this.request.GetText());
       this.PostRequest(this.requestBody, this.response);
-      this.CheckResponse(this.response.NH());
+      this.CheckResponse(this.response.GetText());
     }
 
     public void CheckInDocument(string remoteName, string comment) {
@@ -206,52 +206,52 @@ namespace CertStore {
         throw new CertException(908, "The remote filename you provided is invalid.");
       // If a file is set, it is uploaded under the same name before check-in, so the checked-in
       // version holds the new content.
-      if (this.localFile.NJ() != 0)
+      if (this.localFile.Length() != 0)
         this.PutDocument(remoteName);
-      this.request.NZ("method=checkin+document%3a5%2e0%2e2%2e6738&document_name=");
-      this.request.IB(this.GetAsciiLibraryName());
-      this.request.NW("/");
-      this.request.IB(remoteName);
-      this.request.NW("&comment=");
-      this.request.IB(comment);
-      this.request.NW("&keep_checked_out=false\n");
+      this.request.SetText("method=checkin+document%3a5%2e0%2e2%2e6738&document_name=");
+      this.request.AppendUrlEncoded(this.GetAsciiLibraryName());
+      this.request.Append("/");
+      this.request.AppendUrlEncoded(remoteName);
+      this.request.Append("&comment=");
+      this.request.AppendUrlEncoded(comment);
+      this.request.Append("&keep_checked_out=false\n");
       this.PostRequest(this.request, this.response);
-      this.CheckResponse(this.response.NH());
+      this.CheckResponse(this.response.GetText());
     }
 
     public void CheckOutDocument(string remoteName) {
       this.CheckLibrary();
-      this.request.NZ("method=checkout+document%3a5%2e0%2e2%2e6738&document_name=");
-      this.request.IB(this.GetAsciiLibraryName());
-      this.request.NW("/");
-      this.request.IB(remoteName);
+      this.request.SetText("method=checkout+document%3a5%2e0%2e2%2e6738&document_name=");
+      this.request.AppendUrlEncoded(this.GetAsciiLibraryName());
+      this.request.Append("/");
+      this.request.AppendUrlEncoded(remoteName);
       this.PostRequest(this.request, this.response);
-      this.CheckResponse(this.response.NH());
+      this.CheckResponse(this.response.GetText());
     }
 
     public void UndoCheckOut(string remoteName) {
       this.CheckLibrary();
       if (remoteName.Length == 0)
         throw new CertException(908, "The remote filename you provided is invalid.");
-      this.request.NZ("method=uncheckout+document%3a5%2e0%2e2%2e6738&rlsshortterm=false&document_name=");
-      this.request.IB(this.GetAsciiLibraryName());
-      this.request.NW("/");
-      this.request.IB(remoteName);
+      this.request.SetText("method=uncheckout+document%3a5%2e0%2e2%2e6738&rlsshortterm=false&document_name=");
+      this.request.AppendUrlEncoded(this.GetAsciiLibraryName());
+      this.request.Append("/");
+      this.request.AppendUrlEncoded(remoteName);
       this.PostRequest(this.request, this.response);
-      this.CheckResponse(this.response.NH());
+      this.CheckResponse(this.response.GetText());
     }
 
     public void DeleteDocument(string remoteName) {
       this.CheckLibrary();
       if (remoteName.Length == 0)
         throw new CertException(908, "The remote filename you provided is invalid.");
-      this.request.NZ("method=remove+documents%3a5%2e0%2e2%2e6738&url_list=[");
-      this.request.IB(this.GetAsciiLibraryName());
-      this.request.NW("/");
-      this.request.IB(remoteName);
-      this.request.NW("]");
+      this.request.SetText("method=remove+documents%3a5%2e0%2e2%2e6738&url_list=[");
+      this.request.AppendUrlEncoded(this.GetAsciiLibraryName());
+      this.request.Append("/");
+      this.request.AppendUrlEncoded(remoteName);
+      this.request.Append("]");
       this.PostRequest(this.request, this.response);
-      this.CheckResponse(this.response.NH());
+      this.CheckResponse(this.response.GetText());
     }
 
     /// <summary>
@@ -260,7 +260,7 @@ namespace CertStore {
     /// </summary>
     public void UploadDocument(string remoteName) {
       this.CheckLibrary();
-      if (this.localFile.NJ() == 0 && this.e == null)
+      if (this.localFile.Length() == 0 && this.e == null)
         throw new CertException(908, "The local filename you provided is invalid.");
       if (remoteName.Length == 0)
         throw new CertException(908, "The remote filename you provided is invalid.");
@@ -272,21 +272,21 @@ namespace CertStore {
         this.Nl(this.GetRemoteFilename());
       // Without a version URL the library path of the current document is used. With one, that
       // exact version is fetched.
-      if (this.versionUrl.NJ() == 0) {
-        this.request.NZ(this.serverUrl.NH());
-        this.request.IB(this.GetAsciiLibraryName());
-        this.request.NW("/");
-        this.request.IB(remoteName);
+      if (this.versionUrl.Length() == 0) {
+        this.request.SetText(this.serverUrl.GetText());
+        this.request.AppendUrlEncoded(this.GetAsciiLibraryName());
+        this.request.Append("/");
+        this.request.AppendUrlEncoded(remoteName);
       }
       else
-        this.request.Ir(this.versionUrl);
-      base.ApplyServerUrl(this.request.NH());
+        this.request.CopyFrom(this.versionUrl);
+      base.ApplyServerUrl(this.request.GetText());
       this.PerformAction(1);
       // A version URL is used for one download only and is cleared afterwards, so the next
       // download falls back to the library path.
-      if (this.versionUrl.NJ() <= 0)
+      if (this.versionUrl.Length() <= 0)
         return;
-      this.versionUrl.Nl();
+      this.versionUrl.Clear();
     }
 
     public void LoadItems() {
@@ -301,59 +301,59 @@ namespace CertStore {
       // Items are ordered by ID, which the p_ID paging value relies on.
       base.SetFieldRaw("query", "<Query><OrderBy><FieldRef Name=\"ID\" /></OrderBy></Query>");
       TextBuilder viewFields = new TextBuilder();
-      viewFields.NZ("<ViewFields><FieldRef Name=\"LinkFilename\" />");
-      viewFields.NW("<FieldRef Name=\"FileRef\" /><FieldRef Name=\"Created_x0020_Date\" />");
-      viewFields.NW("<FieldRef Name=\"Last_x0020_Modified\" /><FieldRef Name=\"Editor\" />");
-      viewFields.NW("<FieldRef Name=\"CheckoutUser\" /><FieldRef Name=\"owshiddenversion\" />");
-      viewFields.NW("<FieldRef Name=\"FSObjType\" /></ViewFields>");
-      base.SetFieldRaw("viewFields", viewFields.NH());
-      this.SetField("rowLimit", this.rowLimit.NH());
-      options.NZ("<QueryOptions>");
+      viewFields.SetText("<ViewFields><FieldRef Name=\"LinkFilename\" />");
+      viewFields.Append("<FieldRef Name=\"FileRef\" /><FieldRef Name=\"Created_x0020_Date\" />");
+      viewFields.Append("<FieldRef Name=\"Last_x0020_Modified\" /><FieldRef Name=\"Editor\" />");
+      viewFields.Append("<FieldRef Name=\"CheckoutUser\" /><FieldRef Name=\"owshiddenversion\" />");
+      viewFields.Append("<FieldRef Name=\"FSObjType\" /></ViewFields>");
+      base.SetFieldRaw("viewFields", viewFields.GetText());
+      this.SetField("rowLimit", this.rowLimit.GetText());
+      options.SetText("<QueryOptions>");
       // Folder, paging and scope elements are only added when their settings are non-empty. An
       // empty value means library root, first page and default scope.
-      if (this.subfolder.NJ() > 0) {
-        options.NW("<Folder>");
-        options.NW(this.subfolder.NH());
-        options.NW("</Folder>");
+      if (this.subfolder.Length() > 0) {
+        options.Append("<Folder>");
+        options.Append(this.subfolder.GetText());
+        options.Append("</Folder>");
       }
-      if (this.pagingId.NJ() > 0) {
-        options.NW("<Paging ListItemCollectionPositionNext=\"Paged=TRUE&amp;p_ID=");
-        options.NW(this.pagingId.NH());
-        options.NW("\" />");
+      if (this.pagingId.Length() > 0) {
+        options.Append("<Paging ListItemCollectionPositionNext=\"Paged=TRUE&amp;p_ID=");
+        options.Append(this.pagingId.GetText());
+        options.Append("\" />");
       }
-      if (this.scope.NJ() > 0) {
-        options.NW("<ViewAttributes Scope=\"");
-        options.NW(this.scope.NH());
-        options.NW("\" />");
+      if (this.scope.Length() > 0) {
+        options.Append("<ViewAttributes Scope=\"");
+        options.Append(this.scope.GetText());
+        options.Append("\" />");
       }
-      options.NW("</QueryOptions>");
-      base.SetFieldRaw("queryOptions", options.NH());
+      options.Append("</QueryOptions>");
+      base.SetFieldRaw("queryOptions", options.GetText());
       this.SetField("webID", "");
-      base.CallService(base.listsService.NH());
-      path.NZ(basePath.NH());
-      path.NW("/listitems/rs:data/");
-      this.SetXPath(path.NH());
+      base.CallService(base.listsService.GetText());
+      path.SetText(basePath.GetText());
+      path.Append("/listitems/rs:data/");
+      this.SetXPath(path.GetText());
       TextBuilder position = new TextBuilder();
       // The paging ID is cleared before the reply is read, so after the last page it stays empty
       // and no stale position is reused.
-      this.pagingId.Nl();
-      position.NZ(base.GetValue("ListItemCollectionPositionNext"));
+      this.pagingId.Clear();
+      position.SetText(base.GetValue("ListItemCollectionPositionNext"));
       // From "Paged=TRUE&p_ID=42&View=x" the value "42" is kept. If no "&" follows, everything
       // after "p_ID=" is kept.
-      if (position.IE("Paged=TRUE") > -1) {
-        int start = position.IE("p_ID=") + 5;
-        int end = position.P("&", start);
-        position.u(start, end > 0 ? end : position.NJ());
-        this.pagingId.NZ(position.NH());
+      if (position.IndexOf("Paged=TRUE") > -1) {
+        int start = position.IndexOf("p_ID=") + 5;
+        int end = position.IndexOf("&", start);
+        position.KeepRange(start, end > 0 ? end : position.Length());
+        this.pagingId.SetText(position.GetText());
       }
       int count = this.GetXChildCount();
       for (int index = 0; index < count; ++index) {
-        path.NZ(basePath.NH());
-        path.NW("/listitems/rs:data/[");
-        path.NJ(index + 1);
-        path.NW("]");
-        this.SetXPath(path.NH());
-        this.rawEntry.NZ(this.GetXSubTree());
+        path.SetText(basePath.GetText());
+        path.Append("/listitems/rs:data/[");
+        path.Append(index + 1);
+        path.Append("]");
+        this.SetXPath(path.GetText());
+        this.rawEntry.SetText(this.GetXSubTree());
         TextBuilder name = new TextBuilder();
         TextBuilder fileRef = new TextBuilder();
         TextBuilder created = new TextBuilder();
@@ -365,7 +365,7 @@ namespace CertStore {
         this.ReadField("ows_LinkFilename", name);
         // Items without a link file name, such as some folders, fall back to the name-or-title
         // field.
-        if (name.NJ() == 0)
+        if (name.Length() == 0)
           this.ReadField("ows_NameOrTitle", name);
         this.ReadField("ows_FileRef", fileRef);
         this.ReadField("ows_Created_x0020_Date", created);
@@ -375,28 +375,28 @@ namespace CertStore {
         this.ReadField("ows_owshiddenversion", version);
         this.ReadField("ows_FSObjType", objectType);
         // The last argument is the folder flag, taken from FSObjType compared with "1".
-        this.RaiseDocument(name.NH(), fileRef.NH(), created.NH(), modified.NH(), editor.NH(), checkoutUser.NH(), version.NH(), this.Q(objectType.NH(), "1") == 0);
+        this.RaiseDocument(name.GetText(), fileRef.GetText(), created.GetText(), modified.GetText(), editor.GetText(), checkoutUser.GetText(), version.GetText(), this.CompareIgnoreCase(objectType.GetText(), "1") == 0);
         // The raw entry is only available while its item's event is being raised.
-        this.rawEntry.Nl();
+        this.rawEntry.Clear();
       }
-      this.Y();
+      this.ThrowPendingError();
     }
 
     public void MoveDocument(string oldName, string newName) {
       this.CheckLibrary();
-      this.request.Nl();
-      this.request.NW("method=move+document%3a5%2e0%2e2%2e6738&service_name=/&oldUrl=");
-      this.request.IB(this.GetAsciiLibraryName());
-      this.request.NW("/");
-      this.request.IB(oldName);
-      this.request.NW("&newUrl=");
-      this.request.IB(this.GetAsciiLibraryName());
-      this.request.NW("/");
-      this.request.IB(newName);
-      this.request.NW("&url_list=[]&rename_option=findbacklinks&put_option=edit");
-      this.requestBody.NZ(this.request.NH());
+      this.request.Clear();
+      this.request.Append("method=move+document%3a5%2e0%2e2%2e6738&service_name=/&oldUrl=");
+      this.request.AppendUrlEncoded(this.GetAsciiLibraryName());
+      this.request.Append("/");
+      this.request.AppendUrlEncoded(oldName);
+      this.request.Append("&newUrl=");
+      this.request.AppendUrlEncoded(this.GetAsciiLibraryName());
+      this.request.Append("/");
+      this.request.AppendUrlEncoded(newName);
+      this.request.Append("&url_list=[]&rename_option=findbacklinks&put_option=edit");
+      this.requestBody.SetText(this.request.GetText());
       this.PostRequest(this.requestBody, this.response);
-      this.CheckResponse(this.response.NH());
+      this.CheckResponse(this.response.GetText());
     }
 
     /// <summary>
@@ -405,15 +405,15 @@ namespace CertStore {
     /// </summary>
     private void ReadField(string field, TextBuilder value) {
       TextBuilder separator = new TextBuilder();
-      value.NZ(base.GetValue(field));
-      separator.NZ(";#");
-      int position = value.IE(separator.NH());
+      value.SetText(base.GetValue(field));
+      separator.SetText(";#");
+      int position = value.IndexOf(separator.GetText());
       if (position < 0)
         return;
-      if (position + separator.NJ() == value.NJ())
-        value.Nl();
+      if (position + separator.Length() == value.Length())
+        value.Clear();
       else
-        value.IN(position + separator.NJ());
+        value.RemoveFirst(position + separator.Length());
     }
 
     private void ValidateFilenames(string localName, string remoteName) {
@@ -450,41 +450,41 @@ namespace CertStore {
       TextBuilder query = new TextBuilder();
       TextBuilder metaInfo = new TextBuilder();
       TextBuilder line = new TextBuilder();
-      this.documentId.NZ("");
-      query.NZ("<Query><Where><Eq><FieldRef Name='LinkFilename'/><Value Type='Text'>");
+      this.documentId.SetText("");
+      query.SetText("<Query><Where><Eq><FieldRef Name='LinkFilename'/><Value Type='Text'>");
       // The name is XML-escaped so that characters like "<" or "&" cannot break the CAML query.
-      query.NW(SecurityElement.Escape(documentName));
-      query.NW("</Value></Eq></Where></Query>");
+      query.Append(SecurityElement.Escape(documentName));
+      query.Append("</Value></Eq></Where></Query>");
       base.ResetState();
       this.BuildRequest("GetListItems", basePath);
       this.SetField("listName", this.GetListName());
-      base.SetFieldRaw("query", query.NH());
-      base.CallService(base.listsService.NH());
-      basePath.NW("/listitems/rs:data");
-      this.SetXPath(basePath.NH());
+      base.SetFieldRaw("query", query.GetText());
+      base.CallService(base.listsService.GetText());
+      basePath.Append("/listitems/rs:data");
+      this.SetXPath(basePath.GetText());
       // A zero item count skips the metadata read and goes straight to the 909 error.
-      if (this.Q(base.GetValue("ItemCount"), "0") != 0) {
-        basePath.NW("/z:row");
-        this.SetXPath(basePath.NH());
-        metaInfo.NZ(base.GetValue("ows_MetaInfo"));
-        if (metaInfo.NJ() > 0) {
+      if (this.CompareIgnoreCase(base.GetValue("ItemCount"), "0") != 0) {
+        basePath.Append("/z:row");
+        this.SetXPath(basePath.GetText());
+        metaInfo.SetText(base.GetValue("ows_MetaInfo"));
+        if (metaInfo.Length() > 0) {
           LineReader reader = new LineReader();
-          reader.Q(metaInfo.NH(), "\r\n");
+          reader.Q(metaInfo.GetText(), "\r\n");
           while (reader.Nl()) {
-            line.NZ(reader.NJ());
+            line.SetText(reader.NJ());
             // Only the first line that starts with the ID field is used. A fixed 14-character
             // prefix is skipped before the value is stored.
-            if (line.IT("_dlc_DocId")) {
-              line.IN(14);
-              this.documentId.Ir(line);
+            if (line.StartsWith("_dlc_DocId")) {
+              line.RemoveFirst(14);
+              this.documentId.CopyFrom(line);
               break;
             }
           }
         }
       }
-      if (this.documentId.NJ() == 0)
+      if (this.documentId.Length() == 0)
         throw new CertException(909, "Cannot retrieve the Document ID. Please make sure the Document ID Service has been properly configured.");
-      return this.documentId.NH();
+      return this.documentId.GetText();
     }
 
     public void LoadVersions(string remoteName) {
@@ -494,25 +494,25 @@ namespace CertStore {
       this.versions.Clear();
       base.ResetState();
       this.BuildRequest("GetVersions", basePath);
-      fileName.NZ(this.GetAsciiLibraryName());
+      fileName.SetText(this.GetAsciiLibraryName());
       // Adds the separator only when the library name does not already end with "/".
-      if (!fileName.Ix("/"))
-        fileName.NW("/");
-      fileName.IB(remoteName);
-      this.SetField("fileName", fileName.NH());
-      base.CallService(base.versionsService.NH());
-      basePath.NW("/results");
-      this.SetXPath(basePath.NH());
+      if (!fileName.EndsWith("/"))
+        fileName.Append("/");
+      fileName.AppendUrlEncoded(remoteName);
+      this.SetField("fileName", fileName.GetText());
+      base.CallService(base.versionsService.GetText());
+      basePath.Append("/results");
+      this.SetXPath(basePath.GetText());
       // Three of the counted child nodes are not treated as versions. With a count of 7, only
       // result[1] to result[4] are read.
       int count = this.GetXChildCount() - 3;
       for (int index = 0; index < count; ++index) {
         ListInfo version = new ListInfo();
-        path.NZ(basePath.NH());
-        path.NW("/result[");
-        path.NJ(index + 1);
-        path.NW("]");
-        this.SetXPath(path.NH());
+        path.SetText(basePath.GetText());
+        path.Append("/result[");
+        path.Append(index + 1);
+        path.Append("]");
+        this.SetXPath(path.GetText());
         // The ListInfo setters are used as slots for the version fields. RaiseVersion reads them
         // back in its own argument order, so both places must change together.
         version.SetDefaultViewUrl(base.GetValue("version"));
@@ -524,7 +524,7 @@ namespace CertStore {
         this.versions.Add(version);
         this.RaiseVersion(version.GetTitle(), version.GetDescription(), version.GetCreated(), version.GetItemCount(), version.GetModified(), version.GetDefaultViewUrl());
       }
-      this.Y();
+      this.ThrowPendingError();
     }
 
     public void RenameDocument(string documentName, string folder, string newName) {
@@ -539,33 +539,33 @@ namespace CertStore {
       this.CheckLibrary();
       TextBuilder oldUrl = new TextBuilder();
       TextBuilder newUrl = new TextBuilder();
-      oldUrl.NZ(documentName);
-      newUrl.NZ(newName);
-      if (oldUrl.NJ() == 0)
+      oldUrl.SetText(documentName);
+      newUrl.SetText(newName);
+      if (oldUrl.Length() == 0)
         throw new CertException(908, "The document name you provided is invalid.");
-      if (newUrl.NJ() == 0)
+      if (newUrl.Length() == 0)
         throw new CertException(908, "The new document name you provided is invalid.");
-      oldUrl.NZ(this.GetAsciiLibraryName());
-      oldUrl.NW("/");
-      oldUrl.IB(documentName);
+      oldUrl.SetText(this.GetAsciiLibraryName());
+      oldUrl.Append("/");
+      oldUrl.AppendUrlEncoded(documentName);
       // With no folder, the target stays in the same library. A folder that is given is used as
       // the full prefix, without the library name.
       if (folder == null || folder.Length == 0)
-        newUrl.NZ(this.GetAsciiLibraryName());
+        newUrl.SetText(this.GetAsciiLibraryName());
       else
-        newUrl.NZ(folder);
-      newUrl.NW("/");
-      newUrl.IB(newName);
-      this.request.NZ("method=move+document%3a5%2e0%2e2%2e6738&service_name=&oldUrl=");
-      this.request.NW(oldUrl.NH());
-      this.request.NW("&newUrl=");
-      this.request.NW(newUrl.NH());
-      this.request.NW("&url_list=[]&rename_option=findbacklinks&docopy=");
-      this.request.NW(copy ? "true" : "false");
-      this.request.NW("\n");
-      this.requestBody.NZ(this.request.NH());
+        newUrl.SetText(folder);
+      newUrl.Append("/");
+      newUrl.AppendUrlEncoded(newName);
+      this.request.SetText("method=move+document%3a5%2e0%2e2%2e6738&service_name=&oldUrl=");
+      this.request.Append(oldUrl.GetText());
+      this.request.Append("&newUrl=");
+      this.request.Append(newUrl.GetText());
+      this.request.Append("&url_list=[]&rename_option=findbacklinks&docopy=");
+      this.request.Append(copy ? "true" : "false");
+      this.request.Append("\n");
+      this.requestBody.SetText(this.request.GetText());
       this.PostRequest(this.requestBody, this.response);
-      this.CheckResponse(this.response.NH());
+      this.CheckResponse(this.response.GetText());
     }
 
     /// <summary>
@@ -573,49 +573,49 @@ namespace CertStore {
     /// base class.
     /// </summary>
     protected internal override string GetConfig(IRequestOptions option) {
-      if (option.P("RowLimit")) {
-        if (option.m())
-          return this.rowLimit.NH();
-        this.rowLimit.NZ(option.u());
+      if (option.Matches("RowLimit")) {
+        if (option.IsGet())
+          return this.rowLimit.GetText();
+        this.rowLimit.SetText(option.GetValue());
       }
-      else if (option.P("RawEntry")) {
-        if (option.m())
-          return this.rawEntry.NH();
-        this.rawEntry.NZ(option.u());
+      else if (option.Matches("RawEntry")) {
+        if (option.IsGet())
+          return this.rawEntry.GetText();
+        this.rawEntry.SetText(option.GetValue());
       }
-      else if (option.P("Subfolder")) {
-        if (option.m())
-          return this.subfolder.NH();
-        this.subfolder.NZ(option.u());
+      else if (option.Matches("Subfolder")) {
+        if (option.IsGet())
+          return this.subfolder.GetText();
+        this.subfolder.SetText(option.GetValue());
       }
-      else if (option.P("DocMetaInfo")) {
-        if (option.m())
-          return this.docMetaInfo.NH();
-        this.docMetaInfo.NZ(option.u());
+      else if (option.Matches("DocMetaInfo")) {
+        if (option.IsGet())
+          return this.docMetaInfo.GetText();
+        this.docMetaInfo.SetText(option.GetValue());
       }
-      else if (option.P("DocComment")) {
-        if (option.m())
-          return this.docComment.NH();
-        this.docComment.NZ(option.u());
+      else if (option.Matches("DocComment")) {
+        if (option.IsGet())
+          return this.docComment.GetText();
+        this.docComment.SetText(option.GetValue());
       }
-      else if (option.P("PagingId")) {
-        if (option.m())
-          return this.pagingId.NH();
-        this.pagingId.NZ(option.u());
+      else if (option.Matches("PagingId")) {
+        if (option.IsGet())
+          return this.pagingId.GetText();
+        this.pagingId.SetText(option.GetValue());
       }
-      else if (option.P("Scope")) {
-        if (option.m())
-          return this.scope.NH();
-        this.scope.NZ(option.u());
+      else if (option.Matches("Scope")) {
+        if (option.IsGet())
+          return this.scope.GetText();
+        this.scope.SetText(option.GetValue());
       }
-      else if (option.P("VersionURL")) {
-        if (option.m())
-          return this.versionUrl.NH();
-        this.versionUrl.NZ(option.u());
+      else if (option.Matches("VersionURL")) {
+        if (option.IsGet())
+          return this.versionUrl.GetText();
+        this.versionUrl.SetText(option.GetValue());
       }
       else
         return base.GetConfig(option);
-      return IConfigSource.kb;
+      return IConfigSource.Empty;
     }
 
     public override void RaiseMessage(int code, string description) {
@@ -710,27 +710,27 @@ namespace CertStore {
     }
 
     public string GetUserName() {
-      return this.userName.NH();
+      return this.userName.GetText();
     }
 
     public string GetServerUrl() {
-      return this.serverUrl.NH();
+      return this.serverUrl.GetText();
     }
 
     public string GetSiteName() {
-      return this.siteName.NH();
+      return this.siteName.GetText();
     }
 
     public string GetDocumentPath() {
-      return this.documentPath.NH();
+      return this.documentPath.GetText();
     }
 
     public string GetAuthCookie() {
-      return this.authCookie.NH();
+      return this.authCookie.GetText();
     }
 
     public string GetReferer() {
-      return this.referer.NH();
+      return this.referer.GetText();
     }
 
     public int GetStatusCode() {
@@ -738,27 +738,27 @@ namespace CertStore {
     }
 
     public void SetUserName(string value) {
-      this.userName.NZ(value);
+      this.userName.SetText(value);
     }
 
     public void SetServerUrl(string value) {
-      this.serverUrl.NZ(value);
+      this.serverUrl.SetText(value);
     }
 
     public void SetSiteName(string value) {
-      this.siteName.NZ(value);
+      this.siteName.SetText(value);
     }
 
     public void SetDocumentPath(string value) {
-      this.documentPath.NZ(value);
+      this.documentPath.SetText(value);
     }
 
     public void SetAuthCookie(string value) {
-      this.authCookie.NZ(value);
+      this.authCookie.SetText(value);
     }
 
     public void SetReferer(string value) {
-      this.referer.NZ(value);
+      this.referer.SetText(value);
     }
 
     public void SetStatusCode(int value) {
@@ -792,7 +792,7 @@ namespace CertStore {
     }
 
     public int GetRowCount() {
-      return this.keys.NH();
+      return this.keys.GetCount();
     }
 
     public int GetPosition() {
@@ -800,24 +800,24 @@ namespace CertStore {
     }
 
     public string GetCurrentKey() {
-      return this.keys.NW(this.position);
+      return this.keys.GetItem(this.position);
     }
 
     public string GetCurrentValue() {
-      return this.values.NW(this.position);
+      return this.values.GetItem(this.position);
     }
 
     public string GetCurrentExtra() {
-      return this.extras.NW(this.position);
+      return this.extras.GetItem(this.position);
     }
 
     /// <summary>
     /// Applied to all three lists together, which keeps their lengths equal.
     /// </summary>
     public void RemoveRow(int count) {
-      this.keys.Nl(count);
-      this.values.Nl(count);
-      this.extras.Nl(count);
+      this.keys.SetSize(count);
+      this.values.SetSize(count);
+      this.extras.SetSize(count);
     }
 
     public void SetPosition(int value) {
@@ -825,15 +825,15 @@ namespace CertStore {
     }
 
     public void SetCurrentKey(string value) {
-      this.keys.Q(this.position, value);
+      this.keys.SetItem(this.position, value);
     }
 
     public void SetCurrentValue(string value) {
-      this.values.Q(this.position, value);
+      this.values.SetItem(this.position, value);
     }
 
     public void SetCurrentExtra(string value) {
-      this.extras.Q(this.position, value);
+      this.extras.SetItem(this.position, value);
     }
 
     public void AppendRow() {

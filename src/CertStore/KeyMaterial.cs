@@ -326,20 +326,20 @@ namespace CertStore {
 		public byte[] W() {
 			int n = o();
 			if (n < 0 || at + n > data.Length) throw new CertException(271, "Truncated SSH data.");
-			byte[] b = CertUtil.F(data, at, n);
+			byte[] b = CertUtil.SubArray(data, at, n);
 			at += n;
 			return b;
 		}
 
 		public string H() {
-			return CertUtil.FI(W());
+			return CertUtil.GetLatin1String(W());
 		}
 
 		// an ssh.com multiple-precision integer: its bit count, then its bytes
 		internal KeyParameter Bits() {
 			int bytes = (o() + 7) / 8;
 			if (at + bytes > data.Length) throw new CertException(271, "Truncated SSH data.");
-			byte[] b = CertUtil.F(data, at, bytes);
+			byte[] b = CertUtil.SubArray(data, at, bytes);
 			at += bytes;
 			return new KeyParameter(b);
 		}

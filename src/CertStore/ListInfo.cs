@@ -19,23 +19,23 @@ namespace CertStore {
     }
 
     public string GetTitle() {
-      return this.title.NH();
+      return this.title.GetText();
     }
 
     public string GetDescription() {
-      return this.description.NH();
+      return this.description.GetText();
     }
 
     public string GetCreated() {
-      return this.created.NH();
+      return this.created.GetText();
     }
 
     public string GetModified() {
-      return this.modified.NH();
+      return this.modified.GetText();
     }
 
     public string GetDefaultViewUrl() {
-      return this.defaultViewUrl.NH();
+      return this.defaultViewUrl.GetText();
     }
 
     public int GetItemCount() {
@@ -43,23 +43,23 @@ namespace CertStore {
     }
 
     public void SetTitle(string value) {
-      this.title.NZ(value);
+      this.title.SetText(value);
     }
 
     public void SetDescription(string value) {
-      this.description.NZ(value);
+      this.description.SetText(value);
     }
 
     public void SetCreated(string value) {
-      this.created.NZ(value);
+      this.created.SetText(value);
     }
 
     public void SetModified(string value) {
-      this.modified.NZ(value);
+      this.modified.SetText(value);
     }
 
     public void SetDefaultViewUrl(string value) {
-      this.defaultViewUrl.NZ(value);
+      this.defaultViewUrl.SetText(value);
     }
 
     public void SetItemCount(int value) {

@@ -23,16 +23,16 @@ namespace CertStore {
 	
 		public void Reset() {
 			rawRequest.IK("");
-			listName.NZ("");
-			query.NZ("");
-			listItemCollectionPositionNext.NZ("");
-			scope.NZ("");
-			rowLimit.NZ("");
-			rawRow.NZ("");
-			subFolder.NZ("");
-			rawQueryOptions.NZ("");
+			listName.SetText("");
+			query.SetText("");
+			listItemCollectionPositionNext.SetText("");
+			scope.SetText("");
+			rowLimit.SetText("");
+			rawRow.SetText("");
+			subFolder.SetText("");
+			rawQueryOptions.SetText("");
 			items.Clear();
-			viewName.NZ("");
+			viewName.SetText("");
 			returnItems = true;
 			moderate = false;
 			expandRecurrence = false;
@@ -49,18 +49,18 @@ namespace CertStore {
 			FileSource source = new FileSource(filename);
 			base.LoadFile(filename);
 	
-			attachmentValue.K(fileContent.NW(), fileContent.NJ());
-			filenameOnly.NZ(filename);
-			if (!(filenameOnly.Ia('/') < 0)) {
-				filenameOnly.IN(filenameOnly.Ia('/') + 1);
+			attachmentValue.SetBase64(fileContent.GetBytes(), fileContent.Length());
+			filenameOnly.SetText(filename);
+			if (!(filenameOnly.LastIndexOf('/') < 0)) {
+				filenameOnly.RemoveFirst(filenameOnly.LastIndexOf('/') + 1);
 			} // if
 	
 			BuildRequest("AddAttachment", request);
-			SetField("listName", listName.NH());
+			SetField("listName", listName.GetText());
 			SetField("listItemID", listItemID);
-			SetField("fileName", filenameOnly.NH());
-			SetField("attachment", attachmentValue.NH());
-			base.CallService(base.listsService.NH());
+			SetField("fileName", filenameOnly.GetText());
+			SetField("attachment", attachmentValue.GetText());
+			base.CallService(base.listsService.GetText());
 		}
 	
 		public void NewItem() {
@@ -75,10 +75,10 @@ namespace CertStore {
 			checkListNameIsSet();
 	
 			BuildRequest("DeleteAttachment", request);
-			SetField("listName", listName.NH());
+			SetField("listName", listName.GetText());
 			SetField("listItemID", itemID);
 			SetField("url", fileURL);
-			base.CallService(base.listsService.NH());
+			base.CallService(base.listsService.GetText());
 		}
 		public void DeleteItem() {
 			base.ResetState();
@@ -92,29 +92,29 @@ namespace CertStore {
 			checkListNameIsSet();
 	
 			BuildRequest("GetAttachmentCollection", request);
-			SetField("listName", listName.NH());
+			SetField("listName", listName.GetText());
 			SetField("listItemID", itemID);
-			base.CallService(base.listsService.NH());
+			base.CallService(base.listsService.GetText());
 	
-			p.NZ(request.NH());
-			p.NW("/Attachments");
+			p.SetText(request.GetText());
+			p.Append("/Attachments");
 	
-			SetXPath(p.NH());
+			SetXPath(p.GetText());
 			int entryCount = GetXChildCount();
 			for (int i = 0; i < entryCount; i++) {
 				TextBuilder SegmentPath = new TextBuilder();
 				TextBuilder url = new TextBuilder();
-				SegmentPath.NZ(p.NH());
-				SegmentPath.NW("/[");
-				SegmentPath.NJ(i+1);
-				SegmentPath.NW("]");
+				SegmentPath.SetText(p.GetText());
+				SegmentPath.Append("/[");
+				SegmentPath.Append(i+1);
+				SegmentPath.Append("]");
 	
-				SetXPath(SegmentPath.NH());
+				SetXPath(SegmentPath.GetText());
 				setTagValuePair(GetXText(), url);
 	
-				RaiseAttachment(url.NH());
+				RaiseAttachment(url.GetText());
 			} // for
-			Y();
+			ThrowPendingError();
 		}
 		/// <summary>
 		/// Retrieves the items of the specified list.
@@ -131,73 +131,73 @@ namespace CertStore {
 			checkListNameIsSet();
 	
 			BuildRequest("GetListItems", request);
-			SetField("listName", listName.NH());
-			SetField("viewName", viewName.NH());
-			SetFieldRaw("query", query.NH());
-			queryOptions.NW("<ViewFields>");
-			if (listItemCollectionPositionNext.NJ() == 0) {
+			SetField("listName", listName.GetText());
+			SetField("viewName", viewName.GetText());
+			SetFieldRaw("query", query.GetText());
+			queryOptions.Append("<ViewFields>");
+			if (listItemCollectionPositionNext.Length() == 0) {
 				items.Clear();
 			} // if
 			LineReader specific = new LineReader();
-			specific.Q(includedFields.NH(), ",");
+			specific.Q(includedFields.GetText(), ",");
 			while(specific.Nl())
 			{
-				queryOptions.NW("<FieldRef Name=\"");
-				queryOptions.NW(specific.NJ());
-				queryOptions.NW("\" />");
+				queryOptions.Append("<FieldRef Name=\"");
+				queryOptions.Append(specific.NJ());
+				queryOptions.Append("\" />");
 			} // while
 			
-			queryOptions.NW("</ViewFields>");
-			SetFieldRaw("viewFields", viewName.NJ() > 0 ? "" : queryOptions.NH());
-			SetField("rowLimit", rowLimit.NH());
+			queryOptions.Append("</ViewFields>");
+			SetFieldRaw("viewFields", viewName.Length() > 0 ? "" : queryOptions.GetText());
+			SetField("rowLimit", rowLimit.GetText());
 			TextBuilder queryOptions2 = new TextBuilder();
-			queryOptions2.NZ("<QueryOptions>");
-			if (rawQueryOptions.NJ() > 0) {
-				queryOptions2.NW(rawQueryOptions.NH());
+			queryOptions2.SetText("<QueryOptions>");
+			if (rawQueryOptions.Length() > 0) {
+				queryOptions2.Append(rawQueryOptions.GetText());
 			} else {
-				if (subFolder.NJ() > 0) {
-					queryOptions2.NW("<Folder>");
-					queryOptions2.IP(subFolder.NH());
-					queryOptions2.NW("</Folder>");
+				if (subFolder.Length() > 0) {
+					queryOptions2.Append("<Folder>");
+					queryOptions2.AppendXmlEscaped(subFolder.GetText());
+					queryOptions2.Append("</Folder>");
 				} // if
 				if (expandRecurrence) {
-					queryOptions2.NW("<ExpandRecurrence>TRUE</ExpandRecurrence>");
+					queryOptions2.Append("<ExpandRecurrence>TRUE</ExpandRecurrence>");
 				} // if
-				if (listItemCollectionPositionNext.NJ() > 0) {
-					queryOptions2.NW("<Paging ListItemCollectionPositionNext=\"");
-					queryOptions2.IP(listItemCollectionPositionNext.NH());
-					queryOptions2.NW("\" />");
-					listItemCollectionPositionNext.Nl();
+				if (listItemCollectionPositionNext.Length() > 0) {
+					queryOptions2.Append("<Paging ListItemCollectionPositionNext=\"");
+					queryOptions2.AppendXmlEscaped(listItemCollectionPositionNext.GetText());
+					queryOptions2.Append("\" />");
+					listItemCollectionPositionNext.Clear();
 				} // if
-				if (scope.NJ() > 0) {
-					queryOptions2.NW("<ViewAttributes Scope=\"");
-					queryOptions2.NW(scope.NH());
-					queryOptions2.NW("\" />");
+				if (scope.Length() > 0) {
+					queryOptions2.Append("<ViewAttributes Scope=\"");
+					queryOptions2.Append(scope.GetText());
+					queryOptions2.Append("\" />");
 				} // if
 			} // if
-			queryOptions2.NW("</QueryOptions>");
-			SetFieldRaw("queryOptions", queryOptions2.NH());
+			queryOptions2.Append("</QueryOptions>");
+			SetFieldRaw("queryOptions", queryOptions2.GetText());
 			SetField("webID", "");
-			base.CallService(base.listsService.NH());
+			base.CallService(base.listsService.GetText());
 	
-			p.NZ(request.NH());
-			p.NW("/listitems/rs:data/");
+			p.SetText(request.GetText());
+			p.Append("/listitems/rs:data/");
 	
-			SetXPath(p.NH());
+			SetXPath(p.GetText());
 			
-			listItemCollectionPositionNext.NZ(GetValue("ListItemCollectionPositionNext"));
+			listItemCollectionPositionNext.SetText(GetValue("ListItemCollectionPositionNext"));
 			int entryCount = GetXChildCount();
 			for (int entryIndex = 0; entryIndex < entryCount; entryIndex++) {
 				TextBuilder SegmentPath = new TextBuilder();
-				SegmentPath.NZ(request.NH());
-				SegmentPath.NW("/listitems/rs:data/[");
-				SegmentPath.NJ(entryIndex + 1);
-				SegmentPath.NW("]");
+				SegmentPath.SetText(request.GetText());
+				SegmentPath.Append("/listitems/rs:data/[");
+				SegmentPath.Append(entryIndex + 1);
+				SegmentPath.Append("]");
 	
-				SetXPath(SegmentPath.NH());
+				SetXPath(SegmentPath.GetText());
 				KeyedRowTable theEntry = new KeyedRowTable();
 				this.items.Add(theEntry);
-				KeyedRowTable listItem = (KeyedRowTable)items.Q();
+				KeyedRowTable listItem = (KeyedRowTable)items.GetLast();
 	
 				int metaDataFieldsCount = GetXAttrCount();
 				for (int j = 0; j < metaDataFieldsCount; j++) {
@@ -208,17 +208,17 @@ namespace CertStore {
 					} //if shouldusefield
 				} // for
 	
-				rawRow.NZ(GetXSubTree());
-				RaiseItem(items.d() - 1, GetValue("ows_ID"), GetValue("ows_Title"), GetValue("ows_Created"));
-				rawRow.Nl();
+				rawRow.SetText(GetXSubTree());
+				RaiseItem(items.GetCount() - 1, GetValue("ows_ID"), GetValue("ows_Title"), GetValue("ows_Created"));
+				rawRow.Clear();
 			} // for
-			Y();
+			ThrowPendingError();
 		}
 		public string GetFieldValue(int idx, string name) {
-			KeyedRowTable listItem = (KeyedRowTable)items.o(idx);
+			KeyedRowTable listItem = (KeyedRowTable)items.GetItem(idx);
 			for (int i = 0; i < listItem.GetRowCount(); i++) {
 				listItem.SetPosition(i);
-				if (this.Q(listItem.GetCurrentKey(), name) == 0) {
+				if (this.CompareIgnoreCase(listItem.GetCurrentKey(), name) == 0) {
 					return listItem.GetCurrentValue();
 				} //if
 			} //for
@@ -262,84 +262,84 @@ namespace CertStore {
 	
 		private void setTagValuePair(string _tag, TextBuilder value) {
 			TextBuilder TagName = new TextBuilder();
-			TagName.NZ(_tag);
-			value.NZ(_tag);
-			int tagLen = TagName.IG("/");
-			TagName.IN(tagLen+1);
-			value.u(0, tagLen+1);
-			value.IB(TagName.NH());
+			TagName.SetText(_tag);
+			value.SetText(_tag);
+			int tagLen = TagName.LastIndexOf("/");
+			TagName.RemoveFirst(tagLen+1);
+			value.KeepRange(0, tagLen+1);
+			value.AppendUrlEncoded(TagName.GetText());
 		}
 		private void checkListNameIsSet() {
-			if (listName.NJ() == 0) {
+			if (listName.Length() == 0) {
 				throw new CertException(903, "No ListName has been specified.");
 			}
 		}
 		
 		private void Update(string updateMethod) {
 			TextBuilder Request = new TextBuilder();
-			Request.NZ("<Batch OnError=\"Continue\"");
-			if (subFolder.NJ() > 0) {
-				Request.NW(" RootFolder=\"");
-				Request.IP(subFolder.NH());
-				Request.NW("\"");
+			Request.SetText("<Batch OnError=\"Continue\"");
+			if (subFolder.Length() > 0) {
+				Request.Append(" RootFolder=\"");
+				Request.AppendXmlEscaped(subFolder.GetText());
+				Request.Append("\"");
 			}
-			Request.NW(">");
-			for (int methodCount = 0; methodCount < items.d(); methodCount++) {	
-				Request.NW("<Method ID=\"");
-				Request.NJ(methodCount);
-				Request.NW("\" Cmd=\"");
+			Request.Append(">");
+			for (int methodCount = 0; methodCount < items.GetCount(); methodCount++) {	
+				Request.Append("<Method ID=\"");
+				Request.Append(methodCount);
+				Request.Append("\" Cmd=\"");
 				if (moderate) {
-					Request.NW("Moderate");
+					Request.Append("Moderate");
 				} else {
-					Request.NW(updateMethod);
+					Request.Append(updateMethod);
 				}
-				Request.NW("\">");
+				Request.Append("\">");
 	
-			KeyedRowTable thisEntry = (KeyedRowTable)items.o(methodCount);
+			KeyedRowTable thisEntry = (KeyedRowTable)items.GetItem(methodCount);
 			for (int fieldCount = 0; fieldCount < thisEntry.GetRowCount(); fieldCount++) {
 				thisEntry.SetPosition(fieldCount);
-				if (this.NJ(thisEntry.GetCurrentExtra()) == 0) {
+				if (this.LengthOf(thisEntry.GetCurrentExtra()) == 0) {
 					TextBuilder itemName = new TextBuilder();
 					TextBuilder itemName2 = new TextBuilder();
-					itemName.NZ(thisEntry.GetCurrentKey());
+					itemName.SetText(thisEntry.GetCurrentKey());
 					EncodeXmlName(itemName, itemName2);
-					Request.NW("<Field Name=\"");
-					Request.NW(itemName2.NH());
-					Request.NW("\">");
-					Request.IP(thisEntry.GetCurrentValue());
-					Request.NW("</Field>");	
+					Request.Append("<Field Name=\"");
+					Request.Append(itemName2.GetText());
+					Request.Append("\">");
+					Request.AppendXmlEscaped(thisEntry.GetCurrentValue());
+					Request.Append("</Field>");	
 				} else {
-					Request.NW(thisEntry.GetCurrentExtra());
+					Request.Append(thisEntry.GetCurrentExtra());
 				} //if
 			} //for
-			Request.NW("</Method>");
+			Request.Append("</Method>");
 			} //for
-			Request.NW("</Batch>");
+			Request.Append("</Batch>");
 			TextBuilder result = new TextBuilder();
 			TextBuilder resultPath = new TextBuilder();
 	
 			BuildRequest("UpdateListItems", result);
-			SetField("listName", listName.NH());
-			SetFieldRaw("updates", Request.NH());
-			base.CallService(base.listsService.NH());
+			SetField("listName", listName.GetText());
+			SetFieldRaw("updates", Request.GetText());
+			base.CallService(base.listsService.GetText());
 			base.CheckSoapErrors("UpdateListItems", "");
 			if (returnItems) {
-				resultPath.NZ(result.NH());
-				resultPath.NW("/Results/");
-				SetXPath(resultPath.NH());
+				resultPath.SetText(result.GetText());
+				resultPath.Append("/Results/");
+				SetXPath(resultPath.GetText());
 				items.Clear();
 				int itemsCount = GetXChildCount();
 				for (int methodCount = 0; methodCount < itemsCount; methodCount++) {
 	
-					resultPath.NZ(result.NH());
-					resultPath.NW("/Results/[");
-					resultPath.NJ(methodCount + 1);
-					resultPath.NW("]/z:row");
-					if (HasXPath(resultPath.NH())) {
-					SetXPath(resultPath.NH());
+					resultPath.SetText(result.GetText());
+					resultPath.Append("/Results/[");
+					resultPath.Append(methodCount + 1);
+					resultPath.Append("]/z:row");
+					if (HasXPath(resultPath.GetText())) {
+					SetXPath(resultPath.GetText());
 					KeyedRowTable theEntry = new KeyedRowTable();
 					items.Add(theEntry);
-					KeyedRowTable listItem = (KeyedRowTable)items.Q();
+					KeyedRowTable listItem = (KeyedRowTable)items.GetLast();
 					int metaDataFieldsCount = GetXAttrCount();
 					for (int j = 0; j < metaDataFieldsCount; j++) {
 						listItem.AppendRow();
@@ -347,39 +347,39 @@ namespace CertStore {
 						listItem.SetCurrentValue(GetNodeValue(j));
 					} // for
 	
-					rawRow.NZ(GetXSubTree());
-					RaiseItem(items.d() - 1, GetValue("ows_ID"), GetValue("ows_Title"), GetValue("ows_Created"));
-					rawRow.Nl();
+					rawRow.SetText(GetXSubTree());
+					RaiseItem(items.GetCount() - 1, GetValue("ows_ID"), GetValue("ows_Title"), GetValue("ows_Created"));
+					rawRow.Clear();
 					}
 				} // for
 			} //if
-			Y();
+			ThrowPendingError();
 		}
 		private bool ShouldUseField(string theField) {
 			if (includeUnspecifiedFields) {
 				return true;
 			} //if this is set then we skip all the rest
 	
-			if(includedFields.NJ() == 0) { //no specific fields are being queried
+			if(includedFields.Length() == 0) { //no specific fields are being queried
 				return true;
 			} else {
 				TextBuilder result = new TextBuilder();
-				result.NZ(theField);
-				result.NS();
-				if (result.IT("ows_")) {
-					result.IN(4);
+				result.SetText(theField);
+				result.Trim();
+				if (result.StartsWith("ows_")) {
+					result.RemoveFirst(4);
 				}
 				LineReader specific = new LineReader();
-				specific.Q(includedFields.NH(), ",");
+				specific.Q(includedFields.GetText(), ",");
 				while(specific.Nl())
 				{
 					TextBuilder spec = new TextBuilder();
-					spec.NZ(specific.NJ());
-					spec.NS();
-					if (spec.IT("ows_")) {
-						spec.IN(4);
+					spec.SetText(specific.NJ());
+					spec.Trim();
+					if (spec.StartsWith("ows_")) {
+						spec.RemoveFirst(4);
 					}
-					if (this.Q(spec.NH(), result.NH()) == 0) {
+					if (this.CompareIgnoreCase(spec.GetText(), result.GetText()) == 0) {
 						return true;
 					} //if
 				} // while
@@ -391,22 +391,22 @@ namespace CertStore {
 			return this.items;
 		}
 		public string GetListName() {
-			return this.listName.NH();
+			return this.listName.GetText();
 		}
 		public string GetNextPage() {
-			return this.listItemCollectionPositionNext.NH();
+			return this.listItemCollectionPositionNext.GetText();
 		}
 		public string GetQuery() {
-			return this.query.NH();
+			return this.query.GetText();
 		}
 		public void SetListName(string _lists_name) {
-			this.listName.NZ(_lists_name);
+			this.listName.SetText(_lists_name);
 		}
 		public void SetNextPage(string _lists_listItemCollectionPositionNext) {
-			this.listItemCollectionPositionNext.NZ(_lists_listItemCollectionPositionNext);
+			this.listItemCollectionPositionNext.SetText(_lists_listItemCollectionPositionNext);
 		}
 		public void SetQuery(string _lists_query) {
-			this.query.NZ(_lists_query);
+			this.query.SetText(_lists_query);
 		}
 	
 		//events
@@ -448,84 +448,84 @@ namespace CertStore {
 		}
 	
 		protected internal override string GetConfig(IRequestOptions V) {
-			if (V.P("RowLimit")) {
-				if (V.m()) {
-					return rowLimit.NH();
+			if (V.Matches("RowLimit")) {
+				if (V.IsGet()) {
+					return rowLimit.GetText();
 				}
 				else {
-					rowLimit.NZ(V.u());
+					rowLimit.SetText(V.GetValue());
 				}
 			}
-			else if (V.P("RawEntry")) {
-				if (V.m()) {
-					return rawRow.NH();
+			else if (V.Matches("RawEntry")) {
+				if (V.IsGet()) {
+					return rawRow.GetText();
 				}
 				else {
-					rawRow.NZ(V.u());
+					rawRow.SetText(V.GetValue());
 				}
 			}
-			else if (V.P("Subfolder")) {
-				if (V.m()) {
-					return subFolder.NH();
+			else if (V.Matches("Subfolder")) {
+				if (V.IsGet()) {
+					return subFolder.GetText();
 				}
 				else {
-					subFolder.NZ(V.u());
+					subFolder.SetText(V.GetValue());
 				}
 			}
-			else if (V.P("ExpandRecurrence")) {
-				if (V.m()) {
+			else if (V.Matches("ExpandRecurrence")) {
+				if (V.IsGet()) {
 					return "" + expandRecurrence;
 				}
 				else {
-					expandRecurrence = V.P();
+					expandRecurrence = V.GetBool();
 				}
 			}
-			else if (V.P("IncludeUnspecifiedFields")) {
-				if (V.m()) {
+			else if (V.Matches("IncludeUnspecifiedFields")) {
+				if (V.IsGet()) {
 					return "" + includeUnspecifiedFields;
 				}
 				else {
-					includeUnspecifiedFields = V.P();
+					includeUnspecifiedFields = V.GetBool();
 				}
 			}
-			else if (V.P("Scope")) {
-				if (V.m()) {
-					return scope.NH();
+			else if (V.Matches("Scope")) {
+				if (V.IsGet()) {
+					return scope.GetText();
 				}
 				else {
-					scope.NZ(V.u());
+					scope.SetText(V.GetValue());
 				}
 			}
-			else if (V.P("QueryOptions")) {
-				if (V.m()) {
-					return rawQueryOptions.NH();
+			else if (V.Matches("QueryOptions")) {
+				if (V.IsGet()) {
+					return rawQueryOptions.GetText();
 				}
 				else {
-					rawQueryOptions.NZ(V.u());
+					rawQueryOptions.SetText(V.GetValue());
 				}
 			}
-			else if (V.P("ViewId")) {
-				if (V.m()) {
-					return viewName.NH();
+			else if (V.Matches("ViewId")) {
+				if (V.IsGet()) {
+					return viewName.GetText();
 				}
 				else {
-					viewName.NZ(V.u());
+					viewName.SetText(V.GetValue());
 				}
 			}
-			else if (V.P("ReturnItems")) {
-				if (V.m()) {
+			else if (V.Matches("ReturnItems")) {
+				if (V.IsGet()) {
 					return "" + returnItems;
 				}
 				else {
-					returnItems = V.P();
+					returnItems = V.GetBool();
 				}
 			}
-			else if (V.P("Moderate")) {
-				if (V.m()) {
+			else if (V.Matches("Moderate")) {
+				if (V.IsGet()) {
 					return "" + moderate;
 				}
 				else {
-					moderate = V.P();
+					moderate = V.GetBool();
 				}
 			}
 			
@@ -533,7 +533,7 @@ namespace CertStore {
 				return base.GetConfig(V); //else leave it to the base class to handle
 			}
 			
-			return IConfigSource.kb;
+			return IConfigSource.Empty;
 		}
 	
 		//fields
@@ -565,16 +565,16 @@ namespace CertStore {
 	
 		//methods
 		public string GetName() {
-			return this.name.NH();
+			return this.name.GetText();
 		}
 		public string GetValue() {
-			return this.value.NH();
+			return this.value.GetText();
 		}
 		public void SetName(string _itemEntry_name) {
-			this.name.NZ(_itemEntry_name);
+			this.name.SetText(_itemEntry_name);
 		}
 		public void SetValue(string _itemEntry_value) {
-			this.value.NZ(_itemEntry_value);
+			this.value.SetText(_itemEntry_value);
 		}
 		public object Clone() {
 			ParameterPair copy = (ParameterPair)MemberwiseClone();
@@ -599,13 +599,13 @@ namespace CertStore {
 	
 		//methods
 		public string GetLabel() {
-			return this.label.NH();
+			return this.label.GetText();
 		}
 		public int GetIndex() {
 			return index;
 		}
 		public void SetLabel(string _lists_methodName) {
-			this.label.NZ(_lists_methodName);
+			this.label.SetText(_lists_methodName);
 		}
 		public void SetIndex(int _lists_methodID) {
 			index = _lists_methodID;
@@ -634,20 +634,20 @@ namespace CertStore {
 	
 		//methods
 		public string GetItemId() {
-			return this.itemId.NH();
+			return this.itemId.GetText();
 		}
 		public string GetUrl() {
-			return this.url.NH();
+			return this.url.GetText();
 		}
 	
 		public string GetTitle() {
-			return this.title.NH();
+			return this.title.GetText();
 		}
 		public string GetCreated() {
-			return this.created.NH();
+			return this.created.GetText();
 		}
 		public string GetOwner() {
-			return this.owner.NH();
+			return this.owner.GetText();
 		}
 		public long GetSize() {
 			return size;
@@ -656,19 +656,19 @@ namespace CertStore {
 			return isFolder;
 		}
 		public void SetItemId(string _listItem_itemId) {
-			this.itemId.NZ(_listItem_itemId);
+			this.itemId.SetText(_listItem_itemId);
 		}
 		public void SetUrl(string _listItem_url) {
-			this.url.NZ(_listItem_url);
+			this.url.SetText(_listItem_url);
 		}
 		public void SetTitle(string _listItem_title) {
-			this.title.NZ(_listItem_title);
+			this.title.SetText(_listItem_title);
 		}
 		public void SetCreated(string _listItem_value) {
-			this.created.NZ(_listItem_value);
+			this.created.SetText(_listItem_value);
 		}
 		public void SetOwner(string _listItem_value) {
-			this.owner.NZ(_listItem_value);
+			this.owner.SetText(_listItem_value);
 		}
 		public void SetSize(long _listItem_size) {
 			size = _listItem_size;

@@ -25,7 +25,7 @@ namespace CertStore {
       base.InitializeEndpoints();
       includeHidden = false;
       listItemCount = 0;
-      this.rawEntry.NZ("");
+      this.rawEntry.SetText("");
       fields.Clear();
       return 0;
     }
@@ -39,10 +39,10 @@ namespace CertStore {
       base.SetField("displayName", displayName);
       base.SetField("parentType", parentType);
       this.BuildFieldsXml("New", fieldsXml);
-      base.SetFieldRaw("newFields", fieldsXml.NH());
+      base.SetFieldRaw("newFields", fieldsXml.GetText());
       base.SetField("contentTypeProperties", "");
-      this.CallService(this.websService.NH());
-      this.SetXPath(resultPath.NH());
+      this.CallService(this.websService.GetText());
+      this.SetXPath(resultPath.GetText());
       result = this.GetXText();
       return result;
     }
@@ -51,33 +51,33 @@ namespace CertStore {
       TextBuilder resultPath = new TextBuilder();
       base.ResetState();
       this.BuildRequest("ApplyContentTypeToList", resultPath);
-      base.SetField("webUrl", siteUrl.NH());
+      base.SetField("webUrl", siteUrl.GetText());
       base.SetField("contentTypeId", contentTypeId);
       base.SetField("listName", listName);
-      this.CallService(base.listsService.NH());
+      this.CallService(base.listsService.GetText());
     }
 
     public void AddList(string listName, int templateId) {
       TextBuilder resultPath = new TextBuilder();
       TextBuilder templateText = new TextBuilder();
       base.ResetState();
-      templateText.NJ(templateId);
+      templateText.Append(templateId);
       this.BuildRequest("AddList", resultPath);
       base.SetField("listName", listName);
-      base.SetField("templateID", templateText.NH());
-      this.CallService(base.listsService.NH());
+      base.SetField("templateID", templateText.GetText());
+      this.CallService(base.listsService.GetText());
     }
 
     public void AddListWithDescription(string listName, string description, int templateId) {
       TextBuilder resultPath = new TextBuilder();
       TextBuilder templateText = new TextBuilder();
       base.ResetState();
-      templateText.NJ(templateId);
+      templateText.Append(templateId);
       this.BuildRequest("AddList", resultPath);
       base.SetField("listName", listName);
       base.SetField("description", description);
-      base.SetField("templateID", templateText.NH());
-      this.CallService(base.listsService.NH());
+      base.SetField("templateID", templateText.GetText());
+      this.CallService(base.listsService.GetText());
     }
 
     public void DeleteContentType(string contentTypeId) {
@@ -85,7 +85,7 @@ namespace CertStore {
       base.ResetState();
       this.BuildRequest("DeleteContentType", resultPath);
       base.SetField("contentTypeId", contentTypeId);
-      this.CallService(this.websService.NH());
+      this.CallService(this.websService.GetText());
     }
 
     public void DeleteContentTypeFromList(string contentTypeId, string listName) {
@@ -94,7 +94,7 @@ namespace CertStore {
       this.BuildRequest("DeleteContentType", resultPath);
       base.SetField("listName", listName);
       base.SetField("contentTypeId", contentTypeId);
-      this.CallService(base.listsService.NH());
+      this.CallService(base.listsService.GetText());
     }
 
     public void DeleteList(string listName) {
@@ -102,7 +102,7 @@ namespace CertStore {
       base.ResetState();
       this.BuildRequest("DeleteList", resultPath);
       base.SetField("listName", listName);
-      this.CallService(base.listsService.NH());
+      this.CallService(base.listsService.GetText());
     }
 
     public void GetContentType(string contentTypeId) {
@@ -111,20 +111,20 @@ namespace CertStore {
       base.ResetState();
       this.BuildRequest("GetContentType", resultPath);
       base.SetField("contentTypeId", contentTypeId);
-      this.CallService(this.websService.NH());
-      xpath.NZ(resultPath.NH());
-      xpath.NW("/ContentType");
-      this.SetXPath(xpath.NH());
+      this.CallService(this.websService.GetText());
+      xpath.SetText(resultPath.GetText());
+      xpath.Append("/ContentType");
+      this.SetXPath(xpath.GetText());
       this.RaiseContentType(this.GetValue("ID"), this.GetValue("Name"), this.GetValue("Group"), this.GetValue("Description"), this.GetValue("Version"));
       this.SetXPath("Fields");
       fields.Clear();
       for (int count = this.GetXChildCount(), index = 0; index < count; index++) {
         DirectorySettings column = new DirectorySettings();
-        xpath.NZ(resultPath.NH());
-        xpath.NW("/ContentType/Fields/[");
-        xpath.NJ(index + 1);
-        xpath.NW("]");
-        this.SetXPath(xpath.NH());
+        xpath.SetText(resultPath.GetText());
+        xpath.Append("/ContentType/Fields/[");
+        xpath.Append(index + 1);
+        xpath.Append("]");
+        this.SetXPath(xpath.GetText());
         column.SetDescription(this.GetValue("ColName"));
         column.SetTableName(this.GetValue("Type"));
         column.SetServer(this.GetValue("Name"));
@@ -139,7 +139,7 @@ namespace CertStore {
         fields.Add(column);
         this.RaiseColumn(column.GetTableName(), column.GetServer(), column.GetDatabase(), column.IsVisible(), column.GetDescription());
       }
-      this.Y();
+      this.ThrowPendingError();
     }
 
     public void GetListContentType(string listName, string contentTypeId) {
@@ -149,20 +149,20 @@ namespace CertStore {
       this.BuildRequest("GetListContentType", resultPath);
       base.SetField("listName", listName);
       base.SetField("contentTypeId", contentTypeId);
-      this.CallService(base.listsService.NH());
-      xpath.NZ(resultPath.NH());
-      xpath.NW("/ContentType");
-      this.SetXPath(xpath.NH());
+      this.CallService(base.listsService.GetText());
+      xpath.SetText(resultPath.GetText());
+      xpath.Append("/ContentType");
+      this.SetXPath(xpath.GetText());
       this.RaiseContentType(this.GetValue("ID"), this.GetValue("Name"), this.GetValue("Group"), this.GetValue("Description"), this.GetValue("Version"));
       this.SetXPath("Fields");
       fields.Clear();
       for (int count = this.GetXChildCount(), index = 0; index < count; index++) {
         DirectorySettings column = new DirectorySettings();
-        xpath.NZ(resultPath.NH());
-        xpath.NW("/ContentType/Fields/[");
-        xpath.NJ(index + 1);
-        xpath.NW("]");
-        this.SetXPath(xpath.NH());
+        xpath.SetText(resultPath.GetText());
+        xpath.Append("/ContentType/Fields/[");
+        xpath.Append(index + 1);
+        xpath.Append("]");
+        this.SetXPath(xpath.GetText());
         column.SetDescription(this.GetValue("ColName"));
         column.SetTableName(this.GetValue("Type"));
         column.SetServer(this.GetValue("Name"));
@@ -177,7 +177,7 @@ namespace CertStore {
         fields.Add(column);
         this.RaiseColumn(column.GetTableName(), column.GetServer(), column.GetDatabase(), column.IsVisible(), this.GetValue("ColName"));
       }
-      this.Y();
+      this.ThrowPendingError();
     }
 
     public void GetList(string listName) {
@@ -187,21 +187,21 @@ namespace CertStore {
       base.ResetState();
       this.BuildRequest("GetList", resultPath);
       base.SetField("listName", listName);
-      this.CallService(base.listsService.NH());
-      xpath.NZ(resultPath.NH());
-      xpath.NW("/List");
-      this.SetXPath(xpath.NH());
+      this.CallService(base.listsService.GetText());
+      xpath.SetText(resultPath.GetText());
+      xpath.Append("/List");
+      this.SetXPath(xpath.GetText());
       listItemCount = this.GetInt("ItemCount");
-      xpath.NW("/Fields");
-      this.SetXPath(xpath.NH());
+      xpath.Append("/Fields");
+      this.SetXPath(xpath.GetText());
       fields.Clear();
       for (int count = this.GetXChildCount(), index = 0; index < count; index++) {
         DirectorySettings column = new DirectorySettings();
-        xpath.NZ(resultPath.NH());
-        xpath.NW("/List/Fields/[");
-        xpath.NJ(index + 1);
-        xpath.NW("]");
-        this.SetXPath(xpath.NH());
+        xpath.SetText(resultPath.GetText());
+        xpath.Append("/List/Fields/[");
+        xpath.Append(index + 1);
+        xpath.Append("]");
+        this.SetXPath(xpath.GetText());
         column.SetDescription(this.GetValue("ColName"));
         column.SetTableName(this.GetValue("Type"));
         column.SetServer(this.GetValue("Name"));
@@ -217,7 +217,7 @@ namespace CertStore {
         fields.Add(column);
         this.RaiseColumn(column.GetTableName(), column.GetServer(), column.GetDatabase(), column.IsVisible(), column.GetDescription());
       }
-      this.Y();
+      this.ThrowPendingError();
     }
 
     public void GetColumns() {
@@ -225,18 +225,18 @@ namespace CertStore {
       TextBuilder xpath = new TextBuilder();
       base.ResetState();
       this.BuildRequest("GetColumns", resultPath);
-      this.CallService(this.websService.NH());
-      xpath.NZ(resultPath.NH());
-      xpath.NW("/Fields");
-      this.SetXPath(xpath.NH());
+      this.CallService(this.websService.GetText());
+      xpath.SetText(resultPath.GetText());
+      xpath.Append("/Fields");
+      this.SetXPath(xpath.GetText());
       fields.Clear();
       for (int count = this.GetXChildCount(), index = 0; index < count; index++) {
         DirectorySettings column = new DirectorySettings();
-        xpath.NZ(resultPath.NH());
-        xpath.NW("/Fields/[");
-        xpath.NJ(index + 1);
-        xpath.NW("]");
-        this.SetXPath(xpath.NH());
+        xpath.SetText(resultPath.GetText());
+        xpath.Append("/Fields/[");
+        xpath.Append(index + 1);
+        xpath.Append("]");
+        this.SetXPath(xpath.GetText());
         column.SetDescription(this.GetValue("ColName"));
         column.SetTableName(this.GetValue("Type"));
         column.SetServer(this.GetValue("Name"));
@@ -252,7 +252,7 @@ namespace CertStore {
         fields.Add(column);
         this.RaiseColumn(column.GetTableName(), column.GetServer(), column.GetDatabase(), column.IsVisible(), column.GetDescription());
       }
-      this.Y();
+      this.ThrowPendingError();
     }
 
     public void GetContentTypes() {
@@ -260,21 +260,21 @@ namespace CertStore {
       TextBuilder xpath = new TextBuilder();
       base.ResetState();
       this.BuildRequest("GetContentTypes", resultPath);
-      this.CallService(this.websService.NH());
-      xpath.NZ(resultPath.NH());
-      xpath.NW("/ContentTypes");
-      this.SetXPath(xpath.NH());
+      this.CallService(this.websService.GetText());
+      xpath.SetText(resultPath.GetText());
+      xpath.Append("/ContentTypes");
+      this.SetXPath(xpath.GetText());
       for (int count = this.GetXChildCount(), index = 0; index < count; index++) {
-        xpath.NZ(resultPath.NH());
-        xpath.NW("/ContentTypes/ContentType[");
-        xpath.NJ(index + 1);
-        xpath.NW("]");
-        this.SetXPath(xpath.NH());
-        this.rawEntry.NZ(this.GetXSubTree());
+        xpath.SetText(resultPath.GetText());
+        xpath.Append("/ContentTypes/ContentType[");
+        xpath.Append(index + 1);
+        xpath.Append("]");
+        this.SetXPath(xpath.GetText());
+        this.rawEntry.SetText(this.GetXSubTree());
         this.RaiseContentType(this.GetValue("ID"), this.GetValue("Name"), this.GetValue("Group"), this.GetValue("Description"), this.GetValue("Version"));
-        this.rawEntry.Nl();
+        this.rawEntry.Clear();
       }
-      this.Y();
+      this.ThrowPendingError();
     }
 
     public void GetListContentTypes(string listName) {
@@ -284,21 +284,21 @@ namespace CertStore {
       this.BuildRequest("GetListContentTypes", resultPath);
       base.SetField("listName", listName);
       base.SetField("contentTypeId", "");
-      this.CallService(base.listsService.NH());
-      xpath.NZ(resultPath.NH());
-      xpath.NW("/ContentTypes");
-      this.SetXPath(xpath.NH());
+      this.CallService(base.listsService.GetText());
+      xpath.SetText(resultPath.GetText());
+      xpath.Append("/ContentTypes");
+      this.SetXPath(xpath.GetText());
       for (int count = this.GetXChildCount(), index = 0; index < count; index++) {
-        xpath.NZ(resultPath.NH());
-        xpath.NW("/ContentTypes/ContentType[");
-        xpath.NJ(index + 1);
-        xpath.NW("]");
-        this.SetXPath(xpath.NH());
-        this.rawEntry.NZ(this.GetXSubTree());
+        xpath.SetText(resultPath.GetText());
+        xpath.Append("/ContentTypes/ContentType[");
+        xpath.Append(index + 1);
+        xpath.Append("]");
+        this.SetXPath(xpath.GetText());
+        this.rawEntry.SetText(this.GetXSubTree());
         this.RaiseContentType(this.GetValue("ID"), this.GetValue("Name"), this.GetValue("Group"), this.GetValue("Description"), this.GetValue("Version"));
-        this.rawEntry.Nl();
+        this.rawEntry.Clear();
       }
-      this.Y();
+      this.ThrowPendingError();
     }
 
     public void GetListCollection() {
@@ -308,36 +308,36 @@ namespace CertStore {
       TextBuilder hidden = new TextBuilder();
       base.ResetState();
       this.BuildRequest("GetListCollection", resultPath);
-      this.CallService(base.listsService.NH());
-      xpath.NZ(resultPath.NH());
-      xpath.NW("/Lists");
-      this.SetXPath(xpath.NH());
+      this.CallService(base.listsService.GetText());
+      xpath.SetText(resultPath.GetText());
+      xpath.Append("/Lists");
+      this.SetXPath(xpath.GetText());
       int count = this.GetXChildCount();
       for (int index = 0; index < count; index++) {
-        xpath.NZ(resultPath.NH());
-        xpath.NW("/Lists/[");
-        xpath.NJ(index + 1);
-        xpath.NW("]");
-        this.SetXPath(xpath.NH());
-        baseType.NZ(this.GetValue("BaseType"));
-        hidden.NZ(this.GetValue("Hidden"));
-        if (!baseType.II("1") || !includeHidden && !hidden.IC("false")) {
+        xpath.SetText(resultPath.GetText());
+        xpath.Append("/Lists/[");
+        xpath.Append(index + 1);
+        xpath.Append("]");
+        this.SetXPath(xpath.GetText());
+        baseType.SetText(this.GetValue("BaseType"));
+        hidden.SetText(this.GetValue("Hidden"));
+        if (!baseType.EqualsExact("1") || !includeHidden && !hidden.EqualsIgnoreCase("false")) {
           continue;
         }
-        this.rawEntry.NZ(this.GetXSubTree());
-        this.libraryName.NZ(this.GetValue("DefaultViewUrl"));
-        if (this.libraryName.IE("/Forms/") > 0) {
-          this.libraryName.u(0, this.libraryName.IG("/Forms/"));
-          this.libraryName.IN(this.libraryName.IG("/") + 1);
+        this.rawEntry.SetText(this.GetXSubTree());
+        this.libraryName.SetText(this.GetValue("DefaultViewUrl"));
+        if (this.libraryName.IndexOf("/Forms/") > 0) {
+          this.libraryName.KeepRange(0, this.libraryName.LastIndexOf("/Forms/"));
+          this.libraryName.RemoveFirst(this.libraryName.LastIndexOf("/") + 1);
         }
         else {
-          this.libraryName.Nl();
+          this.libraryName.Clear();
         }
         this.RaiseDocumentLibrary(this.GetValue("Title"), this.GetValue("Description"), this.GetValue("Created"), this.GetValue("Modified"), this.GetInt("ItemCount"));
-        this.rawEntry.Nl();
-        this.libraryName.Nl();
+        this.rawEntry.Clear();
+        this.libraryName.Clear();
       }
-      this.Y();
+      this.ThrowPendingError();
     }
 
     public void GetVisibleLists() {
@@ -346,26 +346,26 @@ namespace CertStore {
       TextBuilder hidden = new TextBuilder();
       base.ResetState();
       this.BuildRequest("GetListCollection", resultPath);
-      this.CallService(base.listsService.NH());
-      xpath.NZ(resultPath.NH());
-      xpath.NW("/Lists");
-      this.SetXPath(xpath.NH());
+      this.CallService(base.listsService.GetText());
+      xpath.SetText(resultPath.GetText());
+      xpath.Append("/Lists");
+      this.SetXPath(xpath.GetText());
       int count = this.GetXChildCount();
       for (int index = 0; index < count; index++) {
-        xpath.NZ(resultPath.NH());
-        xpath.NW("/Lists/[");
-        xpath.NJ(index + 1);
-        xpath.NW("]");
-        this.SetXPath(xpath.NH());
-        hidden.NZ(this.GetValue("Hidden"));
-        if (!includeHidden && !hidden.IC("false")) {
+        xpath.SetText(resultPath.GetText());
+        xpath.Append("/Lists/[");
+        xpath.Append(index + 1);
+        xpath.Append("]");
+        this.SetXPath(xpath.GetText());
+        hidden.SetText(this.GetValue("Hidden"));
+        if (!includeHidden && !hidden.EqualsIgnoreCase("false")) {
           continue;
         }
-        this.rawEntry.NZ(this.GetXSubTree());
+        this.rawEntry.SetText(this.GetXSubTree());
         this.RaiseList(this.GetValue("ID"), this.GetInt("ServerTemplate"), this.GetInt("BaseType"), this.GetValue("Title"), this.GetValue("Description"), this.GetValue("Created"), this.GetValue("Modified"), this.GetInt("ItemCount"), this.GetValue("DefaultViewUrl"));
-        this.rawEntry.Nl();
+        this.rawEntry.Clear();
       }
-      this.Y();
+      this.ThrowPendingError();
     }
 
     public void GetWebCollection() {
@@ -373,19 +373,19 @@ namespace CertStore {
       TextBuilder xpath = new TextBuilder();
       base.ResetState();
       this.BuildRequest("GetWebCollection", resultPath);
-      this.CallService(this.websService.NH());
-      xpath.NZ(resultPath.NH());
-      xpath.NW("/Webs");
-      this.SetXPath(xpath.NH());
+      this.CallService(this.websService.GetText());
+      xpath.SetText(resultPath.GetText());
+      xpath.Append("/Webs");
+      this.SetXPath(xpath.GetText());
       for (int count = this.GetXChildCount(), index = 0; index < count; index++) {
-        xpath.NZ(resultPath.NH());
-        xpath.NW("/Webs/[");
-        xpath.NJ(index + 1);
-        xpath.NW("]");
-        this.SetXPath(xpath.NH());
+        xpath.SetText(resultPath.GetText());
+        xpath.Append("/Webs/[");
+        xpath.Append(index + 1);
+        xpath.Append("]");
+        this.SetXPath(xpath.GetText());
         this.RaiseSubSite(this.GetValue("Title"), this.GetValue("Url"));
       }
-      this.Y();
+      this.ThrowPendingError();
     }
 
     public void GetListTemplates() {
@@ -393,19 +393,19 @@ namespace CertStore {
       TextBuilder xpath = new TextBuilder();
       base.ResetState();
       this.BuildRequest("GetListTemplates", resultPath);
-      this.CallService(this.websService.NH());
-      xpath.NZ(resultPath.NH());
-      xpath.NW("/ListTemplates");
-      this.SetXPath(xpath.NH());
+      this.CallService(this.websService.GetText());
+      xpath.SetText(resultPath.GetText());
+      xpath.Append("/ListTemplates");
+      this.SetXPath(xpath.GetText());
       for (int count = this.GetXChildCount(), index = 0; index < count; index++) {
-        xpath.NZ(resultPath.NH());
-        xpath.NW("/ListTemplates/[");
-        xpath.NJ(index + 1);
-        xpath.NW("]");
-        this.SetXPath(xpath.NH());
+        xpath.SetText(resultPath.GetText());
+        xpath.Append("/ListTemplates/[");
+        xpath.Append(index + 1);
+        xpath.Append("]");
+        this.SetXPath(xpath.GetText());
         this.RaiseTemplate(this.GetValue("Name"), this.GetValue("DisplayName"), this.GetValue("Type"), this.GetValue("Description"));
       }
-      this.Y();
+      this.ThrowPendingError();
     }
 
     public void UpdateList(string listName) {
@@ -416,19 +416,19 @@ namespace CertStore {
       base.SetField("listName", listName);
       base.SetField("listProperties", "");
       this.BuildFieldsXml("New", fieldsXml);
-      base.SetFieldRaw("newFields", fieldsXml.NH());
-      fieldsXml.Nl();
+      base.SetFieldRaw("newFields", fieldsXml.GetText());
+      fieldsXml.Clear();
       this.BuildFieldsXml("Update", fieldsXml);
-      base.SetFieldRaw("updateFields", fieldsXml.NH());
-      fieldsXml.Nl();
+      base.SetFieldRaw("updateFields", fieldsXml.GetText());
+      fieldsXml.Clear();
       this.BuildFieldsXml("Delete", fieldsXml);
-      base.SetFieldRaw("deleteFields", fieldsXml.NH());
+      base.SetFieldRaw("deleteFields", fieldsXml.GetText());
       base.SetField("listVersion", "");
-      this.CallService(base.listsService.NH());
+      this.CallService(base.listsService.GetText());
       base.CheckSoapErrors("UpdateList", "NewFields");
       base.CheckSoapErrors("UpdateList", "UpdateFields");
       base.CheckSoapErrors("UpdateList", "DeleteFields");
-      this.Y();
+      this.ThrowPendingError();
     }
 
     public void UpdateColumns() {
@@ -437,18 +437,18 @@ namespace CertStore {
       base.ResetState();
       this.BuildRequest("UpdateColumns", resultPath);
       this.BuildFieldsXml("New", fieldsXml);
-      base.SetFieldRaw("newFields", fieldsXml.NH());
-      fieldsXml.Nl();
+      base.SetFieldRaw("newFields", fieldsXml.GetText());
+      fieldsXml.Clear();
       this.BuildFieldsXml("Update", fieldsXml);
-      base.SetFieldRaw("updateFields", fieldsXml.NH());
-      fieldsXml.Nl();
+      base.SetFieldRaw("updateFields", fieldsXml.GetText());
+      fieldsXml.Clear();
       this.BuildFieldsXml("Delete", fieldsXml);
-      base.SetFieldRaw("deleteFields", fieldsXml.NH());
-      this.CallService(this.websService.NH());
+      base.SetFieldRaw("deleteFields", fieldsXml.GetText());
+      this.CallService(this.websService.GetText());
       base.CheckSoapErrors("UpdateColumns", "NewFields");
       base.CheckSoapErrors("UpdateColumns", "UpdateFields");
       base.CheckSoapErrors("UpdateColumns", "DeleteFields");
-      this.Y();
+      this.ThrowPendingError();
     }
 
     public void UpdateContentType(string contentTypeId) {
@@ -459,15 +459,15 @@ namespace CertStore {
       base.SetField("contentTypeId", contentTypeId);
       base.SetFieldRaw("contentTypeProperties", "<ContentType/>");
       this.BuildFieldsXml("New", fieldsXml);
-      base.SetFieldRaw("newFields", fieldsXml.NH());
-      fieldsXml.Nl();
+      base.SetFieldRaw("newFields", fieldsXml.GetText());
+      fieldsXml.Clear();
       this.BuildFieldsXml("Update", fieldsXml);
-      base.SetFieldRaw("updateFields", fieldsXml.NH());
-      fieldsXml.Nl();
+      base.SetFieldRaw("updateFields", fieldsXml.GetText());
+      fieldsXml.Clear();
       this.BuildFieldsXml("Delete", fieldsXml);
-      base.SetFieldRaw("deleteFields", fieldsXml.NH());
-      this.CallService(this.websService.NH());
-      this.Y();
+      base.SetFieldRaw("deleteFields", fieldsXml.GetText());
+      this.CallService(this.websService.GetText());
+      this.ThrowPendingError();
     }
 
     public void UpdateContentTypeInList(string listName, string contentTypeId, bool addToView) {
@@ -479,16 +479,16 @@ namespace CertStore {
       base.SetField("contentTypeId", contentTypeId);
       base.SetFieldRaw("contentTypeProperties", "<ContentType/>");
       this.BuildFieldsXml("New", fieldsXml);
-      base.SetFieldRaw("newFields", fieldsXml.NH());
-      fieldsXml.Nl();
+      base.SetFieldRaw("newFields", fieldsXml.GetText());
+      fieldsXml.Clear();
       this.BuildFieldsXml("Update", fieldsXml);
-      base.SetFieldRaw("updateFields", fieldsXml.NH());
-      fieldsXml.Nl();
+      base.SetFieldRaw("updateFields", fieldsXml.GetText());
+      fieldsXml.Clear();
       this.BuildFieldsXml("Delete", fieldsXml);
-      base.SetFieldRaw("deleteFields", fieldsXml.NH());
+      base.SetFieldRaw("deleteFields", fieldsXml.GetText());
       base.SetField("addToView", addToView ? "true" : "false");
-      this.CallService(base.listsService.NH());
-      this.Y();
+      this.CallService(base.listsService.GetText());
+      this.ThrowPendingError();
     }
 
     public void UpdateListProperty(string listName, string propertyName, string propertyValue) {
@@ -497,107 +497,107 @@ namespace CertStore {
       base.ResetState();
       this.BuildRequest("UpdateList", resultPath);
       base.SetField("listName", listName);
-      properties.NW("<List ");
-      properties.NW(propertyName);
-      properties.NW("=\"");
-      properties.IP(propertyValue);
-      properties.NW("\" />");
-      base.SetFieldRaw("listProperties", properties.NH());
+      properties.Append("<List ");
+      properties.Append(propertyName);
+      properties.Append("=\"");
+      properties.AppendXmlEscaped(propertyValue);
+      properties.Append("\" />");
+      base.SetFieldRaw("listProperties", properties.GetText());
       base.SetField("newFields", "");
       base.SetField("updateFields", "");
       base.SetField("deleteFields", "");
       base.SetField("listVersion", "");
-      this.CallService(base.listsService.NH());
+      this.CallService(base.listsService.GetText());
     }
 
     private void BuildFieldsXml(string method, TextBuilder xml) {
-      xml.NZ("<Fields>");
-      for (int index = 0; index < fields.d(); index++) {
-        DirectorySettings column = (DirectorySettings)fields.o(index);
-        if ((this.Q(method, "new") != 0 || column.GetTimeout() == 0)
-            && (this.Q(method, "update") != 0 || column.GetTimeout() == 2)
-            && (this.Q(method, "delete") != 0 || column.GetTimeout() == 1)) {
-          xml.NW("<Method ID=\"");
-          xml.NJ(index + 1);
-          xml.NW("\" Cmd=\"");
-          xml.NW(method);
-          xml.NW("\">");
+      xml.SetText("<Fields>");
+      for (int index = 0; index < fields.GetCount(); index++) {
+        DirectorySettings column = (DirectorySettings)fields.GetItem(index);
+        if ((this.CompareIgnoreCase(method, "new") != 0 || column.GetTimeout() == 0)
+            && (this.CompareIgnoreCase(method, "update") != 0 || column.GetTimeout() == 2)
+            && (this.CompareIgnoreCase(method, "delete") != 0 || column.GetTimeout() == 1)) {
+          xml.Append("<Method ID=\"");
+          xml.Append(index + 1);
+          xml.Append("\" Cmd=\"");
+          xml.Append(method);
+          xml.Append("\">");
           if (!column.IsValid()) {
-            xml.NW(column.GetCustomValue());
+            xml.Append(column.GetCustomValue());
           }
           else {
-            xml.NW("<Field ");
-            xml.NW("Name=\"");
-            xml.NW(column.GetServer());
-            xml.NW("\" ");
-            xml.NW(column.IsCached() ? "ReadOnly=\"TRUE\" " : "");
-            if (this.NJ(column.GetTableName()) > 0) {
-              xml.NW("Type=\"");
-              xml.NW(column.GetTableName());
-              xml.NW("\" ");
-              if (this.Q(column.GetTableName(), "Lookup") == 0) {
+            xml.Append("<Field ");
+            xml.Append("Name=\"");
+            xml.Append(column.GetServer());
+            xml.Append("\" ");
+            xml.Append(column.IsCached() ? "ReadOnly=\"TRUE\" " : "");
+            if (this.LengthOf(column.GetTableName()) > 0) {
+              xml.Append("Type=\"");
+              xml.Append(column.GetTableName());
+              xml.Append("\" ");
+              if (this.CompareIgnoreCase(column.GetTableName(), "Lookup") == 0) {
                 string message = "Lookup types must contain \"List\" and \"ShowField\" params.  Please use the RawXML property to specify this type.";
                 throw new CertException(909, message);
               }
             }
             else {
-              xml.NW("Type=\"Text\" ");
+              xml.Append("Type=\"Text\" ");
             }
             if (column.IsSecure()) {
-              xml.NW("PrimaryKey=\"TRUE\" ");
+              xml.Append("PrimaryKey=\"TRUE\" ");
             }
-            if (this.NJ(column.GetDatabase()) > 0) {
-              xml.NW("DisplayName=\"");
-              xml.NW(column.GetDatabase());
-              xml.NW("\" ");
+            if (this.LengthOf(column.GetDatabase()) > 0) {
+              xml.Append("DisplayName=\"");
+              xml.Append(column.GetDatabase());
+              xml.Append("\" ");
             }
             if (column.IsEnabled()) {
-              xml.NW("FromBaseType=\"TRUE\" ");
+              xml.Append("FromBaseType=\"TRUE\" ");
             }
-            xml.NW("/>");
+            xml.Append("/>");
           }
-          xml.NW("</Method>");
+          xml.Append("</Method>");
         }
       }
-      xml.NW("</Fields>");
+      xml.Append("</Fields>");
     }
 
     private void GetCustomProperty(DirectorySettings column, string propertyName, TextBuilder value) {
       SoapReader reader = new SoapReader(null, this);
       TextBuilder xpath = new TextBuilder();
-      xpath.NZ("/Field/Customization/ArrayOfProperty");
+      xpath.SetText("/Field/Customization/ArrayOfProperty");
       reader.SetBuildDom(true);
       reader.LoadXml(column.GetCustomValue());
       try {
-        reader.SetXPath(xpath.NH());
+        reader.SetXPath(xpath.GetText());
       }
       catch (Exception) {
-        value.Nl();
+        value.Clear();
         return;
       }
-      int count = reader.IE();
-      xpath.NW("/Property");
-      int baseLength = xpath.NJ();
+      int count = reader.GetChildCount();
+      xpath.Append("/Property");
+      int baseLength = xpath.Length();
       int index;
       for (index = 1; index <= count; index++) {
-        xpath.IQ(baseLength);
-        xpath.NW("[");
-        xpath.NJ(index);
-        xpath.NW("]");
-        xpath.NW("/Name");
-        reader.SetXPath(xpath.NH());
-        if (this.Q(reader.GetXText(), propertyName) == 0) {
+        xpath.Truncate(baseLength);
+        xpath.Append("[");
+        xpath.Append(index);
+        xpath.Append("]");
+        xpath.Append("/Name");
+        reader.SetXPath(xpath.GetText());
+        if (this.CompareIgnoreCase(reader.GetXText(), propertyName) == 0) {
           break;
         }
       }
       if (index <= count) {
-        xpath.IQ(baseLength);
-        xpath.NW("[");
-        xpath.NJ(index);
-        xpath.NW("]");
-        xpath.NW("/Value");
-        reader.SetXPath(xpath.NH());
-        value.NZ(reader.GetXText());
+        xpath.Truncate(baseLength);
+        xpath.Append("[");
+        xpath.Append(index);
+        xpath.Append("]");
+        xpath.Append("/Value");
+        reader.SetXPath(xpath.GetText());
+        value.SetText(reader.GetXText());
       }
     }
 
@@ -660,63 +660,63 @@ namespace CertStore {
       int index;
       DirectorySettings column;
       TextBuilder value;
-      if (query.P("LibraryName")) {
-        if (query.m()) {
-          return this.libraryName.NH();
+      if (query.Matches("LibraryName")) {
+        if (query.IsGet()) {
+          return this.libraryName.GetText();
         }
-        this.libraryName.NZ(query.u());
+        this.libraryName.SetText(query.GetValue());
       }
-      else if (query.P("RawEntry")) {
-        if (query.m()) {
-          return this.rawEntry.NH();
+      else if (query.Matches("RawEntry")) {
+        if (query.IsGet()) {
+          return this.rawEntry.GetText();
         }
-        this.rawEntry.NZ(query.u());
+        this.rawEntry.SetText(query.GetValue());
       }
-      else if (query.P("IncludeHidden")) {
-        if (query.m()) {
+      else if (query.Matches("IncludeHidden")) {
+        if (query.IsGet()) {
           return "" + includeHidden;
         }
-        includeHidden = query.P();
+        includeHidden = query.GetBool();
       }
-      else if (query.P("ColumnHidden")) {
-        if (query.m()) {
-          index = query.Y();
-          if (index < 0 || index >= fields.d()) return CertStore.IConfigSource.kb;
-          column = (DirectorySettings)fields.o(index);
+      else if (query.Matches("ColumnHidden")) {
+        if (query.IsGet()) {
+          index = query.GetInt();
+          if (index < 0 || index >= fields.GetCount()) return CertStore.IConfigSource.Empty;
+          column = (DirectorySettings)fields.GetItem(index);
           return "" + column.IsDebug();
         }
       }
-      else if (query.P("ListFields.SspId")) {
-        if (query.m()) {
-          index = query.Y();
-          if (index < 0 || index >= fields.d()) return CertStore.IConfigSource.kb;
-          column = (DirectorySettings)fields.o(index);
+      else if (query.Matches("ListFields.SspId")) {
+        if (query.IsGet()) {
+          index = query.GetInt();
+          if (index < 0 || index >= fields.GetCount()) return CertStore.IConfigSource.Empty;
+          column = (DirectorySettings)fields.GetItem(index);
           value = new TextBuilder();
           this.GetCustomProperty(column, "SspId", value);
-          return value.NH();
+          return value.GetText();
         }
       }
-      else if (query.P("ListFields.TermSetId")) {
-        if (query.m()) {
-          index = query.Y();
-          if (index < 0 || index >= fields.d()) return CertStore.IConfigSource.kb;
-          column = (DirectorySettings)fields.o(index);
+      else if (query.Matches("ListFields.TermSetId")) {
+        if (query.IsGet()) {
+          index = query.GetInt();
+          if (index < 0 || index >= fields.GetCount()) return CertStore.IConfigSource.Empty;
+          column = (DirectorySettings)fields.GetItem(index);
           value = new TextBuilder();
           this.GetCustomProperty(column, "TermSetId", value);
-          return value.NH();
+          return value.GetText();
         }
       }
       else {
-        if (query.P("ListFields.AnchorId")) {
-          index = query.Y();
-          if (index < 0 || index >= fields.d()) return CertStore.IConfigSource.kb;
-          column = (DirectorySettings)fields.o(index);
+        if (query.Matches("ListFields.AnchorId")) {
+          index = query.GetInt();
+          if (index < 0 || index >= fields.GetCount()) return CertStore.IConfigSource.Empty;
+          column = (DirectorySettings)fields.GetItem(index);
           value = new TextBuilder();
           this.GetCustomProperty(column, "AnchorId", value);
-          return value.NH();
+          return value.GetText();
         }
-        if (query.P("ListItemCount")) {
-          if (query.m()) {
+        if (query.Matches("ListItemCount")) {
+          if (query.IsGet()) {
             return "" + listItemCount;
           }
         }
@@ -724,7 +724,7 @@ namespace CertStore {
           return base.GetConfig(query);
         }
       }
-      return CertStore.IConfigSource.kb;
+      return CertStore.IConfigSource.Empty;
     }
   }
 }

@@ -15,39 +15,39 @@ namespace CertStore
 		}
 
 		// count
-		public int d()
+		public int GetCount()
 		{
 			return Count;
 		}
 
-		public object o(int index)
+		public object GetItem(int index)
 		{
 			return this[index];
 		}
 
 		// last item, or null when empty
-		public object Q()
+		public object GetLast()
 		{
 			return Count == 0 ? null : this[Count - 1];
 		}
 
-		public void Y(object item)
+		public void Append(object item)
 		{
 			Add(item);
 		}
 
-		public void T(object item, int index)
+		public void SetItem(object item, int index)
 		{
 			this[index] = item;
 		}
 
-		public void W(int index)
+		public void DeleteAt(int index)
 		{
 			RemoveAt(index);
 		}
 
 		// truncate to count items
-		public void P(int count)
+		public void Truncate(int count)
 		{
 			if (count < Count)
 				RemoveRange(count, Count - count);

@@ -18,13 +18,13 @@ namespace CertStore
 		}
 
 		// has more tokens
-		public bool P()
+		public bool HasMoreTokens()
 		{
 			return next < tokens.Length;
 		}
 
 		// next token; throws when there is none
-		public string Y()
+		public string NextToken()
 		{
 			if (next >= tokens.Length)
 				throw new InvalidOperationException("No more tokens.");

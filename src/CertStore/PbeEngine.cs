@@ -24,7 +24,7 @@ namespace CertStore {
 
 		// base64 text decoded; anything else as it is
 		public static byte[] IG(byte[] data) {
-			string text = Regex.Replace(CertUtil.FI(data), @"\s", "");
+			string text = Regex.Replace(CertUtil.GetLatin1String(data), @"\s", "");
 			if (text.Length == 0 || !Regex.IsMatch(text, "^[A-Za-z0-9+/]+={0,2}$")) return data;
 			try {
 				return Convert.FromBase64String(text);
@@ -35,13 +35,13 @@ namespace CertStore {
 
 		// the body of the first PEM block, decoded
 		public static byte[] IE(byte[] pem) {
-			StoreReader reader = adc.P(CertUtil.FC(pem));
-			return reader.r() ? IG(CertUtil.FT(reader.P(9))) : pem;
+			StoreReader reader = adc.P(CertUtil.DecodeLine(pem));
+			return reader.r() ? IG(CertUtil.GetLatin1Bytes(reader.P(9))) : pem;
 		}
 
 		// decrypts a PEM key (cipher and IV of DEK-Info) or an SSH2 key body; unencrypted data comes back as it is
 		public static byte[] a(byte[] data, string password, string cipher, byte[] iv, bool ssh) {
-			if (cipher == null || cipher.Length == 0 || CertUtil.W(cipher, "none")) return data;
+			if (cipher == null || cipher.Length == 0 || CertUtil.EqualsIgnoreCase(cipher, "none")) return data;
 			if (password == null || password.Length == 0) throw new CertException(271, "Cannot open certificate store: the key is encrypted and no password was given.");
 			SymmetricAlgorithm algorithm;
 			string name = cipher.ToUpperInvariant();
@@ -49,9 +49,9 @@ namespace CertStore {
 			else if (name.StartsWith("DES-")) algorithm = DES.Create();
 			else if (name.StartsWith("AES-")) { algorithm = Aes.Create(); algorithm.KeySize = int.Parse(name.Substring(4, 3)); }
 			else throw new CertException(271, "Cannot open certificate store: unsupported cipher " + cipher + ".");
-			byte[] secret = CertUtil.FT(password);
+			byte[] secret = CertUtil.GetLatin1Bytes(password);
 			if (ssh) iv = new byte[algorithm.BlockSize / 8];
-			algorithm.Key = DeriveKey(secret, ssh ? null : CertUtil.F(iv, 0, 8), algorithm.KeySize / 8);
+			algorithm.Key = DeriveKey(secret, ssh ? null : CertUtil.SubArray(iv, 0, 8), algorithm.KeySize / 8);
 			algorithm.IV = iv;
 			algorithm.Mode = CipherMode.CBC;
 			algorithm.Padding = ssh ? PaddingMode.None : PaddingMode.PKCS7;
@@ -66,7 +66,7 @@ namespace CertStore {
 		// OpenSSL's EVP_BytesToKey with MD5: MD5(last, password, salt); SSH2 keys (no salt): MD5(password, last)
 		private static byte[] DeriveKey(byte[] password, byte[] salt, int length) {
 			MemoryStream key = new MemoryStream();
-			byte[] last = IConfigSource.jz;
+			byte[] last = IConfigSource.EmptyBytes;
 			using (MD5 md5 = MD5.Create())
 				while (key.Length < length) {
 					MemoryStream input = new MemoryStream();
@@ -77,13 +77,13 @@ namespace CertStore {
 					last = md5.ComputeHash(input.ToArray());
 					key.Write(last, 0, last.Length);
 				}
-			return CertUtil.F(key.ToArray(), 0, length);
+			return CertUtil.SubArray(key.ToArray(), 0, length);
 		}
 
 		// fingerprint (MD5 or SHA1) as colon-separated hex
 		public static string P(string algorithm, byte[] data) {
 			byte[] hash;
-			using (HashAlgorithm h = CertUtil.W(algorithm, "MD5") ? (HashAlgorithm)MD5.Create() : SHA1.Create())
+			using (HashAlgorithm h = CertUtil.EqualsIgnoreCase(algorithm, "MD5") ? (HashAlgorithm)MD5.Create() : SHA1.Create())
 				hash = h.ComputeHash(data);
 			return BitConverter.ToString(hash).Replace('-', ':').ToLowerInvariant();
 		}
@@ -156,7 +156,7 @@ namespace CertStore {
 
 	// What a store search found: the encoded certificate (or public key) and what it tells.
 	internal sealed class CertificateBag {
-		private byte[] encoded = IConfigSource.jz;
+		private byte[] encoded = IConfigSource.EmptyBytes;
 		private string keyAlgorithm = "", md5 = "", sha1 = "", notBefore = "", notAfter = "", issuer = "", subject = "", serial = "";
 		private string friendlyName = "", signatureAlgorithm = "", version = "", tag = "";
 		private int keySize;

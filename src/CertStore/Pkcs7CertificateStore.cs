@@ -14,7 +14,7 @@ namespace CertStore
 			// Type 11 means storeData holds a file name as text; the whole file is read in 64 KB
 			// chunks before it is parsed.
 			if (storeType == 11) {
-				FileSource file = new FileSource(CertUtil.FI(storeData));
+				FileSource file = new FileSource(CertUtil.GetLatin1String(storeData));
 				if (!file.Q()) {
 					throw new CertException(303, "Could not open file (" + file.d() + ").");
 				}
@@ -24,13 +24,13 @@ namespace CertStore
 				try {
 					FileUploadSource reader = new FileUploadSource(file);
 					for (; (count = reader.B(chunk)) > 0; ) {
-						buffer.N(chunk, 0, count);
+						buffer.Append(chunk, 0, count);
 					}
 					reader.B();
 				}catch (Exception) {
 					throw new CertException(305, "Could not read file (" + file.d() + ").");
 				}
-				storeData = buffer.e();
+				storeData = buffer.GetBytes();
 			}
 			LoadPkcs7(storeData);
 		}
@@ -58,17 +58,17 @@ namespace CertStore
 		public override CertificateBag FindCertificateByKey(string subject, byte[] keyData) {
 			CertificateEntry found = null;
 			int index = 0;
-			for (; index < Entries.d(); index++) {
-				CertificateEntry entry = (CertificateEntry) Entries.o(index);
+			for (; index < Entries.GetCount(); index++) {
+				CertificateEntry entry = (CertificateEntry) Entries.GetItem(index);
 				string entrySubject = GetSubjectName(entry.Certificate);
 				if (subject.Equals("*")) {
 					found = entry;
-				}else if (CertUtil.W(entrySubject, subject)) {
+				}else if (CertUtil.EqualsIgnoreCase(entrySubject, subject)) {
 					found = entry;
 				}else if (found == null && entrySubject.ToLower().IndexOf(subject.ToLower()) > - 1) {
 					found = entry;
 				}
-				if (CertUtil.P(keyData, GetRawPublicKey(entry.Certificate))) {
+				if (CertUtil.BytesEqual(keyData, GetRawPublicKey(entry.Certificate))) {
 					found = entry;
 				}
 			}

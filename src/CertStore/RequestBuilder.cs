@@ -23,26 +23,26 @@ namespace CertStore
 		}
 
 		// append
-		public RequestBuilder P(string s)
+		public RequestBuilder Append(string s)
 		{
 			sb.Append(s);
 			return this;
 		}
 
-		public RequestBuilder P(char c)
+		public RequestBuilder Append(char c)
 		{
 			sb.Append(c);
 			return this;
 		}
 
 		// text
-		public string Y()
+		public string GetText()
 		{
 			return sb.ToString();
 		}
 
 		// length
-		public int u()
+		public int Length()
 		{
 			return sb.Length;
 		}

@@ -38,7 +38,7 @@ namespace CertStore {
         }
 
         public bool Matches(string name) {
-            return CertUtil.W(this.Absolute, name) || CertUtil.W(this.Path, name) || CertUtil.W(name, this.Combine());
+            return CertUtil.EqualsIgnoreCase(this.Absolute, name) || CertUtil.EqualsIgnoreCase(this.Path, name) || CertUtil.EqualsIgnoreCase(name, this.Combine());
         }
     }
 
@@ -99,11 +99,11 @@ namespace CertStore {
         public override string ToString() {
             RequestBuilder builder = new RequestBuilder();
             if (this.Prefix.Length > 0) {
-                builder.P(this.Prefix + ":");
+                builder.Append(this.Prefix + ":");
             }
             char quote = this.Value.IndexOf("\"") >= 0 ? '\'' : '"';
-            builder.P(string.Concat(this.LocalName, "=", quote, this.Value, quote));
-            return builder.Y();
+            builder.Append(string.Concat(this.LocalName, "=", quote, this.Value, quote));
+            return builder.GetText();
         }
 
         public override object Clone() {
@@ -148,12 +148,12 @@ namespace CertStore {
 
         public override string ToString() {
             RequestBuilder builder = new RequestBuilder();
-            builder.P("xmlns");
+            builder.Append("xmlns");
             if (!this.prefix.Equals("xmlns")) {
-                builder.P(":" + this.prefix);
+                builder.Append(":" + this.prefix);
             }
-            builder.P("=\"" + this.uri + "\"");
-            return builder.Y();
+            builder.Append("=\"" + this.uri + "\"");
+            return builder.GetText();
         }
 
         public override object Clone() {
@@ -161,7 +161,7 @@ namespace CertStore {
         }
 
         public bool MatchesUri(string uri) {
-            return CertUtil.W(this.uri, uri);
+            return CertUtil.EqualsIgnoreCase(this.uri, uri);
         }
     }
 
@@ -228,8 +228,8 @@ namespace CertStore {
         }
 
         public string ResolvePrefix(string prefix) {
-            for (int i = 0; i < Namespaces.d(); i++) {
-                NamespaceDeclaration declaration = (NamespaceDeclaration)Namespaces.o(i);
+            for (int i = 0; i < Namespaces.GetCount(); i++) {
+                NamespaceDeclaration declaration = (NamespaceDeclaration)Namespaces.GetItem(i);
                 if (declaration.GetPrefix().Equals(prefix) || declaration.GetUri().Equals(prefix)) {
                     return declaration.GetUri();
                 }
@@ -239,7 +239,7 @@ namespace CertStore {
 
         public NavigatorNode Navigate(PathExpression expression, bool isRoot) {
             NavigatorNode result = null;
-            string step = expression.Y();
+            string step = expression.NextToken();
             if (step.Equals(".")) {
                 result = this;
             } else if (step.Equals("..")) {
@@ -250,18 +250,18 @@ namespace CertStore {
                 string predicate = "";
                 if ((start = step.IndexOf("[")) > -1) {
                     end = step.IndexOf("]", start);
-                    predicate = CertUtil.m(step, start + 1, end).Trim();
-                    step = CertUtil.m(step, 0, start).Trim();
+                    predicate = CertUtil.SubstringRange(step, start + 1, end).Trim();
+                    step = CertUtil.SubstringRange(step, 0, start).Trim();
                 }
-                if ((start = step.IndexOf(":")) != -1 && this.ResolvePrefix(CertUtil.m(step, 0, start).Trim()).Length > 0) {
-                    string uri = this.ResolvePrefix(CertUtil.m(step, 0, start).Trim());
+                if ((start = step.IndexOf(":")) != -1 && this.ResolvePrefix(CertUtil.SubstringRange(step, 0, start).Trim()).Length > 0) {
+                    string uri = this.ResolvePrefix(CertUtil.SubstringRange(step, 0, start).Trim());
                     if (uri.Length == 0) {
                         return null;
                     }
                     if (!uri.EndsWith("/")) {
                         uri += "/";
                     }
-                    step = uri + CertUtil.H(step, start + 1).Trim();
+                    step = uri + CertUtil.SubstringFrom(step, start + 1).Trim();
                 }
                 if (step.Length > 0 && isRoot && !this.MatchesStep(step)) {
                     return null;
@@ -288,7 +288,7 @@ namespace CertStore {
                         string attributeName = "";
                         string attributeValue = "";
                         if ((start = predicate.IndexOf("=", 1)) > 1) {
-                            attributeName = CertUtil.m(predicate, 1, start).Trim();
+                            attributeName = CertUtil.SubstringRange(predicate, 1, start).Trim();
                             start++;
                             end = predicate.Length - 1;
                             char quote = predicate[end];
@@ -303,9 +303,9 @@ namespace CertStore {
                                     end--;
                                 }
                             }
-                            attributeValue = CertUtil.m(predicate, start, end + 1).Trim();
+                            attributeValue = CertUtil.SubstringRange(predicate, start, end + 1).Trim();
                         } else {
-                            attributeName = CertUtil.H(predicate, 1).Trim();
+                            attributeName = CertUtil.SubstringFrom(predicate, 1).Trim();
                         }
                         if (!isRoot) {
                             for (result = this.firstChild; result != null; result = result.next) {
@@ -319,7 +319,7 @@ namespace CertStore {
                     } else if (predicate.StartsWith("last()")) {
                         int offset = 0;
                         if ((start = predicate.IndexOf("-")) > -1) {
-                            string number = CertUtil.H(predicate, start + 1).Trim();
+                            string number = CertUtil.SubstringFrom(predicate, start + 1).Trim();
                             if (!IsNumber(number)) {
                                 return null;
                             }
@@ -347,7 +347,7 @@ namespace CertStore {
             if (isRoot) {
                 result = this;
             }
-            if (expression.P() && result != null) {
+            if (expression.HasMoreTokens() && result != null) {
                 return result.Navigate(expression, false);
             }
             return result;
@@ -381,11 +381,11 @@ namespace CertStore {
             string prefix = "";
             int separator = name.IndexOf(":");
             if (separator >= 0) {
-                prefix = CertUtil.m(name, 0, separator);
-                name = CertUtil.H(name, separator + 1);
+                prefix = CertUtil.SubstringRange(name, 0, separator);
+                name = CertUtil.SubstringFrom(name, separator + 1);
             }
-            for (int i = 0; i < Attributes.d(); i++) {
-                XmlAttribute attribute = (XmlAttribute)Attributes.o(i);
+            for (int i = 0; i < Attributes.GetCount(); i++) {
+                XmlAttribute attribute = (XmlAttribute)Attributes.GetItem(i);
                 if (prefix.Length <= 0 || attribute.GetPrefix().Equals(prefix)) {
                     if (attribute.GetLocalName().Equals(name) && attribute.GetValue().Equals(value)) {
                         return true;
@@ -451,7 +451,7 @@ namespace CertStore {
         private ObjectList parameters = new ObjectList();
         private string methodNamespacePrefix = "m";
         private string encodingStylePrefix = "encodingStyle";
-        private string methodAttributes = IConfigSource.kb;
+        private string methodAttributes = IConfigSource.Empty;
         protected internal SoapReader reader = null;
         private SoapEventSink events = null;
 
@@ -462,7 +462,7 @@ namespace CertStore {
             this.SetTransferredDataLimit(0L);
             reader = new SoapReader(null, context);
             try {
-                reader.IE(true);
+                reader.SetCacheContent(true);
                 reader.SetBuildDom(true);
                 this.SetParameterCount(0);
             } catch (CertException) {
@@ -480,36 +480,36 @@ namespace CertStore {
         }
 
         protected internal override string GetConfig(IRequestOptions option) {
-            if (option.P("IgnoreBadAttributePrefixes") || option.P("IgnoreBadElementPrefixes") || option.P("CacheContent") || option.P("PreserveWhitespace")) {
+            if (option.Matches("IgnoreBadAttributePrefixes") || option.Matches("IgnoreBadElementPrefixes") || option.Matches("CacheContent") || option.Matches("PreserveWhitespace")) {
                 return reader.GetConfig(option);
             }
-            if (option.P("MethodNamespacePrefix")) {
-                if (option.m()) {
+            if (option.Matches("MethodNamespacePrefix")) {
+                if (option.IsGet()) {
                     return methodNamespacePrefix;
                 }
-                methodNamespacePrefix = option.u();
-            } else if (option.P("EncodingStyleNamespacePrefix")) {
-                if (option.m()) {
+                methodNamespacePrefix = option.GetValue();
+            } else if (option.Matches("EncodingStyleNamespacePrefix")) {
+                if (option.IsGet()) {
                     return encodingStylePrefix;
                 }
-                encodingStylePrefix = option.u();
+                encodingStylePrefix = option.GetValue();
             } else {
-                if (option.P("XSubTree") && option.m()) {
+                if (option.Matches("XSubTree") && option.IsGet()) {
                     return this.GetXSubTree();
                 }
-                if (option.P("RequestPacket") && option.m()) {
+                if (option.Matches("RequestPacket") && option.IsGet()) {
                     return this.GetSoapRequest();
                 }
-                if (option.P("MethodAttributes")) {
-                    if (option.m()) {
+                if (option.Matches("MethodAttributes")) {
+                    if (option.IsGet()) {
                         return methodAttributes;
                     }
-                    methodAttributes = option.u();
+                    methodAttributes = option.GetValue();
                 } else {
                     return base.GetConfig(option);
                 }
             }
-            return IConfigSource.kb;
+            return IConfigSource.Empty;
         }
 
         public void UseEncodedBody() {
@@ -529,18 +529,18 @@ namespace CertStore {
         }
 
         public void SetSoapAction(string action) {
-            this.soapAction = action != null ? action : IConfigSource.kb;
+            this.soapAction = action != null ? action : IConfigSource.Empty;
         }
 
         public void SetMethodName(string name) {
-            methodName = name != null ? name : IConfigSource.kb;
+            methodName = name != null ? name : IConfigSource.Empty;
             if (methodUri.Length > 0 || methodName.Length > 0) {
                 this.soapAction = methodUri + "#" + methodName;
             }
         }
 
         public void SetMethodUri(string uri) {
-            methodUri = uri != null ? uri : IConfigSource.kb;
+            methodUri = uri != null ? uri : IConfigSource.Empty;
             if (methodUri.Length > 0 || methodName.Length > 0) {
                 this.soapAction = methodUri + "#" + methodName;
             }
@@ -551,18 +551,18 @@ namespace CertStore {
         }
 
         public string GetXSubTree() {
-            return reader.IC();
+            return reader.GetOuterXml();
         }
 
         public ObjectList GetNamespaceDeclarations() {
-            return reader.IF();
+            return reader.GetNamespaces();
         }
 
         private void SetParameterCount(int count) {
             if (count < 0) {
                 throw new CertException(202, "SOAPParamCount must be greater than or equal to 0.");
             }
-            parameters.P(count);
+            parameters.Truncate(count);
         }
 
         public void AddParameterEntry(SoapParameter parameter) {
@@ -571,7 +571,7 @@ namespace CertStore {
 
         public string GetSoapResponse() {
             byte[] data = this.GetTransferredData();
-            return CertUtil.Fx(data.Length != 0 ? data : base.GetUploadData());
+            return CertUtil.GetUtf8String(data.Length != 0 ? data : base.GetUploadData());
         }
 
         public void SetBodyFormat(int format) {
@@ -579,7 +579,7 @@ namespace CertStore {
         }
 
         public int GetXChildCount() {
-            return reader.IV().d();
+            return reader.GetChildren().GetCount();
         }
 
         public bool HasXPath(string path) {
@@ -607,26 +607,26 @@ namespace CertStore {
         }
 
         public string GetXAttr(string prefix) {
-            return reader.IV(prefix);
+            return reader.GetAttribute(prefix);
         }
 
         public int GetXAttrCount() {
-            return reader.NS();
+            return reader.GetAttributeCount();
         }
 
         public string GetNodeName(int index) {
-            return reader.NS(index);
+            return reader.GetAttributeName(index);
         }
 
         public string GetNodeValue(int index) {
-            return reader.NZ(index);
+            return reader.GetAttributeValue(index);
         }
 
         public string GetProxySettings() {
             if (reader.GetXText().Length > 0) {
-                return "<" + reader.IT() + ">" + reader.GetXText() + "</" + reader.IT() + ">";
+                return "<" + reader.GetElementName() + ">" + reader.GetXText() + "</" + reader.GetElementName() + ">";
             }
-            return "<" + reader.IT() + "/>";
+            return "<" + reader.GetElementName() + "/>";
         }
 
         public string GetUploadData() {
@@ -653,27 +653,27 @@ namespace CertStore {
                 char c = text[i];
                 switch (c) {
                     case '<':
-                        builder.P("&lt;");
+                        builder.Append("&lt;");
                         break;
                     case '>':
-                        builder.P("&gt;");
+                        builder.Append("&gt;");
                         break;
                     case '&':
-                        builder.P("&amp;");
+                        builder.Append("&amp;");
                         break;
                     case '"':
                         if (escapeQuotes) {
-                            builder.P("&quot;");
+                            builder.Append("&quot;");
                         } else {
-                            builder.P(c);
+                            builder.Append(c);
                         }
                         break;
                     default:
-                        builder.P(c);
+                        builder.Append(c);
                         break;
                 }
             }
-            return builder.Y();
+            return builder.GetText();
         }
 
         private void PerformAction(int action) {
@@ -681,7 +681,7 @@ namespace CertStore {
                 ((ITimeoutSettings)this).FP();
                 return;
             }
-            lock (kq) {
+            lock (lockObject) {
                 if (currentAction != 0) {
                     throw new CertException(168, "Busy performing current operation.");
                 }
@@ -697,8 +697,8 @@ namespace CertStore {
                             this.GetChunkedEncoding();
                             break;
                         case 2:
-                            this.SetUploadData(IConfigSource.jz);
-                            reader.II();
+                            this.SetUploadData(IConfigSource.EmptyBytes);
+                            reader.Reset();
                             this.SetParameterCount(0);
                             this.ExecuteAction(4);
                             break;
@@ -707,27 +707,27 @@ namespace CertStore {
                             break;
                         case 4:
                             this.ExecuteAction(2);
-                            this.SetUploadData(IConfigSource.jz);
+                            this.SetUploadData(IConfigSource.EmptyBytes);
                             break;
                         case 5:
                             this.GetChunkedEncoding();
                             break;
                     }
                 } catch (CertException ex) {
-                    this.SetUploadData(IConfigSource.jz);
+                    this.SetUploadData(IConfigSource.EmptyBytes);
                     if (base.GetReturnedContentType().IndexOf("xml") > -1) {
                         this.GetChunkedEncoding();
                     }
                     this.ReportError(ex);
                 }
             } finally {
-                lock (kq) {
+                lock (lockObject) {
                     currentAction = 0;
-                    if (kn != null) {
-                        if (kn.GetErrorCode() == 201) {
+                    if (pendingError != null) {
+                        if (pendingError.GetErrorCode() == 201) {
                             this.G(false, false);
                         }
-                        this.Y();
+                        this.ThrowPendingError();
                     }
                 }
             }
@@ -735,15 +735,15 @@ namespace CertStore {
 
         protected internal override void AppendExtraHeaders(RequestBuilder headers) {
             if (this.GetSoapVersion() == 0) {
-                headers.P("SOAPAction: " + this.soapAction + "\r\n");
+                headers.Append("SOAPAction: " + this.soapAction + "\r\n");
             }
         }
 
         private string GetEnvelopePrefix() {
             string envelopeUri = this.GetUploadData();
-            for (int i = 0; i < this.GetNamespaceDeclarations().d(); i++) {
-                NamespaceDeclaration declaration = (NamespaceDeclaration)this.GetNamespaceDeclarations().o(i);
-                if (CertUtil.W(envelopeUri, declaration.GetUri())) {
+            for (int i = 0; i < this.GetNamespaceDeclarations().GetCount(); i++) {
+                NamespaceDeclaration declaration = (NamespaceDeclaration)this.GetNamespaceDeclarations().GetItem(i);
+                if (CertUtil.EqualsIgnoreCase(envelopeUri, declaration.GetUri())) {
                     return declaration.GetPrefix();
                 }
             }
@@ -765,42 +765,42 @@ namespace CertStore {
             string prefix = this.GetEnvelopePrefix();
             string envelopeUri = this.GetUploadData();
             RequestBuilder packet = new RequestBuilder();
-            packet.P("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
-            packet.P("<" + prefix + ":Envelope xmlns:" + prefix + "=\"" + envelopeUri + "\"");
+            packet.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
+            packet.Append("<" + prefix + ":Envelope xmlns:" + prefix + "=\"" + envelopeUri + "\"");
             if (this.encodingStyle.Length > 0) {
-                packet.P(" " + prefix + ":" + encodingStylePrefix + "=\"" + this.encodingStyle + "\"");
+                packet.Append(" " + prefix + ":" + encodingStylePrefix + "=\"" + this.encodingStyle + "\"");
             }
-            for (int i = 0; i < reader.IN(); i++) {
-                NamespaceDeclaration declaration = reader.IC(i);
+            for (int i = 0; i < reader.GetNamespaceCount(); i++) {
+                NamespaceDeclaration declaration = reader.GetNamespace(i);
                 if (!declaration.MatchesUri(envelopeUri)) {
-                    packet.P(" xmlns:" + declaration.GetPrefix() + "=\"" + declaration.GetUri() + "\"");
+                    packet.Append(" xmlns:" + declaration.GetPrefix() + "=\"" + declaration.GetUri() + "\"");
                 }
             }
-            packet.P(">");
+            packet.Append(">");
             if (this.header.Length > 0) {
-                packet.P("<" + prefix + ":Header>" + this.header + "</" + prefix + ":Header>");
+                packet.Append("<" + prefix + ":Header>" + this.header + "</" + prefix + ":Header>");
             }
-            packet.P("<" + prefix + ":Body><");
+            packet.Append("<" + prefix + ":Body><");
             if (methodNamespacePrefix.Length > 0) {
-                packet.P(methodNamespacePrefix + ":");
+                packet.Append(methodNamespacePrefix + ":");
             }
-            packet.P(methodName);
+            packet.Append(methodName);
             if (methodUri.Length > 0) {
-                packet.P(" xmlns");
+                packet.Append(" xmlns");
                 if (methodNamespacePrefix.Length > 0) {
-                    packet.P(":" + methodNamespacePrefix);
+                    packet.Append(":" + methodNamespacePrefix);
                 }
-                packet.P("=\"" + methodUri + "\"");
+                packet.Append("=\"" + methodUri + "\"");
             }
             if (methodAttributes != null && methodAttributes.Length > 0) {
                 if (!methodAttributes.StartsWith(" ")) {
-                    packet.P(" ");
+                    packet.Append(" ");
                 }
-                packet.P(methodAttributes);
+                packet.Append(methodAttributes);
             }
-            packet.P(">");
-            for (int i = 0; i < parameters.d(); i++) {
-                SoapParameter parameter = (SoapParameter)parameters.o(i);
+            packet.Append(">");
+            for (int i = 0; i < parameters.GetCount(); i++) {
+                SoapParameter parameter = (SoapParameter)parameters.GetItem(i);
                 if (parameter == null) {
                     continue;
                 }
@@ -823,18 +823,18 @@ namespace CertStore {
                     }
                     attributes = " " + attributes;
                 }
-                packet.P("<" + name + attributes + ">" + content);
-                packet.P("</" + name + ">");
+                packet.Append("<" + name + attributes + ">" + content);
+                packet.Append("</" + name + ">");
             }
             if (methodNamespacePrefix.Length > 0) {
-                packet.P("</" + methodNamespacePrefix + ":");
+                packet.Append("</" + methodNamespacePrefix + ":");
             } else {
-                packet.P("</");
+                packet.Append("</");
             }
-            packet.P(methodName + "></" + prefix + ":Body>");
-            packet.P("</" + prefix + ":Envelope>");
-            requestPacket = packet.Y();
-            this.SetUploadData(CertUtil.FG(requestPacket));
+            packet.Append(methodName + "></" + prefix + ":Body>");
+            packet.Append("</" + prefix + ":Envelope>");
+            requestPacket = packet.GetText();
+            this.SetUploadData(CertUtil.GetUtf8Bytes(requestPacket));
         }
 
         protected internal void GetAllowCompression() {
@@ -849,18 +849,18 @@ namespace CertStore {
             }
             this.SetParameterCount(0);
             reader.SetXPath("/Envelope/Body/[1]");
-            int count = reader.IV().d();
+            int count = reader.GetChildren().GetCount();
             for (int i = 1; i <= count; i++) {
                 reader.SetXPath("/Envelope/Body/[1]/[" + i + "]");
                 RequestBuilder attributes = new RequestBuilder();
                 bool first = true;
-                for (int j = 0; j < reader.aae.d(); j++) {
-                    XmlAttribute attribute = (XmlAttribute)reader.aae.o(j);
-                    if (!first) attributes.P(' ');
-                    attributes.P(attribute.GetLocalName()).P("=\"").P(attribute.GetValue()).P("\"");
+                for (int j = 0; j < reader.currentAttributes.GetCount(); j++) {
+                    XmlAttribute attribute = (XmlAttribute)reader.currentAttributes.GetItem(j);
+                    if (!first) attributes.Append(' ');
+                    attributes.Append(attribute.GetLocalName()).Append("=\"").Append(attribute.GetValue()).Append("\"");
                     first = false;
                 }
-                parameters.Add(new SoapParameter(reader.IT(), reader.GetXText(), attributes.Y()));
+                parameters.Add(new SoapParameter(reader.GetElementName(), reader.GetXText(), attributes.GetText()));
             }
         }
 

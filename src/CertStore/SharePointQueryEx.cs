@@ -179,9 +179,9 @@ namespace CertStore
 			LoadResult(resultsReader, index);
             // Each pair is copied rather than shared, because LoadResult clears and refills
             // currentProperties on every call, including from GetPropertyValue.
-            for (n = 0; n < this.currentProperties.d(); n++)
+            for (n = 0; n < this.currentProperties.GetCount(); n++)
 			{
-                source = (ParameterPair) currentProperties.o(n);
+                source = (ParameterPair) currentProperties.GetItem(n);
 				copy = new ParameterPair();
 				copy.SetName(source.GetName());
 				copy.SetValue(source.GetValue());
@@ -217,12 +217,12 @@ namespace CertStore
 			// SelectResult, but leaves currentIndex and resultProperties as they were.
 			LoadResult(resultsReader,index); 
 
-            for (n = 0; n < currentProperties.d(); n++)
+            for (n = 0; n < currentProperties.GetCount(); n++)
             {
-                pair = (ParameterPair) currentProperties.o(n);
+                pair = (ParameterPair) currentProperties.GetItem(n);
                 // The first property whose name compares equal wins, so a repeated property name
                 // in a row returns only its first value.
-                if(this.Q(pair.GetName(),name) == 0)
+                if(this.CompareIgnoreCase(pair.GetName(),name) == 0)
                     return pair.GetValue();
             }
 
@@ -240,27 +240,27 @@ namespace CertStore
 			TextBuilder propertyPath = new TextBuilder();
 
 			// The XPath expression to find the Results element
-			resultPath.NZ("/soap:Envelope/soap:Body/QueryExResponse/QueryExResult/diffgr:diffgram/Results/");
+			resultPath.SetText("/soap:Envelope/soap:Body/QueryExResponse/QueryExResult/diffgr:diffgram/Results/");
             // Select  the specific result element by index
-            resultPath.NW("[");
+            resultPath.Append("[");
             // The reader's element path is one-based, so zero-based row 0 becomes [1].
-            resultPath.NJ(index+1);
-			resultPath.NW("]");
-			reader.SetXPath(resultPath.NH());
+            resultPath.Append(index+1);
+			resultPath.Append("]");
+			reader.SetXPath(resultPath.GetText());
 			this.currentProperties.Clear(); 
             // Read after positioning on the row, so resultType always reflects the most recently
             // loaded row, not necessarily the selected one.
-            resultType.NZ(reader.IT()); 
-            for (int childCount = reader.IE(), k = 0; k < childCount; k++)
+            resultType.SetText(reader.GetElementName()); 
+            for (int childCount = reader.GetChildCount(), k = 0; k < childCount; k++)
 			{
-				propertyPath.NZ(resultPath.NH());
-                propertyPath.NW("/[");
+				propertyPath.SetText(resultPath.GetText());
+                propertyPath.Append("/[");
                 // Child elements are one-based too: k = 0 addresses the first property as [1].
-                propertyPath.NJ(k + 1);
-                propertyPath.NW("]");
-				reader.SetXPath(propertyPath.NH());
+                propertyPath.Append(k + 1);
+                propertyPath.Append("]");
+				reader.SetXPath(propertyPath.GetText());
                 ParameterPair property = new ParameterPair();
-				property.SetName(reader.IT());
+				property.SetName(reader.GetElementName());
 				property.SetValue(reader.GetXText());
 				currentProperties.Add(property);
 			}
@@ -298,15 +298,15 @@ namespace CertStore
 			// Choose the service reference by the targeted version
 			if (HasVersionFlag(5))
             {
-				base.CallService(base.sharedSearchService.NH());
+				base.CallService(base.sharedSearchService.GetText());
             }
             else
             {
-                base.CallService(base.searchService.NH());
+                base.CallService(base.searchService.GetText());
             }
 			this.SetXPath("/soap:Envelope/soap:Body/StatusResponse/StatusResult");
-            statusResult.NZ(this.GetXText());
-			return statusResult.NH();
+            statusResult.SetText(this.GetXText());
+			return statusResult.GetText();
 		}
 
         /// <summary>
@@ -326,8 +326,8 @@ namespace CertStore
 
 			// User and URL are checked before anything is sent, so an empty value fails with 909
 			// instead of a server round trip.
-			if(this.NJ(base.GetUsername()) == 0) throw new CertException(909,"The User provided is invalid.");
-			if(this.NJ(base.GetServerUrl()) == 0) throw new CertException(909,"The URL provided is invalid.");
+			if(this.LengthOf(base.GetUsername()) == 0) throw new CertException(909,"The User provided is invalid.");
+			if(this.LengthOf(base.GetServerUrl()) == 0) throw new CertException(909,"The URL provided is invalid.");
 
 			base.ResetState();
 
@@ -350,194 +350,194 @@ namespace CertStore
 			}
 
 			// Build the soap body.
-            body.NZ("<QueryPacket>");
-            body.NW("<Query>");
-            body.NW("<Context>");
-            body.NW("<QueryText type='");
+            body.SetText("<QueryPacket>");
+            body.Append("<Query>");
+            body.Append("<Context>");
+            body.Append("<QueryText type='");
 
 			// Pass the Chosen Query Type to the request (STRING or MSSQLFT).
-			body.NW(((queryTextType == 0) ? "STRING" : "MSSQLFT"));
+			body.Append(((queryTextType == 0) ? "STRING" : "MSSQLFT"));
             
-            body.NW("'>");
+            body.Append("'>");
             // The query text is escaped for the XML packet.
-            body.IP(queryText);
-            body.NW("</QueryText>");
-            body.NW("</Context>");
+            body.AppendXmlEscaped(queryText);
+            body.Append("</QueryText>");
+            body.Append("</Context>");
 
 			// Create the Properties Element
-			if(this.sortProperties.d() > 0)
+			if(this.sortProperties.GetCount() > 0)
 			{
-                body.NW("<Properties>");
-				for (n = 0; n < this.sortProperties.d(); n++)
+                body.Append("<Properties>");
+				for (n = 0; n < this.sortProperties.GetCount(); n++)
 				{
-					property = (CountedValue) this.sortProperties.o(n);
-                    body.NW("<Property name='");
-                    body.NW(property.GetLabel());
-                    body.NW("'></Property>");
+					property = (CountedValue) this.sortProperties.GetItem(n);
+                    body.Append("<Property name='");
+                    body.Append(property.GetLabel());
+                    body.Append("'></Property>");
 					if (property.GetIndex() != 0)
 					{
                         //Build the sortByProperies.
-                        sortBody.NW("<SortByProperty name='");
-                        sortBody.NW(property.GetLabel());
-                        sortBody.NW("' Direction='");
-                        sortBody.NW(((property.GetIndex() == 1)? "Ascending" : "Descending"));
-                        sortBody.NW("'></SortByProperty>");
+                        sortBody.Append("<SortByProperty name='");
+                        sortBody.Append(property.GetLabel());
+                        sortBody.Append("' Direction='");
+                        sortBody.Append(((property.GetIndex() == 1)? "Ascending" : "Descending"));
+                        sortBody.Append("'></SortByProperty>");
 					}
 				}
-                body.NW("</Properties>");
+                body.Append("</Properties>");
 			}
 
 			// Insert the sortProperties Element
-			if (sortBody.NJ() > 0)
+			if (sortBody.Length() > 0)
 			{
-                body.NW("<SortByProperties>");
-				body.NW(sortBody.NH());
-                body.NW("</SortByProperties>");
+                body.Append("<SortByProperties>");
+				body.Append(sortBody.GetText());
+                body.Append("</SortByProperties>");
 			}
 
 			// Add the Range Element
-            body.NW("<Range>");
-            body.NW("<StartAt>");
-			body.NJ(startAt);
-            body.NW("</StartAt>");
-            body.NW("<Count>");
-			body.NJ(count);
-            body.NW("</Count>");
-            body.NW("</Range>");
+            body.Append("<Range>");
+            body.Append("<StartAt>");
+			body.Append(startAt);
+            body.Append("</StartAt>");
+            body.Append("<Count>");
+			body.Append(count);
+            body.Append("</Count>");
+            body.Append("</Range>");
 
 			// Create the EnableStemming element.
-            body.NW("<EnableStemming>");
-			body.NW(GetEnableStemming() ? "true" : "false" );
-            body.NW("</EnableStemming>");
+            body.Append("<EnableStemming>");
+			body.Append(GetEnableStemming() ? "true" : "false" );
+            body.Append("</EnableStemming>");
 
 			// Check to see if the SharepointServer2010 Flag is set.
 			if (this.HasVersionFlag(8))
             {
                 //Create the CapitalizeFirstLetters element.
-                body.NW("<CapitalizeFirstLetters>");
-                body.NW(this.capitalizeFirstLetters ? "true" : "false");
-                body.NW("</CapitalizeFirstLetters>");
+                body.Append("<CapitalizeFirstLetters>");
+                body.Append(this.capitalizeFirstLetters ? "true" : "false");
+                body.Append("</CapitalizeFirstLetters>");
 
                 // Create the EnableSpellcheck element.
-                body.NW("<EnableSpellcheck>");
+                body.Append("<EnableSpellcheck>");
 				// Any spellcheckMode other than 1 or 2, including the default 0, is sent as off.
 				if (this.spellcheckMode == 1) 
 				{
-                    body.NW("suggest");
+                    body.Append("suggest");
 				}
 				else if (this.spellcheckMode == 2)
 				{
-                    body.NW("on");
+                    body.Append("on");
 				}
 				else
 				{
-                    body.NW("off");
+                    body.Append("off");
 				}
-                body.NW("</EnableSpellcheck>");
+                body.Append("</EnableSpellcheck>");
 
                 // Create the HighlightQuerySuggestions element.
-                body.NW("<HighlightQuerySuggestions>");
-                body.NW((this.highlightQuerySuggestions ? "true" : "false"));
-                body.NW("</HighlightQuerySuggestions>");
+                body.Append("<HighlightQuerySuggestions>");
+                body.Append((this.highlightQuerySuggestions ? "true" : "false"));
+                body.Append("</HighlightQuerySuggestions>");
 
                 // Create the PreQuerySuggestions element.
-                body.NW("<PreQuerySuggestions>");
-                body.NW((this.preQuerySuggestions ? "true" : "false"));
-                body.NW("</PreQuerySuggestions>");
+                body.Append("<PreQuerySuggestions>");
+                body.Append((this.preQuerySuggestions ? "true" : "false"));
+                body.Append("</PreQuerySuggestions>");
 
                 // Create the ResubmitFlags element.
-                body.NW("<ResubmitFlags>");
+                body.Append("<ResubmitFlags>");
                 // The bits are written in the fixed order 1, 16, 8, 2, 4, not by value. The Reset
                 // default of 1 sends only NoResubmit; for example a value of 10 sends
                 // EnableStemmingOnResubmit then EnableSpellcheckOnResubmit.
                 if ((this.resubmitFlags & 1) != 0)
                 {
-                    body.NW("<ResubmitFlag value='NoResubmit'/>");
+                    body.Append("<ResubmitFlag value='NoResubmit'/>");
                 }
                 if ((this.resubmitFlags & 16) != 0)
                 {
-                    body.NW("<ResubmitFlag value='AddSynonymsAutomatically'/>");
+                    body.Append("<ResubmitFlag value='AddSynonymsAutomatically'/>");
                 }
                 if ((this.resubmitFlags & 8) != 0)
                 {
-                    body.NW("<ResubmitFlag value='EnableStemmingOnResubmit'/>");
+                    body.Append("<ResubmitFlag value='EnableStemmingOnResubmit'/>");
                 }
                 if ((this.resubmitFlags & 2) != 0)
                 {
-                    body.NW("<ResubmitFlag value='EnableSpellcheckOnResubmit'/>");
+                    body.Append("<ResubmitFlag value='EnableSpellcheckOnResubmit'/>");
                 }
                 if ((this.resubmitFlags & 4) != 0)
                 {
-                    body.NW("<ResubmitFlag value='EnableSpellcheckSuggestOnResubmit'/>");
+                    body.Append("<ResubmitFlag value='EnableSpellcheckSuggestOnResubmit'/>");
                 }
-                body.NW("</ResubmitFlags>");
+                body.Append("</ResubmitFlags>");
 
                 // Create the ResultProvider element.
-                body.NW("<ResultProvider>");
+                body.Append("<ResultProvider>");
 				// A resultProvider outside 0 to 2 writes an empty ResultProvider element.
 				if (this.resultProvider == 0) 
 				{
-                    body.NW("Default");
+                    body.Append("Default");
 				}
 				else if (this.resultProvider == 1)
 				{
-                    body.NW("SharePointSearch");
+                    body.Append("SharePointSearch");
 				}
 				else if (this.resultProvider == 2)
 				{
-                    body.NW("FASTSearch");
+                    body.Append("FASTSearch");
 				}
-                body.NW("</ResultProvider>");
+                body.Append("</ResultProvider>");
 			}
 
 			// Mask 10 covers version 1 and versions 3 to 5.
 			if (this.HasVersionFlag(10))
             {
                 // Create the IncludeHighConfidenceResults element.
-                body.NW("<IncludeHighConfidenceResults>");
-                body.NW((this.includeHighConfidenceResults ? "true" : "false"));
-                body.NW("</IncludeHighConfidenceResults>");
+                body.Append("<IncludeHighConfidenceResults>");
+                body.Append((this.includeHighConfidenceResults ? "true" : "false"));
+                body.Append("</IncludeHighConfidenceResults>");
 
                 // Create the ImplicitAndBehavior element.
-                body.NW("<ImplicitAndBehavior>");
-                body.NW((this.implicitAnd ? "true" : "false"));
-                body.NW("</ImplicitAndBehavior>");
+                body.Append("<ImplicitAndBehavior>");
+                body.Append((this.implicitAnd ? "true" : "false"));
+                body.Append("</ImplicitAndBehavior>");
 
                 // Create the IncludeSpecialTermResults element.
-                body.NW("<IncludeSpecialTermResults>");
-                body.NW((this.includeSpecialTermResults ? "true" : "false"));
-                body.NW("</IncludeSpecialTermResults>");
+                body.Append("<IncludeSpecialTermResults>");
+                body.Append((this.includeSpecialTermResults ? "true" : "false"));
+                body.Append("</IncludeSpecialTermResults>");
 			}
 
             // Create the TrimDuplicates element.
-            body.NW("<TrimDuplicates>");
-            body.NW((this.trimDuplicates ? "true" : "false"));
-            body.NW("</TrimDuplicates>");
+            body.Append("<TrimDuplicates>");
+            body.Append((this.trimDuplicates ? "true" : "false"));
+            body.Append("</TrimDuplicates>");
 
             // Create the IgnoreAllNoiseQuery element.
-            body.NW("<IgnoreAllNoiseQuery>");
-            body.NW((this.ignoreAllNoiseQuery ? "true" : "false"));
-            body.NW("</IgnoreAllNoiseQuery>");
+            body.Append("<IgnoreAllNoiseQuery>");
+            body.Append((this.ignoreAllNoiseQuery ? "true" : "false"));
+            body.Append("</IgnoreAllNoiseQuery>");
 
             // Create the IncludeRelevantResults element.
-            body.NW("<IncludeRelevantResults>");
-            body.NW((this.includeRelevantResults ? "true" : "false"));
-            body.NW("</IncludeRelevantResults>");
+            body.Append("<IncludeRelevantResults>");
+            body.Append((this.includeRelevantResults ? "true" : "false"));
+            body.Append("</IncludeRelevantResults>");
 
 			// Close out the query Element.
-            body.NW("</Query>");
-            body.NW("</QueryPacket>");
+            body.Append("</Query>");
+            body.Append("</QueryPacket>");
 
 			// Build the Request
-			body.NZ(System.Security.SecurityElement.Escape(body.NH()));
+			body.SetText(System.Security.SecurityElement.Escape(body.GetText()));
 
-			this.SetFieldRaw("queryXml",body.NH());
+			this.SetFieldRaw("queryXml",body.GetText());
 
 			// Check to see which service reference to use.
             if (this.HasVersionFlag(5))
-                base.CallService(base.sharedSearchService.NH());
+                base.CallService(base.sharedSearchService.GetText());
             else
-                base.CallService(base.searchService.NH());
+                base.CallService(base.searchService.GetText());
 
 			// Row state is cleared before the response is read, so if the call fails partway the
 			// component reports no results rather than rows from the last query.
@@ -549,8 +549,8 @@ namespace CertStore
 			// Get the elapsed time and the total row count
 			this.SetXPath("/soap:Envelope/soap:Body/QueryExResponse/QueryExResult/xs:schema/xs:element");
 
-			buffer.NZ(this.GetValue("ElapsedTime"));
-			elapsedTime = buffer.NZ();
+			buffer.SetText(this.GetValue("ElapsedTime"));
+			elapsedTime = buffer.ToInt();
 
 			// Totals are summed over every choice in the schema; the result counts as exact only
 			// if every choice reports True, so one inexact part makes the whole total inexact.
@@ -563,36 +563,36 @@ namespace CertStore
 			
 			for (n = 0; n < choiceCount; n++)
 			{
-                buffer.NZ("/soap:Envelope/soap:Body/QueryExResponse/QueryExResult/xs:schema/xs:element/xs:complexType/xs:choice/[");
+                buffer.SetText("/soap:Envelope/soap:Body/QueryExResponse/QueryExResult/xs:schema/xs:element/xs:complexType/xs:choice/[");
 				// Choices are one-based: n = 0 reads [1].
-				buffer.NJ(n + 1);
-                buffer.NW("]");
+				buffer.Append(n + 1);
+                buffer.Append("]");
 
-				this.SetXPath(buffer.NH());
+				this.SetXPath(buffer.GetText());
 
-                buffer.NZ(this.GetValue("TotalRows"));
-				totalRows += buffer.NZ();
+                buffer.SetText(this.GetValue("TotalRows"));
+				totalRows += buffer.ToInt();
 
-                buffer.NZ(this.GetValue("IsTotalRowsExact"));
-				this.isTotalResultsExact = (this.isTotalResultsExact && (buffer.II("True")));
+                buffer.SetText(this.GetValue("IsTotalRowsExact"));
+				this.isTotalResultsExact = (this.isTotalResultsExact && (buffer.EqualsExact("True")));
 			}
 
             // Set the appropriate Xpath expression for the XML
             //  document to grab the selected element.
-            buffer.NZ("/soap:Envelope/soap:Body/QueryExResponse/QueryExResult/diffgr:diffgram/Results");
+            buffer.SetText("/soap:Envelope/soap:Body/QueryExResponse/QueryExResult/diffgr:diffgram/Results");
 			this.SetXPath("/");
-			responseText.NZ(this.GetXSubTree());
+			responseText.SetText(this.GetXSubTree());
 
 			// The results reader is closed and reformatted before loading the new response so rows
 			// from the previous query cannot be read.
-			resultsReader.II();            // Close the results doc.
+			resultsReader.Reset();            // Close the results doc.
 			resultsReader.SetBuildDom(true);        // Make sure it is still formatted.
-			resultsReader.LoadXml(responseText.NH());    // Set the element to find.
+			resultsReader.LoadXml(responseText.GetText());    // Set the element to find.
 			// If the response has no Results element, resultCount stays 0 and no row is selected.
-			if (resultsReader.HasXPath(buffer.NH())) 
+			if (resultsReader.HasXPath(buffer.GetText())) 
 			{
-				resultsReader.SetXPath(buffer.NH()); // load the parsed xml
-				resultCount = resultsReader.IE(); // Get the element count
+				resultsReader.SetXPath(buffer.GetText()); // load the parsed xml
+				resultCount = resultsReader.GetChildCount(); // Get the element count
 				// Selecting row 0 here makes the first row's properties available straight after a
 				// query.
 				this.SelectResult(0);
@@ -604,11 +604,11 @@ namespace CertStore
 		/// </summary>
         public void Reset()
 		{
-            resultType.NZ("");
+            resultType.SetText("");
 			this.sortProperties.Clear();
 			this.resultProperties.Clear();
 			this.currentProperties.Clear();
-            statusResult.NZ("");
+            statusResult.SetText("");
 			resultCount = 0;
 			currentIndex = 0;
 			// The defaults mirror the packet: NoResubmit only, paging from record 1, STRING
@@ -633,7 +633,7 @@ namespace CertStore
 			trimDuplicates = true;
 			ignoreAllNoiseQuery = true;
 			enableStemming = true;
-			resultsReader.II();
+			resultsReader.Reset();
 			resultsReader.SetBuildDom(true);
 			// Also called from the constructor, where exceptions raised by the default values are
 			// caught and ignored.
@@ -690,69 +690,69 @@ namespace CertStore
         /// </summary>
         protected internal override String GetConfig(IRequestOptions setting)
         {
-            if (setting.P("CapitalizeFirstLetters")) {
+            if (setting.Matches("CapitalizeFirstLetters")) {
                 // Each entry returns the current value when read; a write to a version-specific
                 // setting throws 909 if the current version lacks that mask, so SharePointVersion
                 // must be set before these options.
-                if (setting.m()) return "" + capitalizeFirstLetters;
+                if (setting.IsGet()) return "" + capitalizeFirstLetters;
                 if (!HasVersionFlag(8)) throw new CertException(909, "This configuration is only available when SharePointVersion is set to SharePointServer2010.");
-                capitalizeFirstLetters = setting.P();
-                return IConfigSource.kb;
-            }else if (setting.P("EnableSpellCheck")) {
-                if (setting.m()) return "" + spellcheckMode;
+                capitalizeFirstLetters = setting.GetBool();
+                return IConfigSource.Empty;
+            }else if (setting.Matches("EnableSpellCheck")) {
+                if (setting.IsGet()) return "" + spellcheckMode;
                 if (!HasVersionFlag(8)) throw new CertException(909, "This configuration is only available when SharePointVersion is set to SharePointServer2010.");
-                spellcheckMode = setting.Y();
-                return IConfigSource.kb;
-            }else if (setting.P("HighlightQuerySuggestions")) {
-                if (setting.m()) return "" + highlightQuerySuggestions;
+                spellcheckMode = setting.GetInt();
+                return IConfigSource.Empty;
+            }else if (setting.Matches("HighlightQuerySuggestions")) {
+                if (setting.IsGet()) return "" + highlightQuerySuggestions;
                 if (!HasVersionFlag(8)) throw new CertException(909, "This configuration is only available when SharePointVersion is set to SharePointServer2010.");
-                highlightQuerySuggestions = setting.P();
-                return IConfigSource.kb;
-            }else if (setting.P("IncludeHighConfidenceResults")) {
-                if (setting.m()) return "" + includeHighConfidenceResults;
+                highlightQuerySuggestions = setting.GetBool();
+                return IConfigSource.Empty;
+            }else if (setting.Matches("IncludeHighConfidenceResults")) {
+                if (setting.IsGet()) return "" + includeHighConfidenceResults;
                 if (!HasVersionFlag(10)) throw new CertException(909, "This configuration is only available when SharePointVersion is set to MOSS2007 or SharePointServer2010.");
-                includeHighConfidenceResults = setting.P();
-                return IConfigSource.kb;
-            }else if (setting.P("IncludeImplicitAND")) {
-                if (setting.m()) return "" + implicitAnd;
+                includeHighConfidenceResults = setting.GetBool();
+                return IConfigSource.Empty;
+            }else if (setting.Matches("IncludeImplicitAND")) {
+                if (setting.IsGet()) return "" + implicitAnd;
                 if (!HasVersionFlag(10)) throw new CertException(909, "This configuration is only available when SharePointVersion is set to MOSS2007 or SharePointServer2010.");
-                implicitAnd = setting.P();
-                return IConfigSource.kb;
-            }else if (setting.P("IncludePreQuerySuggestions")) {
-                if (setting.m()) return "" + preQuerySuggestions;
+                implicitAnd = setting.GetBool();
+                return IConfigSource.Empty;
+            }else if (setting.Matches("IncludePreQuerySuggestions")) {
+                if (setting.IsGet()) return "" + preQuerySuggestions;
                 if (!HasVersionFlag(8)) throw new CertException(909, "This configuration is only available when SharePointVersion is set to SharePointServer2010.");
-                preQuerySuggestions = setting.P();
-                return IConfigSource.kb;
-            }else if (setting.P("IncludeRelevantResults")) {
-                if (setting.m()) return "" + includeRelevantResults;
-                includeRelevantResults = setting.P();
-                return IConfigSource.kb;
-            }else if (setting.P("IncludeSpecialTermResults")) {
-                if (setting.m()) return "" + includeSpecialTermResults;
+                preQuerySuggestions = setting.GetBool();
+                return IConfigSource.Empty;
+            }else if (setting.Matches("IncludeRelevantResults")) {
+                if (setting.IsGet()) return "" + includeRelevantResults;
+                includeRelevantResults = setting.GetBool();
+                return IConfigSource.Empty;
+            }else if (setting.Matches("IncludeSpecialTermResults")) {
+                if (setting.IsGet()) return "" + includeSpecialTermResults;
                 if (!HasVersionFlag(10)) throw new CertException(909, "This configuration is only available when SharePointVersion is set to MOSS2007 or SharePointServer2010.");
-                includeSpecialTermResults = setting.P();
-                return IConfigSource.kb;
-            }else if (setting.P("ResubmitFlags")) {
-                if (setting.m()) return "" + resubmitFlags;
+                includeSpecialTermResults = setting.GetBool();
+                return IConfigSource.Empty;
+            }else if (setting.Matches("ResubmitFlags")) {
+                if (setting.IsGet()) return "" + resubmitFlags;
                 if (!HasVersionFlag(8)) throw new CertException(909, "This configuration is only available when SharePointVersion is set to SharePointServer2010.");
-                resubmitFlags = setting.Y();
-                return IConfigSource.kb;
-            }else if (setting.P("ResultProvider")) {
-                if (setting.m()) return "" + resultProvider;
+                resubmitFlags = setting.GetInt();
+                return IConfigSource.Empty;
+            }else if (setting.Matches("ResultProvider")) {
+                if (setting.IsGet()) return "" + resultProvider;
                 if (!HasVersionFlag(8)) throw new CertException(909, "This configuration is only available when SharePointVersion is set to SharePointServer2010.");
-                resultProvider = setting.Y();
-                return IConfigSource.kb;
-            }else if (setting.P("ResultType")) {
+                resultProvider = setting.GetInt();
+                return IConfigSource.Empty;
+            }else if (setting.Matches("ResultType")) {
                 // ResultType, ElapsedTime and IsTotalResultsExact are filled in by queries, so a
                 // write is accepted but changes nothing.
-                if (setting.m()) return resultType.NH();
-                return IConfigSource.kb;
-            }else if (setting.P("ElapsedTime")) {
-                if (setting.m()) return "" + elapsedTime;
-                return IConfigSource.kb;
-            }else if (setting.P("IsTotalResultsExact")) {
-                if (setting.m()) return "" + isTotalResultsExact;
-                return IConfigSource.kb;
+                if (setting.IsGet()) return resultType.GetText();
+                return IConfigSource.Empty;
+            }else if (setting.Matches("ElapsedTime")) {
+                if (setting.IsGet()) return "" + elapsedTime;
+                return IConfigSource.Empty;
+            }else if (setting.Matches("IsTotalResultsExact")) {
+                if (setting.IsGet()) return "" + isTotalResultsExact;
+                return IConfigSource.Empty;
             }else return base.GetConfig(setting);
         }
 	}

@@ -91,19 +91,19 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 	{
 		TextBuilder responsePath = new TextBuilder();
 		TextBuilder check = new TextBuilder();
-		for (int index = 0; index < groups.d(); index++)
+		for (int index = 0; index < groups.GetCount(); index++)
 		{
-			ConnectionState group = ((ConnectionState) (groups.o(index)));
+			ConnectionState group = ((ConnectionState) (groups.GetItem(index)));
 			// The owner, default login and group name must be non-empty before anything is sent
 			// for this entry. The one check builder is reused for all three tests.
-			check.NZ(group.GetAuthCookie());
-			if (check.NJ() == 0)
+			check.SetText(group.GetAuthCookie());
+			if (check.Length() == 0)
 				throw new CertException(909, "The OwnerLogin provided is invalid.");
-			check.NZ(group.GetUserName());
-			if (check.NJ() == 0)
+			check.SetText(group.GetUserName());
+			if (check.Length() == 0)
 				throw new CertException(909, "The DefaultLogin provided is invalid.");
-			check.NZ(group.GetDocumentPath());
-			if (check.NJ() == 0)
+			check.SetText(group.GetDocumentPath());
+			if (check.Length() == 0)
 				throw new CertException(909, "The group name provided is invalid.");
 			// The request state must be reset before each item. Otherwise parameters from the
 			// previous item would carry over.
@@ -117,19 +117,19 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 			this.SetField("description", group.GetServerUrl());
 			try
 			{
-				base.CallService(this.userGroupService.NH());
+				base.CallService(this.userGroupService.GetText());
 			}
 			catch (CertException ex)
 			{
 				TextBuilder message = new TextBuilder();
-				message.NW("Index: ");
-				message.NJ(index);
-				message.NW(", Error: ");
-				message.NW(ex.Message);
-				throw new CertException(909, message.NH());
+				message.Append("Index: ");
+				message.Append(index);
+				message.Append(", Error: ");
+				message.Append(ex.Message);
+				throw new CertException(909, message.GetText());
 			}
 		}
-		this.Y();
+		this.ThrowPendingError();
 	}
 
 	/// <summary>
@@ -139,28 +139,28 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 	public void AddGroupsToRole(string roleName)
 	{
 		TextBuilder responsePath = new TextBuilder();
-		for (int index = 0; index < groups.d(); index++)
+		for (int index = 0; index < groups.GetCount(); index++)
 		{
-			ConnectionState group = ((ConnectionState) (groups.o(index)));
+			ConnectionState group = ((ConnectionState) (groups.GetItem(index)));
 			base.ResetState();
 			this.BuildSoapEnvelope("AddGroupToRole", "directory/", responsePath);
 			this.SetField("roleName", roleName);
 			this.SetField("groupName", group.GetDocumentPath());
 			try
 			{
-				base.CallService(this.userGroupService.NH());
+				base.CallService(this.userGroupService.GetText());
 			}
 			catch (CertException ex)
 			{
 				TextBuilder message = new TextBuilder();
-				message.NW("Index: ");
-				message.NJ(index);
-				message.NW(", Error: ");
-				message.NW(ex.GetErrorMessage());
-				throw new CertException(909, message.NH());
+				message.Append("Index: ");
+				message.Append(index);
+				message.Append(", Error: ");
+				message.Append(ex.GetErrorMessage());
+				throw new CertException(909, message.GetText());
 			}
 		}
-		this.Y();
+		this.ThrowPendingError();
 	}
 
 	/// <summary>
@@ -170,31 +170,31 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 	public void AddRoleDefinitions()
 	{
 		TextBuilder responsePath = new TextBuilder();
-		for (int index = 0; index < this.roles.d(); index++)
+		for (int index = 0; index < this.roles.GetCount(); index++)
 		{
-			ListItemRecord role = ((ListItemRecord) (this.roles.o(index)));
+			ListItemRecord role = ((ListItemRecord) (this.roles.GetItem(index)));
 			base.ResetState();
 			this.BuildSoapEnvelope("AddRoleDef", "directory/", responsePath);
 			this.SetField("roleName", role.GetTitle());
 			this.SetField("description", role.GetItemId());
 			TextBuilder mask = new TextBuilder();
-			mask.NS(role.GetSize());
-			this.SetField("permissionMask", mask.NH());
+			mask.Append(role.GetSize());
+			this.SetField("permissionMask", mask.GetText());
 			try
 			{
-				base.CallService(this.userGroupService.NH());
+				base.CallService(this.userGroupService.GetText());
 			}
 			catch (CertException ex)
 			{
 				TextBuilder message = new TextBuilder();
-				message.NW("Index: ");
-				message.NJ(index);
-				message.NW(", Error: ");
-				message.NW(ex.Message);
-				throw new CertException(909, message.NH());
+				message.Append("Index: ");
+				message.Append(index);
+				message.Append(", Error: ");
+				message.Append(ex.Message);
+				throw new CertException(909, message.GetText());
 			}
 		}
-		this.Y();
+		this.ThrowPendingError();
 	}
 
 	/// <summary>
@@ -251,9 +251,9 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 			this.SetField("WebTemplate", "SGS#1");
 			break;
 		case 12: 
-			if (customWebTemplate.NJ() > 0)
+			if (customWebTemplate.Length() > 0)
 			{
-				this.SetField("WebTemplate", customWebTemplate.NH());
+				this.SetField("WebTemplate", customWebTemplate.GetText());
 			}
 			else
 			{
@@ -267,7 +267,7 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 		// Both portal fields are always sent, as empty strings.
 		this.SetField("PortalUrl", "");
 		this.SetField("PortalName", "");
-		base.CallService(this.adminService.NH());
+		base.CallService(this.adminService.GetText());
 	}
 
 	/// <summary>
@@ -279,26 +279,26 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 	{
 		TextBuilder responsePath = new TextBuilder();
 		TextBuilder xml = new TextBuilder();
-		xml.NW("<Users xmlns=''>");
-		for (int index = 0; index < users.d(); index++)
+		xml.Append("<Users xmlns=''>");
+		for (int index = 0; index < users.GetCount(); index++)
 		{
-			ColumnDetails user = ((ColumnDetails) (users.o(index)));
-			xml.NW("<User Name='");
-			xml.NW(System.Security.SecurityElement.Escape(user.GetGroup()));
-			xml.NW("'  LoginName='");
-			xml.NW(System.Security.SecurityElement.Escape(user.GetDisplayName()));
-			xml.NW("'  Email='");
-			xml.NW(System.Security.SecurityElement.Escape(user.GetColumnName()));
-			xml.NW("'  Notes='");
-			xml.NW(System.Security.SecurityElement.Escape(user.GetDescription()));
-			xml.NW("'/>");
+			ColumnDetails user = ((ColumnDetails) (users.GetItem(index)));
+			xml.Append("<User Name='");
+			xml.Append(System.Security.SecurityElement.Escape(user.GetGroup()));
+			xml.Append("'  LoginName='");
+			xml.Append(System.Security.SecurityElement.Escape(user.GetDisplayName()));
+			xml.Append("'  Email='");
+			xml.Append(System.Security.SecurityElement.Escape(user.GetColumnName()));
+			xml.Append("'  Notes='");
+			xml.Append(System.Security.SecurityElement.Escape(user.GetDescription()));
+			xml.Append("'/>");
 		}
-		xml.NW("</Users>");
+		xml.Append("</Users>");
 		base.ResetState();
 		this.BuildSoapEnvelope("AddUserCollectionToGroup", "directory/", responsePath);
 		this.SetField("groupName", groupName);
-		this.SetFieldRaw("usersInfoXml", xml.NH());
-		base.CallService(this.userGroupService.NH());
+		this.SetFieldRaw("usersInfoXml", xml.GetText());
+		base.CallService(this.userGroupService.GetText());
 	}
 
 	/// <summary>
@@ -309,26 +309,26 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 	{
 		TextBuilder responsePath = new TextBuilder();
 		TextBuilder xml = new TextBuilder();
-		xml.NW("<Users xmlns=''>");
-		for (int index = 0; index < users.d(); index++)
+		xml.Append("<Users xmlns=''>");
+		for (int index = 0; index < users.GetCount(); index++)
 		{
-			ColumnDetails user = ((ColumnDetails) (users.o(index)));
-			xml.NW("<User Name='");
-			xml.NW(System.Security.SecurityElement.Escape(user.GetGroup()));
-			xml.NW("'  LoginName='");
-			xml.NW(System.Security.SecurityElement.Escape(user.GetDisplayName()));
-			xml.NW("'  Email='");
-			xml.NW(System.Security.SecurityElement.Escape(user.GetColumnName()));
-			xml.NW("'  Notes='");
-			xml.NW(System.Security.SecurityElement.Escape(user.GetDescription()));
-			xml.NW("'/>");
+			ColumnDetails user = ((ColumnDetails) (users.GetItem(index)));
+			xml.Append("<User Name='");
+			xml.Append(System.Security.SecurityElement.Escape(user.GetGroup()));
+			xml.Append("'  LoginName='");
+			xml.Append(System.Security.SecurityElement.Escape(user.GetDisplayName()));
+			xml.Append("'  Email='");
+			xml.Append(System.Security.SecurityElement.Escape(user.GetColumnName()));
+			xml.Append("'  Notes='");
+			xml.Append(System.Security.SecurityElement.Escape(user.GetDescription()));
+			xml.Append("'/>");
 		}
-		xml.NW("</Users>");
+		xml.Append("</Users>");
 		base.ResetState();
 		this.BuildSoapEnvelope("AddUserCollectionToRole", "directory/", responsePath);
 		this.SetField("roleName", roleName);
-		this.SetFieldRaw("usersInfoXml", xml.NH());
-		base.CallService(this.userGroupService.NH());
+		this.SetFieldRaw("usersInfoXml", xml.GetText());
+		base.CallService(this.userGroupService.GetText());
 	}
 
 	public void RemoveGroup(string groupName)
@@ -337,7 +337,7 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 		base.ResetState();
 		this.BuildSoapEnvelope("RemoveGroup", "directory/", responsePath);
 		this.SetField("groupName", groupName);
-		base.CallService(this.userGroupService.NH());
+		base.CallService(this.userGroupService.GetText());
 	}
 
 	public void RemoveGroupFromRole(string roleName, string groupName)
@@ -347,7 +347,7 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 		this.BuildSoapEnvelope("RemoveGroupFromRole", "directory/", responsePath);
 		this.SetField("roleName", roleName);
 		this.SetField("groupName", groupName);
-		base.CallService(this.userGroupService.NH());
+		base.CallService(this.userGroupService.GetText());
 	}
 
 	public void RemoveRole(string roleName)
@@ -356,7 +356,7 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 		base.ResetState();
 		this.BuildSoapEnvelope("RemoveRole", "directory/", responsePath);
 		this.SetField("roleName", roleName);
-		base.CallService(this.userGroupService.NH());
+		base.CallService(this.userGroupService.GetText());
 	}
 
 	public void DeleteSite(string url)
@@ -365,7 +365,7 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 		base.ResetState();
 		this.BuildRequest("DeleteSite", responsePath);
 		this.SetField("Url", url);
-		base.CallService(this.adminService.NH());
+		base.CallService(this.adminService.GetText());
 	}
 
 	/// <summary>
@@ -378,7 +378,7 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 		base.ResetState();
 		this.BuildSoapEnvelope(operation, "directory/", responsePath);
 		this.SetField("userLoginName", userLoginName);
-		base.CallService(this.userGroupService.NH());
+		base.CallService(this.userGroupService.GetText());
 	}
 
 	public void RemoveUserFromGroup(string groupName, string userLoginName)
@@ -388,7 +388,7 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 		this.BuildSoapEnvelope("RemoveUserFromGroup", "directory/", responsePath);
 		this.SetField("groupName", groupName);
 		this.SetField("userLoginName", userLoginName);
-		base.CallService(this.userGroupService.NH());
+		base.CallService(this.userGroupService.GetText());
 	}
 
 	public void RemoveUserFromRole(string roleName, string userLoginName)
@@ -398,7 +398,7 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 		this.BuildSoapEnvelope("RemoveUserFromRole", "directory/", responsePath);
 		this.SetField("roleName", roleName);
 		this.SetField("userLoginName", userLoginName);
-		base.CallService(this.userGroupService.NH());
+		base.CallService(this.userGroupService.GetText());
 	}
 
 	/// <summary>
@@ -413,36 +413,36 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 		base.ResetState();
 		groups.Clear();
 		this.BuildSoapEnvelope(operation, "directory/", responsePath);
-		base.CallService(this.userGroupService.NH());
-		xpath.NZ(responsePath.NH());
-		xpath.NW("/");
-		xpath.NW(operation);
-		xpath.NW("/Groups");
+		base.CallService(this.userGroupService.GetText());
+		xpath.SetText(responsePath.GetText());
+		xpath.Append("/");
+		xpath.Append(operation);
+		xpath.Append("/Groups");
 		// Selecting the container first lets the parameterless GetXChildCount() return its child count. Each
 		// child is then selected by position.
-		this.SetXPath(xpath.NH());
+		this.SetXPath(xpath.GetText());
 		for (int count = this.GetXChildCount(), index = 0; index < count; index++)
 		{
-			xpath.NZ(responsePath.NH());
-			xpath.NW("/");
-			xpath.NW(operation);
+			xpath.SetText(responsePath.GetText());
+			xpath.Append("/");
+			xpath.Append(operation);
 			// The XPath position is one-based. For example, loop index 0 selects "/Groups/[1]".
-			xpath.NW("/Groups/[");
-			xpath.NJ(index + 1);
-			xpath.NW("]");
-			this.SetXPath(xpath.NH());
+			xpath.Append("/Groups/[");
+			xpath.Append(index + 1);
+			xpath.Append("]");
+			this.SetXPath(xpath.GetText());
 			ConnectionState newGroup = new ConnectionState();
 			// The new entry is added first, then fetched back as the last item of the list and
 			// filled in place.
 			groups.Add(newGroup);
-			ConnectionState group = ((ConnectionState) (groups.Q()));
+			ConnectionState group = ((ConnectionState) (groups.GetLast()));
 			group.SetSiteName(base.GetValue("ID"));
 			group.SetDocumentPath(base.GetValue("Name"));
 			group.SetServerUrl(base.GetValue("Description"));
 			// Owner fields are not read from the response, so they are reported as empty strings.
 			this.RaiseGroupEvent(base.GetValue("Description"), base.GetValue("ID"), base.GetValue("Name"), "", "");
 		}
-		this.Y();
+		this.ThrowPendingError();
 	}
 
 	/// <summary>
@@ -456,33 +456,33 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 		base.ResetState();
 		this.roles.Clear();
 		this.BuildSoapEnvelope("GetRolesAndPermissionsForSite", "directory/", responsePath);
-		base.CallService(this.userGroupService.NH());
-		xpath.NZ(responsePath.NH());
-		xpath.NW("/GetRolesAndPermissionsForSite/Roles/");
-		this.SetXPath(xpath.NH());
+		base.CallService(this.userGroupService.GetText());
+		xpath.SetText(responsePath.GetText());
+		xpath.Append("/GetRolesAndPermissionsForSite/Roles/");
+		this.SetXPath(xpath.GetText());
 		for (int count = this.GetXChildCount(), index = 0; index < count; index++)
 		{
-			xpath.NZ(responsePath.NH());
-			xpath.NW("/GetRolesAndPermissionsForSite/Roles/[");
-			xpath.NJ(index + 1);
-			xpath.NW("]");
-			this.SetXPath(xpath.NH());
+			xpath.SetText(responsePath.GetText());
+			xpath.Append("/GetRolesAndPermissionsForSite/Roles/[");
+			xpath.Append(index + 1);
+			xpath.Append("]");
+			this.SetXPath(xpath.GetText());
 			ListItemRecord newRole = new ListItemRecord();
 			this.roles.Add(newRole);
-			ListItemRecord role = ((ListItemRecord) (this.roles.Q()));
+			ListItemRecord role = ((ListItemRecord) (this.roles.GetLast()));
 			role.SetUrl(base.GetValue("ID"));
 			role.SetTitle(base.GetValue("Name"));
 			role.SetItemId(base.GetValue("Description"));
 			// The Hidden flag is true only when the text compares equal to "True". Any other text,
 			// including an empty string, gives false.
-			role.SetIsFolder(this.Q("True", base.GetValue("Hidden")) == 0);
+			role.SetIsFolder(this.CompareIgnoreCase("True", base.GetValue("Hidden")) == 0);
 			role.SetCreated(base.GetValue("Type"));
 			// A BasePermissions value of "FullMask" is stored as -1. Any other value is parsed as
 			// the permission names SharePoint sends (or a number) by ParsePermissions.
-			role.SetSize(this.Q("FullMask", base.GetValue("BasePermissions")) == 0 ? -1 : ParsePermissions(base.GetValue("BasePermissions")));
+			role.SetSize(this.CompareIgnoreCase("FullMask", base.GetValue("BasePermissions")) == 0 ? -1 : ParsePermissions(base.GetValue("BasePermissions")));
 			this.RaiseRoleEvent(role.GetItemId(), role.IsFolder(), role.GetUrl(), role.GetTitle(), role.GetSize(), role.GetCreated());
 		}
-		this.Y();
+		this.ThrowPendingError();
 	}
 
 	/// <summary>
@@ -497,24 +497,24 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 		base.ResetState();
 		users.Clear();
 		this.BuildSoapEnvelope(operation, "directory/", responsePath);
-		base.CallService(this.userGroupService.NH());
-		xpath.NZ(responsePath.NH());
-		xpath.NW("/");
-		xpath.NW(operation);
-		xpath.NW("/Users");
-		this.SetXPath(xpath.NH());
+		base.CallService(this.userGroupService.GetText());
+		xpath.SetText(responsePath.GetText());
+		xpath.Append("/");
+		xpath.Append(operation);
+		xpath.Append("/Users");
+		this.SetXPath(xpath.GetText());
 		for (int count = this.GetXChildCount(), index = 0; index < count; index++)
 		{
-			xpath.NZ(responsePath.NH());
-			xpath.NW("/");
-			xpath.NW(operation);
-			xpath.NW("/Users/[");
-			xpath.NJ(index + 1);
-			xpath.NW("]");
-			this.SetXPath(xpath.NH());
+			xpath.SetText(responsePath.GetText());
+			xpath.Append("/");
+			xpath.Append(operation);
+			xpath.Append("/Users/[");
+			xpath.Append(index + 1);
+			xpath.Append("]");
+			this.SetXPath(xpath.GetText());
 			ColumnDetails newUser = new ColumnDetails();
 			users.Add(newUser);
-			ColumnDetails user = ((ColumnDetails) (users.Q()));
+			ColumnDetails user = ((ColumnDetails) (users.GetLast()));
 			user.SetColumnType(base.GetValue("ID"));
 			user.SetTitle(base.GetValue("Sid"));
 			user.SetGroup(base.GetValue("Name"));
@@ -523,11 +523,11 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 			user.SetDescription(base.GetValue("Notes"));
 			// IsSiteAdmin is stored in the hidden flag and IsDomainGroup in the required flag.
 			// RaiseUserEvent reads them back in that order.
-			user.SetHidden(this.Q("True", base.GetValue("IsSiteAdmin")) == 0);
-			user.SetRequired(this.Q("True", base.GetValue("IsDomainGroup")) == 0);
+			user.SetHidden(this.CompareIgnoreCase("True", base.GetValue("IsSiteAdmin")) == 0);
+			user.SetRequired(this.CompareIgnoreCase("True", base.GetValue("IsDomainGroup")) == 0);
 			this.RaiseUserEvent(user.GetColumnName(), user.GetColumnType(), user.IsRequired(), user.IsHidden(), user.GetDisplayName(), user.GetGroup(), user.GetDescription(), user.GetTitle());
 		}
-		this.Y();
+		this.ThrowPendingError();
 	}
 
 	/// <summary>
@@ -537,64 +537,64 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 	public void UpdateGroupInfo()
 	{
 		TextBuilder responsePath = new TextBuilder();
-		for (int index = 0; index < groups.d(); index++)
+		for (int index = 0; index < groups.GetCount(); index++)
 		{
-			ConnectionState group = ((ConnectionState) (groups.o(index)));
+			ConnectionState group = ((ConnectionState) (groups.GetItem(index)));
 			base.ResetState();
 			this.BuildSoapEnvelope("UpdateGroupInfo", "directory/", responsePath);
 			this.SetField("oldGroupName", group.GetDocumentPath());
-			this.SetField("groupName", this.NJ(group.GetReferer()) == 0 ? group.GetDocumentPath() : group.GetReferer());
+			this.SetField("groupName", this.LengthOf(group.GetReferer()) == 0 ? group.GetDocumentPath() : group.GetReferer());
 			this.SetField("ownerIdentifier", group.GetAuthCookie());
 			this.SetField("ownerType", group.GetStatusCode() == 0 ? "User" : "Group");
 			this.SetField("description", group.GetServerUrl());
 			try
 			{
-				base.CallService(this.userGroupService.NH());
+				base.CallService(this.userGroupService.GetText());
 			}
 			catch (CertException ex)
 			{
 				TextBuilder message = new TextBuilder();
-				message.NW("Index: ");
-				message.NJ(index);
-				message.NW(", Error: ");
-				message.NW(ex.Message);
-				throw new CertException(909, message.NH());
+				message.Append("Index: ");
+				message.Append(index);
+				message.Append(", Error: ");
+				message.Append(ex.Message);
+				throw new CertException(909, message.GetText());
 			}
 		}
-		this.Y();
+		this.ThrowPendingError();
 	}
 
 	public void UpdateRoleDefInfo()
 	{
 		TextBuilder responsePath = new TextBuilder();
-		for (int index = 0; index < this.roles.d(); index++)
+		for (int index = 0; index < this.roles.GetCount(); index++)
 		{
-			ListItemRecord role = ((ListItemRecord) (this.roles.o(index)));
+			ListItemRecord role = ((ListItemRecord) (this.roles.GetItem(index)));
 			base.ResetState();
 			this.BuildSoapEnvelope("UpdateRoleDefInfo", "directory/", responsePath);
 			this.SetField("oldRoleName", role.GetTitle());
 			// The role is renamed only when the owner field holds a non-empty new name. Otherwise
 			// the title is sent as both old and new name.
-			this.SetField("roleName", this.NJ(role.GetOwner()) == 0 ? role.GetTitle() : role.GetOwner());
+			this.SetField("roleName", this.LengthOf(role.GetOwner()) == 0 ? role.GetTitle() : role.GetOwner());
 			this.SetField("description", role.GetItemId());
 			TextBuilder mask = new TextBuilder();
-			mask.NS(role.GetSize());
-			this.SetField("permissionMask", mask.NH());
+			mask.Append(role.GetSize());
+			this.SetField("permissionMask", mask.GetText());
 			try
 			{
-				base.CallService(this.userGroupService.NH());
+				base.CallService(this.userGroupService.GetText());
 			}
 			catch (CertException ex)
 			{
 				TextBuilder message = new TextBuilder();
-				message.NW("Index: ");
-				message.NJ(index);
-				message.NW(", Error: ");
-				message.NW(ex.Message);
-				throw new CertException(909, message.NH());
+				message.Append("Index: ");
+				message.Append(index);
+				message.Append(", Error: ");
+				message.Append(ex.Message);
+				throw new CertException(909, message.GetText());
 			}
 		}
-		this.Y();
+		this.ThrowPendingError();
 	}
 
 	/// <summary>
@@ -604,9 +604,9 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 	public void UpdateUserInfo()
 	{
 		TextBuilder responsePath = new TextBuilder();
-		for (int index = 0; index < users.d(); index++)
+		for (int index = 0; index < users.GetCount(); index++)
 		{
-			ColumnDetails user = ((ColumnDetails) (users.o(index)));
+			ColumnDetails user = ((ColumnDetails) (users.GetItem(index)));
 			base.ResetState();
 			this.BuildSoapEnvelope("UpdateUserInfo", "directory/", responsePath);
 			this.SetField("userLoginName", user.GetDisplayName());
@@ -615,19 +615,19 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 			this.SetField("userNotes", user.GetDescription());
 			try
 			{
-				base.CallService(this.userGroupService.NH());
+				base.CallService(this.userGroupService.GetText());
 			}
 			catch (CertException ex)
 			{
 				TextBuilder message = new TextBuilder();
-				message.NW("Index: ");
-				message.NJ(index);
-				message.NW(", Error: ");
-				message.NW(ex.Message);
-				throw new CertException(909, message.NH());
+				message.Append("Index: ");
+				message.Append(index);
+				message.Append(", Error: ");
+				message.Append(ex.Message);
+				throw new CertException(909, message.GetText());
 			}
 		}
-		this.Y();
+		this.ThrowPendingError();
 	}
 
 	/// <summary>
@@ -642,26 +642,26 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 		groups.Clear();
 		this.BuildSoapEnvelope("GetGroupCollectionFromUser", "directory/", responsePath);
 		this.SetField("userLoginName", userLoginName);
-		base.CallService(this.userGroupService.NH());
-		xpath.NZ(responsePath.NH());
-		xpath.NW("/GetGroupCollectionFromUser/Groups/");
-		this.SetXPath(xpath.NH());
+		base.CallService(this.userGroupService.GetText());
+		xpath.SetText(responsePath.GetText());
+		xpath.Append("/GetGroupCollectionFromUser/Groups/");
+		this.SetXPath(xpath.GetText());
 		for (int count = this.GetXChildCount(), index = 0; index < count; index++)
 		{
-			xpath.NZ(responsePath.NH());
-			xpath.NW("/GetGroupCollectionFromUser/Groups/[");
-			xpath.NJ(index + 1);
-			xpath.NW("]");
-			this.SetXPath(xpath.NH());
+			xpath.SetText(responsePath.GetText());
+			xpath.Append("/GetGroupCollectionFromUser/Groups/[");
+			xpath.Append(index + 1);
+			xpath.Append("]");
+			this.SetXPath(xpath.GetText());
 			ConnectionState newGroup = new ConnectionState();
 			groups.Add(newGroup);
-			ConnectionState group = ((ConnectionState) (groups.Q()));
+			ConnectionState group = ((ConnectionState) (groups.GetLast()));
 			group.SetSiteName(base.GetValue("ID"));
 			group.SetDocumentPath(base.GetValue("Name"));
 			group.SetServerUrl(base.GetValue("Description"));
 			this.RaiseGroupEvent(base.GetValue("Description"), base.GetValue("ID"), base.GetValue("Name"), "", "");
 		}
-		this.Y();
+		this.ThrowPendingError();
 	}
 
 	/// <summary>
@@ -676,29 +676,29 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 		this.roles.Clear();
 		this.BuildSoapEnvelope("GetRoleCollectionFromUser", "directory/", responsePath);
 		this.SetField("userLoginName", userLoginName);
-		base.CallService(this.userGroupService.NH());
-		xpath.NZ(responsePath.NH());
-		xpath.NW("/GetRoleCollectionFromUser/Roles/");
-		this.SetXPath(xpath.NH());
+		base.CallService(this.userGroupService.GetText());
+		xpath.SetText(responsePath.GetText());
+		xpath.Append("/GetRoleCollectionFromUser/Roles/");
+		this.SetXPath(xpath.GetText());
 		for (int count = this.GetXChildCount(), index = 0; index < count; index++)
 		{
-			xpath.NZ(responsePath.NH());
-			xpath.NW("/GetRoleCollectionFromUser/Roles/[");
-			xpath.NJ(index + 1);
-			xpath.NW("]");
-			this.SetXPath(xpath.NH());
+			xpath.SetText(responsePath.GetText());
+			xpath.Append("/GetRoleCollectionFromUser/Roles/[");
+			xpath.Append(index + 1);
+			xpath.Append("]");
+			this.SetXPath(xpath.GetText());
 			ListItemRecord newRole = new ListItemRecord();
 			this.roles.Add(newRole);
-			ListItemRecord role = ((ListItemRecord) (this.roles.Q()));
+			ListItemRecord role = ((ListItemRecord) (this.roles.GetLast()));
 			role.SetUrl(base.GetValue("ID"));
 			role.SetTitle(base.GetValue("Name"));
 			role.SetItemId(base.GetValue("Description"));
-			role.SetIsFolder(this.Q("True", base.GetValue("Hidden")) == 0);
+			role.SetIsFolder(this.CompareIgnoreCase("True", base.GetValue("Hidden")) == 0);
 			role.SetCreated(base.GetValue("Type"));
-			role.SetSize(this.Q("FullMask", base.GetValue("BasePermissions")) == 0 ? -1 : ParsePermissions(base.GetValue("BasePermissions")));
+			role.SetSize(this.CompareIgnoreCase("FullMask", base.GetValue("BasePermissions")) == 0 ? -1 : ParsePermissions(base.GetValue("BasePermissions")));
 			this.RaiseRoleEvent(role.GetItemId(), role.IsFolder(), role.GetUrl(), role.GetTitle(), role.GetSize(), role.GetCreated());
 		}
-		this.Y();
+		this.ThrowPendingError();
 	}
 
 	public void RaiseGroupEvent(string description, string id, string name, string ownerIdentifier, string ownerType)
@@ -747,12 +747,12 @@ internal sealed class SiteDirectoryManager : IConnectionSettings2
 	protected internal override string GetConfig(IRequestOptions options)
 	{
 		// The template CreateSite sends for wtCustomSite.
-		if (options.P("CustomWebTemplate"))
+		if (options.Matches("CustomWebTemplate"))
 		{
-			if (options.m())
-				return customWebTemplate.NH();
-			customWebTemplate.NZ(options.u());
-			return IConfigSource.kb;
+			if (options.IsGet())
+				return customWebTemplate.GetText();
+			customWebTemplate.SetText(options.GetValue());
+			return IConfigSource.Empty;
 		}
 		return base.GetConfig(options);
 	}

@@ -10,7 +10,7 @@ namespace CertStore
 	internal class SoapReader : IConfigSource
 	{
 		// attributes (XmlAttribute) of the current element
-		public ObjectList aae = new ObjectList();
+		public ObjectList currentAttributes = new ObjectList();
 		private ObjectList namespaces = new ObjectList();
 		private ObjectList elements = new ObjectList();
 		private NavigatorNode root;
@@ -23,7 +23,7 @@ namespace CertStore
 
 		public SoapReader(object owner, object context) : base(context)
 		{
-			II();
+			Reset();
 		}
 
 		public void SetBuildDom(bool value)
@@ -31,20 +31,20 @@ namespace CertStore
 			buildDom = value;
 		}
 
-		public void IE(bool value)
+		public void SetCacheContent(bool value)
 		{
 			cacheContent = value;
 		}
 
 		public void LoadXml(string xml)
 		{
-			II();
+			Reset();
 			XmlDocument document = new XmlDocument();
 			document.XmlResolver = null;
 			document.PreserveWhitespace = preserveWhitespace;
 			try
 			{
-				document.LoadXml(xml == null ? kb : xml);
+				document.LoadXml(xml == null ? Empty : xml);
 			}
 			catch (XmlException e)
 			{
@@ -82,7 +82,7 @@ namespace CertStore
 				if (child is XmlElement)
 					node.AppendChild(Add(node, (XmlElement)child, depth + 1));
 				else if (child is XmlCharacterData && !(child is XmlComment))
-					node.Buffer.P(child.Value);
+					node.Buffer.Append(child.Value);
 			}
 			return node;
 		}
@@ -90,7 +90,7 @@ namespace CertStore
 		private void Select(NavigatorNode node)
 		{
 			current = node;
-			aae = node.Attributes;
+			currentAttributes = node.Attributes;
 		}
 
 		// Absolute paths start at the document element ("/" selects it); others at the current element.
@@ -100,7 +100,7 @@ namespace CertStore
 				return null;
 			bool absolute = path.StartsWith("/");
 			PathExpression expression = new PathExpression(path, "/");
-			if (!expression.P())
+			if (!expression.HasMoreTokens())
 				return absolute ? root : current;
 			return absolute ? root.Navigate(expression, true) : current.Navigate(expression, false);
 		}
@@ -121,79 +121,79 @@ namespace CertStore
 		// text of the current element
 		public string GetXText()
 		{
-			return current.Buffer.Y();
+			return current.Buffer.GetText();
 		}
 
 		// qualified name of the current element
-		public string IT()
+		public string GetElementName()
 		{
 			return current.GetLocation();
 		}
 
 		// number of child elements
-		public int IE()
+		public int GetChildCount()
 		{
 			return current.GetChildCount();
 		}
 
-		public ObjectList IV()
+		public ObjectList GetChildren()
 		{
 			return current.GetChildren();
 		}
 
 		// attribute value, or "" when the current element has no such attribute
-		public string IV(string name)
+		public string GetAttribute(string name)
 		{
-			for (int i = 0; i < aae.d(); i++)
+			for (int i = 0; i < currentAttributes.GetCount(); i++)
 			{
-				XmlAttribute attribute = (XmlAttribute)aae.o(i);
+				XmlAttribute attribute = (XmlAttribute)currentAttributes.GetItem(i);
 				if (attribute.MatchesName(name))
 					return attribute.GetValue();
 			}
-			return kb;
+			return Empty;
 		}
 
-		public int NS()
+		public int GetAttributeCount()
 		{
-			return aae.d();
+			return currentAttributes.GetCount();
 		}
 
 		// attribute name, with its prefix
-		public string NS(int index)
+		public string GetAttributeName(int index)
 		{
-			XmlAttribute attribute = (XmlAttribute)aae.o(index);
+			XmlAttribute attribute = (XmlAttribute)currentAttributes.GetItem(index);
 			return attribute.GetPrefix().Length > 0 ? attribute.GetPrefix() + ":" + attribute.GetLocalName() : attribute.GetLocalName();
 		}
 
-		public string NZ(int index)
+		public string GetAttributeValue(int index)
 		{
-			return ((XmlAttribute)aae.o(index)).GetValue();
+			return ((XmlAttribute)currentAttributes.GetItem(index)).GetValue();
 		}
 
 		// markup of the current element
-		public string IC()
+		public string GetOuterXml()
 		{
-			return root == null ? kb : ((XmlElement)elements.o(current.Index)).OuterXml;
+			return root == null ? Empty : ((XmlElement)elements.GetItem(current.Index)).OuterXml;
 		}
 
 		// namespace declarations of the document, one per prefix
-		public int IN()
+		public int GetNamespaceCount()
 		{
-			return namespaces.d();
+			return namespaces.GetCount();
 		}
 
-		public NamespaceDeclaration IC(int index)
+		public NamespaceDeclaration GetNamespace(int index)
 		{
-			return (NamespaceDeclaration)namespaces.o(index);
+			return (NamespaceDeclaration)namespaces.GetItem(index);
 		}
 
-		public ObjectList IF()
+		public ObjectList GetNamespaces()
 		{
 			return namespaces;
 		}
 
 		// drop the document
-		public void II()
+		public void Reset()
 		{
 			root = null;
 			namespaces.Clear();
@@ -203,35 +203,35 @@ namespace CertStore
 
 		protected internal override string GetConfig(IRequestOptions option)
 		{
-			if (option.P("IgnoreBadAttributePrefixes"))
+			if (option.Matches("IgnoreBadAttributePrefixes"))
 			{
-				if (option.m())
+				if (option.IsGet())
 					return ignoreBadAttributePrefixes ? "-1" : "0";
-				ignoreBadAttributePrefixes = option.P();
+				ignoreBadAttributePrefixes = option.GetBool();
 			}
-			else if (option.P("IgnoreBadElementPrefixes"))
+			else if (option.Matches("IgnoreBadElementPrefixes"))
 			{
-				if (option.m())
+				if (option.IsGet())
 					return ignoreBadElementPrefixes ? "-1" : "0";
-				ignoreBadElementPrefixes = option.P();
+				ignoreBadElementPrefixes = option.GetBool();
 			}
-			else if (option.P("CacheContent"))
+			else if (option.Matches("CacheContent"))
 			{
-				if (option.m())
+				if (option.IsGet())
 					return cacheContent ? "-1" : "0";
-				cacheContent = option.P();
+				cacheContent = option.GetBool();
 			}
-			else if (option.P("PreserveWhitespace"))
+			else if (option.Matches("PreserveWhitespace"))
 			{
-				if (option.m())
+				if (option.IsGet())
 					return preserveWhitespace ? "-1" : "0";
-				preserveWhitespace = option.P();
+				preserveWhitespace = option.GetBool();
 			}
 			else
 			{
 				return base.GetConfig(option);
 			}
-			return kb;
+			return Empty;
 		}
 	}
 }

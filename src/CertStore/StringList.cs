@@ -17,18 +17,18 @@ namespace CertStore
 		}
 
 		// count
-		public int NH()
+		public int GetCount()
 		{
 			return items.Count;
 		}
 
-		public string NW(int i)
+		public string GetItem(int i)
 		{
 			return i >= 0 && i < items.Count ? items[i] : "";
 		}
 
 		// set the size: new entries are empty, extra ones are dropped
-		public void Nl(int count)
+		public void SetSize(int count)
 		{
 			while (items.Count < count)
 				items.Add("");
@@ -36,10 +36,10 @@ namespace CertStore
 				items.RemoveRange(count, items.Count - count);
 		}
 
-		public void Q(int i, string value)
+		public void SetItem(int i, string value)
 		{
 			if (i >= items.Count)
-				Nl(i + 1);
+				SetSize(i + 1);
 			items[i] = value;
 		}
 	}

@@ -4,7 +4,7 @@ using System.Text;
 namespace CertStore
 {
 	/// <summary>
-	/// A mutable string. Bytes written with IV/Write are kept as they are, so that NW() gives back
+	/// A mutable string. Bytes written with SetBytes/Write are kept as they are, so that GetBytes() gives back
 	/// the same bytes; text is otherwise encoded as UTF-8.
 	/// </summary>
 	internal class TextBuilder
@@ -18,7 +18,7 @@ namespace CertStore
 		}
 
 		// get text
-		public string NH()
+		public string GetText()
 		{
 			return sb.ToString();
 		}
@@ -29,16 +29,16 @@ namespace CertStore
 		}
 
 		// assign
-		public void NZ(string s)
+		public void SetText(string s)
 		{
 			Changed();
 			sb.Length = 0;
 			sb.Append(s);
 		}
 
-		public void Ir(TextBuilder other)
+		public void CopyFrom(TextBuilder other)
 		{
-			NZ(other.NH());
+			SetText(other.GetText());
 			raw = other.raw;
 		}
 
@@ -46,19 +46,19 @@ namespace CertStore
 		public TextBuilder Copy()
 		{
 			TextBuilder copy = new TextBuilder();
-			copy.Ir(this);
+			copy.CopyFrom(this);
 			return copy;
 		}
 
 		// parse the text as an integer
-		public int NZ()
+		public int ToInt()
 		{
 			int n;
 			return int.TryParse(sb.ToString().Trim(), out n) ? n : 0;
 		}
 
 		// append
-		public void NW(string s)
+		public void Append(string s)
 		{
 			Changed();
 			sb.Append(s);
@@ -71,42 +71,42 @@ namespace CertStore
 		}
 
 		// content as bytes
-		public byte[] NW()
+		public byte[] GetBytes()
 		{
 			return raw != null ? (byte[])raw.Clone() : Encoding.UTF8.GetBytes(sb.ToString());
 		}
 
-		public int NJ()
+		public int Length()
 		{
 			return sb.Length;
 		}
 
-		public void NJ(int n)
+		public void Append(int n)
 		{
 			Changed();
 			sb.Append(n);
 		}
 
-		public void NS(long n)
+		public void Append(long n)
 		{
 			Changed();
 			sb.Append(n);
 		}
 
 		// clear
-		public void Nl()
+		public void Clear()
 		{
 			Changed();
 			sb.Length = 0;
 		}
 
 		// trim
-		public void NS()
+		public void Trim()
 		{
-			NZ(sb.ToString().Trim());
+			SetText(sb.ToString().Trim());
 		}
 
-		public char At(int index)
+		public char CharAt(int index)
 		{
 			return sb[index];
 		}
@@ -118,13 +118,13 @@ namespace CertStore
 		}
 
 		// append, URL-encoded
-		public void IB(string s)
+		public void AppendUrlEncoded(string s)
 		{
-			NW(Uri.EscapeDataString(s == null ? "" : s));
+			Append(Uri.EscapeDataString(s == null ? "" : s));
 		}
 
 		// append, escaping every character whose entry in allowed is not true
-		public void o(string s, bool[] allowed)
+		public void AppendEscaped(string s, bool[] allowed)
 		{
 			Changed();
 			foreach (byte b in Encoding.UTF8.GetBytes(s == null ? "" : s))
@@ -138,61 +138,61 @@ namespace CertStore
 		}
 
 		// equals, ignoring case
-		public bool IC(string s)
+		public bool EqualsIgnoreCase(string s)
 		{
 			return string.Equals(sb.ToString(), s, StringComparison.OrdinalIgnoreCase);
 		}
 
 		// equals
-		public bool II(string s)
+		public bool EqualsExact(string s)
 		{
 			return string.Equals(sb.ToString(), s, StringComparison.Ordinal);
 		}
 
-		public int IE(string s)
+		public int IndexOf(string s)
 		{
 			return sb.ToString().IndexOf(s, StringComparison.Ordinal);
 		}
 
-		public int P(string s, int start)
+		public int IndexOf(string s, int start)
 		{
 			return sb.ToString().IndexOf(s, start, StringComparison.Ordinal);
 		}
 
-		public int Y(char c, int start)
+		public int IndexOf(char c, int start)
 		{
 			return sb.ToString().IndexOf(c, start);
 		}
 
-		public int IG(string s)
+		public int LastIndexOf(string s)
 		{
 			return sb.ToString().LastIndexOf(s, StringComparison.Ordinal);
 		}
 
-		public int Ia(char c)
+		public int LastIndexOf(char c)
 		{
 			return sb.ToString().LastIndexOf(c);
 		}
 
-		public bool IT(string s)
+		public bool StartsWith(string s)
 		{
 			return sb.ToString().StartsWith(s, StringComparison.Ordinal);
 		}
 
-		public bool Ix(string s)
+		public bool EndsWith(string s)
 		{
 			return sb.ToString().EndsWith(s, StringComparison.Ordinal);
 		}
 
 		// remove the first count characters
-		public void IN(int count)
+		public void RemoveFirst(int count)
 		{
 			Changed();
 			sb.Remove(0, Math.Min(count, sb.Length));
 		}
 
 		// truncate to length
-		public void IQ(int length)
+		public void Truncate(int length)
 		{
 			Changed();
 			if (length < sb.Length)
@@ -200,28 +200,28 @@ namespace CertStore
 		}
 
 		// keep the characters from start up to end
-		public void u(int start, int end)
+		public void KeepRange(int start, int end)
 		{
-			NZ(sb.ToString().Substring(start, end - start));
+			SetText(sb.ToString().Substring(start, end - start));
 		}
 
 		// append, escaped for XML text and attribute values
-		public void IP(string s)
+		public void AppendXmlEscaped(string s)
 		{
-			NW(System.Security.SecurityElement.Escape(s == null ? "" : s));
+			Append(System.Security.SecurityElement.Escape(s == null ? "" : s));
 		}
 
 		// assign from bytes, kept as they are
-		public void IV(byte[] data)
+		public void SetBytes(byte[] data)
 		{
-			NZ(Encoding.GetEncoding(28591).GetString(data == null ? new byte[0] : data));
+			SetText(Encoding.GetEncoding(28591).GetString(data == null ? new byte[0] : data));
 			raw = data == null ? new byte[0] : (byte[])data.Clone();
 		}
 
 		// assign the base64 form of the first length bytes
-		public void K(byte[] data, int length)
+		public void SetBase64(byte[] data, int length)
 		{
-			NZ(Convert.ToBase64String(data, 0, Math.Min(length, data.Length)));
+			SetText(Convert.ToBase64String(data, 0, Math.Min(length, data.Length)));
 		}
 	}
 }

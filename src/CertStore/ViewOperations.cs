@@ -39,72 +39,72 @@ namespace CertStore
 // Begin Public Methods
 		public string GetListName()
 		{
-			return listName.NH();
+			return listName.GetText();
 		}
 
 		public string GetQuery()
 		{
-			return query.NH();
+			return query.GetText();
 		}
 
 		public string GetViewName()
 		{
-			return viewName.NH();
+			return viewName.GetText();
 		}
 
 		public string GetViewId()
 		{
-			return viewId.NH();
+			return viewId.GetText();
 		}
 
 		public string GetViewType()
 		{
-			return viewType.NH();
+			return viewType.GetText();
 		}
 
 		public string GetViewFields()
 		{
-			return viewFields.NH();
+			return viewFields.GetText();
 		}
 
 		public string GetViewUrl()
 		{
-			return viewUrl.NH();
+			return viewUrl.GetText();
 		}
 
 		public void SetListName(string value)
 		{
-			this.listName.NZ(value);
+			this.listName.SetText(value);
 		}
 
 		public void SetQuery(string value)
 		{
-			query.NZ(value);
+			query.SetText(value);
 		}
 
 		public void SetViewName(string value)
 		{
-			viewName.NZ(value);
+			viewName.SetText(value);
 		}
 
 		public void SetViewId(string value)
 		{
-			viewId.NZ(value);
+			viewId.SetText(value);
 		}
 
 		public void SetViewType(string value)
 		{
-			viewType.NZ(value);
+			viewType.SetText(value);
 		}
 
 		public void SetViewFields(string value)
 		{
-			viewFields.NZ(value);
+			viewFields.SetText(value);
 		}
 
 		public void SetViewUrl(string value)
 		{
-			viewUrl.NZ(value);
+			viewUrl.SetText(value);
 		}
 
 		public bool IsDefaultView()
@@ -124,7 +124,7 @@ namespace CertStore
 
 		private void CheckListName()
 		{
-			if ( this.listName.NJ() == 0 ) {
+			if ( this.listName.Length() == 0 ) {
 				throw new CertException(903,"List not specified.");
 			}
 		}
@@ -132,7 +132,7 @@ namespace CertStore
 		private void CheckViewName()
 		{
 
-			if ( viewName.NJ() == 0 ) {
+			if ( viewName.Length() == 0 ) {
 				throw new CertException(901,"ViewName not specified.");
 			}
 		}
@@ -140,7 +140,7 @@ namespace CertStore
 
 		private void CheckViewId()
 		{
-			if ( viewId.NJ() == 0 ) {
+			if ( viewId.Length() == 0 ) {
 				throw new CertException(902,"ViewId not specified.");
 			}
 		}
@@ -148,7 +148,7 @@ namespace CertStore
 
 		private void CheckViewFields()
 		{
-			if ( viewFields.NJ() == 0 ) {
+			if ( viewFields.Length() == 0 ) {
 				throw new CertException(904,"ViewFields not specified.");
 			}
 		}
@@ -157,7 +157,7 @@ namespace CertStore
 		private void CheckViewType()
 		{
 			// The type must be one of three names; an empty type fails here too.
-			if ( ! ( viewType.IC("Calendar") || viewType.IC("Grid") || viewType.IC("Html") ) ) {
+			if ( ! ( viewType.EqualsIgnoreCase("Calendar") || viewType.EqualsIgnoreCase("Grid") || viewType.EqualsIgnoreCase("Html") ) ) {
 				throw new CertException(906,"Invalid ViewType. ViewType must be one of the values \"Calendar\", \"Grid\" or \"Html\".");
 			}
 		}
@@ -171,9 +171,9 @@ namespace CertStore
 			// Any failure while selecting the path yields a count of zero, so callers simply loop
 			// zero times.
 			try {
-				element.NZ(responsePath.NH());
-				element.NW(path);
-				SetXPath(element.NH());
+				element.SetText(responsePath.GetText());
+				element.Append(path);
+				SetXPath(element.GetText());
 				count = GetXChildCount();
 			} catch (System.Exception) {
 			}
@@ -185,9 +185,9 @@ namespace CertStore
 		{
 			TextBuilder element = new TextBuilder();
 
-			element.NZ(responsePath.NH());
-			element.NW(path);
-			SetXPath(element.NH());
+			element.SetText(responsePath.GetText());
+			element.Append(path);
+			SetXPath(element.GetText());
 			// The response element's "Name" is the view id and "DisplayName" is the view name, so
 			// the server id and the user-facing title land in different fields.
 			SetViewId(GetValue("Name"));
@@ -206,22 +206,22 @@ namespace CertStore
 			try {
 				// The target is cleared first, so a failed read leaves it empty instead of holding
 				// the previous value.
-				target.Nl();
-				element.NZ(responsePath.NH());
-				element.NW(path);
-				SetXPath(element.NH());
+				target.Clear();
+				element.SetText(responsePath.GetText());
+				element.Append(path);
+				SetXPath(element.GetText());
 				// Mode 1 takes the element's inner markup, mode 0 its text, mode 2 wraps non-empty
 				// text in a CalendarViewStyles element; any other mode leaves the target cleared.
 				if ( mode == 1 ) {
-					target.NZ(GetXSubTree());
+					target.SetText(GetXSubTree());
 				} else if ( mode == 0 ) {
-					target.NZ(GetXText());
+					target.SetText(GetXText());
 				} else if ( mode == 2 ) {
-					styles.NZ(GetXText());
-					if ( styles.NJ() > 0 ) {
-						target.NZ("<CalendarViewStyles>");
-						target.NW(styles.NH());
-						target.NW("</CalendarViewStyles>");
+					styles.SetText(GetXText());
+					if ( styles.Length() > 0 ) {
+						target.SetText("<CalendarViewStyles>");
+						target.Append(styles.GetText());
+						target.Append("</CalendarViewStyles>");
 					}
 				}
 			} catch (System.Exception) {
@@ -234,8 +234,8 @@ namespace CertStore
 
 
 			ReadElement(path,0,value);
-			if ( value.NJ() == 0 ) return defaultValue;
-			return value.NZ();
+			if ( value.Length() == 0 ) return defaultValue;
+			return value.ToInt();
 		}
 
 		private void ReadViewFields()
@@ -243,21 +243,21 @@ namespace CertStore
 			TextBuilder element = new TextBuilder();
 
 			int count = GetChildCount("/View/ViewFields");
-			viewFields.Nl();
+			viewFields.Clear();
 			int index = 0;
 			while ( index < count ) {
-				element.NZ(responsePath.NH());
-				element.NW("/View/ViewFields/[");
+				element.SetText(responsePath.GetText());
+				element.Append("/View/ViewFields/[");
 				// Child positions in the path are one-based, so index 0 selects "[1]".
-				element.NJ(index + 1);
-				element.NW("]");
-				SetXPath(element.NH());
+				element.Append(index + 1);
+				element.Append("]");
+				SetXPath(element.GetText());
 				string name = GetValue("Name");
 				// Names are joined with commas and no leading comma, e.g. "Title,Created".
-				if ( viewFields.NJ() > 0 ) {
-					viewFields.NW(",");
+				if ( viewFields.Length() > 0 ) {
+					viewFields.Append(",");
 				}
-				viewFields.NW(name);
+				viewFields.Append(name);
 				index++;
 			}
 		}
@@ -267,35 +267,35 @@ namespace CertStore
 		{
 			LineReader reader = new LineReader();
 
-			target.NZ("<ViewFields>");
+			target.SetText("<ViewFields>");
 			// The comma-separated field list is split back into one FieldRef per name, the inverse
 			// of ReadViewFields.
-			reader.Q(viewFields.NH(),",");
+			reader.Q(viewFields.GetText(),",");
 			while ( reader.Nl() ) {
-				target.NW("<FieldRef Name=\"");
-				target.NW(reader.NJ());
-				target.NW("\" />");
+				target.Append("<FieldRef Name=\"");
+				target.Append(reader.NJ());
+				target.Append("\" />");
 			}
-			target.NW("</ViewFields>");
+			target.Append("</ViewFields>");
 		}
 
 
 		private void BuildRowLimit(TextBuilder target)
 		{
-			target.NZ("<RowLimit Paged='TRUE'>");
-			target.NJ(rowLimit);
-			target.NW("</RowLimit>");
+			target.SetText("<RowLimit Paged='TRUE'>");
+			target.Append(rowLimit);
+			target.Append("</RowLimit>");
 		}
 
 		private void AppendAttribute(string name, string value, TextBuilder target)
 		{
 			// Empty values are left out, so an unset URL or display name adds no attribute at all.
-			if (this.NJ(value) > 0 ) {
-				target.NW(" ");
-				target.NW(name);
-				target.NW("='");
-				target.IP(value);
-				target.NW("'");
+			if (this.LengthOf(value) > 0 ) {
+				target.Append(" ");
+				target.Append(name);
+				target.Append("='");
+				target.AppendXmlEscaped(value);
+				target.Append("'");
 			}
 		}
 
@@ -303,13 +303,13 @@ namespace CertStore
 		{
 			TextBuilder attributes = new TextBuilder();
 
-			AppendAttribute("Name",viewId.NH(),attributes);
+			AppendAttribute("Name",viewId.GetText(),attributes);
 			// DefaultView is always written, since both "TRUE" and "FALSE" are non-empty.
 			AppendAttribute("DefaultView",defaultView ? "TRUE" : "FALSE",attributes);
-			AppendAttribute("Type",viewType.NH(),attributes);
-			AppendAttribute("DisplayName",viewName.NH(),attributes);
-			AppendAttribute("Url",viewUrl.NH(),attributes);
-			AddNamedParameter("viewProperties","","<View" + attributes.NH() + " />");
+			AppendAttribute("Type",viewType.GetText(),attributes);
+			AppendAttribute("DisplayName",viewName.GetText(),attributes);
+			AppendAttribute("Url",viewUrl.GetText(),attributes);
+			AddNamedParameter("viewProperties","","<View" + attributes.GetText() + " />");
 		}
 
 		private void Execute()
@@ -324,36 +324,36 @@ namespace CertStore
 			switch(operation) {
 				case 1:
 					BuildRequest("AddView",responsePath);
-					SetField("listName",listName.NH());
-					SetField("viewName",viewName.NH());
+					SetField("listName",listName.GetText());
+					SetField("viewName",viewName.GetText());
 					// The same body builder is reused for each parameter; BuildViewFields and
-					// BuildRowLimit start with NZ, which appears to replace the earlier content
+					// BuildRowLimit start with SetText, which appears to replace the earlier content
 					// before each parameter is built.
 					BuildViewFields(body);
-					SetFieldRaw("viewFields",body.NH());
-					SetFieldRaw("query",query.NH());
+					SetFieldRaw("viewFields",body.GetText());
+					SetFieldRaw("query",query.GetText());
 					BuildRowLimit(body);
-					SetFieldRaw("rowLimit",body.NH());
-					SetField("type", viewType.NH());
+					SetFieldRaw("rowLimit",body.GetText());
+					SetField("type", viewType.GetText());
 					SetField("makeViewDefault",defaultView ? "true" : "false");
-					base.CallService(base.viewsService.NH());
+					base.CallService(base.viewsService.GetText());
 					ReadView("/View");
 					ReadElement("/View/Query",1,query);
 					ReadViewFields();
 					break;
 				case 2:
 					BuildRequest("DeleteView",responsePath);
-					SetField("listName",listName.NH());
+					SetField("listName",listName.GetText());
 					// Delete, get and update address the view by its id, while add sends the
 					// display name.
-					SetField("viewName",viewId.NH());
-					base.CallService(base.viewsService.NH());
+					SetField("viewName",viewId.GetText());
+					base.CallService(base.viewsService.GetText());
 					break;
 				case 3:
 					BuildRequest("GetView",responsePath);
-					SetField("listName",listName.NH());
-					SetField("viewName",viewId.NH());
-					base.CallService(base.viewsService.NH());
+					SetField("listName",listName.GetText());
+					SetField("viewName",viewId.GetText());
+					base.CallService(base.viewsService.GetText());
 					ReadView("/View");
 					ReadElement("/View/Query",1,query);
 					ReadElement("/View/ViewData",1,viewData);
@@ -365,31 +365,31 @@ namespace CertStore
 					break;
 				case 4:
 					BuildRequest("GetViewCollection",responsePath);
-					SetField("listName",listName.NH());
-					base.CallService(base.viewsService.NH());
+					SetField("listName",listName.GetText());
+					base.CallService(base.viewsService.GetText());
 					// Each listed view is reported to the listener in server order; with no views
 					// nothing is raised.
 					count = GetChildCount("/Views");
 					for  ( int index = 0; index < count; index++) {
-						element.NZ(responsePath.NH());
-						element.NW("/Views/[");
-						element.NJ(index+1);
-						element.NW("]");
-						SetXPath(element.NH());
+						element.SetText(responsePath.GetText());
+						element.Append("/Views/[");
+						element.Append(index+1);
+						element.Append("]");
+						SetXPath(element.GetText());
 						OnViewListed(GetValue("Name"),GetValue("DisplayName"),GetValue("Type"),GetValue("Url"),GetBool("DefaultView"));
 					}
 					break;
 				case 5:
 					BuildRequest("UpdateView",responsePath);
-					SetField("listName",listName.NH());
-					SetField("viewName",viewId.NH());
+					SetField("listName",listName.GetText());
+					SetField("viewName",viewId.GetText());
 					BuildViewProperties();
-					SetFieldRaw("query",query.NH());
+					SetFieldRaw("query",query.GetText());
 					BuildViewFields(body);
-					SetFieldRaw("viewFields",body.NH());
+					SetFieldRaw("viewFields",body.GetText());
 					BuildRowLimit(body);
-					SetFieldRaw("rowLimit",body.NH());
-					base.CallService(base.viewsService.NH());
+					SetFieldRaw("rowLimit",body.GetText());
+					base.CallService(base.viewsService.GetText());
 					ReadView("/View");
 					ReadElement("/View/Query",1,query);
 					ReadViewFields();
@@ -419,16 +419,16 @@ namespace CertStore
 			if ( calendarViewStyles == null ) calendarViewStyles = new TextBuilder();
 
 			base.InitializeEndpoints();
-			listName.Nl();
-			viewName.Nl();
-			viewId.Nl();
-			viewUrl.Nl();
-			viewType.Nl();
-			viewFields.Nl();
-			query.Nl();
-			responsePath.Nl();
-			viewData.Nl();
-			calendarViewStyles.Nl();
+			listName.Clear();
+			viewName.Clear();
+			viewId.Clear();
+			viewUrl.Clear();
+			viewType.Clear();
+			viewFields.Clear();
+			query.Clear();
+			responsePath.Clear();
+			viewData.Clear();
+			calendarViewStyles.Clear();
 
 			defaultView = false;
 			operation = 0;
@@ -507,22 +507,22 @@ namespace CertStore
 		{
 			// A read of RowLimit returns it as text; a write stores the given number and returns
 			// the shared constant.
-			if ( option.P("RowLimit") ) {
-				if ( option.m() ) {
+			if ( option.Matches("RowLimit") ) {
+				if ( option.IsGet() ) {
 					return ""+rowLimit;
 				}
-				rowLimit = option.Y();
+				rowLimit = option.GetInt();
 			} else {
 				// CalendarViewData and CalendarViewStyles are read-only here; writes fall through
 				// to the base class.
-				if ( option.P("CalendarViewData") && option.m() ) {
-					return viewData.NH();
-				} else if ( option.P("CalendarViewStyles") && option.m() ) {
-					return calendarViewStyles.NH();
+				if ( option.Matches("CalendarViewData") && option.IsGet() ) {
+					return viewData.GetText();
+				} else if ( option.Matches("CalendarViewStyles") && option.IsGet() ) {
+					return calendarViewStyles.GetText();
 				}
 				return base.GetConfig(option);
 			}
-			return IConfigSource.kb;
+			return IConfigSource.Empty;
 		}
 
 // End Public Methods

@@ -33,7 +33,7 @@ public WorkflowClient(object owner, object config) : base(owner, config) {
  } catch(CertException) {}
 }
 
-public string GetServiceUrl() { return serviceUrl.NH(); }
+public string GetServiceUrl() { return serviceUrl.GetText(); }
 
 public int GetTodoCount() { return todoCount; }
 
@@ -45,17 +45,17 @@ public ObjectList GetParameters() { return parameters; }
 
 public int GetTemplateCount() { return templateCount; }
 
-public string GetTemplateDescription() { return templateDescription.NH(); }
+public string GetTemplateDescription() { return templateDescription.GetText(); }
 
-public string GetTemplateId() { return templateId.NH(); }
+public string GetTemplateId() { return templateId.GetText(); }
 
 public int GetSelectedTemplateIndex() { return selectedTemplate; }
 
-public string GetTemplateName() { return templateName.NH(); }
+public string GetTemplateName() { return templateName.GetText(); }
 
-public string GetAssociationData() { return associationData.NH(); }
+public string GetAssociationData() { return associationData.GetText(); }
 
-public void SetServiceUrl(string value)  { serviceUrl.NZ(value); }
+public void SetServiceUrl(string value)  { serviceUrl.SetText(value); }
 
 public void SelectTodo(int index) {
  if(0 != todoCount || 0 != index) {
@@ -65,15 +65,15 @@ public void SelectTodo(int index) {
    selectedTodo = index;
    TextBuilder path = new TextBuilder();
    todos.Clear();
-   path.NZ("/soap:Envelope/soap:Body/GetToDosForItemResponse/GetToDosForItemResult/ToDoData/xml/rs:data/z:row[");
-   path.NJ(selectedTodo + 1);
-   path.NW("]");
-   todoReader.SetXPath(path.NH());
-   int count = todoReader.NS();
+   path.SetText("/soap:Envelope/soap:Body/GetToDosForItemResponse/GetToDosForItemResult/ToDoData/xml/rs:data/z:row[");
+   path.Append(selectedTodo + 1);
+   path.Append("]");
+   todoReader.SetXPath(path.GetText());
+   int count = todoReader.GetAttributeCount();
    for(int k = 0; k < count; k++) {
     ParameterPair pair = new ParameterPair();
-    pair.SetName(todoReader.NS(k));
-    pair.SetValue(todoReader.NZ(k));
+    pair.SetName(todoReader.GetAttributeName(k));
+    pair.SetValue(todoReader.GetAttributeValue(k));
     todos.Add(pair);
    }
   }
@@ -88,30 +88,30 @@ public void SelectTemplate(int index) {
    selectedTemplate = index;
    TextBuilder path = new TextBuilder();
    parameters.Clear();
-   associationData.NZ("");
-   path.NZ("/soap:Envelope/soap:Body/GetTemplatesForItemResponse/GetTemplatesForItemResult/" + 
+   associationData.SetText("");
+   path.SetText("/soap:Envelope/soap:Body/GetTemplatesForItemResponse/GetTemplatesForItemResult/" + 
 "TemplateData/WorkflowTemplates/WorkflowTemplate[");
-   path.NJ(index + 1);
-   path.NW("]");
-   templateReader.SetXPath(path.NH());
-   templateDescription.NZ(templateReader.IV("Description"));
-   templateName.NZ(templateReader.IV("Name"));
-   path.NW("/WorkflowTemplateIdSet");
-   templateReader.SetXPath(path.NH());
-   templateId.NZ(templateReader.IV("TemplateId"));
+   path.Append(index + 1);
+   path.Append("]");
+   templateReader.SetXPath(path.GetText());
+   templateDescription.SetText(templateReader.GetAttribute("Description"));
+   templateName.SetText(templateReader.GetAttribute("Name"));
+   path.Append("/WorkflowTemplateIdSet");
+   templateReader.SetXPath(path.GetText());
+   templateId.SetText(templateReader.GetAttribute("TemplateId"));
    LoadAssociationData();
   }
  }
 }
 
-public void SetAssociationData(string value)  { associationData.NZ(value); }
+public void SetAssociationData(string value)  { associationData.SetText(value); }
 
 public void Reset() {
- serviceUrl.NZ("");
- templateDescription.NZ("");
- templateId.NZ("");
- templateName.NZ("");
- associationData.NZ("");
+ serviceUrl.SetText("");
+ templateDescription.SetText("");
+ templateId.SetText("");
+ templateName.SetText("");
+ associationData.SetText("");
  todos.Clear();
  parameters.Clear();
  pendingParameters.Clear();
@@ -120,9 +120,9 @@ public void Reset() {
  templateCount = 0;
  selectedTemplate = 0;
  selectedTodo = 0;
- templateReader.II();
+ templateReader.Reset();
  templateReader.SetBuildDom(true);
- todoReader.II();
+ todoReader.Reset();
  todoReader.SetBuildDom(true);
  base.InitializeEndpoints();
 }
@@ -132,24 +132,24 @@ public void ListTodos() {
  TextBuilder itemUrl = new TextBuilder();
  todoCount = 0;
  selectedTodo = 0;
- todoReader.II();
+ todoReader.Reset();
  todoReader.SetBuildDom(true);
  todos.Clear();
  base.ResetState();
  base.BuildSoapEnvelope("GetToDosForItem", "workflow/", path);
  BuildItemUrl(itemUrl);
- base.SetField("item", itemUrl.NH());
- CallService(workflowService.NH());
- todoReader.II();
+ base.SetField("item", itemUrl.GetText());
+ CallService(workflowService.GetText());
+ todoReader.Reset();
  todoReader.SetBuildDom(true);
  todoReader.LoadXml(base.GetResult());
- path.NW("/ToDoData");
- todoReader.SetXPath(path.NH());
- if(todoReader.IE() > 0) {
+ path.Append("/ToDoData");
+ todoReader.SetXPath(path.GetText());
+ if(todoReader.GetChildCount() > 0) {
   try {
-   path.NW("/xml/rs:data");
-   todoReader.SetXPath(path.NH());
-   todoCount = todoReader.IE();
+   path.Append("/xml/rs:data");
+   todoReader.SetXPath(path.GetText());
+   todoCount = todoReader.GetChildCount();
    SelectTodo(0);
   } catch(CertException) {}
  }
@@ -161,40 +161,40 @@ public void ListTemplates() {
  TextBuilder templatePath = new TextBuilder();
  templateCount = 0;
  selectedTemplate = 0;
- templateReader.II();
+ templateReader.Reset();
  templateReader.SetBuildDom(true);
- templateDescription.NZ("");
- templateId.NZ("");
- templateName.NZ("");
+ templateDescription.SetText("");
+ templateId.SetText("");
+ templateName.SetText("");
  parameters.Clear();
  base.ResetState();
  base.BuildSoapEnvelope("GetTemplatesForItem", "workflow/", path);
  BuildItemUrl(itemUrl);
- base.SetField("item", itemUrl.NH());
- CallService(workflowService.NH());
- templateReader.II();
+ base.SetField("item", itemUrl.GetText());
+ CallService(workflowService.GetText());
+ templateReader.Reset();
  templateReader.SetBuildDom(true);
  templateReader.LoadXml(base.GetResult());
- path.NW("/TemplateData/WorkflowTemplates");
- templateReader.SetXPath(path.NH());
- templateCount = templateReader.IE();
+ path.Append("/TemplateData/WorkflowTemplates");
+ templateReader.SetXPath(path.GetText());
+ templateCount = templateReader.GetChildCount();
  for(int k = 0; k < templateCount; k++) {
-  templatePath.NZ(path.NH());
-  templatePath.NW("/WorkflowTemplate[");
-  templatePath.NJ(k + 1);
-  templatePath.NW("]");
-  templateReader.SetXPath(templatePath.NH());
-  string name = templateReader.IV("Name");
-  string description = templateReader.IV("Description");
-  string instantiationUrl = templateReader.IV("InstantiationUrl");
-  templatePath.NW("/WorkflowTemplateIdSet");
-  templateReader.SetXPath(templatePath.NH());
-  string id = templateReader.IV("TemplateId");
-  string baseId = templateReader.IV("BaseId");
+  templatePath.SetText(path.GetText());
+  templatePath.Append("/WorkflowTemplate[");
+  templatePath.Append(k + 1);
+  templatePath.Append("]");
+  templateReader.SetXPath(templatePath.GetText());
+  string name = templateReader.GetAttribute("Name");
+  string description = templateReader.GetAttribute("Description");
+  string instantiationUrl = templateReader.GetAttribute("InstantiationUrl");
+  templatePath.Append("/WorkflowTemplateIdSet");
+  templateReader.SetXPath(templatePath.GetText());
+  string id = templateReader.GetAttribute("TemplateId");
+  string baseId = templateReader.GetAttribute("BaseId");
   RaiseWorkflowEvent(baseId, description, id, instantiationUrl, name);
  }
  SelectTemplate(0);
- Y();
+ ThrowPendingError();
 }
 
 public void StartWorkflow() {
@@ -205,24 +205,24 @@ public void StartWorkflow() {
  TextBuilder itemUrl = new TextBuilder();
  BuildWorkflowParameters(workflowParameters);
  if(extraParameters) {
-  RaiseStatusLine("", -1, workflowParameters.NH());
+  RaiseStatusLine("", -1, workflowParameters.GetText());
  }
  base.ResetState();
  base.BuildSoapEnvelope("StartWorkflow", "workflow/", path);
  BuildItemUrl(itemUrl);
- base.SetField("item", itemUrl.NH());
- base.SetField("templateId", templateId.NH());
- SetFieldRaw("workflowParameters", workflowParameters.NH());
+ base.SetField("item", itemUrl.GetText());
+ base.SetField("templateId", templateId.GetText());
+ SetFieldRaw("workflowParameters", workflowParameters.GetText());
  try {
-  CallService(workflowService.NH());
+  CallService(workflowService.GetText());
  } catch(CertException ex) {
   string message = ex.GetErrorMessage();
   TextBuilder text = new TextBuilder();
-  text.NZ(message);
-  if(text.IE("Exception from HRESULT: 0x8102009B") > -1) {
-   text.NW(" The error is generally caused by there is already a running workflow instance.");
+  text.SetText(message);
+  if(text.IndexOf("Exception from HRESULT: 0x8102009B") > -1) {
+   text.Append(" The error is generally caused by there is already a running workflow instance.");
   }
-  throw new CertException(ex.GetErrorCode(), text.NH());
+  throw new CertException(ex.GetErrorCode(), text.GetText());
  }
 }
 
@@ -233,74 +233,74 @@ public void AlterTodo() {
  TextBuilder escaped = new TextBuilder();
  string todoId = "";
  string todoListId = "";
- if(0 == todos.d())
+ if(0 == todos.GetCount())
   throw new CertException(909, "No task parameters specified.");
- taskData.NZ("<ToDoData xmlns=\"http://schemas.microsoft.com/sharepoint/soap/workflow/\">");
- taskData.NW("<xml xmlns:rs=\"urn:schemas-microsoft-com:rowset\" xmlns:z=\"#RowsetSchema\">");
- taskData.NW("<rs:data ItemCount=\"1\">");
- taskData.NW("<z:row ");
- for(int k = 0; k < todos.d(); k++) {
-  ParameterPair pair = (ParameterPair)todos.o(k);
-  if(0 == this.Q(pair.GetName(), "ows_ID")) {
+ taskData.SetText("<ToDoData xmlns=\"http://schemas.microsoft.com/sharepoint/soap/workflow/\">");
+ taskData.Append("<xml xmlns:rs=\"urn:schemas-microsoft-com:rowset\" xmlns:z=\"#RowsetSchema\">");
+ taskData.Append("<rs:data ItemCount=\"1\">");
+ taskData.Append("<z:row ");
+ for(int k = 0; k < todos.GetCount(); k++) {
+  ParameterPair pair = (ParameterPair)todos.GetItem(k);
+  if(0 == this.CompareIgnoreCase(pair.GetName(), "ows_ID")) {
    todoId = pair.GetValue();
-  } else if(0 == this.Q(pair.GetName(), "ows_TaskListId")) {
+  } else if(0 == this.CompareIgnoreCase(pair.GetName(), "ows_TaskListId")) {
    todoListId = pair.GetValue();
   }
-  taskData.NW(" ");
-  taskData.NW(pair.GetName());
-  taskData.NW("=\"");
-  escaped.NZ(pair.GetValue());
+  taskData.Append(" ");
+  taskData.Append(pair.GetName());
+  taskData.Append("=\"");
+  escaped.SetText(pair.GetValue());
   EscapeXml(escaped);
-  taskData.NW(escaped.NH());
-  taskData.NW("\" ");
+  taskData.Append(escaped.GetText());
+  taskData.Append("\" ");
  }
- taskData.NW(" />");
- taskData.NW("</rs:data>");
- taskData.NW("</xml>");
- taskData.NW("</ToDoData>");
- if(0 == this.NJ(todoId))
+ taskData.Append(" />");
+ taskData.Append("</rs:data>");
+ taskData.Append("</xml>");
+ taskData.Append("</ToDoData>");
+ if(0 == this.LengthOf(todoId))
   throw new CertException(909, "Task id must be specified.");
- if(0 == this.NJ(todoListId))
+ if(0 == this.LengthOf(todoListId))
   throw new CertException(909, "Todo list id must be specified.");
  base.ResetState();
  base.BuildSoapEnvelope("AlterToDo", "workflow/", path);
  BuildItemUrl(itemUrl);
- base.SetField("item", itemUrl.NH());
+ base.SetField("item", itemUrl.GetText());
  base.SetField("todoId", todoId);
  base.SetField("todoListId", todoListId);
- SetFieldRaw("taskData", taskData.NH());
- CallService(workflowService.NH());
+ SetFieldRaw("taskData", taskData.GetText());
+ CallService(workflowService.GetText());
 }
 
 private void LoadAssociationData() {
  TextBuilder xml = new TextBuilder();
  TextBuilder path = new TextBuilder();
- path.NZ("/soap:Envelope/soap:Body/GetTemplatesForItemResponse/GetTemplatesForItemResult/" + 
+ path.SetText("/soap:Envelope/soap:Body/GetTemplatesForItemResponse/GetTemplatesForItemResult/" + 
 "TemplateData/WorkflowTemplates/WorkflowTemplate[");
- path.NJ(selectedTemplate + 1);
- path.NW("]/AssociationData/string");
- templateReader.SetXPath(path.NH());
- xml.NZ(templateReader.GetXText());
- SoapReader reader = new SoapReader(null, kq);
+ path.Append(selectedTemplate + 1);
+ path.Append("]/AssociationData/string");
+ templateReader.SetXPath(path.GetText());
+ xml.SetText(templateReader.GetXText());
+ SoapReader reader = new SoapReader(null, lockObject);
  reader.SetBuildDom(true);
- reader.LoadXml(xml.NH());
+ reader.LoadXml(xml.GetText());
  reader.SetXPath("/");
  ParseAssociationData(reader);
 }
 
 private void BuildWorkflowParameters(TextBuilder output) {
- if(0 == parameters.d()) {
-  output.NZ(associationData.NH());
+ if(0 == parameters.GetCount()) {
+  output.SetText(associationData.GetText());
  } else {
   pendingParameters.Clear();
-  for(int k = 0; k < parameters.d(); k++) {
+  for(int k = 0; k < parameters.GetCount(); k++) {
    ParameterPair copy = new ParameterPair();
-   ParameterPair source = (ParameterPair)parameters.o(k);
+   ParameterPair source = (ParameterPair)parameters.GetItem(k);
    copy.SetName(source.GetName());
    copy.SetValue(source.GetValue());
    pendingParameters.Add(copy);
   }
-  output.NZ("<my:myFields xml:lang=\"en-us\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"" + 
+  output.SetText("<my:myFields xml:lang=\"en-us\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"" + 
 " xmlns:my=\"http://schemas.microsoft.com/office/infopath/2003/myXSD\">");
   AppendElement("", "fieldALS", -1, "", output);
   AppendElement("", "InitiatedBy", -1, "", output);
@@ -342,142 +342,142 @@ private void BuildWorkflowParameters(TextBuilder output) {
   AppendElement("", "RejectedImageURL", -1, "", output);
   AppendElement("", "CanSubmit", -1, "", output);
   AppendAttachments("EawfAttachments", output);
-  output.NW("</my:myFields>");
-  if(0 != pendingParameters.d()) {
-   ParameterPair first = (ParameterPair)pendingParameters.o(0);
+  output.Append("</my:myFields>");
+  if(0 != pendingParameters.GetCount()) {
+   ParameterPair first = (ParameterPair)pendingParameters.GetItem(0);
    TextBuilder message = new TextBuilder();
-   message.NZ("Unknown parameter [");
-   message.NW(first.GetName());
-   message.NW("] encountered. Please set WorkflowParamXML instead.");
-   throw new CertException(909, message.NH());
+   message.SetText("Unknown parameter [");
+   message.Append(first.GetName());
+   message.Append("] encountered. Please set WorkflowParamXML instead.");
+   throw new CertException(909, message.GetText());
   }
  }
 }
 
 private void AppendAttachments(string prefix, TextBuilder output) {
  TextBuilder key = new TextBuilder();
- key.NZ(prefix);
- key.NW("EawfAttachment");
- key.NW("AttachedFile");
- int count = CountParameters(key.NH());
+ key.SetText(prefix);
+ key.Append("EawfAttachment");
+ key.Append("AttachedFile");
+ int count = CountParameters(key.GetText());
  if(count <= 0)
   return;
- key.NZ(prefix);
- key.NW("EawfAttachment");
- output.NW("<my:EawfAttachments>");
+ key.SetText(prefix);
+ key.Append("EawfAttachment");
+ output.Append("<my:EawfAttachments>");
  for(int k = 0; k < count; k++) {
-  output.NW("<my:EawfAttachment>");
-  AppendElement(key.NH(), "AttachedFile", count > 1 ? k : -1, "", output);
-  output.NW("</my:EawfAttachment>");
+  output.Append("<my:EawfAttachment>");
+  AppendElement(key.GetText(), "AttachedFile", count > 1 ? k : -1, "", output);
+  output.Append("</my:EawfAttachment>");
  }
- output.NW("</my:EawfAttachments>");
+ output.Append("</my:EawfAttachments>");
 }
 
 private void AppendSignatureSpots(string prefix, TextBuilder output) {
  TextBuilder key = new TextBuilder();
- key.NZ(prefix);
- key.NW("SignatureSpotSignatureSpotID");
- int count = CountParameters(key.NH());
+ key.SetText(prefix);
+ key.Append("SignatureSpotSignatureSpotID");
+ int count = CountParameters(key.GetText());
  if(count <= 0)
   return;
- key.NZ(prefix);
- key.NW("SignatureSpot");
- output.NW("<my:SignatureSpots>");
+ key.SetText(prefix);
+ key.Append("SignatureSpot");
+ output.Append("<my:SignatureSpots>");
  for(int k = 0; k < count; k++) {
-  output.NW("<my:SignatureSpot");
+  output.Append("<my:SignatureSpot");
   int index = count > 1 ? k : -1;
-  AppendAttribute(key.NH(), "SignatureSpotID", index, output);
-  AppendAttribute(key.NH(), "SuggestedSigner", index, output);
-  output.NW(">");
-  AppendPersons(key.NH() + (index >= 0 ? "" + (index + 1) : ""), "Assignee", output);
-  output.NW("</my:SignatureSpot>");
+  AppendAttribute(key.GetText(), "SignatureSpotID", index, output);
+  AppendAttribute(key.GetText(), "SuggestedSigner", index, output);
+  output.Append(">");
+  AppendPersons(key.GetText() + (index >= 0 ? "" + (index + 1) : ""), "Assignee", output);
+  output.Append("</my:SignatureSpot>");
  }
- output.NW("</my:SignatureSpots>");
+ output.Append("</my:SignatureSpots>");
 }
 
 private void AppendPersons(string prefix, string name, TextBuilder output) {
  TextBuilder key = new TextBuilder();
- key.NZ(prefix);
- key.NW(name);
- key.NW("PersonDisplayName");
- int count = CountParameters(key.NH());
+ key.SetText(prefix);
+ key.Append(name);
+ key.Append("PersonDisplayName");
+ int count = CountParameters(key.GetText());
  if(count <= 0)
   return;
- key.NZ(prefix + name);
- key.NW("Person");
- output.NW("<my:");
- output.NW(name);
- output.NW(">");
+ key.SetText(prefix + name);
+ key.Append("Person");
+ output.Append("<my:");
+ output.Append(name);
+ output.Append(">");
  for(int k = 0; k < count; k++) {
-  output.NW("<my:Person>");
+  output.Append("<my:Person>");
   int index = count > 1 ? k : -1;
-  AppendElement(key.NH(), "DisplayName", index, "", output);
-  AppendElement(key.NH(), "AccountId", index, "", output);
-  AppendElement(key.NH(), "AccountType", index, "", output);
-  AppendElement(key.NH(), "ID", index, "", output);
-  AppendElement(key.NH(), "Type", index, "", output);
-  AppendElement(key.NH(), "EmailAddress", index, "", output);
-  AppendElement(key.NH(), "Order", index, "", output);
-  AppendElement(key.NH(), "Comment", index, "", output);
-  AppendElement(key.NH(), "ApprovalType", index, "", output);
-  AppendElement(key.NH(), "SignatureID", index, "", output);
-  AppendElement(key.NH(), "Department", index, "", output);
-  output.NW("</my:Person>");
+  AppendElement(key.GetText(), "DisplayName", index, "", output);
+  AppendElement(key.GetText(), "AccountId", index, "", output);
+  AppendElement(key.GetText(), "AccountType", index, "", output);
+  AppendElement(key.GetText(), "ID", index, "", output);
+  AppendElement(key.GetText(), "Type", index, "", output);
+  AppendElement(key.GetText(), "EmailAddress", index, "", output);
+  AppendElement(key.GetText(), "Order", index, "", output);
+  AppendElement(key.GetText(), "Comment", index, "", output);
+  AppendElement(key.GetText(), "ApprovalType", index, "", output);
+  AppendElement(key.GetText(), "SignatureID", index, "", output);
+  AppendElement(key.GetText(), "Department", index, "", output);
+  output.Append("</my:Person>");
  }
- output.NW("</my:");
- output.NW(name);
- output.NW(">");
+ output.Append("</my:");
+ output.Append(name);
+ output.Append(">");
 }
 
 private void AppendElement(string prefix, string name, int index, string attributes, TextBuilder output) {
  TextBuilder key = new TextBuilder();
  TextBuilder value = new TextBuilder();
- key.NZ(prefix);
- key.NW(name);
+ key.SetText(prefix);
+ key.Append(name);
  if(index >= 0)
-  key.NJ(index + 1);
- int count = CountParameters(key.NH());
+  key.Append(index + 1);
+ int count = CountParameters(key.GetText());
  if(count <= 0)
   return;
- TakeParameter(key.NH(), value);
- output.NW("<my:");
- output.NW(name);
- if(0 < this.NJ(attributes)) {
-  output.NW(" ");
-  output.NW(attributes);
+ TakeParameter(key.GetText(), value);
+ output.Append("<my:");
+ output.Append(name);
+ if(0 < this.LengthOf(attributes)) {
+  output.Append(" ");
+  output.Append(attributes);
  }
- output.NW(">");
- output.NW(value.NH());
- output.NW("</my:");
- output.NW(name);
- output.NW(">");
+ output.Append(">");
+ output.Append(value.GetText());
+ output.Append("</my:");
+ output.Append(name);
+ output.Append(">");
 }
 
 private void AppendAttribute(string prefix, string name, int index, TextBuilder output) {
  TextBuilder key = new TextBuilder();
  TextBuilder value = new TextBuilder();
- key.NZ(prefix);
- key.NW(name);
+ key.SetText(prefix);
+ key.Append(name);
  if(index >= 0)
-  key.NJ(index + 1);
- int count = CountParameters(key.NH());
+  key.Append(index + 1);
+ int count = CountParameters(key.GetText());
  if(count <= 0)
   return;
- TakeParameter(key.NH(), value);
- output.NW(" my:");
- output.NW(name);
- output.NW("=\"");
- output.NW(value.NH());
- output.NW("\"");
+ TakeParameter(key.GetText(), value);
+ output.Append(" my:");
+ output.Append(name);
+ output.Append("=\"");
+ output.Append(value.GetText());
+ output.Append("\"");
 }
 
 private int CountParameters(string prefix) {
  TextBuilder name = new TextBuilder();
  int count = 0;
- for(int k = 0; k < pendingParameters.d(); k++) {
-  ParameterPair pair = (ParameterPair)pendingParameters.o(k);
-  name.NZ(pair.GetName());
-  if(name.IT(prefix) && (name.NH().Length == prefix.Length || char.IsDigit(name.NH()[prefix.Length])))
+ for(int k = 0; k < pendingParameters.GetCount(); k++) {
+  ParameterPair pair = (ParameterPair)pendingParameters.GetItem(k);
+  name.SetText(pair.GetName());
+  if(name.StartsWith(prefix) && (name.GetText().Length == prefix.Length || char.IsDigit(name.GetText()[prefix.Length])))
    count++;
  }
  return count;
@@ -485,13 +485,13 @@ private int CountParameters(string prefix) {
 
 private void TakeParameter(string prefix, TextBuilder value) {
  TextBuilder name = new TextBuilder();
- value.NZ("");
- for(int k = 0; k < pendingParameters.d(); k++) {
-  ParameterPair pair = (ParameterPair)pendingParameters.o(k);
-  name.NZ(pair.GetName());
-  if(name.II(prefix)) {
-   value.NZ(pair.GetValue());
-   pendingParameters.W(k);
+ value.SetText("");
+ for(int k = 0; k < pendingParameters.GetCount(); k++) {
+  ParameterPair pair = (ParameterPair)pendingParameters.GetItem(k);
+  name.SetText(pair.GetName());
+  if(name.EqualsExact(prefix)) {
+   value.SetText(pair.GetValue());
+   pendingParameters.DeleteAt(k);
    break;
   }
  }
@@ -499,35 +499,35 @@ private void TakeParameter(string prefix, TextBuilder value) {
 
 private void ParseAssociationData(SoapReader reader) {
  TextBuilder path = new TextBuilder();
- if(0 != this.Q(reader.IT(), "my:myFields")) {
+ if(0 != this.CompareIgnoreCase(reader.GetElementName(), "my:myFields")) {
   KeepRawAssociationData(reader);
   return;
  }
- int count = reader.IE();
+ int count = reader.GetChildCount();
  for(int k = 0; k < count; k++) {
-  path.NZ("/my:myFields/[");
-  path.NJ(k + 1);
-  path.NW("]");
-  reader.SetXPath(path.NH());
-  string element = reader.IT();
-  if(0 == this.Q(element, "my:Reviewers")) {
-   ParsePersons(reader, path.NH(), "Reviewers");
+  path.SetText("/my:myFields/[");
+  path.Append(k + 1);
+  path.Append("]");
+  reader.SetXPath(path.GetText());
+  string element = reader.GetElementName();
+  if(0 == this.CompareIgnoreCase(element, "my:Reviewers")) {
+   ParsePersons(reader, path.GetText(), "Reviewers");
    continue;
   }
-  if(0 == this.Q(element, "my:CC")) {
-   ParsePersons(reader, path.NH(), "CC");
+  if(0 == this.CompareIgnoreCase(element, "my:CC")) {
+   ParsePersons(reader, path.GetText(), "CC");
    continue;
   }
-  if(0 == this.Q(element, "my:DueDate") || 0 == this.Q(element, "my:DueDateDays") || 0 == this.Q(element, "my:TaskDescription") || 0 == this.Q(element, "my:TranslatorsList") || 0 == this.Q(element, "my:Description") || 0 == this.Q(element, "my:Title") || 0 == this.Q(element, "my:ManuallyInitiated") || 0 == this.Q(element, "my:StopOnBaseDocChange") || 0 == this.Q(element, "my:DefaultTaskType") || 0 == this.Q(element, "my:CreateTasksInSerial") || 0 == this.Q(element, "my:AllowChangeRequests") || 0 == this.Q(element, "my:AllowDelegation") || 0 == this.Q(element, "my:StopOnAnyReject") || 0 == this.Q(element, "my:WantedTasks") || 0 == this.Q(element, "my:SetMetadataOnSuccess") || 0 == this.Q(element, "my:MetadataSuccessField") || 0 == this.Q(element, "my:MetadataSuccessValue") || 0 == this.Q(element, "my:ApproveWhenComplete") || 0 == this.Q(element, "my:TimePerTaskVal") || 0 == this.Q(element, "my:TimePerTaskType") || 0 == this.Q(element, "my:Voting") || 0 == this.Q(element, "my:MetadataTriggerField") || 0 == this.Q(element, "my:MetadataTriggerValue") || 0 == this.Q(element, "my:InitLock") || 0 == this.Q(element, "my:MetadataStop") || 0 == this.Q(element, "my:ItemChangeStop") || 0 == this.Q(element, "my:GroupTasks") || 0 == this.Q(element, "my:IsSerial") || 0 == this.Q(element, "my:fieldALS") || 0 == this.Q(element, "my:InitiatedBy") || 0 == this.Q(element, "my:DefaultTaskType") || 0 == this.Q(element, "my:MySignatureURL") || 0 == this.Q(element, "my:LastSignatureID") || 0 == this.Q(element, "my:CurrentSignatureID") || 0 == this.Q(element, "my:AllowArbitraryApproval") || 0 == this.Q(element, "my:RejectedImageURL") || 0 == this.Q(element, "my:CanSubmit")) {
+  if(0 == this.CompareIgnoreCase(element, "my:DueDate") || 0 == this.CompareIgnoreCase(element, "my:DueDateDays") || 0 == this.CompareIgnoreCase(element, "my:TaskDescription") || 0 == this.CompareIgnoreCase(element, "my:TranslatorsList") || 0 == this.CompareIgnoreCase(element, "my:Description") || 0 == this.CompareIgnoreCase(element, "my:Title") || 0 == this.CompareIgnoreCase(element, "my:ManuallyInitiated") || 0 == this.CompareIgnoreCase(element, "my:StopOnBaseDocChange") || 0 == this.CompareIgnoreCase(element, "my:DefaultTaskType") || 0 == this.CompareIgnoreCase(element, "my:CreateTasksInSerial") || 0 == this.CompareIgnoreCase(element, "my:AllowChangeRequests") || 0 == this.CompareIgnoreCase(element, "my:AllowDelegation") || 0 == this.CompareIgnoreCase(element, "my:StopOnAnyReject") || 0 == this.CompareIgnoreCase(element, "my:WantedTasks") || 0 == this.CompareIgnoreCase(element, "my:SetMetadataOnSuccess") || 0 == this.CompareIgnoreCase(element, "my:MetadataSuccessField") || 0 == this.CompareIgnoreCase(element, "my:MetadataSuccessValue") || 0 == this.CompareIgnoreCase(element, "my:ApproveWhenComplete") || 0 == this.CompareIgnoreCase(element, "my:TimePerTaskVal") || 0 == this.CompareIgnoreCase(element, "my:TimePerTaskType") || 0 == this.CompareIgnoreCase(element, "my:Voting") || 0 == this.CompareIgnoreCase(element, "my:MetadataTriggerField") || 0 == this.CompareIgnoreCase(element, "my:MetadataTriggerValue") || 0 == this.CompareIgnoreCase(element, "my:InitLock") || 0 == this.CompareIgnoreCase(element, "my:MetadataStop") || 0 == this.CompareIgnoreCase(element, "my:ItemChangeStop") || 0 == this.CompareIgnoreCase(element, "my:GroupTasks") || 0 == this.CompareIgnoreCase(element, "my:IsSerial") || 0 == this.CompareIgnoreCase(element, "my:fieldALS") || 0 == this.CompareIgnoreCase(element, "my:InitiatedBy") || 0 == this.CompareIgnoreCase(element, "my:DefaultTaskType") || 0 == this.CompareIgnoreCase(element, "my:MySignatureURL") || 0 == this.CompareIgnoreCase(element, "my:LastSignatureID") || 0 == this.CompareIgnoreCase(element, "my:CurrentSignatureID") || 0 == this.CompareIgnoreCase(element, "my:AllowArbitraryApproval") || 0 == this.CompareIgnoreCase(element, "my:RejectedImageURL") || 0 == this.CompareIgnoreCase(element, "my:CanSubmit")) {
    ParseField(reader);
    continue;
   }
-  if(0 == this.Q(element, "my:SignatureSpots")) {
-   ParseSignatureSpots(reader, path.NH(), "SignatureSpots");
+  if(0 == this.CompareIgnoreCase(element, "my:SignatureSpots")) {
+   ParseSignatureSpots(reader, path.GetText(), "SignatureSpots");
    continue;
   }
-  if(0 == this.Q(element, "my:EawfAttachments")) {
-   ParseAttachments(reader, path.NH(), "EawfAttachments");
+  if(0 == this.CompareIgnoreCase(element, "my:EawfAttachments")) {
+   ParseAttachments(reader, path.GetText(), "EawfAttachments");
    continue;
   }
   KeepRawAssociationData(reader);
@@ -538,89 +538,89 @@ private void ParseAssociationData(SoapReader reader) {
 private void KeepRawAssociationData(SoapReader reader) {
  parameters.Clear();
  reader.SetXPath("/");
- associationData.NZ(reader.IC());
+ associationData.SetText(reader.GetOuterXml());
 }
 
 private void ParsePersons(SoapReader reader, string path, string prefix) {
  reader.SetXPath(path);
- int personCount = reader.IE();
+ int personCount = reader.GetChildCount();
  TextBuilder personPath = new TextBuilder();
  TextBuilder name = new TextBuilder();
  for(int p = 0; p < personCount; p++) {
-  personPath.NZ(path);
-  personPath.NW("/my:Person[");
-  personPath.NJ(p + 1);
-  personPath.NW("]");
-  reader.SetXPath(personPath.NH());
-  int fieldCount = reader.IE();
+  personPath.SetText(path);
+  personPath.Append("/my:Person[");
+  personPath.Append(p + 1);
+  personPath.Append("]");
+  reader.SetXPath(personPath.GetText());
+  int fieldCount = reader.GetChildCount();
   TextBuilder fieldPath = new TextBuilder();
   for(int f = 0; f < fieldCount; f++) {
-   fieldPath.NZ(personPath.NH());
-   fieldPath.NW("/[");
-   fieldPath.NJ(f + 1);
-   fieldPath.NW("]");
-   reader.SetXPath(fieldPath.NH());
-   name.NZ(reader.IT());
-   name.IN(3);
-   string field = name.NH();
+   fieldPath.SetText(personPath.GetText());
+   fieldPath.Append("/[");
+   fieldPath.Append(f + 1);
+   fieldPath.Append("]");
+   reader.SetXPath(fieldPath.GetText());
+   name.SetText(reader.GetElementName());
+   name.RemoveFirst(3);
+   string field = name.GetText();
    string value = reader.GetXText();
-   name.NZ(prefix);
-   name.NW("Person");
-   name.NW(field);
-   AddIndexedParameter(name.NH(), value, (personCount > 1), p + 1);
+   name.SetText(prefix);
+   name.Append("Person");
+   name.Append(field);
+   AddIndexedParameter(name.GetText(), value, (personCount > 1), p + 1);
   }
  }
 }
 
 private void ParseSignatureSpots(SoapReader reader, string path, string prefix) {
  reader.SetXPath(path);
- int spotCount = reader.IE();
+ int spotCount = reader.GetChildCount();
  TextBuilder spotPath = new TextBuilder();
  TextBuilder name = new TextBuilder();
  for(int sp = 0; sp < spotCount; sp++) {
-  spotPath.NZ(path);
-  spotPath.NW("/[");
-  spotPath.NJ(sp + 1);
-  spotPath.NW("]");
-  reader.SetXPath(spotPath.NH());
-  for(int at = 0; at < reader.NS(); at++) {
-   name.NZ(reader.NS(at));
-   name.IN(3);
-   string attribute = name.NH();
-   name.NZ(prefix);
-   name.NW("SignatureSpot");
-   name.NW(attribute);
-   AddIndexedParameter(name.NH(), reader.NZ(at), (spotCount > 1), sp + 1);
+  spotPath.SetText(path);
+  spotPath.Append("/[");
+  spotPath.Append(sp + 1);
+  spotPath.Append("]");
+  reader.SetXPath(spotPath.GetText());
+  for(int at = 0; at < reader.GetAttributeCount(); at++) {
+   name.SetText(reader.GetAttributeName(at));
+   name.RemoveFirst(3);
+   string attribute = name.GetText();
+   name.SetText(prefix);
+   name.Append("SignatureSpot");
+   name.Append(attribute);
+   AddIndexedParameter(name.GetText(), reader.GetAttributeValue(at), (spotCount > 1), sp + 1);
   }
-  spotPath.NW("/my:Assignee");
-  ParsePersons(reader, spotPath.NH(), "SignatureSpotsSignatureSpot" + (spotCount > 1 ? "" + (sp + 1) : "") + "Assignee");
+  spotPath.Append("/my:Assignee");
+  ParsePersons(reader, spotPath.GetText(), "SignatureSpotsSignatureSpot" + (spotCount > 1 ? "" + (sp + 1) : "") + "Assignee");
  }
 }
 
 private void ParseAttachments(SoapReader reader, string path, string prefix) {
  reader.SetXPath(path);
- int count = reader.IE();
+ int count = reader.GetChildCount();
  TextBuilder itemPath = new TextBuilder();
  TextBuilder name = new TextBuilder();
  for(int k = 0; k < count; k++) {
-  itemPath.NZ(path);
-  itemPath.NW("/[");
-  itemPath.NJ(k + 1);
-  itemPath.NW("]");
-  itemPath.NW("/my:AttachedFile");
-  reader.SetXPath(itemPath.NH());
-  name.NZ(prefix);
-  name.NW("EawfAttachment");
-  name.NW("AttachedFile");
-  AddIndexedParameter(name.NH(), reader.GetXText(), (count > 1), k + 1);
+  itemPath.SetText(path);
+  itemPath.Append("/[");
+  itemPath.Append(k + 1);
+  itemPath.Append("]");
+  itemPath.Append("/my:AttachedFile");
+  reader.SetXPath(itemPath.GetText());
+  name.SetText(prefix);
+  name.Append("EawfAttachment");
+  name.Append("AttachedFile");
+  AddIndexedParameter(name.GetText(), reader.GetXText(), (count > 1), k + 1);
  }
 }
 
 private void ParseField(SoapReader reader) {
  TextBuilder name = new TextBuilder();
- name.NZ(reader.IT());
- name.IN(3);
- AddParameter(name.NH(), reader.GetXText());
+ name.SetText(reader.GetElementName());
+ name.RemoveFirst(3);
+ AddParameter(name.GetText(), reader.GetXText());
 }
 
 private void AddParameter(string name, string value)  {
@@ -630,24 +630,24 @@ private void AddParameter(string name, string value)  {
 private void AddIndexedParameter(string name, string value, bool indexed, int index) {
  ParameterPair pair = new ParameterPair();
  TextBuilder key = new TextBuilder();
- key.NZ(name);
+ key.SetText(name);
  if(indexed) {
-  key.NJ(index);
+  key.Append(index);
  }
- pair.SetName(key.NH());
+ pair.SetName(key.GetText());
  pair.SetValue(value);
  parameters.Add(pair);
 }
 
 private void BuildItemUrl(TextBuilder url) {
  TextBuilder item = new TextBuilder();
- url.NZ(serviceUrl.NH());
- item.NZ(serviceUrl.NH());
+ url.SetText(serviceUrl.GetText());
+ item.SetText(serviceUrl.GetText());
  bool[] allowed;
- if(!(item.IT("http"))) {
-  url.NZ(serverUrl.NH());
-  if((!(serverUrl.Ix("/")))) {
-   url.NW("/");
+ if(!(item.StartsWith("http"))) {
+  url.SetText(serverUrl.GetText());
+  if((!(serverUrl.EndsWith("/")))) {
+   url.Append("/");
   }
   allowed = new bool[] {
    false,  // 0
@@ -747,10 +747,10 @@ private void BuildItemUrl(TextBuilder url) {
    false,  // 94
    false,  // 95
   };
-  if(item.IT("/") == true) {
-   item.IN(1);
+  if(item.StartsWith("/") == true) {
+   item.RemoveFirst(1);
   }
-  url.o(item.NH(), allowed);
+  url.AppendEscaped(item.GetText(), allowed);
  }
 }
 

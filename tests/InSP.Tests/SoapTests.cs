@@ -66,7 +66,7 @@ namespace InSP.Tests
 			TextBuilder result = new TextBuilder();
 			client.BuildRequest("GetList", result);
 			client.SetField("listName", "Tasks & more");
-			client.CallService(client.listsService.NH());
+			client.CallService(client.listsService.GetText());
 			string[] seen = await server;
 
 			Assert.Equal(SpNs + "GetList", seen[0]);
@@ -81,7 +81,7 @@ namespace InSP.Tests
 			Assert.Equal(SpNs, method["listName", SpNs].NamespaceURI);
 			Assert.Equal("Tasks & more", method["listName", SpNs].InnerText);
 
-			client.SetXPath(result.NH() + "/List");
+			client.SetXPath(result.GetText() + "/List");
 			Assert.Equal("Tasks & more", client.GetValue("Title"));
 			Assert.Equal(2, client.GetInt("ItemCount"));
 		}
@@ -97,7 +97,7 @@ namespace InSP.Tests
 			IConnectionSettings2 client = Client(url);
 			client.BuildRequest("GetList", new TextBuilder());
 			client.SetField("listName", "Missing");
-			CertException e = Assert.Throws<CertException>(() => client.CallService(client.listsService.NH()));
+			CertException e = Assert.Throws<CertException>(() => client.CallService(client.listsService.GetText()));
 			await server;
 
 			Assert.Equal(909, e.GetErrorCode());
@@ -115,7 +115,7 @@ namespace InSP.Tests
 				+ "</Results></UpdateListItemsResult></UpdateListItemsResponse></soap:Body></soap:Envelope>");
 			IConnectionSettings2 client = Client(url);
 			client.BuildRequest("UpdateListItems", new TextBuilder());
-			client.CallService(client.listsService.NH());
+			client.CallService(client.listsService.GetText());
 			await server;
 
 			CertException e = Assert.Throws<CertException>(() => client.CheckSoapErrors("UpdateListItems", ""));
@@ -139,19 +139,19 @@ namespace InSP.Tests
 
 			// z is declared on the row itself, as SharePoint sends it
 			reader.SetXPath("/soap:Envelope/soap:Body/R/Results/[1]/z:row");
-			Assert.Equal("z:row", reader.IT());
-			Assert.Equal(1, reader.NS());
-			Assert.Equal("7", reader.IV("ows_ID"));
+			Assert.Equal("z:row", reader.GetElementName());
+			Assert.Equal(1, reader.GetAttributeCount());
+			Assert.Equal("7", reader.GetAttribute("ows_ID"));
 
 			reader.SetXPath("/Envelope/Body/R/Results/Result[@ID='2,Delete']/ErrorText");
 			Assert.Equal("Gone", reader.GetXText());
 			reader.SetXPath("../ErrorCode");
 			Assert.Equal("0x1", reader.GetXText());
 			reader.SetXPath("/Envelope/Body/R/Results/[last()]");
-			Assert.Equal(2, reader.IE());
+			Assert.Equal(2, reader.GetChildCount());
 
 			reader.SetXPath("/");
-			Assert.Equal("soap:Envelope", reader.IT());
+			Assert.Equal("soap:Envelope", reader.GetElementName());
 			Assert.Equal(203, Assert.Throws<CertException>(() => reader.SetXPath("/Envelope/Header")).GetErrorCode());
 			Assert.Equal(201, Assert.Throws<CertException>(() => reader.LoadXml("<a><b></a>")).GetErrorCode());
 		}

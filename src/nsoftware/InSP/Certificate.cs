@@ -25,7 +25,7 @@ namespace nsoftware.InSP {
 
         /// <summary>Loads the certificate of the given subject from a store file (its name) of the given type, with the store's password.</summary>
         public Certificate(CertStoreTypes storeType, string store, string storePassword, string subject)
-            : this(storeType, CertUtil.FT(store), storePassword, subject) {
+            : this(storeType, CertUtil.GetLatin1Bytes(store), storePassword, subject) {
         }
 
         /// <summary>Loads the certificate of the given subject from a store (a file name as bytes, or a blob) of the given type.</summary>

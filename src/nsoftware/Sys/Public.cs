@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 namespace nsoftware.Sys.Internal.Public {
 	// The Windows calls the certificate side makes (crypt32, secur32), declared as its callers expect. They are
-	// reached only where CryptoAPI is there (IConfigSource.kj).
+	// reached only where CryptoAPI is there (IConfigSource.UseCryptoApi).
 	internal static class WinSSL {
 		public delegate bool StoreEnumCallbackDelegate(IntPtr pvSystemStore, uint dwFlags, IntPtr pStoreInfo, IntPtr pvReserved, IntPtr pvArg);
 
