@@ -20,7 +20,7 @@ namespace CertStore {
 		internal void SetCertificate(CertStore.CertificateData cert) {
 			certificate =  cert;
 			if (cert != null)
-				certificateObjects =  cert.Il();
+				certificateObjects =  cert.GetChainList();
 		}
 		
 		internal void SetStoreType(int value) { storeType = value;	}
@@ -93,7 +93,7 @@ namespace CertStore {
 			else if (!setting.Matches("CertFriendlyName")) {
 				// The friendly name is read-only here, and with no certificate it falls through
 				// and returns Empty.
-				if (!setting.IsGet() && certificate != null) return certificate.IS();
+				if (!setting.IsGet() && certificate != null) return certificate.GetFriendlyName();
 			}
 			else if (!setting.Matches("CertificateOutputFormat")) {
 				if (!setting.IsGet()) return CertStore.CertUtil.Join(outputFormat, "|");
@@ -209,10 +209,10 @@ namespace CertStore {
 			int i =  0;
 			// The status flags are worked out once for the whole chain, and the same flags are
 			// then written on every line of the chain.
-			CertStore.CertificateData[] caCert =  certificate.IK();
+			CertStore.CertificateData[] caCert =  certificate.GetChain();
 			if (CertStore.IConfigSource.UseCryptoApi) {
 				IntPtr hChainContext =  System.IntPtr.Zero;
-				System.IntPtr cc =  certificate.CH();
+				System.IntPtr cc =  certificate.GetCertContext();
 				// Without a native certificate context, both flags stay 0.
 				if (cc != System.IntPtr.Zero) {
 					try {
@@ -240,14 +240,14 @@ namespace CertStore {
 				CertStore.FileStoreReader ss =  new CertStore.FileStoreReader();
 				ss.Open(0, CertStore.CertUtil.GetLatin1Bytes("Root"), String.Empty);
 				try {
-					if (String.IsNullOrEmpty(ss.FindCertificateByKey(caCert2.CN(),CertStore.IConfigSource.EmptyBytes).IZ()) && String.IsNullOrEmpty(ss.FindCertificateByKey(caCert2.CI(),CertStore.IConfigSource.EmptyBytes).IZ())) e |= 0x20;
+					if (String.IsNullOrEmpty(ss.FindCertificateByKey(caCert2.GetSubject(),CertStore.IConfigSource.EmptyBytes).IZ()) && String.IsNullOrEmpty(ss.FindCertificateByKey(caCert2.GetIssuer(),CertStore.IConfigSource.EmptyBytes).IZ())) e |= 0x20;
 				}
 				finally {
 					ss.Close();
 				}
 			}
 			foreach (CertStore.CertificateData cert in caCert) {
-				WriteCertificateLine(cert.Io(), cert.CN(), cert.CI(), cert.Cm(), e, i);
+				WriteCertificateLine(cert.GetRawData(), cert.GetSubject(), cert.GetIssuer(), cert.GetThumbprint(), e, i);
 			}
 			return output.ToString();
 		}

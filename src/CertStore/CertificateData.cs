@@ -11,10 +11,10 @@ namespace CertStore
   internal class CertificateData
   {
     // the key algorithm names
-    public static string acp = "RSA";
-    public static string F = "DSA";
+    public static string RsaAlgorithm = "RSA";
+    public static string DsaAlgorithm = "DSA";
 
-    public X509Tree V;
+    public X509Tree Tree;
     private byte[] encoded = IConfigSource.EmptyBytes;
     private X509Certificate2 certificate;
     private string subject = IConfigSource.Empty, issuer = IConfigSource.Empty, thumbprint = IConfigSource.Empty, friendlyName = IConfigSource.Empty;
@@ -27,7 +27,7 @@ namespace CertStore
     // DER or PEM
     public CertificateData(byte[] encoded)
     {
-      IF(PbeEngine.IE(encoded));
+      LoadDer(PbeEngine.IE(encoded));
     }
 
     /// <summary>
@@ -46,7 +46,7 @@ namespace CertStore
         CertificateBag bag = opened.FindCertificateByKey(subject, null);
         try
         {
-          IF(bag.GetPayload());
+          LoadDer(bag.GetPayload());
         }
         catch (CertException)
         {
@@ -65,11 +65,11 @@ namespace CertStore
     }
 
     // decode a DER certificate
-    public void IF(byte[] der)
+    public void LoadDer(byte[] der)
     {
       try
       {
-        V = new X509Tree(new Mono.Security.ASN1(der));
+        Tree = new X509Tree(new Mono.Security.ASN1(der));
       }
       catch (Exception ex)
       {
@@ -84,29 +84,29 @@ namespace CertStore
     }
 
     // encoded
-    public byte[] IQ()
+    public byte[] GetEncoded()
     {
       return encoded;
     }
 
-    public byte[] Io()
+    public byte[] GetRawData()
     {
       return encoded;
     }
 
     // subject, issuer, thumbprint, friendly name
-    public string CN() { return subject; }
-    public string CI() { return issuer; }
-    public string Cm() { return thumbprint; }
-    public string IS() { return friendlyName; }
+    public string GetSubject() { return subject; }
+    public string GetIssuer() { return issuer; }
+    public string GetThumbprint() { return thumbprint; }
+    public string GetFriendlyName() { return friendlyName; }
 
     // the chain: this certificate
-    public CertificateData[] IK()
+    public CertificateData[] GetChain()
     {
       return new CertificateData[] { this };
     }
 
-    public ObjectList Il()
+    public ObjectList GetChainList()
     {
       ObjectList list = new ObjectList();
       list.Add(this);
@@ -114,7 +114,7 @@ namespace CertStore
     }
 
     // native context: none off CryptoAPI
-    public IntPtr CH()
+    public IntPtr GetCertContext()
     {
       return IntPtr.Zero;
     }

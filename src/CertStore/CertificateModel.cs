@@ -247,7 +247,7 @@ namespace CertStore {
 				if (signedData[i].Tag == 0xA0)
 					for (int j = 0; j < signedData[i].Count; j++) {
 						CertificateData certificate = new CertificateData();
-						certificate.IF(signedData[i][j].GetBytes());
+						certificate.LoadDer(signedData[i][j].GetBytes());
 						afq.items.Add(certificate);
 					}
 		}

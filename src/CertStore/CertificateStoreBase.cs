@@ -132,7 +132,7 @@ namespace CertStore
 		
 		private CertificateData ParseCertificate(byte[] data){
 			CertificateData certificate = new CertificateData();
-			certificate.IF(data);
+			certificate.LoadDer(data);
 			return certificate;
 		}
 		
@@ -304,9 +304,9 @@ namespace CertStore
 			if (PublicKeyData != null && PublicKeyData.Length > 0) {
 				bag.SetPayload(PublicKeyData);
 				if (Key.Iu() == 1) {
-					bag.SetOwner(CertificateData.acp);
+					bag.SetOwner(CertificateData.RsaAlgorithm);
 				} else if (Key.Iu() == 2) {
-					bag.SetOwner(CertificateData.F);
+					bag.SetOwner(CertificateData.DsaAlgorithm);
 				}
 				//set the fingerprints
 				byte[] keyBytes = EmptyBytes;
@@ -357,16 +357,16 @@ namespace CertStore
 		}
 		
 		protected internal byte[] GetRawPublicKey(CertificateData certificate) {
-			return CertUtil.CopyOrEmpty(certificate.IQ());
+			return CertUtil.CopyOrEmpty(certificate.GetEncoded());
 		}
 		
 		protected internal string GetNotBefore(CertificateData certificate) {
-			DateTime date = EW.NZ(certificate.V.V.aes.V.V);
+			DateTime date = EW.NZ(certificate.Tree.V.aes.V.V);
 			return EW.P(date, "dd-MMM-yyyy HH:mm:ss");
 		}
 		
 		protected internal string GetNotAfter(CertificateData certificate) {
-			string value = certificate.V.V.aes.F.V;
+			string value = certificate.Tree.V.aes.F.V;
 			// A 13-character time has a two-digit year: values under 50 get the prefix "20", e.g.
 			// "491231235959Z" becomes 2049, while "990101000000Z" stays two-digit.
 			if (value.Length == 13) {
@@ -380,9 +380,9 @@ namespace CertStore
 		
 		protected internal ObjectList GetExtensions(CertificateData certificate) {
 			ObjectList result = new ObjectList();
-			if (certificate.V.V.N.F) {
+			if (certificate.Tree.V.N.F) {
 				rB extensions = new rB();
-				extensions.IF(certificate.V.V.N.abv);
+				extensions.IF(certificate.Tree.V.N.abv);
 				for (int i = 0; i < extensions.Id(); i++) {
 					rY extension = (rY)extensions.NZ(i);
 					result.Add(new El(extension.V.V, extension.aga.abv, (extension.afz.Id() && extension.afz.abv[0] != 0)));
@@ -392,7 +392,7 @@ namespace CertStore
 		}
 		
 		protected internal static string GetIssuerName(CertificateData certificate) {
-			ObjectList rdns = certificate.V.V.aer.V.aca;
+			ObjectList rdns = certificate.Tree.V.aer.V.aca;
 			string name = Empty;
 			for (int i = 0; i < rdns.GetCount(); i++) {
 				RdnSet rdn = (RdnSet) rdns.GetItem(i);
@@ -422,8 +422,8 @@ namespace CertStore
 		
 		protected internal static string GetPublicKeyData(CertificateData certificate)
 		{
-			byte[] keyBytes = certificate.V.V.aet.IQ();
-			string algorithm = certificate.V.V.aet.V.V.V;
+			byte[] keyBytes = certificate.Tree.V.aet.IQ();
+			string algorithm = certificate.Tree.V.aet.V.V.V;
 			if (algorithm.Equals(ObjectIdentifiers.RsaEncryptionOid))
 			{
 				keyBytes = CertUtil.ToPem(keyBytes, "RSA PUBLIC KEY");
@@ -437,11 +437,11 @@ namespace CertStore
 		}
 		
 		protected internal string GetKeyAlgorithm(CertificateData certificate) {
-			string algorithm = certificate.V.V.aet.V.V.V;
+			string algorithm = certificate.Tree.V.aet.V.V.V;
 			if (algorithm.Equals(ObjectIdentifiers.RsaEncryptionOid)) {
-				return CertificateData.acp;
+				return CertificateData.RsaAlgorithm;
 			}else if (algorithm.Equals(ObjectIdentifiers.DsaKeyOid)) {
-				return CertificateData.F;
+				return CertificateData.DsaAlgorithm;
 			}else {
 				return "";
 			}
@@ -449,7 +449,7 @@ namespace CertStore
 		}
 		
 		protected internal int GetKeySize(CertificateData certificate) {
-			Asn1Element element = certificate.V.V.aet.aeo;
+			Asn1Element element = certificate.Tree.V.aet.aeo;
 			if (element is aK) {
 				return RoundToKeySize(((aK) element).V.abv);
 			}else if (element is NullElement) {
@@ -467,7 +467,7 @@ namespace CertStore
 		}
 		
 		protected internal string GetSerialNumber(CertificateData certificate) {
-			byte[] serial = certificate.V.V.aep.abv;
+			byte[] serial = certificate.Tree.V.aep.abv;
 			string hex = new KeyParameter(1, serial).FE(16).ToUpper();
 			// Leading zeros are put back so the hex string is two digits per serial byte, e.g.
 			// serial bytes 00 1A give "001A" and not "1A".
@@ -479,7 +479,7 @@ namespace CertStore
 		}
 		
 		protected internal string GetSignatureAlgorithm(CertificateData certificate) {
-			string algorithm = certificate.V.aez.V.V;
+			string algorithm = certificate.Tree.aez.V.V;
 			// Each known OID maps to a fixed display name; any other OID is passed to
 			// PbeEngine.Iu.
 			if (algorithm.Equals(ObjectIdentifiers.DesCbcSha1Oid)) {
@@ -497,7 +497,7 @@ namespace CertStore
 		}
 		
 		protected internal static string GetSubjectName(CertificateData certificate) {
-			ObjectList rdns = certificate.V.V.F.V.aca;
+			ObjectList rdns = certificate.Tree.V.F.V.aca;
 			string name = Empty;
 			for (int i = 0; i < rdns.GetCount(); i++) {
 				RdnSet rdn = (RdnSet) rdns.GetItem(i);
@@ -523,7 +523,7 @@ namespace CertStore
 		}
 		
 		protected internal string GetVersion(CertificateData certificate) {
-			switch (((IntegerTag) certificate.V.V.V.V).V) {
+			switch (((IntegerTag) certificate.Tree.V.V.V).V) {
 				case 0: 
 					return "V1";
 				case 1: 
@@ -576,7 +576,7 @@ namespace CertStore
 				return null;
 			}
 			KeySigner publicKey = null;
-			Asn1Element element = certificate.V.V.aet.aeo;
+			Asn1Element element = certificate.Tree.V.aet.aeo;
 			// An aK element is read as RSA (modulus, exponent); a NullElement is read as a DSA y
 			// value, with p, q and g taken from the algorithm parameters. Any failure is reported
 			// as code 280.
@@ -593,7 +593,7 @@ namespace CertStore
 			}else if (element is NullElement) {
 				try {
 					DsaParameterReader parameters = new DsaParameterReader();
-					parameters.IF(certificate.V.V.aet.V.aeb.IQ());
+					parameters.IF(certificate.Tree.V.aet.V.aeb.IQ());
 					KeyParameter y = new KeyParameter(1, ((NullElement) element).abv);
 					KeyParameter p = new KeyParameter(1, parameters.V.abv);
 					KeyParameter q = new KeyParameter(1, parameters.F.abv);
@@ -642,18 +642,18 @@ namespace CertStore
 				publicKey = Key.IQ();
 				
 				if (Key.Iu() == 1) {
-					algorithm = CertificateData.acp;
+					algorithm = CertificateData.RsaAlgorithm;
 				}else if (Key.Iu() == 2) {
-					algorithm = CertificateData.F;
+					algorithm = CertificateData.DsaAlgorithm;
 				}
 			}
 
 			if (publicKey != null) {
 				encoded = publicKey.NH();
 			}
-			if (algorithm.Equals(CertificateData.acp)) {
+			if (algorithm.Equals(CertificateData.RsaAlgorithm)) {
 				encoded = CertUtil.ToPem(encoded, "RSA PUBLIC KEY");
-			}else if (algorithm.Equals(CertificateData.F)) {
+			}else if (algorithm.Equals(CertificateData.DsaAlgorithm)) {
 				encoded = CertUtil.ToPem(encoded, "DSA PUBLIC KEY");
 			}
 			

@@ -16,7 +16,7 @@ namespace CertStore
       {
         CertificateEntry entry = new CertificateEntry();
         entry.Certificate = new CertificateData();
-        entry.Certificate.IF(c.RawData);
+        entry.Certificate.LoadDer(c.RawData);
         entry.Alias = c.FriendlyName;
         Entries.Add(entry);
       }

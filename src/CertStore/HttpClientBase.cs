@@ -15,40 +15,40 @@ namespace CertStore
   internal interface ITimeoutSettings
   {
     // handles what has already arrived, without waiting
-    void FP();
+    void ProcessPending();
     // waits up to the timeout for data and hands it on
-    void FH();
+    void WaitForData();
     void DoEvents();
     int GetTimeout();
   }
 
   /// <remarks>
   /// The TCP client under HttpRequestClient: TLS through SslStream, tunnels through a firewall. It is
-  /// pumped, not threaded: ITimeoutSettings.FH() reads the socket and hands the data to
+  /// pumped, not threaded: ITimeoutSettings.WaitForData() reads the socket and hands the data to
   /// ProcessResponseData a line or a block at a time, and the mode is read again after every
   /// callback, since the callback may change it.
   /// </remarks>
   internal class HttpClientBase : IConfigSource, ITimeoutSettings
   {
-    public int vf; // remote port
-    public int vc; // auth scheme
-    public long vd; // body bytes sent
-    public TransferProgress[] ve = { new TransferProgress(), new TransferProgress() }; // upload, download
-    public FirewallSettings no = new FirewallSettings();
-    public string ph = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings"; // system proxy list
-    public bool pg = true; // SSL available
-    public string pe = ""; // last line read by FH()
-    public string N = ""; // LocalFile
-    public string uz = ""; // AttachedFile
-    public SplistStream k; // upload stream
-    public SplistStream e; // download stream
-    public bool ob = true; // close the upload stream after use
-    public string nj = ""; // domain for the platform client
+    public int remotePort; // remote port
+    public int authScheme; // auth scheme
+    public long bodyBytesSent; // body bytes sent
+    public TransferProgress[] transferProgress = { new TransferProgress(), new TransferProgress() }; // upload, download
+    public FirewallSettings firewallSettings = new FirewallSettings();
+    public string proxyRegistryKey = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings"; // system proxy list
+    public bool sslAvailable = true; // SSL available
+    public string lastLine = ""; // last line read by ReadLine()
+    public string localFileName = ""; // LocalFile
+    public string attachedFile = ""; // AttachedFile
+    public SplistStream uploadStream; // upload stream
+    public SplistStream downloadStream; // download stream
+    public bool closeUploadStream = true; // close the upload stream after use
+    public string credentialDomain = ""; // domain for the platform client
     public bool useUtf8; // request text in UTF-8
-    public RequestEncoder km;
-    public HeaderParser xm = new HeaderParser();
-    public LineReceiver ni = new LineReceiver();
-    public NonceSource IJ = new NonceSource();
+    public RequestEncoder requestEncoder;
+    public HeaderParser headerParser = new HeaderParser();
+    public LineReceiver lineReceiver = new LineReceiver();
+    public NonceSource nonceSource = new NonceSource();
     protected internal CertificateData SslAcceptServerCert; // accepted even when it does not verify
     protected internal CertificateData SslCert; // client certificate
     protected internal CertificateData SslServerCert; // server certificate of the last connection
@@ -73,11 +73,11 @@ namespace CertStore
 
     public HttpClientBase(object owner, object syncRoot) : base(syncRoot)
     {
-      km = new RequestEncoder(this);
+      requestEncoder = new RequestEncoder(this);
     }
 
     // extra headers as CRLF-ended lines
-    public static string IV(string headers)
+    public static string FormatHeaderLines(string headers)
     {
       StringBuilder text = new StringBuilder();
       foreach (string line in (headers == null ? Empty : headers).Replace("\r\n", "\n").Split('\n'))
@@ -86,18 +86,18 @@ namespace CertStore
       return text.ToString();
     }
 
-    public void FW(string host) { remoteHost = host == null ? Empty : host; }
-    public void Fl(int port) { vf = port; }
-    public void FC(bool ipv6) { preferIPv6 = ipv6; }
-    public void Fa(int mode) { sslMode = mode; }
-    public int Fd() { return sslMode; }
+    public void SetRemoteHost(string host) { remoteHost = host == null ? Empty : host; }
+    public void SetRemotePort(int port) { remotePort = port; }
+    public void SetPreferIPv6(bool ipv6) { preferIPv6 = ipv6; }
+    public void SetSslMode(int mode) { sslMode = mode; }
+    public int GetSslMode() { return sslMode; }
     // service principal name for Negotiate: none is set, so HTTP/host is used
-    public string Fa() { return Empty; }
-    public string FJ() { return localHost; }
-    public void Fo(string host) { localHost = host == null ? Empty : host; }
-    public void Na(int size) { inSize = size; }
-    public void Nr(int size) { outSize = size; }
-    public long NE() { return inSize; }
+    public string GetServicePrincipalName() { return Empty; }
+    public string GetLocalHost() { return localHost; }
+    public void SetLocalHost(string host) { localHost = host == null ? Empty : host; }
+    public void SetReceiveBufferSize(int size) { inSize = size; }
+    public void SetSendBufferSize(int size) { outSize = size; }
+    public long GetReceiveBufferSize() { return inSize; }
     public void SetTimeout(int seconds)
     {
       timeout = seconds;
@@ -108,8 +108,8 @@ namespace CertStore
     int ITimeoutSettings.GetTimeout() { return timeout; }
     public string GetCharset() { return "utf-8"; }
     public void Interrupt() { Abort(); }
-    public FirewallSettings GetFirewall() { return no; }
-    public void SetFirewall(FirewallSettings value) { no = value != null ? value : new FirewallSettings(); }
+    public FirewallSettings GetFirewall() { return firewallSettings; }
+    public void SetFirewall(FirewallSettings value) { firewallSettings = value != null ? value : new FirewallSettings(); }
     public CertificateData GetSslAcceptServerCert() { return SslAcceptServerCert; }
     public void SetSslAcceptServerCert(CertificateData value) { SslAcceptServerCert = value; }
     public CertificateData GetSslCert() { return SslCert; }
@@ -117,17 +117,17 @@ namespace CertStore
     public CertificateData GetSslServerCert() { return SslServerCert; }
 
     // receiver
-    public void FZ(bool enable) { acceptData = enable; }
-    public bool NC() { return acceptData; }
-    public void Fx(bool line) { lineMode = line; }
-    public void NV(byte[] eol) { this.eol = eol; }
+    public void SetAcceptData(bool enable) { acceptData = enable; }
+    public bool GetAcceptData() { return acceptData; }
+    public void SetLineMode(bool line) { lineMode = line; }
+    public void SetEndOfLine(byte[] eol) { this.eol = eol; }
     // back to CRLF lines, as a response starts
-    public void Fx() { lineMode = true; eol = CrlfBytes; ni.Fd(0); }
+    public void ResetLineMode() { lineMode = true; eol = CrlfBytes; lineReceiver.SetLimit(0); }
 
-    public bool NI()
+    public bool IsConnected()
     {
       // Between responses a socket the server has closed is noticed here, so it is not reused.
-      if (socket != null && !ni.receiving && inCount == 0)
+      if (socket != null && !lineReceiver.receiving && inCount == 0)
       {
         try
         {
@@ -142,23 +142,23 @@ namespace CertStore
       return socket != null;
     }
 
-    // connect to FW/Fl, through the firewall when one is set, then TLS when Fd() is 1
-    public void NW()
+    // connect to SetRemoteHost/SetRemotePort, through the firewall when one is set, then TLS when GetSslMode() is 1
+    public void Connect()
     {
       if (socket != null)
         return;
       interrupted = false;
       inCount = 0;
-      int type = no == null ? 0 : no.S();
+      int type = firewallSettings == null ? 0 : firewallSettings.GetFirewallType();
       bool firewall = type > 0 && type < 6;
       try
       {
-        socket = Open(firewall ? no.W() : remoteHost, firewall ? (no.J() != 0 ? no.J() : (type == 2 || type == 3 ? 1080 : 80)) : vf);
+        socket = Open(firewall ? firewallSettings.GetHost() : remoteHost, firewall ? (firewallSettings.GetPort() != 0 ? firewallSettings.GetPort() : (type == 2 || type == 3 ? 1080 : 80)) : remotePort);
         stream = new NetworkStream(socket, true);
         RaiseRedirect("Remote host connection complete", 0, "OK", Empty);
         if (firewall)
         {
-          ThroughFirewall(type, remoteHost.Trim('[', ']'), vf);
+          ThroughFirewall(type, remoteHost.Trim('[', ']'), remotePort);
           RaiseRedirect("Firewall connection complete", 0, "OK", Empty);
         }
         if (sslMode == 1)
@@ -226,8 +226,8 @@ namespace CertStore
       byte[] raw = certificate.GetRawCertData();
       SslServerCert = new CertificateData(raw);
       bool[] accept = { errors == SslPolicyErrors.None
-        || (SslAcceptServerCert != null && CertUtil.BytesEqual(SslAcceptServerCert.Io(), raw)) };
-      FireSSLServerAuthentication(CertUtil.GetLatin1Bytes(Convert.ToBase64String(raw)), SslServerCert.CN(), SslServerCert.CI(),
+        || (SslAcceptServerCert != null && CertUtil.BytesEqual(SslAcceptServerCert.GetRawData(), raw)) };
+      FireSSLServerAuthentication(CertUtil.GetLatin1Bytes(Convert.ToBase64String(raw)), SslServerCert.GetSubject(), SslServerCert.GetIssuer(),
         errors == SslPolicyErrors.None ? "OK" : errors.ToString(), accept);
       return accept[0];
     }
@@ -235,7 +235,7 @@ namespace CertStore
     // HTTP CONNECT (types 1, 4 NTLM, 5 Negotiate) or SOCKS (2, 3) to host:port
     private void ThroughFirewall(int type, string host, int port)
     {
-      string user = no.Z(), password = no.l();
+      string user = firewallSettings.GetUser(), password = firewallSettings.GetPassword();
       byte[] portBytes = { (byte)(port >> 8), (byte)port };
       if (type == 2)
       {
@@ -269,17 +269,17 @@ namespace CertStore
         return;
       }
       string scheme = type == 4 ? "NTLM" : type == 5 ? "Negotiate" : "Basic";
-      string token = type == 4 || type == 5 ? G(scheme, user, password, host, Empty) : user.Length > 0 ? CertUtil.EncodeBase64(1, user + Colon + password) : Empty;
+      string token = type == 4 || type == 5 ? BuildNtlmToken(scheme, user, password, host, Empty) : user.Length > 0 ? CertUtil.EncodeBase64(1, user + Colon + password) : Empty;
       for (int round = 0; ; round++)
       {
         string target = host + ":" + port;
         Send(CertUtil.GetLatin1Bytes("CONNECT " + target + " HTTP/1.1" + Crlf + "Host: " + target + Crlf
           + (token.Length > 0 ? "Proxy-Authorization: " + scheme + " " + token + Crlf : Empty) + Crlf));
-        string status = FH(), challenge = Empty;
+        string status = ReadLine(), challenge = Empty;
         long length = 0;
-        for (string line = FH(); line.Length > 0; line = FH())
+        for (string line = ReadLine(); line.Length > 0; line = ReadLine())
         {
-          string name = xm.NB(line), value = xm.NK(line);
+          string name = headerParser.GetHeaderName(line), value = headerParser.GetHeaderValue(line);
           if (CertUtil.EqualsIgnoreCase(name, "Content-Length"))
             long.TryParse(value, out length);
           else if (CertUtil.EqualsIgnoreCase(name, "Proxy-Authenticate") && value.StartsWith(scheme + " ", StringComparison.OrdinalIgnoreCase))
@@ -290,7 +290,7 @@ namespace CertStore
         if (parts.Length > 1 && parts[1] == "200")
           return;
         if (parts.Length > 1 && parts[1] == "407" && round == 0 && challenge.Length > 0 && (type == 4 || type == 5))
-          token = G(scheme, user, password, host, challenge);
+          token = BuildNtlmToken(scheme, user, password, host, challenge);
         else
           throw new CertException(118, "Firewall error: " + status);
       }
@@ -299,7 +299,7 @@ namespace CertStore
     private void Send(params byte[][] parts)
     {
       foreach (byte[] part in parts)
-        r(part, 1);
+        SendData(part, 1);
     }
 
     private byte[] Receive(int count)
@@ -311,7 +311,7 @@ namespace CertStore
     }
 
     // NTLM token (Type 1 without a challenge, Type 3 answering one); Negotiate carries the same
-    public string G(string scheme, string user, string password, string host, string challenge)
+    public string BuildNtlmToken(string scheme, string user, string password, string host, string challenge)
     {
       string domain = Empty;
       int slash = user.IndexOf('\\');
@@ -345,7 +345,7 @@ namespace CertStore
     }
 
     // close the connection (all callers close at once)
-    public void G(bool graceful, bool wait)
+    public void Disconnect(bool graceful, bool wait)
     {
       Close(0, "Connection closed.", true);
     }
@@ -400,17 +400,17 @@ namespace CertStore
     }
 
     // sending; flag 1 marks protocol bytes, 2 body bytes, which are counted and reported
-    public void r(byte[] data, int flag)
+    public void SendData(byte[] data, int flag)
     {
-      I(data, 0, data.Length, flag);
+      SendBuffer(data, 0, data.Length, flag);
     }
 
-    public void Q(string text, int flag)
+    public void SendText(string text, int flag)
     {
-      r(km.K(text), flag);
+      SendData(requestEncoder.Encode(text), flag);
     }
 
-    public void I(byte[] buffer, int offset, int count, int flag)
+    public void SendBuffer(byte[] buffer, int offset, int count, int flag)
     {
       if (stream == null)
         throw new CertException(10057, "Not connected.");
@@ -424,19 +424,19 @@ namespace CertStore
       }
       if (flag == 2)
       {
-        vd += count;
+        bodyBytesSent += count;
         ProcessData(0, CertUtil.SubArray(buffer, offset, count));
       }
     }
 
     // a body slice the platform client has sent itself
-    public void r(int direction, long total, byte[] buffer, int offset, int count)
+    public void ReportBodySent(int direction, long total, byte[] buffer, int offset, int count)
     {
       ProcessData(direction, CertUtil.SubArray(buffer, offset, count));
     }
 
     // The body is framed in chunks by the caller, so chunked mode changes nothing here.
-    public void FS(bool chunked)
+    public void SetChunkedMode(bool chunked)
     {
     }
 
@@ -500,7 +500,7 @@ namespace CertStore
         int end = line ? Find(eol) : -1;
         if (line && end < 0 && inCount < inSize)
           break; // the rest of the line has not come yet
-        int count = !line ? Math.Min(inCount, ni.limit > 0 ? ni.limit : inSize) : end < 0 ? inCount : end;
+        int count = !line ? Math.Min(inCount, lineReceiver.limit > 0 ? lineReceiver.limit : inSize) : end < 0 ? inCount : end;
         byte[] data = Take(count, end < 0 ? 0 : eol.Length);
         delivered = true;
         ProcessResponseData(data, line);
@@ -509,19 +509,19 @@ namespace CertStore
     }
 
     // reads one CRLF line, which is not handed to ProcessResponseData
-    public string FH()
+    public string ReadLine()
     {
       int end;
       while ((end = Find(CrlfBytes)) < 0 && ReadMore())
       {
       }
-      pe = CertUtil.DecodeLine(end < 0 ? Take(inCount, 0) : Take(end, CrlfBytes.Length));
+      lastLine = CertUtil.DecodeLine(end < 0 ? Take(inCount, 0) : Take(end, CrlfBytes.Length));
       if (end < 0)
         Close(0, "Connection closed by the server.", true);
-      return pe;
+      return lastLine;
     }
 
-    void ITimeoutSettings.FH()
+    void ITimeoutSettings.WaitForData()
     {
       if (Deliver() || stream == null)
         return;
@@ -531,24 +531,24 @@ namespace CertStore
         Close(0, "Connection closed by the server.", false);
     }
 
-    void ITimeoutSettings.FP()
+    void ITimeoutSettings.ProcessPending()
     {
       if (!Deliver() && socket != null && socket.Poll(0, SelectMode.SelectRead))
-        ((ITimeoutSettings)this).FH();
+        ((ITimeoutSettings)this).WaitForData();
     }
 
     void ITimeoutSettings.DoEvents()
     {
-      ((ITimeoutSettings)this).FP();
+      ((ITimeoutSettings)this).ProcessPending();
     }
 
     // upload sources and download targets
-    public void NZ(Stream source) { k = Wrap(source); }
-    public void NJ(Stream target) { e = Wrap(target); }
-    public void NS(string path) { uz = path == null ? Empty : path; }
-    public void Nl(string path) { N = path == null ? Empty : path; }
-    public string No() { return N; }
-    public bool Nl() { return N.Length > 0 || e != null; }
+    public void SetUploadSource(Stream source) { uploadStream = Wrap(source); }
+    public void SetDownloadTarget(Stream target) { downloadStream = Wrap(target); }
+    public void SetAttachedFile(string path) { attachedFile = path == null ? Empty : path; }
+    public void SetLocalFile(string path) { localFileName = path == null ? Empty : path; }
+    public string GetLocalFile() { return localFileName; }
+    public bool HasDownloadTarget() { return localFileName.Length > 0 || downloadStream != null; }
 
     private static SplistStream Wrap(Stream plain)
     {
@@ -556,13 +556,13 @@ namespace CertStore
     }
 
     // size of the upload stream or AttachedFile, 0 when unknown
-    public long NJ()
+    public long GetUploadSize()
     {
-      if (k != null)
-        return k.CanSeek ? k.Length - k.Position : 0;
+      if (uploadStream != null)
+        return uploadStream.CanSeek ? uploadStream.Length - uploadStream.Position : 0;
       try
       {
-        return uz.Length > 0 ? new FileInfo(uz).Length : 0;
+        return attachedFile.Length > 0 ? new FileInfo(attachedFile).Length : 0;
       }
       catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is ArgumentException || ex is NotSupportedException)
       {
@@ -570,12 +570,12 @@ namespace CertStore
       }
     }
 
-    public void IF(long offset)
+    public void OpenLocalFile(long offset)
     {
-      NS();
+      CloseLocalFile();
       try
       {
-        localFile = new FileStream(N, offset > 0 ? FileMode.OpenOrCreate : FileMode.Create, FileAccess.Write);
+        localFile = new FileStream(localFileName, offset > 0 ? FileMode.OpenOrCreate : FileMode.Create, FileAccess.Write);
         localFile.Seek(offset, SeekOrigin.Begin);
       }
       catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is ArgumentException || ex is NotSupportedException)
@@ -584,9 +584,9 @@ namespace CertStore
       }
     }
 
-    public void x(byte[] buffer, int offset, int count, byte[] extra)
+    public void WriteDownloadData(byte[] buffer, int offset, int count, byte[] extra)
     {
-      Stream target = localFile != null ? localFile : e;
+      Stream target = localFile != null ? localFile : downloadStream;
       if (target == null)
         return;
       try
@@ -601,7 +601,7 @@ namespace CertStore
     }
 
     // closes the LocalFile opened for this response
-    public void NS()
+    public void CloseLocalFile()
     {
       if (localFile != null)
       {
@@ -616,13 +616,13 @@ namespace CertStore
       }
     }
 
-    public void NH()
+    public void ResetBytesSent()
     {
-      vd = 0;
+      bodyBytesSent = 0;
     }
 
     // reports an error that does not end the operation
-    public void Nl(CertException error)
+    public void ReportNonFatalError(CertException error)
     {
       RaiseError(error.GetErrorCode(), error.GetErrorMessage());
     }
@@ -630,7 +630,7 @@ namespace CertStore
     public override void Dispose2(bool disposing)
     {
       Close(0, "Connection closed.", true);
-      NS();
+      CloseLocalFile();
       base.Dispose2(disposing);
     }
 
@@ -642,7 +642,7 @@ namespace CertStore
     public virtual void RaiseStatus(int direction) { }
     public virtual void RaiseProgress(int direction) { }
     public virtual void RaiseTransfer(int direction, long transferred, byte[] data) { }
-    public virtual void ProcessData(int direction, byte[] data) { RaiseTransfer(direction, vd, data); }
+    public virtual void ProcessData(int direction, byte[] data) { RaiseTransfer(direction, bodyBytesSent, data); }
     public virtual void ProcessResponseData(byte[] data, bool isLine) { }
     public virtual void FireSSLStatus(string message) { }
     // accept[0] holds the default decision (the chain verifies, or it is SslAcceptServerCert)
@@ -651,11 +651,11 @@ namespace CertStore
 
   internal class TransferProgress
   {
-    public long V; // expected total
+    public long total; // expected total
 
-    public int NW(long transferred)
+    public int GetPercentDone(long transferred)
     {
-      return V > 0 ? (int)Math.Min(100, transferred * 100 / V) : 0;
+      return total > 0 ? (int)Math.Min(100, transferred * 100 / total) : 0;
     }
   }
 
@@ -664,8 +664,8 @@ namespace CertStore
     public bool receiving; // a response is being read
     public int limit; // most bytes handed over at once, 0 for the buffer size
 
-    public void FQ(bool receiving) { this.receiving = receiving; }
-    public void Fd(int length) { limit = length; }
+    public void SetReceiving(bool receiving) { this.receiving = receiving; }
+    public void SetLimit(int length) { limit = length; }
   }
 
   internal class RequestEncoder
@@ -673,40 +673,40 @@ namespace CertStore
     private HttpClientBase owner;
 
     public RequestEncoder(HttpClientBase owner) { this.owner = owner; }
-    public byte[] K(string text) { return owner.useUtf8 ? CertUtil.GetUtf8Bytes(text) : CertUtil.GetLatin1Bytes(text); }
+    public byte[] Encode(string text) { return owner.useUtf8 ? CertUtil.GetUtf8Bytes(text) : CertUtil.GetLatin1Bytes(text); }
   }
 
   internal class HeaderParser
   {
-    public void m(ObjectList headers, string text)
+    public void ParseHeaders(ObjectList headers, string text)
     {
       foreach (string line in text.Replace("\r\n", "\n").Split('\n'))
       {
         if (line.Length == 0)
           continue;
-        if (NB(line).Length == 0 && headers.GetCount() > 0)
-          ((HeaderEntry)headers.GetLast()).W(NK(line));
+        if (GetHeaderName(line).Length == 0 && headers.GetCount() > 0)
+          ((HeaderEntry)headers.GetLast()).AppendValue(GetHeaderValue(line));
         else
-          headers.Append(new HeaderEntry(NB(line), NK(line)));
+          headers.Append(new HeaderEntry(GetHeaderName(line), GetHeaderValue(line)));
       }
     }
 
     // a continuation line, starting with a blank, has no name
-    public string NB(string line)
+    public string GetHeaderName(string line)
     {
       int colon = line.IndexOf(':');
       return colon < 0 || line[0] == ' ' || line[0] == '\t' ? IConfigSource.Empty : line.Substring(0, colon).Trim();
     }
 
-    public string NK(string line)
+    public string GetHeaderValue(string line)
     {
-      return (NB(line).Length == 0 ? line : line.Substring(line.IndexOf(':') + 1)).Trim();
+      return (GetHeaderName(line).Length == 0 ? line : line.Substring(line.IndexOf(':') + 1)).Trim();
     }
 
-    public HeaderEntry d(ObjectList headers, string name)
+    public HeaderEntry FindHeader(ObjectList headers, string name)
     {
       foreach (HeaderEntry header in headers)
-        if (CertUtil.EqualsIgnoreCase(header.H(), name))
+        if (CertUtil.EqualsIgnoreCase(header.GetName(), name))
           return header;
       return null;
     }
@@ -714,7 +714,7 @@ namespace CertStore
 
   internal class NonceSource
   {
-    public long d()
+    public long NextNonce()
     {
       byte[] bytes = new byte[8];
       using (RandomNumberGenerator random = RandomNumberGenerator.Create())

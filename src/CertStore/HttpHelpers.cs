@@ -15,28 +15,28 @@ namespace CertStore
 
     public UrlEncoder(object owner, object syncRoot) : base(syncRoot)
     {
-      NK(0);
+      SetMode(0);
     }
 
     // mode 3 keeps the characters that delimit the parts of a URL; others keep unreserved ones only
-    public void NK(int mode)
+    public void SetMode(int mode)
     {
       for (int c = 0; c < 256; c++)
         keep[c] = c < 128 && (char.IsLetterOrDigit((char)c) || "-_.~".IndexOf((char)c) >= 0
           || (mode == 3 && ":/?@!$&'()*+,;=".IndexOf((char)c) >= 0));
     }
 
-    public void Q(char c, bool literal)
+    public void SetLiteral(char c, bool literal)
     {
       keep[c & 255] = literal;
     }
 
-    public void NB(byte[] data)
+    public void SetInput(byte[] data)
     {
       input = data;
     }
 
-    public void NK()
+    public void Encode()
     {
       StringBuilder text = new StringBuilder();
       foreach (byte b in input)
@@ -44,7 +44,7 @@ namespace CertStore
       output = CertUtil.GetLatin1Bytes(text.ToString());
     }
 
-    public byte[] NH()
+    public byte[] GetOutput()
     {
       return output;
     }
@@ -61,7 +61,7 @@ namespace CertStore
     private bool secure;
 
     // parses a Set-Cookie value; null when it has no name
-    public static Cookie NW(string header)
+    public static Cookie Parse(string header)
     {
       string[] parts = header.Split(';');
       int eq = parts[0].IndexOf('=');
@@ -88,7 +88,7 @@ namespace CertStore
     }
 
     // not expired
-    public bool NZ()
+    public bool IsNotExpired()
     {
       DateTime time;
       return expires.Length == 0 || !DateTime.TryParse(expires, CultureInfo.InvariantCulture,
@@ -114,10 +114,10 @@ namespace CertStore
 
     public string GetName() { return name; }
     public string GetValue() { return value; }
-    public string NW() { return expires; }
-    public string Nl() { return domain; }
-    public string NJ() { return path; }
-    public bool NS() { return secure; }
+    public string GetExpires() { return expires; }
+    public string GetDomain() { return domain; }
+    public string GetPath() { return path; }
+    public bool IsSecure() { return secure; }
   }
 
   internal class HeaderEntry
@@ -131,11 +131,11 @@ namespace CertStore
       this.value = value;
     }
 
-    public string H() { return name; }
-    public string W() { return value; }
+    public string GetName() { return name; }
+    public string GetValue() { return value; }
 
     // a continuation line
-    public void W(string more)
+    public void AppendValue(string more)
     {
       value = value + " " + more;
     }
@@ -143,8 +143,8 @@ namespace CertStore
 
   internal static class Flags
   {
-    public const int N = 1; // gzip
-    public const int V = 2; // deflate
+    public const int Gzip = 1; // gzip
+    public const int Deflate = 2; // deflate
   }
 
   /// <summary>
@@ -157,12 +157,12 @@ namespace CertStore
     private DeflateStream inflater;
     private bool full;
 
-    public void r(byte[] buffer, int offset, int count)
+    public void Feed(byte[] buffer, int offset, int count)
     {
       input.Add(buffer, offset, count);
     }
 
-    public int m(byte[] buffer, int offset, int count)
+    public int Inflate(byte[] buffer, int offset, int count)
     {
       full = false;
       if (inflater == null)
@@ -186,7 +186,7 @@ namespace CertStore
     }
 
     // more may be waiting while the last read filled the buffer
-    public int NH()
+    public int GetMoreAvailable()
     {
       return full ? 1 : 0;
     }
@@ -238,14 +238,14 @@ namespace CertStore
   {
     private MemoryStream data = new MemoryStream();
 
-    public void I(byte[] buffer, int offset, int count) { data.Write(buffer, offset, count); }
-    public byte[] H() { return data.ToArray(); }
-    public void W() { data.SetLength(0); }
+    public void Append(byte[] buffer, int offset, int count) { data.Write(buffer, offset, count); }
+    public byte[] GetData() { return data.ToArray(); }
+    public void Clear() { data.SetLength(0); }
   }
 
   internal class AsyncFlag
   {
-    public volatile bool V;
+    public volatile bool done;
   }
 
   /// <summary>Formats the current UTC time.</summary>
@@ -261,17 +261,17 @@ namespace CertStore
   {
     private PathExpression tokens = new PathExpression("");
 
-    public void Q(string text, string separators) { tokens = new PathExpression(text, separators); }
-    public bool Nl() { return tokens.HasMoreTokens(); }
-    public string NJ() { return tokens.NextToken(); }
+    public void Tokenize(string text, string separators) { tokens = new PathExpression(text, separators); }
+    public bool HasMoreTokens() { return tokens.HasMoreTokens(); }
+    public string NextToken() { return tokens.NextToken(); }
   }
 
   internal class LibraryInfo
   {
     private string value = "";
 
-    public void IK(string s) { value = s == null ? "" : s; }
-    public string IW() { return value; }
-    public int IH() { return value.Length; }
+    public void SetText(string s) { value = s == null ? "" : s; }
+    public string GetText() { return value; }
+    public int GetLength() { return value.Length; }
   }
 }

@@ -124,19 +124,19 @@ namespace CertStore
       urlEncoder = new UrlEncoder(null, callback);
 
       // Query separators stay as they are when URLs are encoded.
-      urlEncoder.NK(3);
-      urlEncoder.Q('&', true); // don't encode '&'
+      urlEncoder.SetMode(3);
+      urlEncoder.SetLiteral('&', true); // don't encode '&'
 
-      FZ(false);
+      SetAcceptData(false);
 
       // default http port
-      vf = 80;
+      remotePort = 80;
 
       // initialize variables
       ResetDefaults();
 
-      Na(262144);
-      Nr(262144);
+      SetReceiveBufferSize(262144);
+      SetSendBufferSize(262144);
 
     }
     // dispose
@@ -158,7 +158,7 @@ namespace CertStore
     {
       keepAlive = value;
       // Turning keep-alive off while connected gives pending events a chance to run at once.
-      if (value ? false : NI()) ((ITimeoutSettings)this).FP();
+      if (value ? false : IsConnected()) ((ITimeoutSettings)this).ProcessPending();
     }
 
     public bool GetKeepAlive()
@@ -225,7 +225,7 @@ namespace CertStore
         for (int i = 0; i < cookies.GetCount(); i++)
         {
           Cookie cookie = ((Cookie)cookies.GetItem(i));
-          if (cookie.NZ())
+          if (cookie.IsNotExpired())
             kept.Append(cookie);
         }
 
@@ -235,16 +235,16 @@ namespace CertStore
 
     public void SetUploadStream(Stream stream)
     {
-      NZ(stream);
+      SetUploadSource(stream);
       // input was specified successfully; clear any previous specification of the attached file
-      if (stream != null) uz = IConfigSource.Empty;
+      if (stream != null) attachedFile = IConfigSource.Empty;
     }
 
     public void SetPostStream(Stream stream)
     {
-      NJ(stream);
+      SetDownloadTarget(stream);
       // input was specified successfully; clear any previous specification of the local file
-      if (stream != null) base.N = IConfigSource.Empty;
+      if (stream != null) base.localFileName = IConfigSource.Empty;
     }
 
     /// <summary>
@@ -255,23 +255,23 @@ namespace CertStore
     {
       if (requestedScheme.Length != 0 && scheme.Length == 0) ResetRequest();
       requestedScheme = scheme;
-      if (no == null) no = new FirewallSettings();
-      no.l(GetProxyHost(scheme));
-      no.S(GetProxyPort(scheme));
-      string host = no.W();
-      int port = no.J();
+      if (firewallSettings == null) firewallSettings = new FirewallSettings();
+      firewallSettings.SetHost(GetProxyHost(scheme));
+      firewallSettings.SetPort(GetProxyPort(scheme));
+      string host = firewallSettings.GetHost();
+      int port = firewallSettings.GetPort();
       if (host.Length == 0 || port == 0)
-        no.Z(0);
+        firewallSettings.SetFirewallType(0);
       else
       {
         if (scheme.Equals("http"))
-          no.Z(7);
+          firewallSettings.SetFirewallType(7);
         else if (scheme.Equals("https"))
-          no.Z(1);
+          firewallSettings.SetFirewallType(1);
         else if (scheme.Equals("socks"))
-          no.Z(3);
+          firewallSettings.SetFirewallType(3);
         else
-          no.Z(0);
+          firewallSettings.SetFirewallType(0);
       }
     }
 
@@ -281,10 +281,10 @@ namespace CertStore
     /// </summary>
     private string GetProxyHost(string scheme)
     {
-      if (!ProxySettings.NZ(ph))
+      if (!ProxySettings.HasSystemProxy(proxyRegistryKey))
         return IConfigSource.Empty;
 
-      PathExpression entries = new PathExpression(ProxySettings.IV(ph), ";");
+      PathExpression entries = new PathExpression(ProxySettings.GetSystemProxy(proxyRegistryKey), ";");
       while (entries.HasMoreTokens())
       {
         string entry = entries.NextToken();
@@ -306,10 +306,10 @@ namespace CertStore
 
     private int GetProxyPort(string scheme)
     {
-      if (!ProxySettings.NZ(ph))
+      if (!ProxySettings.HasSystemProxy(proxyRegistryKey))
         return 0;
 
-      PathExpression entries = new PathExpression(ProxySettings.IV(ph), ";");
+      PathExpression entries = new PathExpression(ProxySettings.GetSystemProxy(proxyRegistryKey), ";");
       int port = 0;
       while (entries.HasMoreTokens())
       {
@@ -333,7 +333,7 @@ namespace CertStore
     public void SetFirewallScheme(string scheme)
     {
       ConfigureFirewall(scheme);
-      if (no.S() == 0)
+      if (firewallSettings.GetFirewallType() == 0)
       {
         ConfigureFirewall("socks");
       }
@@ -342,9 +342,9 @@ namespace CertStore
 
         if (scheme.Equals("http"))
         {
-          ProxySettings.NW(no.W());
-          ProxySettings.NH(no.J());
-          no.Z(0);
+          ProxySettings.SetServer(firewallSettings.GetHost());
+          ProxySettings.SetPort(firewallSettings.GetPort());
+          firewallSettings.SetFirewallType(0);
         }
       }
     }
@@ -361,66 +361,66 @@ namespace CertStore
         {
           throw new CertException(153, "Specified URLScheme (" + urlScheme + ") is invalid.");
         }
-        if (!pg)
+        if (!sslAvailable)
         {
           throw new CertException(153, "Specified URLScheme (" + urlScheme + ") is invalid: this edition does not support SSL URLs.");
         }
       }
 
       // if firewall was specified inside the URL, transfer setting to the firewall object
-      if (ProxySettings.NS())
+      if (ProxySettings.GetAutoDetect())
         SetFirewallScheme(urlScheme);
 
       // A proxy is connected to directly unless its mode for this scheme is 3, in which case the
       // target is reached through a tunnel.
-      if (ProxySettings.NW().Length > 0 && ProxySettings.NY(CertUtil.EqualsIgnoreCase(urlScheme, HttpsScheme)) != 3)
+      if (ProxySettings.GetServer().Length > 0 && ProxySettings.ResolveSslType(CertUtil.EqualsIgnoreCase(urlScheme, HttpsScheme)) != 3)
       {
-        FW(ProxySettings.NW());
-        Fl(ProxySettings.NH());
+        SetRemoteHost(ProxySettings.GetServer());
+        SetRemotePort(ProxySettings.GetPort());
       }
       else
       {
-        FW(urlHost);
-        Fl(urlPort);
+        SetRemoteHost(urlHost);
+        SetRemotePort(urlPort);
       }
 
       if (CertUtil.EqualsIgnoreCase(urlScheme, HttpScheme))
-        Fa(3);
-      else if (pg && CertUtil.EqualsIgnoreCase(urlScheme, HttpsScheme))
-        Fa(1);
+        SetSslMode(3);
+      else if (sslAvailable && CertUtil.EqualsIgnoreCase(urlScheme, HttpsScheme))
+        SetSslMode(1);
       else
         throw new CertException(153, "Specified URLScheme is invalid.");
 
-      if (ProxySettings.NW().Length > 0) // firewall was set to tunnel
+      if (ProxySettings.GetServer().Length > 0) // firewall was set to tunnel
       {
-        int mode = ProxySettings.NY(CertUtil.EqualsIgnoreCase(urlScheme, HttpsScheme));
+        int mode = ProxySettings.ResolveSslType(CertUtil.EqualsIgnoreCase(urlScheme, HttpsScheme));
         switch (mode)
         {
           case 1:
-            Fa(1);
+            SetSslMode(1);
             break;
           case 2:
-            Fa(3);
+            SetSslMode(3);
             break;
           case 3:
-            mode = ProxySettings.NB();
+            mode = ProxySettings.GetAuthScheme();
             switch (mode)
             {
               case 0:
               case 3:
-                no.Z(1);
+                firewallSettings.SetFirewallType(1);
                 break;
               case 4:
-                no.Z(4);
+                firewallSettings.SetFirewallType(4);
                 break;
               case 5:
-                no.Z(5);
+                firewallSettings.SetFirewallType(5);
                 break;
             }
-            no.l(ProxySettings.NW());
-            no.S(ProxySettings.NH());
-            no.FV(ProxySettings.NJ());
-            no.J(ProxySettings.No());
+            firewallSettings.SetHost(ProxySettings.GetServer());
+            firewallSettings.SetPort(ProxySettings.GetPort());
+            firewallSettings.SetUser(ProxySettings.GetUser());
+            firewallSettings.SetPassword(ProxySettings.GetPassword());
             break;
         }
       }
@@ -440,7 +440,7 @@ namespace CertStore
     {
       requestMethod = method; // keep request type
       bool defaultPortUsed = urlPort == 80;
-      bool plain = Fd() == 3;
+      bool plain = GetSslMode() == 3;
       if (!plain)
       {
         defaultPortUsed = urlPort == 443;
@@ -453,7 +453,7 @@ namespace CertStore
         // Request Line
         // uri scheme/host/request
         request.Append(method + " ");
-        if (ProxySettings.NW().Length > 0)
+        if (ProxySettings.GetServer().Length > 0)
         {
           request.Append(urlScheme + "://" + urlHost);
           if (!defaultPortUsed)
@@ -485,8 +485,8 @@ namespace CertStore
       if (authorization.Length > 0)
         request.Append("Authorization: " + authorization + IConfigSource.Crlf);
 
-      if (ProxySettings.NK().Length > 0)
-        request.Append("Proxy-Authorization: " + ProxySettings.NK() + IConfigSource.Crlf);
+      if (ProxySettings.GetAuthorization().Length > 0)
+        request.Append("Proxy-Authorization: " + ProxySettings.GetAuthorization() + IConfigSource.Crlf);
       if (accept.Length > 0)
         request.Append("Accept: " + accept + IConfigSource.Crlf);
       if (allowCompression && acceptEncoding.Length > 0)
@@ -506,7 +506,7 @@ namespace CertStore
         if (range.Length > 0) // Enable content-range
           request.Append("Range: bytes=" + range + IConfigSource.Crlf);
         // Connection: close is sent only on HTTP/1.1, where keep-alive is the default.
-        if (!keepAlive && !holdConnection && ProxySettings.NW().Length == 0)
+        if (!keepAlive && !holdConnection && ProxySettings.GetServer().Length == 0)
           request.Append("Connection: close" + IConfigSource.Crlf);
       }
       // A set Cookie string is used once and then cleared; otherwise the stored cookies are sent.
@@ -525,7 +525,7 @@ namespace CertStore
 
       AppendExtraHeaders(request);
 
-      if ((uploadData != null && uploadData.Length > 0) || k != null || (uz != null && uz.Length > 0) || (currentAction == 2 || currentAction == 5))
+      if ((uploadData != null && uploadData.Length > 0) || uploadStream != null || (attachedFile != null && attachedFile.Length > 0) || (currentAction == 2 || currentAction == 5))
       {
         // While an NTLM/Negotiate or digest handshake is still going on, the body is held back and
         // Content-Length 0 is sent.
@@ -539,7 +539,7 @@ namespace CertStore
             request.Append("Transfer-Encoding: chunked" + IConfigSource.Crlf);
           else
           {
-            long length = uploadData.Length + base.NJ();
+            long length = uploadData.Length + base.GetUploadSize();
             request.Append("Content-Length: " + length + IConfigSource.Crlf);
           }
         }
@@ -562,7 +562,7 @@ namespace CertStore
       if (!postDataAfterNegotiate || usePlatformClient)
         return true;
 
-      switch (vc)
+      switch (authScheme)
       {
         case 1:
           return (authAttempts > 0);
@@ -577,7 +577,7 @@ namespace CertStore
 
     protected internal byte[] GetRequestBytes(string method)
     {
-      return km.K(BuildRequest(method));
+      return requestEncoder.Encode(BuildRequest(method));
     }
 
     protected internal virtual void AppendExtraHeaders(RequestBuilder request)
@@ -599,21 +599,21 @@ namespace CertStore
       bool useOwnAuthorization = false;
 
       // check whether we should provide auth headers or not
-      if (vc == 2)
+      if (authScheme == 2)
       {
         request.Headers["Authorization"] = authorization;
       }
       // NTLM or Negotiate with no user name uses the logged-on Windows account.
-      if ((userName == null || userName.Length == 0) && (vc == 4 || vc == 5))
+      if ((userName == null || userName.Length == 0) && (authScheme == 4 || authScheme == 5))
       {
         // to provide windows default authentication credentials, leave username and password blank.
         request.Credentials = CredentialCache.DefaultCredentials;
       }
       else if (userName != null && userName.Length > 0)
       {
-        request.Credentials = new System.Net.NetworkCredential(userName, password, nj);
+        request.Credentials = new System.Net.NetworkCredential(userName, password, credentialDomain);
       }
-      else if (vc != 2)
+      else if (authScheme != 2)
       {
         useOwnAuthorization = true;
       }
@@ -632,10 +632,10 @@ namespace CertStore
 
       // copy our request headers to this request
       ObjectList requestHeaders = new ObjectList();
-      xm.m(requestHeaders, BuildRequestText(method, false));
+      headerParser.ParseHeaders(requestHeaders, BuildRequestText(method, false));
       foreach (HeaderEntry header in requestHeaders)
       {
-        switch (header.H())
+        switch (header.GetName())
         {
           case "Authorization":
             if (useOwnAuthorization)
@@ -653,49 +653,49 @@ namespace CertStore
 
 
           case "Accept":
-            request.Accept = header.W();
+            request.Accept = header.GetValue();
             break;
 
           case "Content-Type":
-            request.ContentType = header.W();
+            request.ContentType = header.GetValue();
             break;
 
           case "Content-Length":
-            request.ContentLength = Int64.Parse(header.W());
+            request.ContentLength = Int64.Parse(header.GetValue());
             break;
 
           case "If-Modified-Since":
-            request.IfModifiedSince = DateTime.Parse(header.W());
+            request.IfModifiedSince = DateTime.Parse(header.GetValue());
             break;
 
           case "Referer":
-            request.Referer = header.W();
+            request.Referer = header.GetValue();
             break;
 
           case "User-Agent":
-            request.UserAgent = header.W();
+            request.UserAgent = header.GetValue();
             break;
 
           default:
-            request.Headers[header.H()] = header.W();
+            request.Headers[header.GetName()] = header.GetValue();
             break;
         }
       }
 
-      if (no.FF())
+      if (firewallSettings.GetAutoDetect())
       {
         request.Proxy = WebProxy.GetDefaultProxy();
       }
       else
       {
-        switch (no.S())
+        switch (firewallSettings.GetFirewallType())
         {
           case 1: // http proxy
           case 4: // ntlm proxy
           case 5: // negotiate proxy
-            request.Proxy = new WebProxy(no.W(), no.J());
-            if (no.Z() != null && no.Z().Length > 0)
-              request.Proxy.Credentials = new System.Net.NetworkCredential(no.Z(), no.l());
+            request.Proxy = new WebProxy(firewallSettings.GetHost(), firewallSettings.GetPort());
+            if (firewallSettings.GetUser() != null && firewallSettings.GetUser().Length > 0)
+              request.Proxy.Credentials = new System.Net.NetworkCredential(firewallSettings.GetUser(), firewallSettings.GetPassword());
             else
               request.Proxy.Credentials = System.Net.CredentialCache.DefaultCredentials;
             break;
@@ -718,7 +718,7 @@ namespace CertStore
           asyncResult = request.BeginGetRequestStream(new AsyncCallback(OnAsyncCompleted), completed);
           // Waits for the request stream while letting events run and checking for Abort, so a
           // stalled connect can be cancelled.
-          while (!completed.V) { CheckAborted(request); ((ITimeoutSettings)this).FH(); asyncResult.AsyncWaitHandle.WaitOne(); } // wait
+          while (!completed.done) { CheckAborted(request); ((ITimeoutSettings)this).WaitForData(); asyncResult.AsyncWaitHandle.WaitOne(); } // wait
           requestStream = request.EndGetRequestStream(asyncResult);
         }
         catch (System.Net.WebException e3)
@@ -728,14 +728,14 @@ namespace CertStore
 
         try
         {
-          Stream source = k;
-          bool closeSource = ob;
+          Stream source = uploadStream;
+          bool closeSource = closeUploadStream;
           string sourceName = "UploadStream";
-          if (source == null && uz != null && uz.Length > 0)
+          if (source == null && attachedFile != null && attachedFile.Length > 0)
           {
             try
             {
-              source = new FileStream(uz, FileMode.Open, FileAccess.Read);
+              source = new FileStream(attachedFile, FileMode.Open, FileAccess.Read);
               sourceName = "AttachedFile";
               closeSource = true;
             }
@@ -745,11 +745,11 @@ namespace CertStore
             }
           }
 
-          vd = 0;
-          ve[0].V = 0;
+          bodyBytesSent = 0;
+          transferProgress[0].total = 0;
 
-          if (uploadData != null) ve[0].V += uploadData.Length;
-          if (source != null) ve[0].V += source.Length;
+          if (uploadData != null) transferProgress[0].total += uploadData.Length;
+          if (source != null) transferProgress[0].total += source.Length;
 
           if (uploadData != null)
           {
@@ -763,9 +763,9 @@ namespace CertStore
                 CheckAborted(request);
 
                 requestStream.Write(uploadData, offset, count);
-                vd += count;
+                bodyBytesSent += count;
 
-                RaiseTransfer(0, vd, uploadData);
+                RaiseTransfer(0, bodyBytesSent, uploadData);
 
                 remaining -= count;
                 offset += count;
@@ -789,9 +789,9 @@ namespace CertStore
                 CheckAborted(request);
 
                 requestStream.Write(buffer, 0, count);
-                vd += count;
+                bodyBytesSent += count;
 
-                this.r(0, vd, buffer, 0, count);
+                this.ReportBodySent(0, bodyBytesSent, buffer, 0, count);
               }
             }
             catch (System.IO.IOException e2)
@@ -812,13 +812,13 @@ namespace CertStore
 
       int statusCode = 0;
       string statusText = "";
-      completed.V = false;
+      completed.done = false;
       HttpWebResponse response = null;
 
       try
       {
         asyncResult = request.BeginGetResponse(new AsyncCallback(OnAsyncCompleted), completed);
-        while (!completed.V) { CheckAborted(request); ((ITimeoutSettings)this).FH(); asyncResult.AsyncWaitHandle.WaitOne(); } // wait
+        while (!completed.done) { CheckAborted(request); ((ITimeoutSettings)this).WaitForData(); asyncResult.AsyncWaitHandle.WaitOne(); } // wait
         response = (HttpWebResponse)request.EndGetResponse(asyncResult);
       }
       catch (System.Net.WebException e3)
@@ -860,15 +860,15 @@ namespace CertStore
           Stream responseStream = response.GetResponseStream();
           try
           {
-            base.NS();
+            base.CloseLocalFile();
             responseBody.Clear();
 
-            if (base.Nl())
+            if (base.HasDownloadTarget())
             {
               BodyMode = 2;
-              if (base.N != null && base.N.Length > 0)
+              if (base.localFileName != null && base.localFileName.Length > 0)
               { // if receiving a file
-                IF(0L);
+                OpenLocalFile(0L);
               }
             }
             else
@@ -900,14 +900,14 @@ namespace CertStore
               {
                 try
                 {
-                  x(buffer, 0, count, IConfigSource.EmptyBytes);
+                  WriteDownloadData(buffer, 0, count, IConfigSource.EmptyBytes);
                   RaiseTransfer(1, bytesTransferred, IConfigSource.EmptyBytes);
                 }
                 catch (CertException e)
                 {
                   BodyMode = 0;
                   ReportError(e);
-                  Nl(e);
+                  ReportNonFatalError(e);
                 }
               }
             }
@@ -937,7 +937,7 @@ namespace CertStore
     private void OnAsyncCompleted(IAsyncResult result)
     {
       AsyncFlag flag = result.AsyncState as AsyncFlag;
-      flag.V = true;
+      flag.done = true;
     }
 
     private void CheckAborted(HttpWebRequest request)
@@ -952,7 +952,7 @@ namespace CertStore
     // generic send
     protected internal void SendRequest(string method, bool sendBody)
     {
-      ve[1].V = 0;
+      transferProgress[1].total = 0;
 
       statusLine = "";
       wwwAuthenticate = "";
@@ -962,7 +962,7 @@ namespace CertStore
       responseHeaders.Clear();
 
       // On a kept-alive connection the target is not worked out again; the open socket is reused.
-      if (!NI())
+      if (!IsConnected())
         PrepareConnection();
 
       if (methodOverride.Length > 0)
@@ -977,8 +977,8 @@ namespace CertStore
       else
       {
 
-        if (!NI())
-          base.NW();
+        if (!IsConnected())
+          base.Connect();
 
         // The header block is built here, after PrepareConnection, because the request line
         // depends on whether a proxy is in use.
@@ -989,24 +989,24 @@ namespace CertStore
         {
           try
           {
-            r(SentHeaders, 1);
+            SendData(SentHeaders, 1);
 
             // While chunked mode is on, body writes go out in chunk framing; it is switched off
             // again in the finally below.
             if (chunkedEncoding)
-              FS(true);
+              SetChunkedMode(true);
 
             long length = 0;
             if (sendBody && ShouldSendBody())
             {
-              length = base.NJ() + uploadData.Length;
+              length = base.GetUploadSize() + uploadData.Length;
             }
             // With chunked encoding and a stream of unknown length the body is sent even though
             // the counted length is 0.
-            if (length > 0 || (chunkedEncoding && k != null)) // or unknown length
+            if (length > 0 || (chunkedEncoding && uploadStream != null)) // or unknown length
             {
-              ve[0].V = length;
-              vd = 0;
+              transferProgress[0].total = length;
+              bodyBytesSent = 0;
 
               // Upload progress events are raised only for the first request, not for repeats made
               // by a redirect.
@@ -1018,16 +1018,16 @@ namespace CertStore
               if (uploadData.Length != 0)
                 UploadSource(new ByteUploadSource(uploadData), "PostData", true);
 
-              if (k != null)
+              if (uploadStream != null)
               {
-                UploadSource(k, "UploadStream", ob);
-                if (ob) k = null;
+                UploadSource(uploadStream, "UploadStream", closeUploadStream);
+                if (closeUploadStream) uploadStream = null;
               }
-              else if (uz != null && uz.Length > 0)
+              else if (attachedFile != null && attachedFile.Length > 0)
               {
                 try
                 {
-                  UploadSource(new BufferedUploadSource(new FileUploadSource(uz)), "AttachedFile", true);
+                  UploadSource(new BufferedUploadSource(new FileUploadSource(attachedFile)), "AttachedFile", true);
                 }
                 catch (IOException e1)
                 {
@@ -1039,7 +1039,7 @@ namespace CertStore
               if (chunkedEncoding)
               {
                 // send extra chunk to signify end of OutboundBuffer
-                base.Q("0" + IConfigSource.Crlf + IConfigSource.Crlf, 1);
+                base.SendText("0" + IConfigSource.Crlf + IConfigSource.Crlf, 1);
               }
 
               if (redirectLocation.Length == 0)
@@ -1056,7 +1056,7 @@ namespace CertStore
         finally
         {
           ReceiveResponse(error);
-          FS(false);
+          SetChunkedMode(false);
         }
 
         if (error != null)
@@ -1080,17 +1080,17 @@ namespace CertStore
         else
           buffer = new byte[8192];
 
-        while ((count = source.N(buffer, 0, buffer.Length)) > 0)
+        while ((count = source.ReadBlock(buffer, 0, buffer.Length)) > 0)
         {
           if (chunkedEncoding)
           {
             // Each chunk is its hex size line, then the data, then CRLF.
-            base.Q(CertUtil.ToHex(count) + IConfigSource.Crlf, 1);
+            base.SendText(CertUtil.ToHex(count) + IConfigSource.Crlf, 1);
           }
-          I(buffer, 0, count, 2);
+          SendBuffer(buffer, 0, count, 2);
           if (chunkedEncoding)
           {
-            r(IConfigSource.CrlfBytes, 1);
+            SendData(IConfigSource.CrlfBytes, 1);
           }
         }
       }
@@ -1107,7 +1107,7 @@ namespace CertStore
         {
           try
           {
-            source.B();
+            source.CloseStream();
           }
           catch (IOException)
           {
@@ -1158,16 +1158,16 @@ namespace CertStore
       try
       {
 
-        ni.FQ(true);
+        lineReceiver.SetReceiving(true);
         ResponseState = 0;
         ResetReceiver(true, 0);
 
         // Reads status lines until a final one is accepted; ProcessResponseData sets the state
         // back to 0 after an interim 1xx, and this loop then reads the next status line.
-        while (NI() && ResponseState == 0)
+        while (IsConnected() && ResponseState == 0)
         {
 
-          statusLine = FH();
+          statusLine = ReadLine();
           try
           {
             string code = ParseStatusCode(statusLine);
@@ -1176,29 +1176,29 @@ namespace CertStore
           }
           catch (System.FormatException)
           {
-            string message = "Http protocol error. Cannot parse response code in \"" + pe + "\".";
+            string message = "Http protocol error. Cannot parse response code in \"" + lastLine + "\".";
             throw new CertException(151, message);
           }
 
           // The status line is replaced with the receive buffer's raw line, the same text shown in
           // the parse error above.
-          statusLine = pe;
+          statusLine = lastLine;
           responseHeaders.Clear();
           Headers.Clear();
 
           ResponseState = 1;
-          FZ(true);
+          SetAcceptData(true);
 
-          while (NI() && ResponseState == 1)
-            ((ITimeoutSettings)this).FH();
+          while (IsConnected() && ResponseState == 1)
+            ((ITimeoutSettings)this).WaitForData();
         }
 
-        while (NI())
+        while (IsConnected())
         {
           // A HEAD response never has a body, so for HEAD reaching the body state counts as done.
           if (ResponseState == 3 || (currentAction == 3 && ResponseState == 2))
             break;
-          ((ITimeoutSettings)this).FH();
+          ((ITimeoutSettings)this).WaitForData();
         }
 
         // A send error is rethrown only when no status line came back; if the server did answer,
@@ -1213,8 +1213,8 @@ namespace CertStore
       }
       finally
       {
-        FZ(false);
-        ni.FQ(false);
+        SetAcceptData(false);
+        lineReceiver.SetReceiving(false);
       }
 
       if (redirectLocation.Length == 0)
@@ -1230,12 +1230,12 @@ namespace CertStore
       // redirect or auth retry from that code.
       string code = ParseStatusCode(statusLine);
 
-      if (wwwAuthenticate.Length > 0 && vc == 3)
+      if (wwwAuthenticate.Length > 0 && authScheme == 3)
       {
         throw new CertException(160, "Server requires authentication and AuthScheme was set to authNone.");
       }
 
-      if (proxyAuthenticate.Length > 0 && ProxySettings.NB() == 3)
+      if (proxyAuthenticate.Length > 0 && ProxySettings.GetAuthScheme() == 3)
       {
         throw new CertException(160, "Server requires proxy authentication and proxy AuthScheme was set to authNone.");
       }
@@ -1262,17 +1262,17 @@ namespace CertStore
         {
           currentAction = 1;
           uploadData = IConfigSource.EmptyBytes;
-          if (ob && k != null)
+          if (closeUploadStream && uploadStream != null)
           {
             try
             {
-              k.B();
+              uploadStream.CloseStream();
             }
             catch (IOException)
             {
             }
           }
-          k = null;
+          uploadStream = null;
         }
 
         string message = ("HTTP protocol error. ") + CertUtil.SubstringFrom(statusLine, statusLine.IndexOf(' ') + 1) + ".";
@@ -1389,7 +1389,7 @@ namespace CertStore
         // from the challenge fields and a varying value, and the nonce count starts again.
         if (digestQop.Length > 0 && !clientNonce.StartsWith("*"))
         {
-          clientNonce = digestQop + "" + digestAlgorithm + "" + digestRealm + "" + digestNonce + "" + digestOpaque + "" + IJ.d();
+          clientNonce = digestQop + "" + digestAlgorithm + "" + digestRealm + "" + digestNonce + "" + digestOpaque + "" + nonceSource.NextNonce();
           clientNonce = HashHex(6, clientNonce);
           nonceCount = 0;
         }
@@ -1428,22 +1428,22 @@ namespace CertStore
         // Auth scheme 7 accepts any challenge; otherwise only the challenge for the chosen scheme
         // is recorded. The order of tests decides which scheme wins when several challenges come
         // in.
-        if ((vc == 7 || vc == 0) && (lower.IndexOf("basic") > -1))
+        if ((authScheme == 7 || authScheme == 0) && (lower.IndexOf("basic") > -1))
         {
           wwwAuthenticate = value;
           ParseAuthChallenge(wwwAuthenticate);
         }
-        else if ((vc == 7 || vc == 1) && (lower.IndexOf("digest") > -1))
+        else if ((authScheme == 7 || authScheme == 1) && (lower.IndexOf("digest") > -1))
         {
           wwwAuthenticate = value;
           ParseAuthChallenge(wwwAuthenticate);
         }
-        else if ((vc == 7 || vc == 4) && (lower.IndexOf("ntlm") > -1))
+        else if ((authScheme == 7 || authScheme == 4) && (lower.IndexOf("ntlm") > -1))
         {
           wwwAuthenticate = value;
           ParseAuthChallenge(wwwAuthenticate);
         }
-        else if ((vc == 7 || vc == 5) && (lower.IndexOf("negotiate") > -1))
+        else if ((authScheme == 7 || authScheme == 5) && (lower.IndexOf("negotiate") > -1))
         {
           wwwAuthenticate = value;
           ParseAuthChallenge(wwwAuthenticate);
@@ -1451,7 +1451,7 @@ namespace CertStore
       }
       else if (name.StartsWith("proxy-authenticate"))
       {
-        int proxyScheme = ProxySettings.NB();
+        int proxyScheme = ProxySettings.GetAuthScheme();
         string lower = value.ToLower();
         if ((proxyScheme == 6 || proxyScheme == 0) && (lower.IndexOf("basic") > -1))
         {
@@ -1473,11 +1473,11 @@ namespace CertStore
       {
         if (value.IndexOf("gzip") > -1)
         {
-          compressionMethod = Flags.N;
+          compressionMethod = Flags.Gzip;
         }
         else if (value.IndexOf("deflate") > -1)
         {
-          compressionMethod = Flags.V;
+          compressionMethod = Flags.Deflate;
         }
         if (compressionMethod != -1)
         {
@@ -1492,19 +1492,19 @@ namespace CertStore
         try
         {
           remainingLength = ParseNumber(value.Trim(), 10);
-          ve[1].V = remainingLength;
+          transferProgress[1].total = remainingLength;
           transferEncoding = 1;
         }
         catch (CertException e2)
         {
-          Nl(e2);
+          ReportNonFatalError(e2);
           // A bad Content-Length leaves the body length unknown, so unless this is HEAD the
           // connection is shut down.
           if (currentAction != 3) // no body with head request
           {
             try
             {
-              G(false, false);
+              Disconnect(false, false);
             }
             catch (CertException)
             {
@@ -1528,7 +1528,7 @@ namespace CertStore
       }
       else if (name.StartsWith("set-cookie"))
       {
-        Cookie cookie = Cookie.NW(value);
+        Cookie cookie = Cookie.Parse(value);
         if (cookie != null)
         {
           SetCookie(cookie);
@@ -1557,8 +1557,8 @@ namespace CertStore
             responseHeaders.Append(data).Append(IConfigSource.CrlfBytes);
 
             string line = CertUtil.DecodeLine(data);
-            string name = xm.NB(line);
-            string value = xm.NK(line);
+            string name = headerParser.GetHeaderName(line);
+            string value = headerParser.GetHeaderValue(line);
             ProcessHeader(name, value);
           }
           else
@@ -1572,13 +1572,13 @@ namespace CertStore
               { // ignore interim 1xx responses
                 transferEncoding = 0;
                 ResponseState = 0;
-                FZ(false);
+                SetAcceptData(false);
                 break;
               }
             }
             catch (CertException e)
             {
-              Nl(e);
+              ReportNonFatalError(e);
             }
 
             int status = Int32.Parse(ParseStatusCode(statusLine));
@@ -1595,7 +1595,7 @@ namespace CertStore
               if (redirectLocation.Length == 0)
               {
 
-                bool toFile = base.Nl();
+                bool toFile = base.HasDownloadTarget();
                 switch (status)
                 {
                   case 200:
@@ -1613,16 +1613,16 @@ namespace CertStore
                 if (toFile)
                 {
                   BodyMode = 2; // receiving file
-                  if (base.N.Length > 0)
+                  if (base.localFileName.Length > 0)
                   {
                     try
                     {
-                      IF(0L);
+                      OpenLocalFile(0L);
                     }
                     catch (CertException e)
                     {
                       ReportError(e);
-                      Nl(e);
+                      ReportNonFatalError(e);
                     }
                   }
                 }
@@ -1639,13 +1639,13 @@ namespace CertStore
               // receiver is switched to fixed-size reads, capped by the remaining Content-Length.
               if (transferEncoding != 2)
               {
-                if (transferEncoding == 1 && remainingLength < NE())
+                if (transferEncoding == 1 && remainingLength < GetReceiveBufferSize())
                 {
                   ResetReceiver(false, remainingLength);
                 }
                 else
                 {
-                  ResetReceiver(false, NE());
+                  ResetReceiver(false, GetReceiveBufferSize());
                 }
               }
 
@@ -1695,7 +1695,7 @@ namespace CertStore
                 // longer be followed.
                 try
                 {
-                  G(false, false);
+                  Disconnect(false, false);
                 }
                 catch (CertException)
                 {
@@ -1713,8 +1713,8 @@ namespace CertStore
               responseHeaders.Append(data).Append(IConfigSource.CrlfBytes);
 
               string line = CertUtil.DecodeLine(data);
-              string name = xm.NB(line);
-              string value = xm.NK(line);
+              string name = headerParser.GetHeaderName(line);
+              string value = headerParser.GetHeaderValue(line);
               if (redirectLocation.Length == 0)
               {
                 AddHeader(name, value);
@@ -1750,7 +1750,7 @@ namespace CertStore
                 // packet; the fixed part is 10 bytes (magic 31,139, method 8, flags, 4-byte mtime,
                 // extra-flags, OS), so a first packet shorter than 10 bytes is rejected even if
                 // the header would arrive in later packets.
-                if (compressionMethod == Flags.N // gzip
+                if (compressionMethod == Flags.Gzip // gzip
                    && !gzipHeaderRead)
                 {
                   if (count < 10 || data.Length < count)
@@ -1812,18 +1812,18 @@ namespace CertStore
                 }
                 // Only the bytes after the header are fed to the decompressor; for deflate, or
                 // after the first gzip packet, offset stays 0.
-                decompressor.r(data, offset, count - offset);
+                decompressor.Feed(data, offset, count - offset);
                 int inflated = 0;
                 // Drains the decompressor in inflateBuffer-sized pieces until it reports nothing
                 // pending, so one compressed packet may yield several 64 KB pieces.
                 do
                 {
-                  inflated = decompressor.m(inflateBuffer, 0, inflateBuffer.Length);
-                  decompressedBuffer.I(inflateBuffer, 0, inflated);
-                } while (decompressor.NH() > 0);
-                data = decompressedBuffer.H();
+                  inflated = decompressor.Inflate(inflateBuffer, 0, inflateBuffer.Length);
+                  decompressedBuffer.Append(inflateBuffer, 0, inflated);
+                } while (decompressor.GetMoreAvailable() > 0);
+                data = decompressedBuffer.GetData();
                 count = data.Length;
-                decompressedBuffer.W();
+                decompressedBuffer.Clear();
               }
 
               // The limit is applied to the bytes kept in memory; because it uses bytesTransferred
@@ -1851,14 +1851,14 @@ namespace CertStore
               {
                 try
                 {
-                  x(data, 0, count, IConfigSource.EmptyBytes);
+                  WriteDownloadData(data, 0, count, IConfigSource.EmptyBytes);
                   RaiseTransfer(1, bytesTransferred, IConfigSource.EmptyBytes);
                 }
                 catch (CertException e)
                 {
                   BodyMode = 0;
                   ReportError(e);
-                  Nl(e);
+                  ReportNonFatalError(e);
                 }
               }
 
@@ -1882,7 +1882,7 @@ namespace CertStore
                   transferEncoding = 2;
                   ResetReceiver(true, 0);
                 }
-                else if (remainingLength < NE())
+                else if (remainingLength < GetReceiveBufferSize())
                 {
                   ResetReceiver(false, remainingLength);
                 }
@@ -1894,7 +1894,7 @@ namespace CertStore
                   ResponseState = 3;
                   ResetReceiver(true, 0);
                 }
-                else if (remainingLength < NE())
+                else if (remainingLength < GetReceiveBufferSize())
                 {
                   ResetReceiver(false, remainingLength);
                 }
@@ -1918,12 +1918,12 @@ namespace CertStore
     /// </summary>
     protected internal void ResetReceiver(bool lineMode, long length)
     {
-      bool wasEnabled = NC();
-      FZ(false);
-      Fx(lineMode);
-      NV(lineMode ? IConfigSource.CrlfBytes : IConfigSource.EmptyBytes);
-      ni.Fd((int)length);
-      FZ(wasEnabled);
+      bool wasEnabled = GetAcceptData();
+      SetAcceptData(false);
+      SetLineMode(lineMode);
+      SetEndOfLine(lineMode ? IConfigSource.CrlfBytes : IConfigSource.EmptyBytes);
+      lineReceiver.SetLimit((int)length);
+      SetAcceptData(wasEnabled);
     }
 
     // set members to default state
@@ -1957,8 +1957,8 @@ namespace CertStore
       range = empty;
       redirectLocation = empty;
       methodOverride = empty;
-      base.N = empty;
-      uz = empty;
+      base.localFileName = empty;
+      attachedFile = empty;
       statusLine = empty;
       extraHeaders = empty;
       pragma = empty;
@@ -1974,10 +1974,10 @@ namespace CertStore
       ResetAuthState();
       // NTLM and Negotiate require the connection to persist across the handshake, so the hold
       // follows the scheme.
-      holdConnection = vc == 4 || vc == 5;
+      holdConnection = authScheme == 4 || authScheme == 5;
       proxyAuthenticate = wwwAuthenticate = ntlmChallenge = "";
       authAttempts = 0;
-      ProxySettings.V = "";
+      ProxySettings.authorization = "";
       authorization = password = userName = IConfigSource.Empty;
       cookies.Clear(); // cookies
       Headers.Clear(); // headers
@@ -1996,7 +1996,7 @@ namespace CertStore
 
     internal void ResetResponseState()
     {
-      base.NH();
+      base.ResetBytesSent();
       remainingLength = 0;
       bytesTransferred = 0;
       transferEncoding = 0;
@@ -2088,7 +2088,7 @@ namespace CertStore
         bool proxy = wwwAuthenticate.Length == 0;
         string challenge = proxy ? proxyAuthenticate.ToLower() : wwwAuthenticate.ToLower();
 
-        switch (proxy ? ProxySettings.NB() : vc)
+        switch (proxy ? ProxySettings.GetAuthScheme() : authScheme)
         {
 
           case 0:
@@ -2115,14 +2115,14 @@ namespace CertStore
               {
                 // The NTLM/Negotiate handshake goes on until credentials were sent and no new
                 // token came back, which means they were refused.
-                if (!(ProxySettings.V.Length != 0 && ntlmChallenge.Length == 0))
+                if (!(ProxySettings.authorization.Length != 0 && ntlmChallenge.Length == 0))
                 {
                   ReportError(null);
                 }
-                HeaderEntry connection = xm.d(Headers, "Proxy-Connection");
+                HeaderEntry connection = headerParser.FindHeader(Headers, "Proxy-Connection");
                 // A proxy that says it will close the connection forces a reconnect before the
                 // next handshake step.
-                closeConnection[0] = (connection != null && CertUtil.EqualsIgnoreCase(connection.W(), "close"));
+                closeConnection[0] = (connection != null && CertUtil.EqualsIgnoreCase(connection.GetValue(), "close"));
               }
               else
               {
@@ -2165,7 +2165,7 @@ namespace CertStore
     {
       if (action == 0)
       {
-        ((ITimeoutSettings)this).FP();
+        ((ITimeoutSettings)this).ProcessPending();
         return;
       }
 
@@ -2218,7 +2218,7 @@ namespace CertStore
               string message = "Server requires authentication but valid authorization credentials could not be found.";
               ReportError(new CertException(160, message));
             }
-            else if (!(currentAction == 4 || proxyAuthenticate.Length == 0 || ProxySettings.V.Length > 0))
+            else if (!(currentAction == 4 || proxyAuthenticate.Length == 0 || ProxySettings.authorization.Length > 0))
             {
               string message = "Server requires proxy authentication but valid proxy authorization credentials could not be found.";
               ReportError(new CertException(160, message));
@@ -2289,7 +2289,7 @@ namespace CertStore
 
           if (closeConnection[0] == true)
           {
-            G(false, false);
+            Disconnect(false, false);
             waitForClose = true;
           }
 
@@ -2297,8 +2297,8 @@ namespace CertStore
           {
             // Waits until both the socket and any proxy tunnel are closed, so the next request
             // starts from a clean connection.
-            while (NI() || (no != null && no.FV()))
-              ((ITimeoutSettings)this).FH(); // wait for the connection to close
+            while (IsConnected() || (firewallSettings != null && firewallSettings.IsTunnelOpen()))
+              ((ITimeoutSettings)this).WaitForData(); // wait for the connection to close
           }
 
           // redirect loop
@@ -2312,14 +2312,14 @@ namespace CertStore
         // done, reset params
         currentAction = 0;
 
-        Fx();
+        ResetLineMode();
         redirectLocation = IConfigSource.Empty;
         wwwAuthenticate = IConfigSource.Empty;
         proxyAuthenticate = IConfigSource.Empty;
 
         ResetCompression();
 
-        base.NS();
+        base.CloseLocalFile();
       }
 
       // A stored error, if any, comes out only after the state was reset in the finally.
@@ -2368,7 +2368,7 @@ namespace CertStore
           // and error 151 thrown unless identical redirects are allowed.
           if (!allowIdenticalRedirect && CertUtil.EqualsIgnoreCase(url, requestedUrl))
           { // prevent redirect to self
-            G(false, false);
+            Disconnect(false, false);
             string message = "Attempting to redirect to identical URL.  Aborting connection.";
             throw new CertException(151, message);
           }
@@ -2404,7 +2404,7 @@ namespace CertStore
           && CertUtil.EqualsIgnoreCase(urlHost, host[0])
           && urlPort == port[0]))
         {
-          G(false, false);
+          Disconnect(false, false);
         }
 
         if (scheme[0].Length > 0)
@@ -2578,7 +2578,7 @@ namespace CertStore
       if (literalHost != null)
       {
         host[0] = literalHost;
-        FC(true);
+        SetPreferIPv6(true);
       }
 
       // encode the url
@@ -2613,11 +2613,11 @@ namespace CertStore
     protected internal string EncodeUrlPart(string value, bool isQuery)
     {
       // In a path '/' stays literal and '=' is encoded; in a query it is the other way round.
-      urlEncoder.Q('/', !isQuery);
-      urlEncoder.Q('=', isQuery);
-      urlEncoder.NB(CertUtil.GetLatin1Bytes(value));
-      urlEncoder.NK(); // perform the encoding
-      return CertUtil.GetLatin1String(urlEncoder.NH());
+      urlEncoder.SetLiteral('/', !isQuery);
+      urlEncoder.SetLiteral('=', isQuery);
+      urlEncoder.SetInput(CertUtil.GetLatin1Bytes(value));
+      urlEncoder.Encode(); // perform the encoding
+      return CertUtil.GetLatin1String(urlEncoder.GetOutput());
     }
 
 
@@ -2709,28 +2709,28 @@ namespace CertStore
     /// </summary>
     private void BuildProxyAuthorization()
     {
-      switch (ProxySettings.NB())
+      switch (ProxySettings.GetAuthScheme())
       {
         case 0:
           // basic firewall authorization
-          ProxySettings.V = IConfigSource.Empty;
-          if (ProxySettings.NJ().Length > 0 || ProxySettings.No().Length > 0)
-            ProxySettings.V = "Basic " + CertUtil.EncodeBase64(1, ProxySettings.NJ() + IConfigSource.Colon + ProxySettings.No());
+          ProxySettings.authorization = IConfigSource.Empty;
+          if (ProxySettings.GetUser().Length > 0 || ProxySettings.GetPassword().Length > 0)
+            ProxySettings.authorization = "Basic " + CertUtil.EncodeBase64(1, ProxySettings.GetUser() + IConfigSource.Colon + ProxySettings.GetPassword());
           break;
 
         case 1:
           // digest firewall authorization
-          ProxySettings.V = IConfigSource.Empty;
-          if ((ProxySettings.NJ().Length > 0 || ProxySettings.No().Length > 0) && digestNonce.Length > 0)
-            ProxySettings.V = BuildDigestHeader(ProxySettings.NJ(), ProxySettings.No(), proxyAuthenticate);
+          ProxySettings.authorization = IConfigSource.Empty;
+          if ((ProxySettings.GetUser().Length > 0 || ProxySettings.GetPassword().Length > 0) && digestNonce.Length > 0)
+            ProxySettings.authorization = BuildDigestHeader(ProxySettings.GetUser(), ProxySettings.GetPassword(), proxyAuthenticate);
           break;
 
         case 4:
-          ProxySettings.V = IConfigSource.Empty;
+          ProxySettings.authorization = IConfigSource.Empty;
           // NTLM with authenticate-after-header waits for the first challenge before sending a
           // token.
           if (!(proxyAuthenticateAfterHeader && proxyAuthenticate.Length == 0)) // if we're suppossedly authorizing after seeing a challenge
-            ProxySettings.V = ntlmScheme + " " + G(ntlmScheme, ProxySettings.NJ(), ProxySettings.No(), urlHost, ntlmChallenge);
+            ProxySettings.authorization = ntlmScheme + " " + BuildNtlmToken(ntlmScheme, ProxySettings.GetUser(), ProxySettings.GetPassword(), urlHost, ntlmChallenge);
           break;
       }
     }
@@ -2741,7 +2741,7 @@ namespace CertStore
     /// </summary>
     private void BuildAuthorization()
     {
-      switch (vc)
+      switch (authScheme)
       {
         case 0:
           // basic authorization
@@ -2760,17 +2760,17 @@ namespace CertStore
         case 4: // NTLM
           authorization = IConfigSource.Empty;
           if (!(authenticateAfterHeader && wwwAuthenticate.Length == 0)) // if we're suppossedly authorizing after seeing a challenge
-            authorization = ntlmScheme + " " + G(ntlmScheme, userName, password, urlHost, ntlmChallenge);
+            authorization = ntlmScheme + " " + BuildNtlmToken(ntlmScheme, userName, password, urlHost, ntlmChallenge);
           break;
 
         case 5: // NEGOTIATE
           authorization = IConfigSource.Empty;
           if (!(authenticateAfterHeader && wwwAuthenticate.Length == 0))
           {
-            string spn = Fa();
+            string spn = GetServicePrincipalName();
             // With no SPN configured, "HTTP/host" is used.
             if (spn == null || spn.Length == 0) spn = "HTTP/" + urlHost; // backstop for SPN
-            authorization = "Negotiate " + G("Negotiate", userName, password, spn, ntlmChallenge);
+            authorization = "Negotiate " + BuildNtlmToken("Negotiate", userName, password, spn, ntlmChallenge);
           }
           break;
       }
@@ -2879,24 +2879,24 @@ namespace CertStore
       authorization = CertUtil.EmptyIfNull(value);
       // A given Authorization header is sent as it stands, so the scheme is moved to 2, where
       // BuildAuthorization leaves it alone.
-      if (vc != 2 && vc != 6)
-        vc = 2; // basic (to allow piping authentication)
+      if (authScheme != 2 && authScheme != 6)
+        authScheme = 2; // basic (to allow piping authentication)
     }
 
     public int GetAuthScheme()
     {
-      return vc;
+      return authScheme;
     }
 
     public void SetAuthScheme(int scheme)
     {
       // Changing the scheme drops credentials that were set for the old one.
-      if (vc != scheme)
+      if (authScheme != scheme)
       {
-        vc = scheme;
+        authScheme = scheme;
         authorization = userName = password = "";
       }
-      holdConnection = (vc == 4 || vc == 5);
+      holdConnection = (authScheme == 4 || authScheme == 5);
     }
 
     public string GetUserAgent()
@@ -2921,7 +2921,7 @@ namespace CertStore
 
     public void SetExtraHeaders(string value)
     {
-      extraHeaders = HttpClientBase.IV(value);
+      extraHeaders = HttpClientBase.FormatHeaderLines(value);
     }
 
     public string GetResponseStatusLine()
@@ -3106,64 +3106,64 @@ namespace CertStore
       else if (option.Matches("ProxyAuthScheme"))
       {
         if (option.IsGet())
-          return "" + ProxySettings.NB();
+          return "" + ProxySettings.GetAuthScheme();
         else
         {
-          ProxySettings.NB(option.GetInt());
+          ProxySettings.SetAuthScheme(option.GetInt());
         }
       }
       else if (option.Matches("ProxyAuthorization"))
       {
         if (option.IsGet())
-          return (ProxySettings.NK());
+          return (ProxySettings.GetAuthorization());
         else
         {
-          ProxySettings.NK(option.GetValue());
+          ProxySettings.SetAuthorization(option.GetValue());
         }
       }
       else if (option.Matches("ProxyPassword"))
       {
         if (option.IsGet())
-          return (ProxySettings.No());
+          return (ProxySettings.GetPassword());
         else
         {
-          ProxySettings.No(option.GetValue());
+          ProxySettings.SetPassword(option.GetValue());
         }
       }
       else if (option.Matches("ProxyUser"))
       {
         if (option.IsGet())
-          return (ProxySettings.NJ());
+          return (ProxySettings.GetUser());
         else
         {
-          ProxySettings.NJ(option.GetValue());
+          ProxySettings.SetUser(option.GetValue());
         }
       }
       else if (option.Matches("ProxyServer"))
       {
         if (option.IsGet())
-          return (ProxySettings.NW());
+          return (ProxySettings.GetServer());
         else
         {
-          ProxySettings.NW(option.GetValue());
+          ProxySettings.SetServer(option.GetValue());
         }
       }
       else if (option.Matches("ProxyPort"))
       {
         if (option.IsGet())
-          return "" + ProxySettings.NH();
+          return "" + ProxySettings.GetPort();
         else
         {
-          ProxySettings.NH(option.GetInt());
+          ProxySettings.SetPort(option.GetInt());
         }
       }
-      else if (option.Matches("ProxySSL") && pg)
+      else if (option.Matches("ProxySSL") && sslAvailable)
       {
         if (option.IsGet())
-          return "" + ProxySettings.Nl();
+          return "" + ProxySettings.GetSslType();
         else
         {
-          ProxySettings.Nl(option.GetInt());
+          ProxySettings.SetSslType(option.GetInt());
         }
       }
       else if (option.Matches("IfModifiedSince"))
@@ -3178,10 +3178,10 @@ namespace CertStore
       else if (option.Matches("LocalFile"))
       {
         if (option.IsGet())
-          return base.No();
+          return base.GetLocalFile();
         else
         {
-          Nl(option.GetValue());
+          SetLocalFile(option.GetValue());
         }
       }
       else if (option.Matches("MaxHTTPCookies"))
@@ -3387,7 +3387,7 @@ namespace CertStore
     public override void RaiseTransfer(int direction, long transferred, byte[] data)
     {
       // Percentages come from the expected length for this direction: 0 upload, 1 download.
-      RaiseTransferData(direction, transferred, ve[direction].NW(transferred), data);
+      RaiseTransferData(direction, transferred, transferProgress[direction].GetPercentDone(transferred), data);
     }
 
     public virtual void RaiseTransferData(int direction, long transferred, int percent, byte[] data)
@@ -3430,7 +3430,7 @@ namespace CertStore
       // MaxHeaders are raised but not kept.
       if (name.Length == 0 && (maxHeaders == -1 || !(Headers.GetCount() > maxHeaders)))
       {
-        ((HeaderEntry)Headers.GetLast()).W(value);
+        ((HeaderEntry)Headers.GetLast()).AppendValue(value);
       }
       else if (maxHeaders == -1 || !(Headers.GetCount() >= maxHeaders))
       {
@@ -3468,7 +3468,7 @@ namespace CertStore
       {
         cookies.Append(cookie);
       }
-      RaiseCookie(cookie.GetName(), cookie.GetValue(), cookie.NW(), cookie.Nl(), cookie.NJ(), cookie.NS());
+      RaiseCookie(cookie.GetName(), cookie.GetValue(), cookie.GetExpires(), cookie.GetDomain(), cookie.GetPath(), cookie.IsSecure());
     }
 
     public virtual void RaiseCookie(string name, string value, string expiration, string domain, string path, bool secure)

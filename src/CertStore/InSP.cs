@@ -41,7 +41,7 @@ namespace CertStore {
     }
 
     private string GetListName() {
-      return library.IW();
+      return library.GetText();
     }
 
     /// <summary>
@@ -49,7 +49,7 @@ namespace CertStore {
     /// </summary>
     private string GetAsciiLibraryName() {
       string result = "";
-      string name = library.IW();
+      string name = library.GetText();
       RequestBuilder cursor = new RequestBuilder(name);
       for (int index = 0; index < cursor.Length(); ++index) {
         char c = CertUtil.CharAt(cursor, index);
@@ -69,7 +69,7 @@ namespace CertStore {
     public void Reset() {
       this.localFile.SetText("");
       this.documentId.SetText("");
-      library.IK("");
+      library.SetText("");
       rawEntry.SetText("");
       this.subfolder.SetText("");
       pagingId.SetText("");
@@ -124,8 +124,8 @@ namespace CertStore {
       }
       // The file is only attached when the upload flag was set by PutDocument, so other commands
       // never send file content.
-      if (this.localFile.Length() > 0 && k == null && this.pendingUpload)
-        this.NS(this.GetRemoteFilename());
+      if (this.localFile.Length() > 0 && uploadStream == null && this.pendingUpload)
+        this.SetAttachedFile(this.GetRemoteFilename());
       // The flag is cleared after every post, so each attached upload needs a new PutDocument
       // call.
       this.pendingUpload = false;
@@ -260,7 +260,7 @@ namespace CertStore {
     /// </summary>
     public void UploadDocument(string remoteName) {
       this.CheckLibrary();
-      if (this.localFile.Length() == 0 && this.e == null)
+      if (this.localFile.Length() == 0 && this.downloadStream == null)
         throw new CertException(908, "The local filename you provided is invalid.");
       if (remoteName.Length == 0)
         throw new CertException(908, "The remote filename you provided is invalid.");
@@ -268,8 +268,8 @@ namespace CertStore {
       this.SetFollowRedirects(1);
       base.ApplyUsername(base.GetUsername());
       base.ApplyPassword(base.GetPassword());
-      if (this.e == null)
-        this.Nl(this.GetRemoteFilename());
+      if (this.downloadStream == null)
+        this.SetLocalFile(this.GetRemoteFilename());
       // Without a version URL the library path of the current document is used. With one, that
       // exact version is fetched.
       if (this.versionUrl.Length() == 0) {
@@ -417,7 +417,7 @@ namespace CertStore {
     }
 
     private void ValidateFilenames(string localName, string remoteName) {
-      if (localName.Length == 0 && k == null)
+      if (localName.Length == 0 && uploadStream == null)
         throw new CertException(908, "The local filename you provided is invalid.");
       if (remoteName.Length == 0)
         throw new CertException(908, "The remote filename you provided is invalid.");
@@ -425,16 +425,16 @@ namespace CertStore {
 
     private void CheckLibrary() {
       base.ValidateServer();
-      if (this.library.IH() == 0)
+      if (this.library.GetLength() == 0)
         throw new CertException(904, "No Library has been specified.");
     }
 
     public string GetLibrary() {
-      return this.library.IW();
+      return this.library.GetText();
     }
 
     public void SetLibrary(string value) {
-      this.library.IK(value);
+      this.library.SetText(value);
     }
 
     public void CopyDocument(string documentName, string folder, string newName) {
@@ -469,9 +469,9 @@ namespace CertStore {
         metaInfo.SetText(base.GetValue("ows_MetaInfo"));
         if (metaInfo.Length() > 0) {
           LineReader reader = new LineReader();
-          reader.Q(metaInfo.GetText(), "\r\n");
-          while (reader.Nl()) {
-            line.SetText(reader.NJ());
+          reader.Tokenize(metaInfo.GetText(), "\r\n");
+          while (reader.HasMoreTokens()) {
+            line.SetText(reader.NextToken());
             // Only the first line that starts with the ID field is used. A fixed 14-character
             // prefix is skipped before the value is stored.
             if (line.StartsWith("_dlc_DocId")) {
@@ -662,7 +662,7 @@ namespace CertStore {
     public override void RaiseTransfer(int direction, long bytesTransferred, byte[] text) {
       // The percentage is derived per direction from the bytes transferred, then handed to
       // RaiseTransferData.
-      this.RaiseTransferData(direction, bytesTransferred, this.ve[direction].NW(bytesTransferred), text);
+      this.RaiseTransferData(direction, bytesTransferred, this.transferProgress[direction].GetPercentDone(bytesTransferred), text);
     }
 
     public override void RaiseTransferData(int direction, long bytesTransferred, int percentDone, byte[] text) {

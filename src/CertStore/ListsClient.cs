@@ -15,14 +15,14 @@ namespace CertStore {
 	
 		//methods
 		public string GetRawRequest() {
-			return rawRequest.IW();
+			return rawRequest.GetText();
 		}
 		public void SetRawRequest(string value) {
-			rawRequest.IK(value);
+			rawRequest.SetText(value);
 		}
 	
 		public void Reset() {
-			rawRequest.IK("");
+			rawRequest.SetText("");
 			listName.SetText("");
 			query.SetText("");
 			listItemCollectionPositionNext.SetText("");
@@ -139,11 +139,11 @@ namespace CertStore {
 				items.Clear();
 			} // if
 			LineReader specific = new LineReader();
-			specific.Q(includedFields.GetText(), ",");
-			while(specific.Nl())
+			specific.Tokenize(includedFields.GetText(), ",");
+			while(specific.HasMoreTokens())
 			{
 				queryOptions.Append("<FieldRef Name=\"");
-				queryOptions.Append(specific.NJ());
+				queryOptions.Append(specific.NextToken());
 				queryOptions.Append("\" />");
 			} // while
 			
@@ -236,7 +236,7 @@ namespace CertStore {
 		/// </summary>
 		/// <param name="remoteFile">The filename to use once it has been uploaded.</param>
 		public void UploadFile(string remoteFile) {
-			bool tmp = (rawRequest.IH() != 0) || (base.e != null);
+			bool tmp = (rawRequest.GetLength() != 0) || (base.downloadStream != null);
 	
 			if (!tmp) {
 				throw new CertException(908, "The local filename you provided is invalid.");
@@ -251,9 +251,9 @@ namespace CertStore {
 			SetFollowRedirects(1);
 			base.ApplyUsername(base.GetUsername());
 			base.ApplyPassword(base.GetPassword());
-			tmp = base.e != null;
+			tmp = base.downloadStream != null;
 			if (!tmp) {
-				this.Nl(GetRawRequest());
+				this.SetLocalFile(GetRawRequest());
 			}
 	
 			base.ApplyServerUrl(remoteFile);
@@ -370,11 +370,11 @@ namespace CertStore {
 					result.RemoveFirst(4);
 				}
 				LineReader specific = new LineReader();
-				specific.Q(includedFields.GetText(), ",");
-				while(specific.Nl())
+				specific.Tokenize(includedFields.GetText(), ",");
+				while(specific.HasMoreTokens())
 				{
 					TextBuilder spec = new TextBuilder();
-					spec.SetText(specific.NJ());
+					spec.SetText(specific.NextToken());
 					spec.Trim();
 					if (spec.StartsWith("ows_")) {
 						spec.RemoveFirst(4);

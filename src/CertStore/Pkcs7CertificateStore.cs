@@ -15,20 +15,20 @@ namespace CertStore
 			// chunks before it is parsed.
 			if (storeType == 11) {
 				FileSource file = new FileSource(CertUtil.GetLatin1String(storeData));
-				if (!file.Q()) {
-					throw new CertException(303, "Could not open file (" + file.d() + ").");
+				if (!file.FileExists()) {
+					throw new CertException(303, "Could not open file (" + file.GetPath() + ").");
 				}
 				ByteBuffer buffer = new ByteBuffer();
 				byte[] chunk = new byte[65536];
 				int count = 0;
 				try {
 					FileUploadSource reader = new FileUploadSource(file);
-					for (; (count = reader.B(chunk)) > 0; ) {
+					for (; (count = reader.ReadChunk(chunk)) > 0; ) {
 						buffer.Append(chunk, 0, count);
 					}
-					reader.B();
+					reader.CloseFile();
 				}catch (Exception) {
-					throw new CertException(305, "Could not read file (" + file.d() + ").");
+					throw new CertException(305, "Could not read file (" + file.GetPath() + ").");
 				}
 				storeData = buffer.GetBytes();
 			}

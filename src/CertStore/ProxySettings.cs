@@ -9,7 +9,7 @@ namespace CertStore
   /// </summary>
   internal class ProxySettings
   {
-    public string V = ""; // Proxy-Authorization value for the request
+    public string authorization = ""; // Proxy-Authorization value for the request
     private string server = "";
     private int port = 80;
     private int authScheme;
@@ -18,37 +18,37 @@ namespace CertStore
     private string user = "";
     private string password = "";
 
-    public string NW() { return server; }
-    public void NW(string value) { server = value == null ? "" : value; }
-    public int NH() { return port; }
-    public void NH(int value) { port = value; }
-    public int NB() { return authScheme; }
-    public void NB(int value) { authScheme = value; }
-    public int Nl() { return sslType; }
-    public void Nl(int value) { sslType = value; }
-    public string NJ() { return user; }
-    public void NJ(string value) { user = value == null ? "" : value; }
-    public string No() { return password; }
-    public void No(string value) { password = value == null ? "" : value; }
-    public string NK() { return V; }
-    public void NK(string value) { V = value == null ? "" : value; }
+    public string GetServer() { return server; }
+    public void SetServer(string value) { server = value == null ? "" : value; }
+    public int GetPort() { return port; }
+    public void SetPort(int value) { port = value; }
+    public int GetAuthScheme() { return authScheme; }
+    public void SetAuthScheme(int value) { authScheme = value; }
+    public int GetSslType() { return sslType; }
+    public void SetSslType(int value) { sslType = value; }
+    public string GetUser() { return user; }
+    public void SetUser(string value) { user = value == null ? "" : value; }
+    public string GetPassword() { return password; }
+    public void SetPassword(string value) { password = value == null ? "" : value; }
+    public string GetAuthorization() { return authorization; }
+    public void SetAuthorization(string value) { authorization = value == null ? "" : value; }
     // take the proxy from the system settings
-    public bool NS() { return autoDetect; }
-    public void NS(bool value) { autoDetect = value; }
+    public bool GetAutoDetect() { return autoDetect; }
+    public void SetAutoDetect(bool value) { autoDetect = value; }
 
     // SSL use for a scheme, resolved to 1 always, 2 never or 3 tunnel
-    public int NY(bool https)
+    public int ResolveSslType(bool https)
     {
       return sslType != 0 ? sslType : https ? 3 : 2;
     }
 
     // the system proxy list kept under the key, as "host:port" or "scheme=host:port;..."
-    public bool NZ(string key)
+    public bool HasSystemProxy(string key)
     {
-      return IV(key).Length > 0;
+      return GetSystemProxy(key).Length > 0;
     }
 
-    public string IV(string key)
+    public string GetSystemProxy(string key)
     {
       try
       {
@@ -76,21 +76,21 @@ namespace CertStore
     private string password = "";
     private bool autoDetect;
 
-    public string W() { return host; }
-    public void l(string value) { host = value == null ? "" : value; }
-    public int J() { return port; }
-    public void S(int value) { port = value; }
-    public int S() { return type; }
-    public void Z(int value) { type = value; }
-    public string Z() { return user; }
-    public void FV(string value) { user = value == null ? "" : value; }
-    public string l() { return password; }
-    public void J(string value) { password = value == null ? "" : value; }
-    public bool FF() { return autoDetect; }
-    public void FF(bool value) { autoDetect = value; }
+    public string GetHost() { return host; }
+    public void SetHost(string value) { host = value == null ? "" : value; }
+    public int GetPort() { return port; }
+    public void SetPort(int value) { port = value; }
+    public int GetFirewallType() { return type; }
+    public void SetFirewallType(int value) { type = value; }
+    public string GetUser() { return user; }
+    public void SetUser(string value) { user = value == null ? "" : value; }
+    public string GetPassword() { return password; }
+    public void SetPassword(string value) { password = value == null ? "" : value; }
+    public bool GetAutoDetect() { return autoDetect; }
+    public void SetAutoDetect(bool value) { autoDetect = value; }
 
     // A tunnel opens and closes with the connection it carries, so none is left open on its own.
-    public bool FV()
+    public bool IsTunnelOpen()
     {
       return false;
     }

@@ -678,7 +678,7 @@ namespace CertStore {
 
         private void PerformAction(int action) {
             if (action == 0) {
-                ((ITimeoutSettings)this).FP();
+                ((ITimeoutSettings)this).ProcessPending();
                 return;
             }
             lock (lockObject) {
@@ -725,7 +725,7 @@ namespace CertStore {
                     currentAction = 0;
                     if (pendingError != null) {
                         if (pendingError.GetErrorCode() == 201) {
-                            this.G(false, false);
+                            this.Disconnect(false, false);
                         }
                         this.ThrowPendingError();
                     }
@@ -956,7 +956,7 @@ namespace CertStore {
 
         public override void RaiseTransfer(int direction, long bytesTransferred, byte[] data) {
             if (direction == 1 && events != null) {
-                events.OnTransfer(direction, bytesTransferred, ve[direction].NW(bytesTransferred));
+                events.OnTransfer(direction, bytesTransferred, transferProgress[direction].GetPercentDone(bytesTransferred));
             }
         }
 

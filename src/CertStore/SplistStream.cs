@@ -17,13 +17,13 @@ namespace CertStore
     }
 
     // read; 0 at the end
-    public int N(byte[] buffer, int offset, int count)
+    public int ReadBlock(byte[] buffer, int offset, int count)
     {
       return inner.Read(buffer, offset, count);
     }
 
     // close
-    public void B()
+    public void CloseStream()
     {
       Close();
     }
@@ -60,16 +60,16 @@ namespace CertStore
     {
     }
 
-    public FileUploadSource(FileSource file) : this(file.d())
+    public FileUploadSource(FileSource file) : this(file.GetPath())
     {
     }
 
-    public int B(byte[] buffer)
+    public int ReadChunk(byte[] buffer)
     {
       return Read(buffer, 0, buffer.Length);
     }
 
-    public void B()
+    public void CloseFile()
     {
       Close();
     }
@@ -93,13 +93,13 @@ namespace CertStore
     }
 
     // the path
-    public string d()
+    public string GetPath()
     {
       return path;
     }
 
     // the file exists
-    public bool Q()
+    public bool FileExists()
     {
       return File.Exists(path);
     }

@@ -270,10 +270,10 @@ namespace CertStore
 			target.SetText("<ViewFields>");
 			// The comma-separated field list is split back into one FieldRef per name, the inverse
 			// of ReadViewFields.
-			reader.Q(viewFields.GetText(),",");
-			while ( reader.Nl() ) {
+			reader.Tokenize(viewFields.GetText(),",");
+			while ( reader.HasMoreTokens() ) {
 				target.Append("<FieldRef Name=\"");
-				target.Append(reader.NJ());
+				target.Append(reader.NextToken());
 				target.Append("\" />");
 			}
 			target.Append("</ViewFields>");

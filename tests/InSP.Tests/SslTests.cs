@@ -158,7 +158,7 @@ namespace InSP.Tests {
 			Certificate ssh = new Certificate(CertStoreTypes.cstSSHPublicKeyFile, Cert("client.ssh.pub"), "", "*");
 			Assert.Equal(blob, Encoding.ASCII.GetString(ssh.EncodedB));
 			using (SHA1 sha1 = SHA1.Create())
-				Assert.Equal(BitConverter.ToString(sha1.ComputeHash(Convert.FromBase64String(blob))).Replace('-', ':').ToLower(), ssh.Unwrap().Cm());
+				Assert.Equal(BitConverter.ToString(sha1.ComputeHash(Convert.FromBase64String(blob))).Replace('-', ':').ToLower(), ssh.Unwrap().GetThumbprint());
 		}
 
 		[Fact]
@@ -174,9 +174,9 @@ namespace InSP.Tests {
 			Certificate bytes = new Certificate(stored.EncodedB);
 			Assert.Equal("CN=Marlow Keeper, O=Tidewater Labs, C=GB", stored.Subject);
 			Assert.Equal(stored.Subject, bytes.Subject);
-			Assert.Equal("CN=Tidewater Root, O=Tidewater Labs, C=GB", bytes.Unwrap().CI());
-			Assert.Equal(stored.Unwrap().CI(), bytes.Unwrap().CI());
-			Assert.Equal(stored.Unwrap().Cm(), bytes.Unwrap().Cm());
+			Assert.Equal("CN=Tidewater Root, O=Tidewater Labs, C=GB", bytes.Unwrap().GetIssuer());
+			Assert.Equal(stored.Unwrap().GetIssuer(), bytes.Unwrap().GetIssuer());
+			Assert.Equal(stored.Unwrap().GetThumbprint(), bytes.Unwrap().GetThumbprint());
 			Assert.Equal(stored.EncodedB, new Certificate(CertStoreTypes.cstP7BFile, Cert("keeper.p7b"), "", bytes.Subject).EncodedB);
 		}
 
@@ -186,7 +186,7 @@ namespace InSP.Tests {
 			reader.SetStoreType((int)CertStoreTypes.cstP7BFile);
 			reader.SetData(Encoding.UTF8.GetBytes(Cert("cross.p7b")));
 			CertificateData[] chain = reader.CreateStore().GetCertificateChain("");
-			Assert.Equal(new[] { "CN=Cross B", "CN=Cross A" }, Array.ConvertAll(chain, c => c.CN()));
+			Assert.Equal(new[] { "CN=Cross B", "CN=Cross A" }, Array.ConvertAll(chain, c => c.GetSubject()));
 		}
 
 		[Fact]

@@ -230,7 +230,7 @@ namespace InSP.Tests
         http.SslAcceptServerCert = new CertificateData(certificate.RawData);
         http.Get(url);
         Assert.Equal("CN=localhost RemoteCertificateChainErrors True", http.Seen);
-        Assert.Equal(certificate.RawData, http.SslServerCert.Io());
+        Assert.Equal(certificate.RawData, http.SslServerCert.GetRawData());
       }
     }
 

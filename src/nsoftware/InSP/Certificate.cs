@@ -43,12 +43,12 @@ namespace nsoftware.InSP {
 
         /// <summary>The certificate's DER-encoded bytes.</summary>
         public byte[] EncodedB {
-            get { return obj.Io(); }
+            get { return obj.GetRawData(); }
         }
 
         /// <summary>The certificate's subject.</summary>
         public string Subject {
-            get { return obj.CN(); }
+            get { return obj.GetSubject(); }
         }
 
         public object Clone() {

@@ -18,38 +18,38 @@ namespace nsoftware.InSP {
 
         [DefaultValueAttribute(false)]
         public bool AutoDetect {
-            get { return obj.FF(); }
-            set { obj.FF(value); }
+            get { return obj.GetAutoDetect(); }
+            set { obj.SetAutoDetect(value); }
         }
 
         [DefaultValueAttribute(FirewallTypes.fwNone)]
         public FirewallTypes FirewallType {
-            get { return (FirewallTypes)obj.S(); }
-            set { obj.Z((int)value); }
+            get { return (FirewallTypes)obj.GetFirewallType(); }
+            set { obj.SetFirewallType((int)value); }
         }
 
         [DefaultValueAttribute("")]
         public string Host {
-            get { return obj.W(); }
-            set { obj.l(value); }
+            get { return obj.GetHost(); }
+            set { obj.SetHost(value); }
         }
 
         [DefaultValueAttribute("")]
         public string Password {
-            get { return obj.l(); }
-            set { obj.J(value); }
+            get { return obj.GetPassword(); }
+            set { obj.SetPassword(value); }
         }
 
         [DefaultValueAttribute(0)]
         public int Port {
-            get { return obj.J(); }
-            set { obj.S(value); }
+            get { return obj.GetPort(); }
+            set { obj.SetPort(value); }
         }
 
         [DefaultValueAttribute("")]
         public string User {
-            get { return obj.Z(); }
-            set { obj.FV(value); }
+            get { return obj.GetUser(); }
+            set { obj.SetUser(value); }
         }
     }
 }

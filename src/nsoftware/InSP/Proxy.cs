@@ -18,45 +18,45 @@ namespace nsoftware.InSP {
 
         [DefaultValueAttribute(ProxyAuthSchemes.authBasic)]
         public ProxyAuthSchemes AuthScheme {
-            get { return (ProxyAuthSchemes)obj.NB(); }
-            set { obj.NB((int)value); }
+            get { return (ProxyAuthSchemes)obj.GetAuthScheme(); }
+            set { obj.SetAuthScheme((int)value); }
         }
 
         /// <summary>Whether the proxy is taken from the system settings.</summary>
         [DefaultValueAttribute(false)]
         public bool AutoDetect {
-            get { return obj.NS(); }
-            set { obj.NS(value); }
+            get { return obj.GetAutoDetect(); }
+            set { obj.SetAutoDetect(value); }
         }
 
         [DefaultValueAttribute("")]
         public string Password {
-            get { return obj.No(); }
-            set { obj.No(value); }
+            get { return obj.GetPassword(); }
+            set { obj.SetPassword(value); }
         }
 
         [DefaultValueAttribute(80)]
         public int Port {
-            get { return obj.NH(); }
-            set { obj.NH(value); }
+            get { return obj.GetPort(); }
+            set { obj.SetPort(value); }
         }
 
         [DefaultValueAttribute("")]
         public string Server {
-            get { return obj.NW(); }
-            set { obj.NW(value); }
+            get { return obj.GetServer(); }
+            set { obj.SetServer(value); }
         }
 
         [DefaultValueAttribute(ProxySSLTypes.psAutomatic)]
         public ProxySSLTypes SSL {
-            get { return (ProxySSLTypes)obj.Nl(); }
-            set { obj.Nl((int)value); }
+            get { return (ProxySSLTypes)obj.GetSslType(); }
+            set { obj.SetSslType((int)value); }
         }
 
         [DefaultValueAttribute("")]
         public string User {
-            get { return obj.NJ(); }
-            set { obj.NJ(value); }
+            get { return obj.GetUser(); }
+            set { obj.SetUser(value); }
         }
     }
 }

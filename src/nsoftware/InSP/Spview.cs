@@ -617,13 +617,13 @@ namespace nsoftware.InSP {
   public string LocalHost {
     get { 
       try {
-        return obj.FJ();
+        return obj.GetLocalHost();
       }
       catch (CertException e) { throw new InSPSpviewException(e); }
     }
     set { 
       try {
-        obj.Fo(value);
+        obj.SetLocalHost(value);
       }
       catch (CertException e) { throw new InSPSpviewException(e); }
     }
