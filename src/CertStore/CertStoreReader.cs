@@ -240,7 +240,7 @@ namespace CertStore {
 				CertStore.FileStoreReader ss =  new CertStore.FileStoreReader();
 				ss.Open(0, CertStore.CertUtil.GetLatin1Bytes("Root"), String.Empty);
 				try {
-					if (String.IsNullOrEmpty(ss.FindCertificateByKey(caCert2.GetSubject(),CertStore.IConfigSource.EmptyBytes).IZ()) && String.IsNullOrEmpty(ss.FindCertificateByKey(caCert2.GetIssuer(),CertStore.IConfigSource.EmptyBytes).IZ())) e |= 0x20;
+					if (String.IsNullOrEmpty(ss.FindCertificateByKey(caCert2.GetSubject(),CertStore.IConfigSource.EmptyBytes).GetSubject()) && String.IsNullOrEmpty(ss.FindCertificateByKey(caCert2.GetIssuer(),CertStore.IConfigSource.EmptyBytes).GetSubject())) e |= 0x20;
 				}
 				finally {
 					ss.Close();

@@ -27,7 +27,7 @@ namespace CertStore
     // DER or PEM
     public CertificateData(byte[] encoded)
     {
-      LoadDer(PbeEngine.IE(encoded));
+      LoadDer(PbeEngine.DecodePem(encoded));
     }
 
     /// <summary>
@@ -52,7 +52,7 @@ namespace CertStore
         {
           encoded = bag.GetPayload();
         }
-        this.subject = bag.IZ();
+        this.subject = bag.GetSubject();
         issuer = bag.Issuer();
         thumbprint = bag.Sha1();
         friendlyName = bag.FriendlyName();
@@ -80,7 +80,7 @@ namespace CertStore
       // formed as the stores form them, so a subject read here finds the certificate in a store
       subject = CertificateStoreBase.GetSubjectName(this);
       issuer = CertificateStoreBase.GetIssuerName(this);
-      thumbprint = PbeEngine.P("SHA1", der);
+      thumbprint = PbeEngine.Fingerprint("SHA1", der);
     }
 
     // encoded

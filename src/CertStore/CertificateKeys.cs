@@ -37,11 +37,11 @@ namespace CertStore {
             this.exponent = exponent;
         }
 
-        public KeyParameter IC() {
+        public KeyParameter GetModulus() {
             return this.modulus;
         }
 
-        public KeyParameter Ix() {
+        public KeyParameter GetExponent() {
             return this.exponent;
         }
     }
@@ -55,11 +55,11 @@ namespace CertStore {
             this.exponent = exponent;
         }
 
-        public KeyParameter IC() {
+        public KeyParameter GetModulus() {
             return this.modulus;
         }
 
-        public KeyParameter Ix() {
+        public KeyParameter GetExponent() {
             return this.exponent;
         }
     }
@@ -81,11 +81,11 @@ namespace CertStore {
             this.coefficient = coefficient;
         }
 
-        public KeyParameter IC() {
+        public KeyParameter GetPublicExponent() {
             return this.publicExponent;
         }
 
-        public KeyParameter Ix() {
+        public KeyParameter GetPrimeP() {
             return this.primeP;
         }
 

@@ -42,18 +42,18 @@ namespace CertStore
 			// before the text is split into PEM blocks.
 			string text = CertUtil.GetLatin1String(storeData);
 			if (storeType == 6 || storeType == 8 || storeType == 13) {
-				storeData = PbeEngine.IT(text);
+				storeData = PbeEngine.ReadFile(text);
 				text = CertUtil.GetLatin1String(storeData);
 			}
-			StoreReader reader = PbeEngine.adc.P(text);
-			if (reader.r()) {
+			StoreReader reader = PbeEngine.PemBlockPattern.Find(text);
+			if (reader.Found()) {
 				do{
-					string rawData = reader.P(0);
-					string blockType = reader.P(3);
-					string label = reader.P(5);
-					string keyKind = reader.P(7);
-					string headers = reader.P(8);
-					string body = reader.P(9);
+					string rawData = reader.Group(0);
+					string blockType = reader.Group(3);
+					string label = reader.Group(5);
+					string keyKind = reader.Group(7);
+					string headers = reader.Group(8);
+					string body = reader.Group(9);
 					// A block with no type takes its kind from the store: types 6 to 9 cannot name
 					// the key encoding and fail, types 10 and 13 are treated as SSH2 keys, and a
 					// non-empty password marks the key as private.
@@ -82,7 +82,7 @@ namespace CertStore
 					if (blockType != null && CertUtil.EqualsIgnoreCase(blockType, "CERTIFICATE"))
 					{
 						CertificateEntry entry = new CertificateEntry();
-						entry.Certificate = ParseCertificate(PbeEngine.IG(CertUtil.GetLatin1Bytes(body)));
+						entry.Certificate = ParseCertificate(PbeEngine.DecodeBase64(CertUtil.GetLatin1Bytes(body)));
 						entry.Alias = GetSubjectName(entry.Certificate);
 						Entries.Add(entry);
 					}
@@ -99,12 +99,12 @@ namespace CertStore
 					}
 					
 				}
-				while (reader.m());
+				while (reader.MoveNext());
 			}
 			else if (storeType == 8 || storeType == 9) {
 				try {
 					CertificateEntry entry = new CertificateEntry();
-					entry.Certificate = ParseCertificate(PbeEngine.IG(storeData));
+					entry.Certificate = ParseCertificate(PbeEngine.DecodeBase64(storeData));
 					entry.Alias = GetSubjectName(entry.Certificate);
 					Entries.Add(entry);
 				}catch (CertException ex) {
@@ -112,9 +112,9 @@ namespace CertStore
 				}
 			}
 			else if (storeType == 13 || storeType == 10) {
-				reader = PbeEngine.adf.P(text);
-				if (reader.r()){
-					text = reader.P(2);
+				reader = PbeEngine.SshPublicKeyPattern.Find(text);
+				if (reader.Found()){
+					text = reader.Group(2);
 					storeData = CertUtil.GetLatin1Bytes(text);
 				}
 					
@@ -153,11 +153,11 @@ namespace CertStore
 			// If encrypted, get the cipher and iv from the DEK-Info header
 			if (headers != null && headers.Length > 0)
 			{
-				StoreReader headerReader = PbeEngine.ade.P(headers);
-				if (headerReader.r()){
+				StoreReader headerReader = PbeEngine.PemHeaderPattern.Find(headers);
+				if (headerReader.Found()){
 					do {
-						string headerName = headerReader.P(1);
-						string headerValue = headerReader.P(2);
+						string headerName = headerReader.Group(1);
+						string headerValue = headerReader.Group(2);
 						if (headerValue != null && headerValue.Length > 0) {
 							headerValue = headerValue.Trim();
 							if (CertUtil.EqualsIgnoreCase(headerName, "DEK-Info"))
@@ -170,44 +170,44 @@ namespace CertStore
 							}
 						}
 					}
-					while (headerReader.m());
+					while (headerReader.MoveNext());
 				}
 			}
 			
-			keyData = PbeEngine.IG(keyData);
+			keyData = PbeEngine.DecodeBase64(keyData);
 			if (CertUtil.EqualsIgnoreCase(label, "SSH2 ENCRYPTED PRIVATE"))
 			{
 				// An SSH2 encrypted private key must begin with a fixed magic number; after it
 				// come the length, the key type, the cipher name and the encrypted body.
-				IE blobReader = new IE(keyData);
-				if (blobReader.o() != 1064303083)
+				SshBlobReader blobReader = new SshBlobReader(keyData);
+				if (blobReader.ReadInt32() != 1064303083)
 				{
 					string message = "Cannot open certificate store: invalid header in \"" + label + "\" data.";
 					throw new CertException(271, message);
 				}
-				int blobLength = blobReader.o();
-				string keyType = blobReader.H();
-				cipher = blobReader.H();
-				keyData = blobReader.W();
-				keyData = PbeEngine.a(keyData, password, cipher, null, true);
+				int blobLength = blobReader.ReadInt32();
+				string keyType = blobReader.ReadString();
+				cipher = blobReader.ReadString();
+				keyData = blobReader.ReadBytes();
+				keyData = PbeEngine.DecryptKey(keyData, password, cipher, null, true);
 				// The key type is lowered before the prefix match, and a type that is neither RSA
 				// nor DSA leaves key null and falls through to the error below.
 				keyType = keyType.ToLower();
 				if (keyType.StartsWith("if-modn{sign{rsa"))
 				{
-					key = new GI(keyData, provider);
+					key = new Ssh2RsaPrivateKey(keyData, provider);
 				}
 				else if (keyType.StartsWith("dl-modp{sign{dsa"))
 				{
-					key = new GG(keyData, provider);
+					key = new Ssh2DsaPrivateKey(keyData, provider);
 				}
 			}
 			else if (CertUtil.EqualsIgnoreCase(label, "SSH2 PUBLIC"))
 			{
-				IE blobReader = new IE(keyData);
+				SshBlobReader blobReader = new SshBlobReader(keyData);
 				string algorithm = "";
 				try {
-					algorithm = blobReader.H();
+					algorithm = blobReader.ReadString();
 				}catch (CertException ex) {
 					string message = "Cannot open certificate store: unknown key structure. Please verify that the PEM data is correctly encoded.";
 					throw new CertException(ex, 271, message);
@@ -215,10 +215,10 @@ namespace CertStore
 				
 				if (CertUtil.EqualsIgnoreCase(algorithm, "ssh-rsa"))
 				{
-					key = new GC(blobReader, provider);
+					key = new SshRsaPublicKey(blobReader, provider);
 				}else if (CertUtil.EqualsIgnoreCase(algorithm, "ssh-dss"))
 				{
-					key = new Ga(blobReader, provider);
+					key = new SshDsaPublicKey(blobReader, provider);
 				}else {
 					string message = "Cannot open certificate store: unrecognized SSH public key algorithm.";
 					throw new CertException(271, message);
@@ -229,22 +229,22 @@ namespace CertStore
 			{
 				// The cipher and IV from DEK-Info are used only here; they stay null for
 				// unencrypted PEM keys.
-				keyData = PbeEngine.a(keyData, password, cipher, iv, false);
+				keyData = PbeEngine.DecryptKey(keyData, password, cipher, iv, false);
 				if (CertUtil.EqualsIgnoreCase(label, "RSA PRIVATE"))
 				{
-					key = new GF(keyData, provider);
+					key = new DerRsaPrivateKey(keyData, provider);
 				}else if (CertUtil.EqualsIgnoreCase(label, "DSA PRIVATE"))
 				{
-					key = new GT(keyData, provider);
+					key = new DerDsaPrivateKey(keyData, provider);
 				}
 
 			}else {
 				if (CertUtil.EqualsIgnoreCase(label, "RSA PUBLIC"))
 				{
-					key = new GN(keyData, provider);
+					key = new DerRsaPublicKey(keyData, provider);
 				}else if (CertUtil.EqualsIgnoreCase(label, "DSA PUBLIC"))
 				{
-					key = new GE(keyData, provider);
+					key = new DerDsaPublicKey(keyData, provider);
 				}
 				
 			}
@@ -303,21 +303,21 @@ namespace CertStore
 			// raised on this path and the fingerprints are computed over the decoded key bytes.
 			if (PublicKeyData != null && PublicKeyData.Length > 0) {
 				bag.SetPayload(PublicKeyData);
-				if (Key.Iu() == 1) {
+				if (Key.GetKeyType() == 1) {
 					bag.SetOwner(CertificateData.RsaAlgorithm);
-				} else if (Key.Iu() == 2) {
+				} else if (Key.GetKeyType() == 2) {
 					bag.SetOwner(CertificateData.DsaAlgorithm);
 				}
 				//set the fingerprints
 				byte[] keyBytes = EmptyBytes;
-				StoreReader reader = PbeEngine.adc.P(CertUtil.DecodeLine(PublicKeyData));
-				if (!reader.r()) {
-					keyBytes =  PbeEngine.IG(PublicKeyData);
+				StoreReader reader = PbeEngine.PemBlockPattern.Find(CertUtil.DecodeLine(PublicKeyData));
+				if (!reader.Found()) {
+					keyBytes =  PbeEngine.DecodeBase64(PublicKeyData);
 				}else {
-					keyBytes =  PbeEngine.IE(PublicKeyData);
+					keyBytes =  PbeEngine.DecodePem(PublicKeyData);
 				}
-				bag.SetNonce(PbeEngine.P("MD5", keyBytes));
-				bag.SetComment(PbeEngine.P("SHA1", keyBytes));
+				bag.SetNonce(PbeEngine.Fingerprint("MD5", keyBytes));
+				bag.SetComment(PbeEngine.Fingerprint("SHA1", keyBytes));
 			}else {
 				if (found != null) {
 					Subject = GetSubjectName(found.Certificate);
@@ -333,8 +333,8 @@ namespace CertStore
 					bag.EmptyValues(GetSerialNumber(found.Certificate));
 					bag.SetEndpoint(GetSignatureAlgorithm(found.Certificate));
 					bag.ByteUtil(Subject);
-					bag.SetNonce(PbeEngine.P("MD5", rawKey));
-					bag.SetComment(PbeEngine.P("SHA1", rawKey));
+					bag.SetNonce(PbeEngine.Fingerprint("MD5", rawKey));
+					bag.SetComment(PbeEngine.Fingerprint("SHA1", rawKey));
 					bag.SetRevision(GetVersion(found.Certificate));
 					bag.SetSignature(found.Tag);
 				}else {
@@ -361,12 +361,12 @@ namespace CertStore
 		}
 		
 		protected internal string GetNotBefore(CertificateData certificate) {
-			DateTime date = EW.NZ(certificate.Tree.V.aes.V.V);
-			return EW.P(date, "dd-MMM-yyyy HH:mm:ss");
+			DateTime date = Asn1Time.ParseTime(certificate.Tree.TbsCertificate.Validity.NotBefore.Value);
+			return Asn1Time.FormatDate(date, "dd-MMM-yyyy HH:mm:ss");
 		}
 		
 		protected internal string GetNotAfter(CertificateData certificate) {
-			string value = certificate.Tree.V.aes.F.V;
+			string value = certificate.Tree.TbsCertificate.Validity.NotAfter.Value;
 			// A 13-character time has a two-digit year: values under 50 get the prefix "20", e.g.
 			// "491231235959Z" becomes 2049, while "990101000000Z" stays two-digit.
 			if (value.Length == 13) {
@@ -374,45 +374,45 @@ namespace CertStore
 				if (year < 50)
 					value = "20" + value;
 			}
-			DateTime date = EW.NZ(value);
-			return EW.P(date, "dd-MMM-yyyy HH:mm:ss");
+			DateTime date = Asn1Time.ParseTime(value);
+			return Asn1Time.FormatDate(date, "dd-MMM-yyyy HH:mm:ss");
 		}
 		
 		protected internal ObjectList GetExtensions(CertificateData certificate) {
 			ObjectList result = new ObjectList();
-			if (certificate.Tree.V.N.F) {
-				rB extensions = new rB();
-				extensions.IF(certificate.Tree.V.N.abv);
-				for (int i = 0; i < extensions.Id(); i++) {
-					rY extension = (rY)extensions.NZ(i);
-					result.Add(new El(extension.V.V, extension.aga.abv, (extension.afz.Id() && extension.afz.abv[0] != 0)));
+			if (certificate.Tree.TbsCertificate.Extensions.Present) {
+				ExtensionList extensions = new ExtensionList();
+				extensions.Decode(certificate.Tree.TbsCertificate.Extensions.Value);
+				for (int i = 0; i < extensions.GetCount(); i++) {
+					ExtensionTree extension = (ExtensionTree)extensions.GetItem(i);
+					result.Add(new CertificateExtension(extension.Oid.Value, extension.Value.Value, (extension.Critical.IsPresent() && extension.Critical.Value[0] != 0)));
 				}
 			}
 			return result;
 		}
 		
 		protected internal static string GetIssuerName(CertificateData certificate) {
-			ObjectList rdns = certificate.Tree.V.aer.V.aca;
+			ObjectList rdns = certificate.Tree.TbsCertificate.Issuer.RdnSequence.Rdns;
 			string name = Empty;
 			for (int i = 0; i < rdns.GetCount(); i++) {
 				RdnSet rdn = (RdnSet) rdns.GetItem(i);
-				ObjectList values = rdn.aca;
+				ObjectList values = rdn.Attributes;
 				for (int j = 0; j < values.GetCount(); j++) {
 					AttributeTypeAndValue attribute = (AttributeTypeAndValue) values.GetItem(j);
-					string type = attribute.TypeId.V;
+					string type = attribute.TypeId.Value;
 					string value = Empty;
 					// Tag 30 is BMPString, so it is read as UTF-16BE; all other string types are
 					// read by GetLatin1String.
-					if (attribute.Value.V == 30) {
-						value = CertUtil.GetString(attribute.Value.abv, "UTF-16BE");
+					if (attribute.Value.Tag == 30) {
+						value = CertUtil.GetString(attribute.Value.Value, "UTF-16BE");
 					}else {
-						value = CertUtil.GetLatin1String(attribute.Value.abv);
+						value = CertUtil.GetLatin1String(attribute.Value.Value);
 					}
 					// Values that contain a comma are quoted so the ", " separator between parts
 					// stays unambiguous.
 					if (value.IndexOf(",") >= 0) {value = '\"' + value + '\"';}
-					if (PbeEngine.NS(type) != null) {
-						type = PbeEngine.NS(type);
+					if (PbeEngine.GetAttributeShortName(type) != null) {
+						type = PbeEngine.GetAttributeShortName(type);
 					}
 					name = name + ((name.Length > 0) ? ", " : Empty) + type + "=" + value;
 				}
@@ -422,8 +422,8 @@ namespace CertStore
 		
 		protected internal static string GetPublicKeyData(CertificateData certificate)
 		{
-			byte[] keyBytes = certificate.Tree.V.aet.IQ();
-			string algorithm = certificate.Tree.V.aet.V.V.V;
+			byte[] keyBytes = certificate.Tree.TbsCertificate.PublicKeyInfo.GetKeyBits();
+			string algorithm = certificate.Tree.TbsCertificate.PublicKeyInfo.Algorithm.Oid.Value;
 			if (algorithm.Equals(ObjectIdentifiers.RsaEncryptionOid))
 			{
 				keyBytes = CertUtil.ToPem(keyBytes, "RSA PUBLIC KEY");
@@ -437,7 +437,7 @@ namespace CertStore
 		}
 		
 		protected internal string GetKeyAlgorithm(CertificateData certificate) {
-			string algorithm = certificate.Tree.V.aet.V.V.V;
+			string algorithm = certificate.Tree.TbsCertificate.PublicKeyInfo.Algorithm.Oid.Value;
 			if (algorithm.Equals(ObjectIdentifiers.RsaEncryptionOid)) {
 				return CertificateData.RsaAlgorithm;
 			}else if (algorithm.Equals(ObjectIdentifiers.DsaKeyOid)) {
@@ -449,26 +449,26 @@ namespace CertStore
 		}
 		
 		protected internal int GetKeySize(CertificateData certificate) {
-			Asn1Element element = certificate.Tree.V.aet.aeo;
-			if (element is aK) {
-				return RoundToKeySize(((aK) element).V.abv);
+			Asn1Element element = certificate.Tree.TbsCertificate.PublicKeyInfo.KeyElement;
+			if (element is RsaKeyElement) {
+				return RoundToKeySize(((RsaKeyElement) element).Modulus.Value);
 			}else if (element is NullElement) {
-				return RoundToKeySize(((NullElement) element).abv);
+				return RoundToKeySize(((NullElement) element).PublicValue);
 			}
 			else return 0;
 			
 		}
 		
 		private int RoundToKeySize(byte[] value) {
-			int bits = new KeyParameter(value).u();
+			int bits = new KeyParameter(value).BitLength();
 			// Rounds the bit length up to a whole byte, e.g. 2047 bits gives 2048 and 1025 gives
 			// 1032.
 			return (bits + 7) / 8 * 8;
 		}
 		
 		protected internal string GetSerialNumber(CertificateData certificate) {
-			byte[] serial = certificate.Tree.V.aep.abv;
-			string hex = new KeyParameter(1, serial).FE(16).ToUpper();
+			byte[] serial = certificate.Tree.TbsCertificate.SerialNumber.Value;
+			string hex = new KeyParameter(1, serial).ToRadixString(16).ToUpper();
 			// Leading zeros are put back so the hex string is two digits per serial byte, e.g.
 			// serial bytes 00 1A give "001A" and not "1A".
 			for (int i = hex.Length; i < (serial.Length * 2); i++) {
@@ -479,9 +479,9 @@ namespace CertStore
 		}
 		
 		protected internal string GetSignatureAlgorithm(CertificateData certificate) {
-			string algorithm = certificate.Tree.aez.V.V;
+			string algorithm = certificate.Tree.SignatureAlgorithm.Oid.Value;
 			// Each known OID maps to a fixed display name; any other OID is passed to
-			// PbeEngine.Iu.
+			// PbeEngine.GetAlgorithmName.
 			if (algorithm.Equals(ObjectIdentifiers.DesCbcSha1Oid)) {
 				return "sha1RSA";
 			}else if (algorithm.Equals(ObjectIdentifiers.Sha1RsaOid)) {
@@ -491,29 +491,29 @@ namespace CertStore
 			}else if (algorithm.Equals(ObjectIdentifiers.Md5RsaOid)) {
 				return "RSA_MD5";
 			}else {
-				return PbeEngine.Iu(algorithm);
+				return PbeEngine.GetAlgorithmName(algorithm);
 			}
 			
 		}
 		
 		protected internal static string GetSubjectName(CertificateData certificate) {
-			ObjectList rdns = certificate.Tree.V.F.V.aca;
+			ObjectList rdns = certificate.Tree.TbsCertificate.Subject.RdnSequence.Rdns;
 			string name = Empty;
 			for (int i = 0; i < rdns.GetCount(); i++) {
 				RdnSet rdn = (RdnSet) rdns.GetItem(i);
-				ObjectList values = rdn.aca;
+				ObjectList values = rdn.Attributes;
 				for (int j = 0; j < values.GetCount(); j++) {
 					AttributeTypeAndValue attribute = (AttributeTypeAndValue) values.GetItem(j);
-					string type = attribute.TypeId.V;
+					string type = attribute.TypeId.Value;
 					string value = Empty;
-					if (attribute.Value.V == 30) {
-						value = CertUtil.GetString(attribute.Value.abv, "UTF-16BE");
+					if (attribute.Value.Tag == 30) {
+						value = CertUtil.GetString(attribute.Value.Value, "UTF-16BE");
 					}else {
-						value = CertUtil.GetLatin1String(attribute.Value.abv);
+						value = CertUtil.GetLatin1String(attribute.Value.Value);
 					}
 					if (value.IndexOf(",") >= 0) {value = '\"' + value + '\"';}
-					if (PbeEngine.NS(type) != null) {
-						type = PbeEngine.NS(type);
+					if (PbeEngine.GetAttributeShortName(type) != null) {
+						type = PbeEngine.GetAttributeShortName(type);
 					}
 					name = name + ((name.Length > 0) ? ", " : Empty) + type + "=" + value;
 				}
@@ -523,7 +523,7 @@ namespace CertStore
 		}
 		
 		protected internal string GetVersion(CertificateData certificate) {
-			switch (((IntegerTag) certificate.Tree.V.V.V).V) {
+			switch (((IntegerTag) certificate.Tree.TbsCertificate.Version.Value).Value) {
 				case 0: 
 					return "V1";
 				case 1: 
@@ -538,7 +538,7 @@ namespace CertStore
 
 		public virtual KeyVerifier GetPrivateKey(string subject, string password) {
 			if (Key != null) 
-				return Key.Id();
+				return Key.GetPrivateKey();
 			else return null;
 		}
 
@@ -549,7 +549,7 @@ namespace CertStore
 		public virtual KeySigner FindPublicKey(string subject, byte[] keyData) {
 			CertificateEntry found;
 			if (Key != null) {
-				return Key.IQ();
+				return Key.GetPublicKey();
 			}else {
 				found = null;
 				for (int index = 0; index < Entries.GetCount(); index++) {
@@ -576,15 +576,15 @@ namespace CertStore
 				return null;
 			}
 			KeySigner publicKey = null;
-			Asn1Element element = certificate.Tree.V.aet.aeo;
-			// An aK element is read as RSA (modulus, exponent); a NullElement is read as a DSA y
+			Asn1Element element = certificate.Tree.TbsCertificate.PublicKeyInfo.KeyElement;
+			// An RsaKeyElement element is read as RSA (modulus, exponent); a NullElement is read as a DSA y
 			// value, with p, q and g taken from the algorithm parameters. Any failure is reported
 			// as code 280.
-			if (element is aK) {
+			if (element is RsaKeyElement) {
 				try {
 					PrivateKeyFactory factory = PrivateKeyFactory.CreateFromAlgorithm("RSA");
-					KeyParameter modulus = new KeyParameter(1, ((aK) element).V.abv);
-					KeyParameter exponent = new KeyParameter(1, ((aK) element).F.abv);
+					KeyParameter modulus = new KeyParameter(1, ((RsaKeyElement) element).Modulus.Value);
+					KeyParameter exponent = new KeyParameter(1, ((RsaKeyElement) element).Exponent.Value);
 					publicKey = factory.CreateSigner(new KeyPair(modulus, exponent));
 				}catch (Exception) {
 					string message = "Could not validate key data.";
@@ -593,12 +593,12 @@ namespace CertStore
 			}else if (element is NullElement) {
 				try {
 					DsaParameterReader parameters = new DsaParameterReader();
-					parameters.IF(certificate.Tree.V.aet.V.aeb.IQ());
-					KeyParameter y = new KeyParameter(1, ((NullElement) element).abv);
-					KeyParameter p = new KeyParameter(1, parameters.V.abv);
-					KeyParameter q = new KeyParameter(1, parameters.F.abv);
-					KeyParameter g = new KeyParameter(1, parameters.N.abv);
-					IKeyPair keyParameters = new EC(y, p, q, g);
+					parameters.Decode(certificate.Tree.TbsCertificate.PublicKeyInfo.Algorithm.Parameters.GetEncoded());
+					KeyParameter y = new KeyParameter(1, ((NullElement) element).PublicValue);
+					KeyParameter p = new KeyParameter(1, parameters.P.Value);
+					KeyParameter q = new KeyParameter(1, parameters.Q.Value);
+					KeyParameter g = new KeyParameter(1, parameters.G.Value);
+					IKeyPair keyParameters = new DsaKeyComponents(y, p, q, g);
 					PrivateKeyFactory factory = PrivateKeyFactory.CreateFromAlgorithm("DSA");
 					publicKey = factory.CreateSigner(keyParameters);
 				}catch (Exception) {
@@ -639,17 +639,17 @@ namespace CertStore
 				algorithm = GetKeyAlgorithm(found.Certificate);
 			}
 			else if (Key != null) {
-				publicKey = Key.IQ();
+				publicKey = Key.GetPublicKey();
 				
-				if (Key.Iu() == 1) {
+				if (Key.GetKeyType() == 1) {
 					algorithm = CertificateData.RsaAlgorithm;
-				}else if (Key.Iu() == 2) {
+				}else if (Key.GetKeyType() == 2) {
 					algorithm = CertificateData.DsaAlgorithm;
 				}
 			}
 
 			if (publicKey != null) {
-				encoded = publicKey.NH();
+				encoded = publicKey.GetEncoded();
 			}
 			if (algorithm.Equals(CertificateData.RsaAlgorithm)) {
 				encoded = CertUtil.ToPem(encoded, "RSA PUBLIC KEY");
@@ -666,10 +666,10 @@ namespace CertStore
 				if (Key == null)
 					return null;
 				else {
-					privateKey = Key.Id();
+					privateKey = Key.GetPrivateKey();
 					byte[] encoded = EmptyBytes;
 					if (privateKey != null) {
-						encoded = privateKey.NH();
+						encoded = privateKey.GetEncoded();
 					}
 					// The PEM label is chosen by key type, 1 for RSA and 2 for DSA; any other type
 					// leaves the raw bytes.
@@ -693,7 +693,7 @@ namespace CertStore
 			try {
 				if (Key == null)
 					return false;
-				else return Key.Id() != null;
+				else return Key.GetPrivateKey() != null;
 			}catch (Exception) {
 				return false;
 			}
@@ -713,7 +713,7 @@ namespace CertStore
 				}else {
 					return 0;
 				}
-			}else return Key.Iu();
+			}else return Key.GetKeyType();
 		}
 
 		public virtual CertificateData[] GetCertificateChain(string alias) {

@@ -27,7 +27,7 @@ namespace CertStore
     {
       for (int i = 0; i < Entries.GetCount(); i++)
         if (certificates[i].HasPrivateKey && GetSubjectName(((CertificateEntry)Entries.GetItem(i)).Certificate) == Subject)
-          return new StoredKey(certificates[i].PrivateKey).Id();
+          return new StoredKey(certificates[i].PrivateKey).GetPrivateKey();
       return null;
     }
   }

@@ -20,14 +20,14 @@ namespace CertStore {
 		}
 
 		// bit length
-		public int u() {
+		public int BitLength() {
 			int bits = 0;
 			for (BigInteger v = BigInteger.Abs(value); v > 0; v >>= 1) bits++;
 			return bits;
 		}
 
 		// as text in the radix (16)
-		public string FE(int radix) {
+		public string ToRadixString(int radix) {
 			if (radix != 16) throw new CertException(280, "Unsupported radix.");
 			string hex = BigInteger.Abs(value).ToString("x").TrimStart('0');
 			return (value.Sign < 0 ? "-" : "") + (hex.Length == 0 ? "0" : hex);
@@ -61,36 +61,36 @@ namespace CertStore {
 	}
 
 	internal interface IKeyPair {
-		KeyParameter IC();
-		KeyParameter Ix();
+		KeyParameter GetModulus();
+		KeyParameter GetExponent();
 	}
 
-	// a public key; NH() its DER encoding
+	// a public key; GetEncoded() its DER encoding
 	internal interface KeySigner {
-		byte[] NH();
+		byte[] GetEncoded();
 	}
 
-	// a private key; NH() its DER encoding
+	// a private key; GetEncoded() its DER encoding
 	internal interface KeyVerifier {
-		byte[] NH();
+		byte[] GetEncoded();
 		AsymmetricAlgorithm ToAlgorithm();
 	}
 
-	// DSA key components: y (IC), p (Ix), q, g, and x for a private key
-	internal sealed class EC : IKeyPair {
-		internal KeyParameter y, p, q, g, x;
-		public EC(KeyParameter y, KeyParameter p, KeyParameter q, KeyParameter g) {
-			this.y = y; this.p = p; this.q = q; this.g = g;
+	// DSA key components: y (GetModulus), p (GetExponent), q, g, and x for a private key
+	internal sealed class DsaKeyComponents : IKeyPair {
+		internal KeyParameter publicValue, prime, subprime, generator, privateValue;
+		public DsaKeyComponents(KeyParameter y, KeyParameter p, KeyParameter q, KeyParameter g) {
+			this.publicValue = y; this.prime = p; this.subprime = q; this.generator = g;
 		}
-		public KeyParameter IC() { return y; }
-		public KeyParameter Ix() { return p; }
+		public KeyParameter GetModulus() { return publicValue; }
+		public KeyParameter GetExponent() { return prime; }
 	}
 
 	internal sealed class RsaKey : PrivateKeyFactory {
 		public RsaKey(string data) : base("RSA") {}
 
 		public override KeySigner CreateSigner(IKeyPair parameters) {
-			return new RsaPublicKey(parameters.IC(), parameters.Ix());
+			return new RsaPublicKey(parameters.GetModulus(), parameters.GetExponent());
 		}
 
 		public override KeyVerifier CreateVerifier(IKeyPair parameters) {
@@ -102,11 +102,11 @@ namespace CertStore {
 		public DsaKey(string data) : base("DSA") {}
 
 		public override KeySigner CreateSigner(IKeyPair parameters) {
-			return new DsaPublicKey((EC)parameters);
+			return new DsaPublicKey((DsaKeyComponents)parameters);
 		}
 
 		public override KeyVerifier CreateVerifier(IKeyPair parameters) {
-			return new DsaPrivateKey((EC)parameters);
+			return new DsaPrivateKey((DsaKeyComponents)parameters);
 		}
 	}
 
@@ -114,21 +114,21 @@ namespace CertStore {
 		private KeyParameter modulus, exponent;
 		public RsaPublicKey(KeyParameter modulus, KeyParameter exponent) { this.modulus = modulus; this.exponent = exponent; }
 		// RSAPublicKey
-		public byte[] NH() {
+		public byte[] GetEncoded() {
 			return KeyParameter.Sequence(false, modulus, exponent);
 		}
 	}
 
 	internal sealed class RsaPrivateKey : KeyVerifier {
-		private ExtendedKeyComponents k;
-		public RsaPrivateKey(ExtendedKeyComponents k) { this.k = k; }
+		private ExtendedKeyComponents components;
+		public RsaPrivateKey(ExtendedKeyComponents k) { this.components = k; }
 		// RSAPrivateKey: version, n, e, d, p, q, dp, dq, qinv
-		public byte[] NH() {
+		public byte[] GetEncoded() {
 			return KeyParameter.Sequence(true, Parts());
 		}
 		private KeyParameter[] Parts() {
-			IKeyPair pair = k;
-			return new KeyParameter[] { pair.IC(), k.IC(), pair.Ix(), k.Ix(), k.GetComponentFour(), k.GetComponentFive(), k.GetComponentSix(), k.GetComponentSeven() };
+			IKeyPair pair = components;
+			return new KeyParameter[] { pair.GetModulus(), components.GetPublicExponent(), pair.GetExponent(), components.GetPrimeP(), components.GetComponentFour(), components.GetComponentFive(), components.GetComponentSix(), components.GetComponentSeven() };
 		}
 		public AsymmetricAlgorithm ToAlgorithm() {
 			KeyParameter[] p = Parts();
@@ -143,39 +143,39 @@ namespace CertStore {
 	}
 
 	internal sealed class DsaPublicKey : KeySigner {
-		private EC k;
-		public DsaPublicKey(EC k) { this.k = k; }
+		private DsaKeyComponents components;
+		public DsaPublicKey(DsaKeyComponents k) { this.components = k; }
 		// y, p, q, g
-		public byte[] NH() {
-			return KeyParameter.Sequence(false, k.y, k.p, k.q, k.g);
+		public byte[] GetEncoded() {
+			return KeyParameter.Sequence(false, components.publicValue, components.prime, components.subprime, components.generator);
 		}
 	}
 
 	internal sealed class DsaPrivateKey : KeyVerifier {
-		private EC k;
-		public DsaPrivateKey(EC k) { this.k = k; }
+		private DsaKeyComponents components;
+		public DsaPrivateKey(DsaKeyComponents k) { this.components = k; }
 		// version, p, q, g, y, x
-		public byte[] NH() {
-			return KeyParameter.Sequence(true, k.p, k.q, k.g, k.y, k.x);
+		public byte[] GetEncoded() {
+			return KeyParameter.Sequence(true, components.prime, components.subprime, components.generator, components.publicValue, components.privateValue);
 		}
 		public AsymmetricAlgorithm ToAlgorithm() {
-			DSAParameters d = new DSAParameters { P = k.p.Unsigned(0), Q = k.q.Unsigned(20), G = k.g.Unsigned(0), Y = k.y.Unsigned(0), X = k.x.Unsigned(20) };
-			d.G = k.g.Unsigned(d.P.Length);
-			d.Y = k.y.Unsigned(d.P.Length);
+			DSAParameters d = new DSAParameters { P = components.prime.Unsigned(0), Q = components.subprime.Unsigned(20), G = components.generator.Unsigned(0), Y = components.publicValue.Unsigned(0), X = components.privateValue.Unsigned(20) };
+			d.G = components.generator.Unsigned(d.P.Length);
+			d.Y = components.publicValue.Unsigned(d.P.Length);
 			DSACryptoServiceProvider dsa = new DSACryptoServiceProvider();
 			dsa.ImportParameters(d);
 			return dsa;
 		}
 	}
 
-	// A key loaded by a store: Iu() 1 RSA, 2 DSA; IQ() the public key; Id() the private key, or null.
+	// A key loaded by a store: GetKeyType() 1 RSA, 2 DSA; GetPublicKey() the public key; GetPrivateKey() the private key, or null.
 	internal abstract class CertificateKey {
 		protected int type;
 		protected KeySigner publicKey;
 		protected KeyVerifier privateKey;
-		public int Iu() { return type; }
-		public KeySigner IQ() { return publicKey; }
-		public KeyVerifier Id() { return privateKey; }
+		public int GetKeyType() { return type; }
+		public KeySigner GetPublicKey() { return publicKey; }
+		public KeyVerifier GetPrivateKey() { return privateKey; }
 
 		protected void Rsa(KeyParameter n, KeyParameter e, KeyParameter d, KeyParameter p, KeyParameter q, KeyParameter dp, KeyParameter dq, KeyParameter qinv) {
 			type = 1;
@@ -185,11 +185,11 @@ namespace CertStore {
 				privateKey = factory.CreateVerifier(new ExtendedKeyComponents(n, e, d, p, q, dp, dq, qinv));
 		}
 
-		protected void Dsa(EC k) {
+		protected void Dsa(DsaKeyComponents k) {
 			type = 2;
 			PrivateKeyFactory factory = PrivateKeyFactory.CreateFromAlgorithm("DSA");
 			publicKey = factory.CreateSigner(k);
-			if (k.x != null)
+			if (k.privateValue != null)
 				privateKey = factory.CreateVerifier(k);
 		}
 
@@ -213,8 +213,8 @@ namespace CertStore {
 					new KeyParameter(r.DP), new KeyParameter(r.DQ), new KeyParameter(r.InverseQ));
 			} else {
 				DSAParameters d = ((DSA)key).ExportParameters(true);
-				EC k = new EC(new KeyParameter(d.Y), new KeyParameter(d.P), new KeyParameter(d.Q), new KeyParameter(d.G));
-				k.x = new KeyParameter(d.X);
+				DsaKeyComponents k = new DsaKeyComponents(new KeyParameter(d.Y), new KeyParameter(d.P), new KeyParameter(d.Q), new KeyParameter(d.G));
+				k.privateValue = new KeyParameter(d.X);
 				Dsa(k);
 			}
 		}
@@ -226,63 +226,63 @@ namespace CertStore {
 	}
 
 	// RSA private key (RSAPrivateKey)
-	internal sealed class GF : CertificateKey {
-		public GF(byte[] der, string provider) {
+	internal sealed class DerRsaPrivateKey : CertificateKey {
+		public DerRsaPrivateKey(byte[] der, string provider) {
 			KeyParameter[] v = Integers(der);
 			Rsa(v[1], v[2], v[3], v[4], v[5], v[6], v[7], v[8]);
 		}
 	}
 
 	// RSA public key (RSAPublicKey)
-	internal sealed class GN : CertificateKey {
-		public GN(byte[] der, string provider) {
+	internal sealed class DerRsaPublicKey : CertificateKey {
+		public DerRsaPublicKey(byte[] der, string provider) {
 			KeyParameter[] v = Integers(der);
 			Rsa(v[0], v[1], null, null, null, null, null, null);
 		}
 	}
 
 	// DSA private key: version, p, q, g, y, x
-	internal sealed class GT : CertificateKey {
-		public GT(byte[] der, string provider) {
+	internal sealed class DerDsaPrivateKey : CertificateKey {
+		public DerDsaPrivateKey(byte[] der, string provider) {
 			KeyParameter[] v = Integers(der);
-			EC k = new EC(v[4], v[1], v[2], v[3]);
-			k.x = v[5];
+			DsaKeyComponents k = new DsaKeyComponents(v[4], v[1], v[2], v[3]);
+			k.privateValue = v[5];
 			Dsa(k);
 		}
 	}
 
 	// DSA public key: y, p, q, g
-	internal sealed class GE : CertificateKey {
-		public GE(byte[] der, string provider) {
+	internal sealed class DerDsaPublicKey : CertificateKey {
+		public DerDsaPublicKey(byte[] der, string provider) {
 			KeyParameter[] v = Integers(der);
-			Dsa(new EC(v[0], v[1], v[2], v[3]));
+			Dsa(new DsaKeyComponents(v[0], v[1], v[2], v[3]));
 		}
 	}
 
 	// SSH RSA public key: e, n after the algorithm name
-	internal sealed class GC : CertificateKey {
-		public GC(IE blob, string provider) {
-			KeyParameter e = new KeyParameter(blob.W()), n = new KeyParameter(blob.W());
+	internal sealed class SshRsaPublicKey : CertificateKey {
+		public SshRsaPublicKey(SshBlobReader blob, string provider) {
+			KeyParameter e = new KeyParameter(blob.ReadBytes()), n = new KeyParameter(blob.ReadBytes());
 			Rsa(n, e, null, null, null, null, null, null);
 		}
 	}
 
 	// SSH DSA public key: p, q, g, y after the algorithm name
-	internal sealed class Ga : CertificateKey {
-		public Ga(IE blob, string provider) {
-			KeyParameter p = new KeyParameter(blob.W()), q = new KeyParameter(blob.W()), g = new KeyParameter(blob.W());
-			Dsa(new EC(new KeyParameter(blob.W()), p, q, g));
+	internal sealed class SshDsaPublicKey : CertificateKey {
+		public SshDsaPublicKey(SshBlobReader blob, string provider) {
+			KeyParameter p = new KeyParameter(blob.ReadBytes()), q = new KeyParameter(blob.ReadBytes()), g = new KeyParameter(blob.ReadBytes());
+			Dsa(new DsaKeyComponents(new KeyParameter(blob.ReadBytes()), p, q, g));
 		}
 	}
 
 	// SSH2 (ssh.com) RSA private key body: e, d, n, u, p, q
-	internal sealed class GI : CertificateKey {
-		public GI(byte[] body, string provider) {
-			IE blob = new IE(body);
-			blob.o();
+	internal sealed class Ssh2RsaPrivateKey : CertificateKey {
+		public Ssh2RsaPrivateKey(byte[] body, string provider) {
+			SshBlobReader blob = new SshBlobReader(body);
+			blob.ReadInt32();
 			KeyParameter e = blob.Bits(), d = blob.Bits(), n = blob.Bits(), u = blob.Bits(), p = blob.Bits(), q = blob.Bits();
 			BigInteger bd = Big(d);
-			Rsa(n, e, d, p, q, Of(bd % (Big(p) - 1)), Of(bd % (Big(q) - 1)), u);
+			Rsa(n, e, d, p, q, ToKeyParameter(bd % (Big(p) - 1)), ToKeyParameter(bd % (Big(q) - 1)), u);
 		}
 		private static BigInteger Big(KeyParameter k) {
 			byte[] b = k.Unsigned(0);
@@ -290,7 +290,7 @@ namespace CertStore {
 			Array.Resize(ref b, b.Length + 1);
 			return new BigInteger(b);
 		}
-		private static KeyParameter Of(BigInteger v) {
+		private static KeyParameter ToKeyParameter(BigInteger v) {
 			byte[] b = v.ToByteArray();
 			Array.Reverse(b);
 			return new KeyParameter(b);
@@ -298,49 +298,49 @@ namespace CertStore {
 	}
 
 	// SSH2 (ssh.com) DSA private key body: 0, p, g, q, y, x
-	internal sealed class GG : CertificateKey {
-		public GG(byte[] body, string provider) {
-			IE blob = new IE(body);
-			blob.o();
-			blob.o();
+	internal sealed class Ssh2DsaPrivateKey : CertificateKey {
+		public Ssh2DsaPrivateKey(byte[] body, string provider) {
+			SshBlobReader blob = new SshBlobReader(body);
+			blob.ReadInt32();
+			blob.ReadInt32();
 			KeyParameter p = blob.Bits(), g = blob.Bits(), q = blob.Bits();
-			EC k = new EC(blob.Bits(), p, q, g);
-			k.x = blob.Bits();
+			DsaKeyComponents k = new DsaKeyComponents(blob.Bits(), p, q, g);
+			k.privateValue = blob.Bits();
 			Dsa(k);
 		}
 	}
 
-	// Reads an SSH blob: o() a uint32, H() a string, W() a byte string.
-	internal sealed class IE {
+	// Reads an SSH blob: ReadInt32() a uint32, ReadString() a string, ReadBytes() a byte string.
+	internal sealed class SshBlobReader {
 		private byte[] data;
-		private int at;
-		public IE(byte[] data) { this.data = data; }
+		private int position;
+		public SshBlobReader(byte[] data) { this.data = data; }
 
-		public int o() {
-			if (at + 4 > data.Length) throw new CertException(271, "Truncated SSH data.");
-			int v = (data[at] << 24) | (data[at + 1] << 16) | (data[at + 2] << 8) | data[at + 3];
-			at += 4;
+		public int ReadInt32() {
+			if (position + 4 > data.Length) throw new CertException(271, "Truncated SSH data.");
+			int v = (data[position] << 24) | (data[position + 1] << 16) | (data[position + 2] << 8) | data[position + 3];
+			position += 4;
 			return v;
 		}
 
-		public byte[] W() {
-			int n = o();
-			if (n < 0 || at + n > data.Length) throw new CertException(271, "Truncated SSH data.");
-			byte[] b = CertUtil.SubArray(data, at, n);
-			at += n;
+		public byte[] ReadBytes() {
+			int n = ReadInt32();
+			if (n < 0 || position + n > data.Length) throw new CertException(271, "Truncated SSH data.");
+			byte[] b = CertUtil.SubArray(data, position, n);
+			position += n;
 			return b;
 		}
 
-		public string H() {
-			return CertUtil.GetLatin1String(W());
+		public string ReadString() {
+			return CertUtil.GetLatin1String(ReadBytes());
 		}
 
 		// an ssh.com multiple-precision integer: its bit count, then its bytes
 		internal KeyParameter Bits() {
-			int bytes = (o() + 7) / 8;
-			if (at + bytes > data.Length) throw new CertException(271, "Truncated SSH data.");
-			byte[] b = CertUtil.SubArray(data, at, bytes);
-			at += bytes;
+			int bytes = (ReadInt32() + 7) / 8;
+			if (position + bytes > data.Length) throw new CertException(271, "Truncated SSH data.");
+			byte[] b = CertUtil.SubArray(data, position, bytes);
+			position += bytes;
 			return new KeyParameter(b);
 		}
 	}

@@ -9,21 +9,21 @@ namespace CertStore {
 	// The text and crypto helpers of the certificate stores: PEM blocks, base64, key decryption, hashes, names.
 	internal static class PbeEngine {
 		// PEM blocks: 0 raw, 3 type, 5 label ("RSA PRIVATE"), 7 PRIVATE or PUBLIC, 8 headers, 9 body
-		public static TextPattern adc = new TextPattern(@"-{4,5} ?BEGIN (?:(?<3>(?<5>(?:[A-Z0-9]+ )*?(?<7>PRIVATE|PUBLIC)) KEY|CERTIFICATE)|[A-Z0-9 ]*?) ?-{4,5}\r?\n"
+		public static TextPattern PemBlockPattern = new TextPattern(@"-{4,5} ?BEGIN (?:(?<3>(?<5>(?:[A-Z0-9]+ )*?(?<7>PRIVATE|PUBLIC)) KEY|CERTIFICATE)|[A-Z0-9 ]*?) ?-{4,5}\r?\n"
 			+ @"(?<8>(?:[A-Za-z-]+: ?.*\r?\n)*)(?<9>[A-Za-z0-9+/=\s]*?)-{4,5} ?END [A-Z0-9 ]*?-{4,5}");
 		// PEM headers: 1 name, 2 value
-		public static TextPattern ade = new TextPattern(@"(?m)^(?<1>[A-Za-z-]+): ?(?<2>.*?)\r?$");
+		public static TextPattern PemHeaderPattern = new TextPattern(@"(?m)^(?<1>[A-Za-z-]+): ?(?<2>.*?)\r?$");
 		// an OpenSSH public key line: 1 algorithm, 2 base64 blob
-		public static TextPattern adf = new TextPattern(@"(?<1>ssh-rsa|ssh-dss) (?<2>[A-Za-z0-9+/=]+)");
+		public static TextPattern SshPublicKeyPattern = new TextPattern(@"(?<1>ssh-rsa|ssh-dss) (?<2>[A-Za-z0-9+/=]+)");
 
 		// the file of the given name
-		public static byte[] IT(string path) {
+		public static byte[] ReadFile(string path) {
 			if (!File.Exists(path)) throw new CertException(303, "Could not open file (" + path + ").");
 			return File.ReadAllBytes(path);
 		}
 
 		// base64 text decoded; anything else as it is
-		public static byte[] IG(byte[] data) {
+		public static byte[] DecodeBase64(byte[] data) {
 			string text = Regex.Replace(CertUtil.GetLatin1String(data), @"\s", "");
 			if (text.Length == 0 || !Regex.IsMatch(text, "^[A-Za-z0-9+/]+={0,2}$")) return data;
 			try {
@@ -34,13 +34,13 @@ namespace CertStore {
 		}
 
 		// the body of the first PEM block, decoded
-		public static byte[] IE(byte[] pem) {
-			StoreReader reader = adc.P(CertUtil.DecodeLine(pem));
-			return reader.r() ? IG(CertUtil.GetLatin1Bytes(reader.P(9))) : pem;
+		public static byte[] DecodePem(byte[] pem) {
+			StoreReader reader = PemBlockPattern.Find(CertUtil.DecodeLine(pem));
+			return reader.Found() ? DecodeBase64(CertUtil.GetLatin1Bytes(reader.Group(9))) : pem;
 		}
 
 		// decrypts a PEM key (cipher and IV of DEK-Info) or an SSH2 key body; unencrypted data comes back as it is
-		public static byte[] a(byte[] data, string password, string cipher, byte[] iv, bool ssh) {
+		public static byte[] DecryptKey(byte[] data, string password, string cipher, byte[] iv, bool ssh) {
 			if (cipher == null || cipher.Length == 0 || CertUtil.EqualsIgnoreCase(cipher, "none")) return data;
 			if (password == null || password.Length == 0) throw new CertException(271, "Cannot open certificate store: the key is encrypted and no password was given.");
 			SymmetricAlgorithm algorithm;
@@ -81,7 +81,7 @@ namespace CertStore {
 		}
 
 		// fingerprint (MD5 or SHA1) as colon-separated hex
-		public static string P(string algorithm, byte[] data) {
+		public static string Fingerprint(string algorithm, byte[] data) {
 			byte[] hash;
 			using (HashAlgorithm h = CertUtil.EqualsIgnoreCase(algorithm, "MD5") ? (HashAlgorithm)MD5.Create() : SHA1.Create())
 				hash = h.ComputeHash(data);
@@ -89,7 +89,7 @@ namespace CertStore {
 		}
 
 		// the short name of a name attribute, or null
-		public static string NS(string oid) {
+		public static string GetAttributeShortName(string oid) {
 			switch (oid) {
 				case "2.5.4.3": return "CN";
 				case "2.5.4.6": return "C";
@@ -107,7 +107,7 @@ namespace CertStore {
 		}
 
 		// the name of a signature algorithm
-		public static string Iu(string oid) {
+		public static string GetAlgorithmName(string oid) {
 			string name = new Oid(oid).FriendlyName;
 			return name != null && name.Length > 0 ? name : oid;
 		}
@@ -116,31 +116,31 @@ namespace CertStore {
 	internal sealed class TextPattern {
 		private Regex regex;
 		public TextPattern(string pattern) { regex = new Regex(pattern); }
-		public StoreReader P(string text) { return new StoreReader(regex.Match(text)); }
+		public StoreReader Find(string text) { return new StoreReader(regex.Match(text)); }
 	}
 
 	// The matches of a pattern: r() whether one was found, P(n) its group n, m() moves to the next.
 	internal sealed class StoreReader {
 		private Match match;
 		public StoreReader(Match match) { this.match = match; }
-		public bool r() { return match.Success; }
-		public string P(int group) { return match.Groups[group].Value; }
-		public bool m() {
+		public bool Found() { return match.Success; }
+		public string Group(int group) { return match.Groups[group].Value; }
+		public bool MoveNext() {
 			match = match.NextMatch();
 			return match.Success;
 		}
 	}
 
 	// ASN.1 times
-	internal static class EW {
+	internal static class Asn1Time {
 		// UTCTime (yyMMddHHmmssZ; years under 50 are 20yy) or GeneralizedTime (yyyyMMddHHmmssZ)
-		public static DateTime NZ(string time) {
+		public static DateTime ParseTime(string time) {
 			string text = time.TrimEnd('Z');
 			if (text.Length == 12) text = (int.Parse(text.Substring(0, 2)) < 50 ? "20" : "19") + text;
 			return DateTime.ParseExact(text, "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
 		}
 
-		public static string P(DateTime date, string format) {
+		public static string FormatDate(DateTime date, string format) {
 			return date.ToString(format, CultureInfo.InvariantCulture);
 		}
 	}
@@ -179,7 +179,7 @@ namespace CertStore {
 		public void SetRevision(string value) { version = value; }
 		public void SetSignature(string value) { tag = value; }
 		// subject
-		public string IZ() { return subject; }
+		public string GetSubject() { return subject; }
 		internal string Issuer() { return issuer; }
 		internal string Sha1() { return sha1; }
 		internal string FriendlyName() { return friendlyName; }

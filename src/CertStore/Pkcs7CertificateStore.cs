@@ -37,16 +37,16 @@ namespace CertStore
 		
 		private void LoadPkcs7(byte[] data) {
 			SafeBag bag = new SafeBag();
-			bag.IF(data);
-			if (!(bag.ael.V is rG)) {
+			bag.Decode(data);
+			if (!(bag.Content.Value is SignedDataTree)) {
 				throw new CertException(271, "Blob is not a correct PKCS7 structure.");
 			}
-			rG signedData = (rG) bag.ael.V;
+			SignedDataTree signedData = (SignedDataTree) bag.Content.Value;
 			// Entries built here keep an empty Alias, so chain lookup by alias always falls back
 			// to the first certificate.
-			for (int i = 0; i < signedData.afq.Id(); i++) {
+			for (int i = 0; i < signedData.Certificates.GetCount(); i++) {
 				CertificateEntry entry = new CertificateEntry();
-				entry.Certificate = (CertificateData) signedData.afq.NZ(i);
+				entry.Certificate = (CertificateData) signedData.Certificates.GetItem(i);
 				Entries.Add(entry);
 			}
 		}
@@ -87,8 +87,8 @@ namespace CertStore
 				result.EmptyValues(GetSerialNumber(found.Certificate));
 				result.SetEndpoint(GetSignatureAlgorithm(found.Certificate));
 				result.ByteUtil(Subject);
-				result.SetNonce(PbeEngine.P("MD5", rawKey));
-				result.SetComment(PbeEngine.P("SHA1", rawKey));
+				result.SetNonce(PbeEngine.Fingerprint("MD5", rawKey));
+				result.SetComment(PbeEngine.Fingerprint("SHA1", rawKey));
 				result.SetRevision(GetVersion(found.Certificate));
 				result.SetSignature(found.Tag);
 			}else {
