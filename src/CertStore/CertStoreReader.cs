@@ -29,7 +29,7 @@ namespace CertStore {
 		internal void SetData(byte[] b) { SetDataRange(b, 0, b.Length); }
 
 		// certstore
-		internal void SetDataRange(byte[] stb, int i, int n) { storeData =  CertStore.CertUtil.SubArray(stb, i, n); }
+		internal void SetDataRange(byte[] data, int i, int n) { storeData =  CertStore.CertUtil.SubArray(data, i, n); }
 		internal byte[] GetData() { return storeData; }
 		
 		// certstorepath
@@ -212,11 +212,11 @@ namespace CertStore {
 			CertStore.CertificateData[] caCert =  certificate.GetChain();
 			if (CertStore.IConfigSource.UseCryptoApi) {
 				IntPtr hChainContext =  System.IntPtr.Zero;
-				System.IntPtr cc =  certificate.GetCertContext();
+				System.IntPtr certContext =  certificate.GetCertContext();
 				// Without a native certificate context, both flags stay 0.
-				if (cc != System.IntPtr.Zero) {
+				if (certContext != System.IntPtr.Zero) {
 					try {
-						hChainContext =  nsoftware.Sys.Internal.Public.CertMgrLib.GetChainContext(cc);
+						hChainContext =  nsoftware.Sys.Internal.Public.CertMgrLib.GetChainContext(certContext);
 						CERT_TRUST_STATUS cts =  nsoftware.Sys.Internal.Public.CertMgrLib.GetTrustStatus(hChainContext);
 						e =  cts.dwErrorStatus;
 						i =  cts.dwInfoStatus;
@@ -237,13 +237,13 @@ namespace CertStore {
 				// neither its subject nor its issuer is found in the Root file store, flag 0x20 is
 				// set.
 				CertStore.CertificateData caCert2 =  caCert[caCert.Length - 1];
-				CertStore.FileStoreReader ss =  new CertStore.FileStoreReader();
-				ss.Open(0, CertStore.CertUtil.GetLatin1Bytes("Root"), String.Empty);
+				CertStore.FileStoreReader rootStore =  new CertStore.FileStoreReader();
+				rootStore.Open(0, CertStore.CertUtil.GetLatin1Bytes("Root"), String.Empty);
 				try {
-					if (String.IsNullOrEmpty(ss.FindCertificateByKey(caCert2.GetSubject(),CertStore.IConfigSource.EmptyBytes).GetSubject()) && String.IsNullOrEmpty(ss.FindCertificateByKey(caCert2.GetIssuer(),CertStore.IConfigSource.EmptyBytes).GetSubject())) e |= 0x20;
+					if (String.IsNullOrEmpty(rootStore.FindCertificateByKey(caCert2.GetSubject(),CertStore.IConfigSource.EmptyBytes).GetSubject()) && String.IsNullOrEmpty(rootStore.FindCertificateByKey(caCert2.GetIssuer(),CertStore.IConfigSource.EmptyBytes).GetSubject())) e |= 0x20;
 				}
 				finally {
-					ss.Close();
+					rootStore.Close();
 				}
 			}
 			foreach (CertStore.CertificateData cert in caCert) {
@@ -261,11 +261,11 @@ namespace CertStore {
 		}
 
 		// locator callbacks
-		internal void WriteCertificateLine(byte[] b, String subjectDN, String issuerDN, String thumbprint, int ve, int vp) {
-			if (sender != null) sender.ReportCertificate(b, subjectDN, issuerDN, thumbprint, ve, vp);
+		internal void WriteCertificateLine(byte[] b, String subjectDN, String issuerDN, String thumbprint, int errorStatus, int infoStatus) {
+			if (sender != null) sender.ReportCertificate(b, subjectDN, issuerDN, thumbprint, errorStatus, infoStatus);
 			// The status values are written in hexadecimal; for example, an error flag of 32 is
 			// written as "20".
-			output.WriteLine("{0}\t{1}\t{2}\t{3:x}\t{4:x}", subjectDN, issuerDN, thumbprint, ve, vp);
+			output.WriteLine("{0}\t{1}\t{2}\t{3:x}\t{4:x}", subjectDN, issuerDN, thumbprint, errorStatus, infoStatus);
 		}
 		internal void WriteCertificateInfo(byte[] b, String subjectDN, String issuerDN, String thumbprint, bool e) {
 			if (sender != null) sender.ReportServerCertificate(b, subjectDN, issuerDN, thumbprint, e);

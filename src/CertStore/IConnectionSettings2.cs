@@ -417,8 +417,8 @@ namespace CertStore
                     if (cookies.Length() == 0)
                         throw new CertException(909, "Failed to get security cookies of SPOnline.");
                     /* Get security cookies */
-                    IRequestOptions ecl = new IRequestOptions("HttpCookies=" + cookies.GetText());
-                    GetConfig(ecl);
+                    IRequestOptions cookieOption = new IRequestOptions("HttpCookies=" + cookies.GetText());
+                    GetConfig(cookieOption);
                 }
 
                 /* Sends request */

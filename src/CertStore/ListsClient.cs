@@ -447,90 +447,90 @@ namespace CertStore {
 			if (owner != null) owner.FireSSLStatus(message);
 		}
 	
-		protected internal override string GetConfig(IRequestOptions V) {
-			if (V.Matches("RowLimit")) {
-				if (V.IsGet()) {
+		protected internal override string GetConfig(IRequestOptions option) {
+			if (option.Matches("RowLimit")) {
+				if (option.IsGet()) {
 					return rowLimit.GetText();
 				}
 				else {
-					rowLimit.SetText(V.GetValue());
+					rowLimit.SetText(option.GetValue());
 				}
 			}
-			else if (V.Matches("RawEntry")) {
-				if (V.IsGet()) {
+			else if (option.Matches("RawEntry")) {
+				if (option.IsGet()) {
 					return rawRow.GetText();
 				}
 				else {
-					rawRow.SetText(V.GetValue());
+					rawRow.SetText(option.GetValue());
 				}
 			}
-			else if (V.Matches("Subfolder")) {
-				if (V.IsGet()) {
+			else if (option.Matches("Subfolder")) {
+				if (option.IsGet()) {
 					return subFolder.GetText();
 				}
 				else {
-					subFolder.SetText(V.GetValue());
+					subFolder.SetText(option.GetValue());
 				}
 			}
-			else if (V.Matches("ExpandRecurrence")) {
-				if (V.IsGet()) {
+			else if (option.Matches("ExpandRecurrence")) {
+				if (option.IsGet()) {
 					return "" + expandRecurrence;
 				}
 				else {
-					expandRecurrence = V.GetBool();
+					expandRecurrence = option.GetBool();
 				}
 			}
-			else if (V.Matches("IncludeUnspecifiedFields")) {
-				if (V.IsGet()) {
+			else if (option.Matches("IncludeUnspecifiedFields")) {
+				if (option.IsGet()) {
 					return "" + includeUnspecifiedFields;
 				}
 				else {
-					includeUnspecifiedFields = V.GetBool();
+					includeUnspecifiedFields = option.GetBool();
 				}
 			}
-			else if (V.Matches("Scope")) {
-				if (V.IsGet()) {
+			else if (option.Matches("Scope")) {
+				if (option.IsGet()) {
 					return scope.GetText();
 				}
 				else {
-					scope.SetText(V.GetValue());
+					scope.SetText(option.GetValue());
 				}
 			}
-			else if (V.Matches("QueryOptions")) {
-				if (V.IsGet()) {
+			else if (option.Matches("QueryOptions")) {
+				if (option.IsGet()) {
 					return rawQueryOptions.GetText();
 				}
 				else {
-					rawQueryOptions.SetText(V.GetValue());
+					rawQueryOptions.SetText(option.GetValue());
 				}
 			}
-			else if (V.Matches("ViewId")) {
-				if (V.IsGet()) {
+			else if (option.Matches("ViewId")) {
+				if (option.IsGet()) {
 					return viewName.GetText();
 				}
 				else {
-					viewName.SetText(V.GetValue());
+					viewName.SetText(option.GetValue());
 				}
 			}
-			else if (V.Matches("ReturnItems")) {
-				if (V.IsGet()) {
+			else if (option.Matches("ReturnItems")) {
+				if (option.IsGet()) {
 					return "" + returnItems;
 				}
 				else {
-					returnItems = V.GetBool();
+					returnItems = option.GetBool();
 				}
 			}
-			else if (V.Matches("Moderate")) {
-				if (V.IsGet()) {
+			else if (option.Matches("Moderate")) {
+				if (option.IsGet()) {
 					return "" + moderate;
 				}
 				else {
-					moderate = V.GetBool();
+					moderate = option.GetBool();
 				}
 			}
 			
 			else {
-				return base.GetConfig(V); //else leave it to the base class to handle
+				return base.GetConfig(option); //else leave it to the base class to handle
 			}
 			
 			return IConfigSource.Empty;
