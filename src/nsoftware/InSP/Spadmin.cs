@@ -55,9 +55,9 @@ namespace nsoftware.InSP {
       try {
         syncObj =  new object();
         obj = new CertStore.SiteDirectoryManager(this, syncObj);
-        obj.SetAuthScheme(4);
+        obj.SetAuthScheme((int) SpadminAuthSchemes.authNtlm);
         obj.SetPassword("");
-        obj.SetScope(0);
+        obj.SetScope((int) SpadminSiteLevels.slSiteCollection);
         obj.SetTimeout(60);
                 obj.SetServerUrl("");
         obj.SetUsername("");

@@ -81,7 +81,7 @@ namespace nsoftware.InSP {
 				// These initial values mirror the DefaultValue attributes on AuthScheme,
 				// DocumentLibrary, LocalFile, Password, Timeout, URL and User. If one side changes
 				// without the other, the designer serializes values it treats as non-default.
-				obj.SetAuthScheme(4);
+				obj.SetAuthScheme((int) SpdocumentsAuthSchemes.authNtlm);
 				obj.SetLibrary("");
 				obj.SetRemoteFilename("");
                 obj.SetPassword("");

@@ -60,15 +60,15 @@ namespace nsoftware.InSP {
       try {
         syncObj = new object();
         obj = new CertStore.SharePointQueryEx(this, syncObj);
-        obj.SetAuthScheme(4);
+        obj.SetAuthScheme((int) SpsearchAuthSchemes.authNtlm);
         obj.SetEnableStemming(true);
         obj.SetIgnoreAllNoiseQuery(true);
         obj.SetPassword("");
         obj.SetCount(10);
         obj.SetStartAt(1);
         obj.SelectResult(0);
-        obj.SetQueryTextType(0);
-        obj.SetSharePointVersion(0);
+        obj.SetQueryTextType((int) SpsearchSearchTypes.stString);
+        obj.SetSharePointVersion((int) SpsearchSharePointVersions.spvWSS2007);
         obj.SetTimeout(60);
         obj.SetTrimDuplicates(true);
         obj.SetServerUrl("");

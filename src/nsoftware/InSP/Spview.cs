@@ -77,7 +77,7 @@ namespace nsoftware.InSP {
       // The defaults written here should match the DefaultValue attributes on AuthScheme,
       // Password, Timeout (60), URL and User, so that designer serialization and Reset stay
       // consistent.
-      this.obj.SetAuthScheme(4);
+      this.obj.SetAuthScheme((int) SpviewAuthSchemes.authNtlm);
                 obj.SetPassword("");
       this.obj.SetTimeout(60);
                 obj.SetServerUrl("");
