@@ -627,11 +627,11 @@ namespace CertStore
       RaiseError(error.GetErrorCode(), error.GetErrorMessage());
     }
 
-    public override void Dispose2(bool disposing)
+    public override void Dispose(bool disposing)
     {
       Close(0, "Connection closed.", true);
       CloseLocalFile();
-      base.Dispose2(disposing);
+      base.Dispose(disposing);
     }
 
     // hooks: Connected, ConnectionStatus, Error, Disconnected, transfers

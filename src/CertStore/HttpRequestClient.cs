@@ -141,14 +141,14 @@ namespace CertStore
     }
     // dispose
 
-    public override void Dispose2(bool disposing)
+    public override void Dispose(bool disposing)
     {
       if (urlEncoder != null)
       {
         urlEncoder.Dispose();
       }
 
-      base.Dispose2(disposing);
+      base.Dispose(disposing);
     }
 
     /// <summary>

@@ -96,11 +96,11 @@ namespace CertStore
 
 		public void Dispose()
 		{
-			Dispose2(true);
+			Dispose(true);
 			System.GC.SuppressFinalize(this);
 		}
 
-		public virtual void Dispose2(bool disposing)
+		public virtual void Dispose(bool disposing)
 		{
 		}
 	}

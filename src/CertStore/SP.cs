@@ -470,9 +470,9 @@ namespace CertStore {
             this.SetAuthenticateAfterHeader(false);
         }
 
-        public override void Dispose2(bool disposing) {
+        public override void Dispose(bool disposing) {
             if (reader != null) reader.Dispose();
-            base.Dispose2(disposing);
+            base.Dispose(disposing);
         }
 
         public string GetSoapRequest() {
