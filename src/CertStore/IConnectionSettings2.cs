@@ -462,8 +462,7 @@ namespace CertStore
 
         protected internal String GetValue(String paramName)
         {
-            String xData = GetXAttr(paramName);
-            return xData;
+            return GetXAttr(paramName);
         }
 
         protected internal bool GetBool(String nodeName)
@@ -480,8 +479,7 @@ namespace CertStore
 
         protected internal int GetInt(String nodeName)
         {
-            String value = GetValue(nodeName);
-            return ParseInt(value);
+            return ParseInt(GetValue(nodeName));
         }
 
         protected internal void EscapeXml(TextBuilder input)
