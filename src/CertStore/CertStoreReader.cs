@@ -72,7 +72,7 @@ namespace CertStore {
 		
 		// miscellaneous
 		protected internal override String GetConfig(CertStore.IRequestOptions setting) {
-			// Each known setting returns its current value when m() is false and stores the new
+			// Each known setting returns its current value when IsGet() is false and stores the new
 			// value otherwise; unknown names go to the base class.
 			if (!setting.Matches("CertValidityTime")) {
 				if (!setting.IsGet()) return CertStore.IConfigSource.Empty + GetValidityDays();

@@ -148,8 +148,8 @@ namespace CertStore
   }
 
   /// <summary>
-  /// Inflates raw deflate data fed piece by piece (a zlib header in front is skipped): r() feeds,
-  /// m() takes out what the input so far gives.
+  /// Inflates raw deflate data fed piece by piece (a zlib header in front is skipped): Feed feeds,
+  /// Inflate takes out what the input so far gives.
   /// </summary>
   internal class GzipDecompressor
   {

@@ -17,7 +17,7 @@ namespace CertStore
 			isGet = eq < 0;
 			name = (isGet ? nameAndValue : nameAndValue.Substring(0, eq)).Trim();
 			value = isGet ? "" : nameAndValue.Substring(eq + 1);
-			// "Name[i]" reads entry i of an indexed setting: Y() gives the index.
+			// "Name[i]" reads entry i of an indexed setting: GetInt() gives the index.
 			int bracket = name.IndexOf('[');
 			if (isGet && bracket > 0 && name.EndsWith("]")) {
 				value = name.Substring(bracket + 1, name.Length - bracket - 2);

@@ -119,7 +119,7 @@ namespace CertStore {
 		public StoreReader Find(string text) { return new StoreReader(regex.Match(text)); }
 	}
 
-	// The matches of a pattern: r() whether one was found, P(n) its group n, m() moves to the next.
+	// The matches of a pattern: Found() whether one was found, Group(n) its group n, MoveNext() moves to the next.
 	internal sealed class StoreReader {
 		private Match match;
 		public StoreReader(Match match) { this.match = match; }
