@@ -4,7 +4,7 @@ using System.Text;
 
 namespace CertStore
 {
-  /// <summary>String, byte and codec helpers, under the short names the engines use.</summary>
+  /// <summary>String, byte and codec helpers the engines use.</summary>
   internal static class CertUtil
   {
     private static readonly Encoding Latin1 = Encoding.GetEncoding(28591);

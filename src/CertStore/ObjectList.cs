@@ -3,7 +3,7 @@ using System.Collections;
 
 namespace CertStore
 {
-	/// <summary>A list of objects, with the short accessors the engines use.</summary>
+	/// <summary>A list of objects, with the accessors the engines use.</summary>
 	internal class ObjectList : ArrayList
 	{
 		public ObjectList()
