@@ -20,11 +20,6 @@ namespace CertStore
 			return this;
 		}
 
-		public byte[] GetBytes()
-		{
-			return data.ToArray();
-		}
-
 		public byte[] ToArray()
 		{
 			return data.ToArray();

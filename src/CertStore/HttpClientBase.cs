@@ -687,7 +687,7 @@ namespace CertStore
         if (GetHeaderName(line).Length == 0 && headers.GetCount() > 0)
           ((HeaderEntry)headers.GetLast()).AppendValue(GetHeaderValue(line));
         else
-          headers.Append(new HeaderEntry(GetHeaderName(line), GetHeaderValue(line)));
+          headers.Add(new HeaderEntry(GetHeaderName(line), GetHeaderValue(line)));
       }
     }
 

@@ -226,7 +226,7 @@ namespace CertStore
         {
           Cookie cookie = ((Cookie)cookies.GetItem(i));
           if (cookie.IsNotExpired())
-            kept.Append(cookie);
+            kept.Add(cookie);
         }
 
         cookies = kept;
@@ -2674,7 +2674,7 @@ namespace CertStore
       if (TransferLog == null)
         return "";
       else
-        return CertUtil.GetLatin1String(TransferLog.GetBytes());
+        return CertUtil.GetLatin1String(TransferLog.ToArray());
     }
 
     public bool GetAllowCompression()
@@ -2991,7 +2991,7 @@ namespace CertStore
 
     public byte[] GetTransferredData()
     {
-      return responseBody.GetBytes();
+      return responseBody.ToArray();
     }
 
     public string GetResponseText()
@@ -3434,7 +3434,7 @@ namespace CertStore
       }
       else if (maxHeaders == -1 || !(Headers.GetCount() >= maxHeaders))
       {
-        Headers.Append(new HeaderEntry(name, value));
+        Headers.Add(new HeaderEntry(name, value));
       }
       RaiseHeader(name, value);
     }
@@ -3466,7 +3466,7 @@ namespace CertStore
       }
       else if (!(maxCookies != -1 && cookies.GetCount() >= maxCookies))
       {
-        cookies.Append(cookie);
+        cookies.Add(cookie);
       }
       RaiseCookie(cookie.GetName(), cookie.GetValue(), cookie.GetExpires(), cookie.GetDomain(), cookie.GetPath(), cookie.IsSecure());
     }

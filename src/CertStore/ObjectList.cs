@@ -31,19 +31,9 @@ namespace CertStore
 			return Count == 0 ? null : this[Count - 1];
 		}
 
-		public void Append(object item)
-		{
-			Add(item);
-		}
-
 		public void SetItem(object item, int index)
 		{
 			this[index] = item;
-		}
-
-		public void DeleteAt(int index)
-		{
-			RemoveAt(index);
 		}
 
 		// truncate to count items

@@ -30,7 +30,7 @@ namespace CertStore
 				}catch (Exception) {
 					throw new CertException(305, "Could not read file (" + file.GetPath() + ").");
 				}
-				storeData = buffer.GetBytes();
+				storeData = buffer.ToArray();
 			}
 			LoadPkcs7(storeData);
 		}

@@ -491,7 +491,7 @@ private void TakeParameter(string prefix, TextBuilder value) {
   name.SetText(pair.GetName());
   if(name.EqualsExact(prefix)) {
    value.SetText(pair.GetValue());
-   pendingParameters.DeleteAt(k);
+   pendingParameters.RemoveAt(k);
    break;
   }
  }
